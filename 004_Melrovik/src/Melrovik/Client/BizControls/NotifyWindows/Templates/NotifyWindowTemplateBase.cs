@@ -1,0 +1,102 @@
+using System;
+using System.Drawing;
+
+namespace Melrovik.Client.BizControls.NotifyWindows.Templates
+{
+    public abstract class NotifyWindowTemplateBase : NotifyWindow
+    {
+        protected Image captionImage;
+
+        protected string title = "";
+
+        Image backgroundImageNotify;
+        public Image BackgroundImageNotify
+        {
+            get { return backgroundImageNotify; }
+            set { backgroundImageNotify = value; }
+        }
+
+        NotifyWindowContent content;
+        NotifyWindowImage checkLabel;
+        NotifyWindowImageButton closeButton;
+
+        public NotifyWindowTemplateBase()
+            : base()
+        {
+            Style.StyleChanged += new EventHandler(Style_StyleChanged);
+        }
+
+        void Style_StyleChanged(object sender, EventArgs e)
+        {
+            int oldWidth = this.Width;
+            int oldHeight = this.Height;
+
+            InitContent();
+
+            if (popupState == PopupStates.Visible)
+                MoveWindow(Left, startPosition.Y - Height, Width, Height);
+            else
+                this.Height = oldHeight;
+
+            Invalidate();
+        }
+
+        public static NotifyWindowStyle Style
+        {
+            get { return NotifyWindowStyle.Instance; }
+        }
+
+        protected void InitContent()
+        {
+            content = new NotifyWindowContent();
+            content.BackgroundImage = Style.Image;
+            content.Rectangle = new Rectangle(Style.Left,
+                Style.Top, Style.ImageWidth, Style.ImageHeight);
+
+            captionImage = Style.CaptionImage;
+            Rectangle labelRect = new Rectangle(Style.CaptionX, Style.CaptionY,
+                captionImage.Width, captionImage.Height);
+            checkLabel = new NotifyWindowImage(labelRect, captionImage);
+            content.Elements.Add(checkLabel);
+
+            Bitmap closeImage = Style.CloseImage;
+            closeImage.MakeTransparent(Style.TransparentColor);
+            Rectangle closeButtonRect = new Rectangle(
+                (int)(content.BackgroundImage.Width - Style.Right 
+                    - closeImage.Width / 3),
+                (int)(Style.Bottom),
+                (int)(closeImage.Width / 3),
+                (int)(closeImage.Height));
+            
+            closeButton = new NotifyWindowImageButton(closeImage, closeButtonRect);
+            closeButton.Click += new NotifyWindowEventHandler(closeButton_Click);
+            content.Elements.Add(closeButton);
+
+            this.Text = title;
+
+            CreateContent(content);
+            SetContent(content);
+
+            MakeTransparent(Style.TransparentColor);
+        }
+
+        protected override void OnCreateControl()
+        {
+            base.OnCreateControl();
+            MakeTransparent(Style.TransparentColor);
+        }
+
+        void closeButton_Click(object sender, NotifyWindowEventArgs e)
+        {
+            e.NotifyWindow.Hide();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            Style.StyleChanged -= new EventHandler(Style_StyleChanged);
+        }
+
+        protected abstract void CreateContent(NotifyWindowContent content);
+    }
+}

@@ -1,0 +1,6 @@
+namespace Melrovik.Client.Resource
+{
+    public class PropertyKey
+    {
+    }
+}

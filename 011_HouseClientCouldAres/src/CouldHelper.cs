@@ -1,0 +1,972 @@
+namespace HouseClient.CouldAres
+{
+    using HouseClient.Domain;
+    using HouseCommon;
+    using System;
+    using System.Collections.Generic;
+    using System.Configuration;
+    using System.IO;
+    using System.Runtime.CompilerServices;
+    using System.Text;
+    using System.Threading;
+    using System.Windows.Forms;
+    using Partner.Common;
+
+    public class CouldHelper
+    {
+        public static readonly DateTime HouseImageSplitTime = new DateTime(2015, 3, 1);
+        public static readonly DateTime OssHouseImageSplitTime = new DateTime(2015, 4, 10);
+        private static Random _ran = null;
+        public static List<HousePostItem> _postItems = null;
+        public static int NewServerId = 0x2710;
+        public const string DateFormat = "yyMMdd";
+        private static object SyncRoot = new object();
+        private static bool _isStart = false;
+        private static Thread _thread = null;
+        public static Action<bool, object> Handler = null;
+        public static Control InvokeControl = null;
+        private static HousePostData _postHelper = null;
+        private static List<HouseData> _tempSaveList = new List<HouseData>();
+
+        static CouldHelper()
+        {
+            _postItems = new List<HousePostItem>();
+            _ran = new Random();
+            _postHelper = new HousePostData(Encoding.UTF8, new HttpClient());
+            _postHelper.IsSleep = false;
+        }
+
+        public static string GetServerId()
+        {
+            string[] strArray = ConfigurationManager.AppSettings["ServerIds"].Split(new char[] { ',' });
+            int index = _ran.Next(strArray.Length);
+            return strArray[index];
+        }
+
+        public static void Start()
+        {
+            if (!_isStart)
+            {
+                lock (SyncRoot)
+                {
+                    if (!_isStart)
+                    {
+                        _isStart = true;
+                    }
+                }
+            }
+        }
+
+        public static string GetMainHost()
+        {
+            if (HouseGlobal.MainServerIps.Length == 1)
+            {
+                return HouseGlobal.MainServerIps[0];
+            }
+            int length = HouseGlobal.MainServerIps.Length;
+            int num2 = _ran.Next(length);
+            return HouseGlobal.MainServerIps[num2];
+        }
+
+        private static string GetHouseImageCrc(HouseImage img, out byte[] buffer)
+        {
+            string path = img.LocalImage + ".source";
+            if (!File.Exists(path))
+            {
+                path = img.LocalImage;
+            }
+            buffer = File.ReadAllBytes(path);
+            string str2 = MD5Helper.Encode(buffer);
+            return str2;
+        }
+
+        private static string GetGloblaImage(string md5, string createDate)
+        {
+            string root = Path.Combine(CityManager.CurrentPath, "crc");
+            string path = Path.Combine(root, createDate.Substring(0, 4));
+            path = Path.Combine(path, createDate.Substring(4));
+            string file = Path.Combine(path, md5);
+            if (!IsInsideFolder(root, path) || !IsInsideFolder(root, file))
+            {
+                return null;
+            }
+            if (!Directory.Exists(path))
+            {
+                Directory.CreateDirectory(path);
+            }
+            return file;
+        }
+
+        private static bool IsInsideFolder(string folder, string path)
+        {
+            string baseFull = Path.GetFullPath(folder);
+            if (!baseFull.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            {
+                baseFull = baseFull + Path.DirectorySeparatorChar;
+            }
+            return Path.GetFullPath(path).StartsWith(baseFull, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static void AppendPostItem(HousePostItem item)
+        {
+            lock (SyncRoot)
+            {
+                _postItems.Add(item);
+            }
+            if (_postItems.Count >= 5)
+            {
+                FlushPostItem();
+            }
+        }
+
+        public static void FlushPostItem()
+        {
+            List<HousePostItem> list = new List<HousePostItem>();
+            lock (SyncRoot)
+            {
+                if (_postItems.Count > 0)
+                {
+                    list.AddRange(_postItems);
+                    _postItems.Clear();
+                }
+            }
+            if (list.Count > 0)
+            {
+                string url = GetRequestUrl("/Handler/UpdateFreeUserPostCount.ashx");
+                int num = ProtobufHttpHelper.Post<List<HousePostItem>, int>(GetServerIp() + url, list);
+            }
+        }
+
+        private static void SaveGlobalImage(HouseImage img)
+        {
+            string path = GetGloblaImage(img.Md5, img.CreateDate);
+            if ((path != null) && !File.Exists(path))
+            {
+                byte[] buffer;
+                GetHouseImageCrc(img, out buffer);
+                File.WriteAllBytes(path, buffer);
+            }
+        }
+
+        private static bool UploadImage(HouseImage img, HouseData data)
+        {
+            byte[] buffer;
+            string houseImageCrc = GetHouseImageCrc(img, out buffer);
+            string str2 = null;
+            if ((img.ServerId > 0) && (img.ServerId < NewServerId))
+            {
+                str2 = HouseGlobal.ServerIps[img.ServerId - 1];
+            }
+            else
+            {
+                img.IsNewPic = true;
+                str2 = HouseGlobal.ServerIps[HouseGlobal.CurrentUser.ServerId - 1];
+            }
+            string url = GetRequestUrl("/Handler/UpImageModule.ashx?a=1&v=2");
+            HousePostWebPage page = new HousePostWebPage();
+            page.SetValue("UserId", HouseGlobal.CurrentUser.UserId.ToString());
+            string fileName = img.LocalImage + ".source";
+            if (!File.Exists(fileName))
+            {
+                fileName = img.LocalImage;
+            }
+            FileTextField field = new FileTextField(null, buffer, "1.jpg", "file", "application/octet-stream");
+            page.AddField(field);
+            page.SetValue("CreateTime", img.CreateDate);
+            page.SetValue("Crc", houseImageCrc);
+            page.SetValue("ServerId", img.ServerId.ToString());
+            page.SetValue("NewPic", img.IsNewPic ? "1" : "0");
+            page.SetValue("HouseId", data.DbId.ToString());
+            string result = string.Empty;
+            _postHelper.UploadImages(str2 + url, null, page, null, out result);
+            if (result == "1")
+            {
+                HouseDbHelper.SaveImageCrc(houseImageCrc, img.ServerId, img.CreateDate);
+                SaveGlobalImage(img);
+                return true;
+            }
+            return false;
+        }
+
+        private static void ThreadProc()
+        {
+            while (_isStart)
+            {
+                try
+                {
+                    Thread.Sleep(100);
+                }
+                catch (Exception exception)
+                {
+                    LogManager.Error("HouseListPage:ThreadProc", exception);
+                }
+            }
+        }
+
+        public static void Clear()
+        {
+            if (_isStart)
+            {
+                lock (SyncRoot)
+                {
+                    if (_isStart)
+                    {
+                        _isStart = false;
+                    }
+                }
+            }
+            try
+            {
+                FlushPostItem();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public static DateTime ParseStringToDateTime(string d)
+        {
+            int year = 0;
+            int.TryParse(d.Substring(0, 4), out year);
+            int month = 0;
+            int.TryParse(d.Substring(4, 2), out month);
+            int day = 0;
+            int.TryParse(d.Substring(6, 2), out day);
+            return new DateTime(year, month, day);
+        }
+
+        public static string GetServerIp()
+        {
+            int num = 0;
+            string str = string.Empty;
+            if (CityManager.IsServer)
+            {
+                num = int.Parse(GetServerId());
+                string[] strArray = ConfigurationManager.AppSettings["ServerIds"].Split(new char[] { ',' });
+                return strArray[num - 1];
+            }
+            return HouseGlobal.ServerIps[HouseGlobal.CurrentUser.ServerId - 1];
+        }
+
+        public static HouseSaveResponse InnerSaveHouseData(HouseData data)
+        {
+            HouseSaveResponse response;
+            HouseSaveResponse response4;
+            string str;
+            data.UpdateTime = HouseGlobal.SrvDateTime;
+            HouseData data2 = data.Clone(false);
+            data2.DbId = data.DbId;
+            if (data.DbId == 0)
+            {
+                data2.CreateTime = HouseGlobal.SrvDateTime;
+            }
+            if (string.IsNullOrEmpty(data2.TempCustomerName))
+            {
+                data2.TempCustomerName = data2.CustomerData.Customer;
+            }
+            if (string.IsNullOrEmpty(data2.TempCustomerTel))
+            {
+                data2.TempCustomerTel = data2.CustomerData.CustomerTel;
+                if (string.IsNullOrEmpty(data2.TempCustomerTel))
+                {
+                    data2.TempCustomerTel = data2.CustomerData.CustomerTelImgUrl;
+                }
+            }
+            data2.isMorePic = false;
+            data2.isMorePic = data2.IsMorePic;
+            data2.RegDate = HouseGlobal.CurrentUser.RegisterTime.ToString("yyMMdd");
+            data2.HouseSaveImages = new List<HouseImage>();
+            List<HouseImage> list = new List<HouseImage>();
+            List<HouseImage> list2 = new List<HouseImage>();
+            List<HouseImage> list3 = new List<HouseImage>();
+            List<HouseImage> list4 = new List<HouseImage>();
+            foreach (HouseImage image in data2.AllImagesWithoutDefault)
+            {
+                HouseImage item = image;
+                if (File.Exists(item.LocalImage))
+                {
+                    System.Drawing.Image imageFromFile = ImageDeal.GetImageFromFile(item.LocalImage);
+                    if (imageFromFile != null)
+                    {
+                        int width = 0x400;
+                        int height = 800;
+                        FileInfo info = new FileInfo(item.LocalImage);
+                        if (((imageFromFile.Width > width) || (imageFromFile.Height > height)) || (info.Length > 0x32000L))
+                        {
+                            str = Path.Combine(CityManager.CurrentPath, "temp");
+                            if (!Directory.Exists(str))
+                            {
+                                Directory.CreateDirectory(str);
+                            }
+                            string path = Path.Combine(str, Guid.NewGuid().ToString("N"));
+                            System.Drawing.Image image3 = ImageDeal.ScaleCutEx(imageFromFile, width, height);
+                            ImageDeal.SaveQuality(image3, path, 80L);
+                            image3.Dispose();
+                            item.LocalImage = path;
+                        }
+                    }
+                    item.UserId = HouseGlobal.CurrentUser.UserId;
+                    switch (item.ImageType)
+                    {
+                        case HouseImageEnum.RoomImage:
+                            list2.Add(item);
+                            break;
+
+                        case HouseImageEnum.CommonImage:
+                            list4.Add(item);
+                            break;
+
+                        case HouseImageEnum.HouseTypeImage:
+                            list3.Add(item);
+                            break;
+                    }
+                }
+            }
+            if (list2.Count > 10)
+            {
+                list2 = list2.GetRange(0, 10);
+            }
+            if (list4.Count > 8)
+            {
+                list4 = list4.GetRange(0, 8);
+            }
+            if (list3.Count > 3)
+            {
+                list3 = list3.GetRange(0, 3);
+            }
+            data2.HouseSaveImages.AddRange(list2);
+            data2.HouseSaveImages.AddRange(list3);
+            data2.HouseSaveImages.AddRange(list4);
+            data2.Images = list2;
+            data2.HouseTypeImages = list3;
+            data2.AreaImages = list4;
+            List<string> list5 = new List<string>();
+            Dictionary<string, string> dictionary = new Dictionary<string, string>();
+            foreach (HouseImage image4 in data2.HouseSaveImages)
+            {
+                HouseImage image5 = image4;
+                if (string.IsNullOrEmpty(image5.Md5))
+                {
+                    image5.Md5 = MD5Helper.EncodeFile(image5.LocalImage);
+                }
+                image5.UserId = HouseGlobal.CurrentUser.UserId;
+                dictionary[image5.Md5] = image5.LocalImage;
+                if (data2.CreateTime >= HouseImageSplitTime)
+                {
+                    image5.CreateDate = HouseGlobal.CurrentUser.RegisterTime.ToString("yyMMdd");
+                    image5.IsNewPic = true;
+                    if (image5.Id == 0)
+                    {
+                        if (data2.CreateTime >= OssHouseImageSplitTime)
+                        {
+                            image5.ServerId = NewServerId;
+                        }
+                        else
+                        {
+                            image5.ServerId = 0;
+                        }
+                    }
+                }
+                else
+                {
+                    ImageCrcInfo crc = HouseDbHelper.GetCrc(image5.Md5);
+                    image5.CreateDate = crc.CDate;
+                    image5.ServerId = crc.ServerId;
+                    if (image5.ServerId == -1)
+                    {
+                        image5.ServerId = 0;
+                    }
+                }
+                if (string.IsNullOrEmpty(image5.CreateDate) || image5.IsNewPic)
+                {
+                    list.Add(image5);
+                }
+                else
+                {
+                    list5.Add(image5.Md5);
+                }
+            }
+            Dictionary<string, HouseAllImageRsp> dictionary2 = new Dictionary<string, HouseAllImageRsp>();
+            if ((list.Count > 0) && (data2.CreateTime < HouseImageSplitTime))
+            {
+                string str2 = GetMainHost() + GetRequestUrl("/Handler/GetHouseAllImagesHandler.ashx?a=1");
+                List<HouseAllImageRsp> list6 = ProtobufHttpHelper.Post<List<HouseImage>, List<HouseAllImageRsp>>(str2, list);
+                if (list6 != null)
+                {
+                    foreach (HouseAllImageRsp rsp2 in list6)
+                    {
+                        HouseAllImageRsp rsp = rsp2;
+                        dictionary2[rsp.Crc] = rsp;
+                    }
+                }
+            }
+            foreach (HouseImage image6 in data2.HouseSaveImages)
+            {
+                HouseImage image7 = image6;
+                HouseAllImageRsp rsp3 = null;
+                if (dictionary2.TryGetValue(image7.Md5, out rsp3))
+                {
+                    image7.ServerId = rsp3.ServerId;
+                    image7.CreateDate = rsp3.CreateDate;
+                }
+            }
+            data2.UserId = HouseGlobal.CurrentUser.UserId;
+            string str3 = GetRequestUrl("/Handler/UpdateHouseHandler.ashx") + "&maxcount=" + HouseGlobal.MaxHouseCount.ToString() + "&maxcountsec=" + HouseGlobal.MaxHouseCountSec.ToString();
+            string str4 = GetServerIp() + "/Handler/UpdateHouseHandler.ashx";
+            LogManager.Error("InnerSaveHouseData：" + str4);
+            HouseSaveResponse response2 = response = ProtobufHttpHelper.Post<HouseData, HouseSaveResponse>(GetServerIp() + str3, data2, 0x2d);
+            Dictionary<int, HouseImage> dictionary3 = new Dictionary<int, HouseImage>();
+            if (response2 != null)
+            {
+                if (response2.Id > 0)
+                {
+                    data.DbId = response2.Id;
+                    data2.DbId = response2.Id;
+                    str = Path.Combine(DBKey.Default.ImagePath, response2.Id.ToString());
+                    if (!Directory.Exists(str))
+                    {
+                        Directory.CreateDirectory(str);
+                    }
+                    HouseDbHelper.DeleteHouseImages(DBKey.Default, response2.Id);
+                    if ((response2.Images != null) && (response2.Images.Count > 0))
+                    {
+                        List<HouseImage> list7 = new List<HouseImage>();
+                        foreach (HouseImage image8 in response2.Images)
+                        {
+                            HouseImage image9 = image8;
+                            image9.LocalImage = dictionary[image9.Md5];
+                            dictionary3[image9.Id] = image9;
+                            HouseAllImageRsp rsp4 = null;
+                            if (((dictionary2.TryGetValue(image9.Md5, out rsp4) && (rsp4.Number > 0)) || list5.Contains(image9.Md5)) || image9.IsNewPic)
+                            {
+                                continue;
+                            }
+                            if (UploadImage(image9, data))
+                            {
+                                list7.Add(image9);
+                            }
+                        }
+                    }
+                    HouseDbHelper.SaveHouseData(DBKey.Default, data2, false, false, false, false);
+                    if (response2.Images != null)
+                    {
+                        foreach (HouseImage image10 in response2.Images)
+                        {
+                            HouseImage image11 = image10;
+                            HouseDbHelper.InsertImagesToDb(data, image11, DBKey.Default);
+                            string sourceFileName = Path.Combine(str, image11.HouseLocalName);
+                            if ((sourceFileName != image11.LocalImage) && IsInsideFolder(str, sourceFileName))
+                            {
+                                try
+                                {
+                                    foreach (HouseImage image12 in response2.Images)
+                                    {
+                                        if ((image11.Id != image12.Id) && (sourceFileName == image12.LocalImage))
+                                        {
+                                            if (File.Exists(sourceFileName))
+                                            {
+                                                string str9 = Path.Combine(str, image12.HouseLocalName);
+                                                if ((File.Exists(str9) && File.Exists(image12.LocalImage)) || !IsInsideFolder(str, str9))
+                                                {
+                                                    string str10 = Path.Combine(CityManager.CurrentPath, "temp");
+                                                    string str11 = Path.Combine(str10, Guid.NewGuid().ToString("N") + ".jpg");
+                                                    File.Copy(image12.LocalImage, str11);
+                                                    image12.LocalImage = str11;
+                                                }
+                                                else
+                                                {
+                                                    File.Copy(image12.LocalImage, str9);
+                                                    image12.LocalImage = str9;
+                                                }
+                                            }
+                                            break;
+                                        }
+                                    }
+                                    if (File.Exists(sourceFileName))
+                                    {
+                                        File.Delete(sourceFileName);
+                                    }
+                                    File.Copy(image11.LocalImage, sourceFileName, true);
+                                }
+                                catch
+                                {
+                                }
+                                image11.LocalImage = sourceFileName;
+                                if (image11.ImageType == HouseImageEnum.RoomImage)
+                                {
+                                    HouseDbHelper.SafeWaterProc(image11);
+                                }
+                            }
+                        }
+                    }
+                }
+                response4 = response2;
+            }
+            else
+            {
+                response4 = response2;
+            }
+            return response4;
+        }
+
+        public static void UpdateHouseStatus(HouseStatusArgs args, Action<bool> callback)
+        {
+            PostThreadManager.Instace.GetUseThread(() => {
+                try
+                {
+                    string url = GetRequestUrl("/Handler/getHouseHandler.ashx?o=us");
+                    int num = ProtobufHttpHelper.Post<HouseStatusArgs, int>(GetServerIp() + url, args);
+                    InvokeControl.Invoke(callback, new object[] { num == 1 });
+                }
+                catch (Exception exception)
+                {
+                    LogManager.Error("UpdateHouseStatus:" + exception.ToString());
+                    InvokeControl.Invoke(callback, new object[] { false });
+                }
+            }, new SiteUserInfo());
+        }
+
+        public static void SaveHouseData(HouseData data, Action<bool, object> handler)
+        {
+            if (_tempSaveList.Contains(data) && (data.UpdateTime.AddSeconds(10.0) < HouseGlobal.SrvDateTime))
+            {
+                HouseSaveResponse response = new HouseSaveResponse {
+                    Id = data.DbId
+                };
+                handler(true, response);
+                _tempSaveList.Remove(data);
+            }
+            else
+            {
+                InnerSaveByThread(data, handler);
+            }
+        }
+
+        private static void InnerSaveByThread(HouseData data, Action<bool, object> handler)
+        {
+            PostThreadManager.Instace.GetUseThread(() => {
+                try
+                {
+                    HouseSaveResponse response = InnerSaveHouseData(data);
+                    if (response != null)
+                    {
+                        _tempSaveList.Add(data);
+                        InvokeControl.Invoke(handler, new object[] { true, response });
+                    }
+                    else
+                    {
+                        InvokeControl.Invoke(handler, new object[] { false, response });
+                    }
+                }
+                catch (Exception exception)
+                {
+                    LogManager.Error("SaveHouseData:" + exception.ToString());
+                    if (exception.ToString().Contains("404") && !string.IsNullOrEmpty(data.Content))
+                    {
+                        data.Content = string.Empty;
+                        InnerSaveByThread(data, handler);
+                    }
+                    else
+                    {
+                        InvokeControl.Invoke(handler, new object[] { false, "保存失败，请联系客服" });
+                    }
+                }
+            }, new SiteUserInfo());
+        }
+
+        private static void innerDelete(List<int> lists, Action callback, string action)
+        {
+            PostThreadManager.Instace.GetUseThread(() => {
+                try
+                {
+                    string url = GetRequestUrl("/Handler/getHouseHandler.ashx?o=" + action);
+                    DeleteArgs args = new DeleteArgs {
+                        List = lists,
+                        UserId = HouseGlobal.CurrentUser.UserId,
+                        RegDate = HouseGlobal.CurrentUser.RegisterTime.ToString("yyMMdd")
+                    };
+                    int num = ProtobufHttpHelper.Post<DeleteArgs, int>(GetServerIp() + url, args);
+                    InvokeControl.Invoke(callback);
+                }
+                catch (Exception exception)
+                {
+                    LogManager.Error("innerDelete:" + exception.ToString());
+                    InvokeControl.Invoke(callback);
+                }
+            }, new SiteUserInfo());
+        }
+
+        public static void ReSetHouse(List<int> lists, Action callback)
+        {
+            innerDelete(lists, callback, "rd");
+        }
+
+        public static void Delete(List<int> lists, Action callback)
+        {
+            innerDelete(lists, callback, "d");
+        }
+
+        public static void DeletePhysical(List<int> lists, Action callback)
+        {
+            innerDelete(lists, callback, "pd");
+        }
+
+        public static string GetRequestUrl(string baseUrl)
+        {
+            if (baseUrl.IndexOf('?') == -1)
+            {
+                baseUrl = baseUrl + "?";
+            }
+            else
+            {
+                baseUrl = baseUrl + "&";
+            }
+            return (((baseUrl + "u=" + HouseGlobal.CurrentUser.UserName) + "&p=" + HouseGlobal.CurrentUser.Password) + "&ischeck=1");
+        }
+
+        public static void DownloadList(List<HouseData> list, Action<List<HouseData>> callback)
+        {
+            PostThreadManager.Instace.GetUseThread(() => {
+                List<HouseData> targetData = new List<HouseData>();
+                try
+                {
+                    string format = "yyyy-MM-dd HH:mm:ss";
+                    foreach (HouseData data in list)
+                    {
+                        HouseData houseData = HouseDbHelper.GetHouseData(data.DbId);
+                        if ((houseData == null) || (data.UpdateTime.ToString(format) != houseData.UpdateTime.ToString(format)))
+                        {
+                            HouseDataResponse response = InnerGetHouseData(data.DbId);
+                            if ((response != null) && (response.Data != null))
+                            {
+                                houseData = HouseDbHelper.GetHouseData(data.DbId);
+                                targetData.Add(houseData);
+                            }
+                        }
+                        else
+                        {
+                            targetData.Add(houseData);
+                        }
+                    }
+                    InvokeControl.Invoke(callback, new object[] { targetData });
+                }
+                catch (Exception exception)
+                {
+                    LogManager.Error("DownloadList:" + exception.ToString());
+                    InvokeControl.Invoke(callback, new object[] { targetData });
+                }
+            }, new SiteUserInfo());
+        }
+
+        private static HouseDataResponse InnerGetHouseData(int id)
+        {
+            GetHouseDataArgs args = new GetHouseDataArgs {
+                HouseId = id,
+                UserId = HouseGlobal.CurrentUser.UserId
+            };
+            string url = GetRequestUrl("/Handler/getHouseHandler.ashx?o=get");
+            HouseDataResponse response = ProtobufHttpHelper.Post<GetHouseDataArgs, HouseDataResponse>(GetServerIp() + url, args);
+            if (response.Data != null)
+            {
+                string path = Path.Combine(DBKey.Default.ImagePath, response.Data.DbId.ToString());
+                if (!Directory.Exists(path))
+                {
+                    Directory.CreateDirectory(path);
+                }
+                HouseDbHelper.DeleteHouseImages(DBKey.Default, id);
+                if (response.Data.HouseSaveImages != null)
+                {
+                    string str2 = GetServerIp();
+                    foreach (HouseImage image in response.Data.HouseSaveImages)
+                    {
+                        string str3;
+                        byte[] buffer;
+                        string str5;
+                        string str7;
+                        bool flag;
+                        string str8;
+                        string sourceFileName = Path.Combine(path, image.HouseLocalName);
+                        if (!IsInsideFolder(path, sourceFileName))
+                        {
+                            continue;
+                        }
+                        image.LocalImage = sourceFileName;
+                        HouseDbHelper.InsertImagesToDb(response.Data, image, DBKey.Default);
+                        if (File.Exists(sourceFileName))
+                        {
+                            str3 = GetHouseImageCrc(image, out buffer);
+                            if (str3 == image.Md5)
+                            {
+                                continue;
+                            }
+                        }
+                        string globlaImage = GetGloblaImage(image.Md5, image.CreateDate);
+                        if (File.Exists(sourceFileName))
+                        {
+                            File.Delete(sourceFileName);
+                        }
+                        if (!string.IsNullOrEmpty(globlaImage) && File.Exists(globlaImage))
+                        {
+                            File.Copy(globlaImage, sourceFileName);
+                        }
+                        else
+                        {
+                            if (image.ServerId == NewServerId)
+                            {
+                                str5 = Path.Combine(image.CreateDate.Substring(0, 4), image.CreateDate.Substring(4));
+                                str5 = Path.Combine(str5, HouseGlobal.CurrentUser.UserId.ToString());
+                                str5 = Path.Combine(str5, image.HouseId.ToString());
+                                str5 = Path.Combine(str5, image.Md5);
+                                str5 = str5.Replace(@"\", "/");
+                                str7 = string.Concat(new object[] { "http://images", HouseGlobal.CurrentUser.ServerId, ".storage.example/", str5 });
+                                flag = _postHelper.UploadData(new Uri(str7), null, null, null, HttpMethod.Get, out buffer, out str8, 3);
+                                if ((buffer == null) && (response.Data.CreateTime < OssHouseImageSplitTime))
+                                {
+                                    buffer = GetHouseImageBuffer(image);
+                                }
+                                if (buffer != null)
+                                {
+                                    File.WriteAllBytes(sourceFileName, buffer);
+                                    SaveGlobalImage(image);
+                                    HouseDbHelper.SaveImageCrc(image.Md5, image.ServerId, image.CreateDate);
+                                }
+                            }
+                            else
+                            {
+                                buffer = GetHouseImageBuffer(image);
+                                if (buffer != null)
+                                {
+                                    File.WriteAllBytes(sourceFileName, buffer);
+                                    SaveGlobalImage(image);
+                                    HouseDbHelper.SaveImageCrc(image.Md5, image.ServerId, image.CreateDate);
+                                }
+                            }
+                        }
+                        if (image.ImageType == HouseImageEnum.RoomImage)
+                        {
+                            HouseDbHelper.SafeWaterProc(image);
+                        }
+                    }
+                }
+                HouseDbHelper.SaveHouseData(DBKey.Default, response.Data, false, false, false, false);
+                if (response.PostItems != null)
+                {
+                    HouseDbHelper.DeletePostInfo(DBKey.Default, id);
+                    foreach (HousePostItem item in response.PostItems)
+                    {
+                        HouseDbHelper.UpdatePost(item.HouseId, item.SiteId, item.Title, item.Url, item.DataId, item.AccountName, DateTime.Now, false);
+                    }
+                }
+            }
+            return response;
+        }
+
+        private static byte[] GetHouseImageBuffer(HouseImage img)
+        {
+            string url = GetRequestUrl("/Handler/UpImageModule.ashx?a=2");
+            UploadImageArgs args = new UploadImageArgs {
+                Crc = img.Md5,
+                CreateTime = img.CreateDate,
+                ServerId = img.ServerId,
+                UserId = HouseGlobal.CurrentUser.UserId,
+                HouseId = img.HouseId
+            };
+            string str2 = null;
+            if ((img.ServerId > 0) && (img.ServerId < NewServerId))
+            {
+                str2 = HouseGlobal.ServerIps[img.ServerId - 1];
+            }
+            else
+            {
+                str2 = HouseGlobal.ServerIps[HouseGlobal.CurrentUser.ServerId - 1];
+            }
+            UploadImageArgs args2 = ProtobufHttpHelper.Post<UploadImageArgs, UploadImageArgs>(str2 + url, args);
+            if (args2 != null)
+            {
+                return args2.Buffer;
+            }
+            return null;
+        }
+
+        public static void GetHouseData(int id, Action<HouseData> callback)
+        {
+            PostThreadManager.Instace.GetUseThread(() => {
+                try
+                {
+                    HouseDataResponse response = InnerGetHouseData(id);
+                    InvokeControl.Invoke(callback, new object[] { response.Data });
+                }
+                catch (Exception exception)
+                {
+                    LogManager.Error("GetDataList:" + exception.ToString());
+                    HouseData data = null;
+                    InvokeControl.Invoke(callback, new object[] { data });
+                }
+            }, new SiteUserInfo());
+        }
+
+        public static void GetDataList(HouseListRequest req, Action<bool, object> callback)
+        {
+            PostThreadManager.Instace.GetUseThread(() => {
+                try
+                {
+                    req.UserId = HouseGlobal.CurrentUser.UserId;
+                    string url = GetRequestUrl("/Handler/getHouseHandler.ashx?o=getlist");
+                    HouseListPage response = ProtobufHttpHelper.Post<HouseListRequest, HouseListPage>(GetServerIp() + url, req);
+                    if (response != null)
+                    {
+                        response.Req = req;
+                        if (callback == null)
+                        {
+                            InvokeControl.Invoke(Handler, new object[] { true, response });
+                        }
+                        else
+                        {
+                            InvokeControl.Invoke(callback, new object[] { true, response });
+                        }
+                    }
+                    else if (callback == null)
+                    {
+                        InvokeControl.Invoke(Handler, new object[] { false, response });
+                    }
+                    else
+                    {
+                        InvokeControl.Invoke(callback, new object[] { false, response });
+                    }
+                }
+                catch (Exception exception)
+                {
+                    LogManager.Error("GetDataList:" + exception.ToString());
+                    if (callback == null)
+                    {
+                        InvokeControl.Invoke(Handler, new object[] { false, string.Empty });
+                    }
+                    else
+                    {
+                        InvokeControl.Invoke(callback, new object[] { false, string.Empty });
+                    }
+                }
+            }, new SiteUserInfo());
+        }
+
+        public static HouseFollowUpAddResult SaveHouseFollowUpList(List<HouseFollowUp> list)
+        {
+            HouseFollowUpAddResult result = new HouseFollowUpAddResult {
+                Code = 500
+            };
+            if ((list != null) && (list.Count > 0))
+            {
+                try
+                {
+                    string url = GetServerIp() + GetRequestUrl("Handler/HouseFollowUpHandler.ashx?o=addlist");
+                    result = ProtobufHttpHelper.Post<List<HouseFollowUp>, HouseFollowUpAddResult>(url, list);
+                }
+                catch (Exception exception)
+                {
+                    LogManager.Error("SaveHouseFollowUpList error:" + exception.ToString());
+                }
+            }
+            return result;
+        }
+
+        public static HouseFollowUpAddResult SaveHouseFollowUp(HouseFollowUpAddArgs args)
+        {
+            HouseFollowUpAddResult result = new HouseFollowUpAddResult {
+                Code = 500
+            };
+            try
+            {
+                string url = GetServerIp() + GetRequestUrl("Handler/HouseFollowUpHandler.ashx?o=add");
+                result = ProtobufHttpHelper.Post<HouseFollowUpAddArgs, HouseFollowUpAddResult>(url, args);
+            }
+            catch (Exception exception)
+            {
+                LogManager.Error("SaveHouseFollowUp error:" + exception.ToString());
+            }
+            return result;
+        }
+
+        public static HouseFollowUpSearchResult GetHouseFollowUpList(HouseFollowUpSearchArgs args)
+        {
+            HouseFollowUpSearchResult result = new HouseFollowUpSearchResult();
+            try
+            {
+                string url = GetServerIp() + GetRequestUrl("Handler/HouseFollowUpHandler.ashx?o=get");
+                result = ProtobufHttpHelper.Post<HouseFollowUpSearchArgs, HouseFollowUpSearchResult>(url, args);
+            }
+            catch (Exception exception)
+            {
+                LogManager.Error("GetHouseFollowUpList error:" + exception.ToString());
+            }
+            return result;
+        }
+
+        public static HouseShareAddResult SaveHouseShare(HouseShareAddArgs args)
+        {
+            HouseShareAddResult result = new HouseShareAddResult {
+                Code = 500
+            };
+            try
+            {
+                string url = StringResource.ServerHost + GetRequestUrl("Handler/HouseShareHandler.ashx?o=addlist");
+                result = ProtobufHttpHelper.Post<HouseShareAddArgs, HouseShareAddResult>(url, args);
+            }
+            catch (Exception exception)
+            {
+                LogManager.Error("SaveHouseFollowUp error:" + exception.ToString());
+            }
+            return result;
+        }
+
+        public static HouseShareAddResult IsValidateShareMobileNo(string MobileNo)
+        {
+            HouseShareAddResult result = new HouseShareAddResult {
+                Code = 500
+            };
+            try
+            {
+                string url = StringResource.ServerHost + GetRequestUrl("Handler/HouseShareHandler.ashx?o=isval&mobileno=" + MobileNo);
+                HouseShareAddArgs args = new HouseShareAddArgs();
+                result = ProtobufHttpHelper.Post<HouseShareAddArgs, HouseShareAddResult>(url, args);
+            }
+            catch (Exception exception)
+            {
+                LogManager.Error("SaveHouseFollowUp error:" + exception.ToString());
+            }
+            return result;
+        }
+
+        public static HouseData DownloadHouseDataToMe(int id, int UserId, string txtDownIp)
+        {
+            GetHouseDataArgs args = new GetHouseDataArgs {
+                HouseId = id,
+                UserId = UserId
+            };
+            int userId = HouseGlobal.CurrentUser.UserId;
+            string url = GetRequestUrl("/Handler/getHouseHandler.ashx?o=get");
+            HouseDataResponse response = ProtobufHttpHelper.Post<GetHouseDataArgs, HouseDataResponse>(txtDownIp + url, args);
+            if (response.Data != null)
+            {
+                response.Data.UserId = userId;
+                response.Data.DbId = 0;
+                response.Data.Id = response.Data.DbId.ToString();
+                id = response.Data.DbId;
+                string path = Path.Combine(DBKey.Default.ImagePath, response.Data.DbId.ToString());
+                if (!Directory.Exists(path))
+                {
+                    Directory.CreateDirectory(path);
+                }
+                if (response.Data.HouseSaveImages != null)
+                {
+                    foreach (HouseImage image in response.Data.HouseSaveImages)
+                    {
+                        image.HouseId = response.Data.DbId;
+                        image.Id = 0;
+                    }
+                }
+                response.Data.CustomerData = new CustomerData();
+            }
+            return response.Data;
+        }
+    }
+}
