@@ -1,0 +1,23 @@
+using Melrovik.Client.Utils;
+using Xunit;
+
+namespace HouseClient.Tests
+{
+    public class UtilsTests
+    {
+        [Fact]
+        public void CryptoHelperEncryptsAndDecryptsBack()
+        {
+            var secret = CryptoHelper.Encrypt("房源 12345", "key");
+            Assert.NotEqual("房源 12345", secret);
+            Assert.Equal("房源 12345", CryptoHelper.Decrypt(secret, "key"));
+        }
+
+        [Fact]
+        public void GZipHelperCompressesAndDecompressesBack()
+        {
+            var text = new string('a', 500) + "房源";
+            Assert.Equal(text, GZipHelper.DecompressString(GZipHelper.CompressString(text)));
+        }
+    }
+}
