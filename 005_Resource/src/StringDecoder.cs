@@ -9,4 +9,10 @@ class StringDecoder
         string result = Encoding.Unicode.GetString(bytes, 0, bytes.Length);
         return result;
     }
+
+    // the name NickNameStyle (004) calls
+    internal static string Decode(string text)
+    {
+        return DecodeBase64Text(text);
+    }
 }

@@ -940,6 +940,8 @@ namespace HouseClient
             this.ShowTip("正在发布，请等待...");
         }
 
+        private ClientLoginForm ad;
+
         public ClientLoginForm LoginForm
         {
             get

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-namespace Win32Interop
+namespace Melrovik.Client.Utils.Win32
 {
     partial class NativeMethods
     {

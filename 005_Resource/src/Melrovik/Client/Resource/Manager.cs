@@ -70,7 +70,7 @@ namespace Melrovik.Client.Resource
                 {
                     image = LoadImage(stream);
                 }
-                return image;
+                return image ?? new Bitmap(16, 16);
             }
             catch
             {

@@ -1,0 +1,330 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using HouseClient.UI;
+using Melrovik.Client.Controls;
+
+namespace HouseClient
+{
+    partial class MainForm
+    {
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            this._smallImageList = new ImageList(this.components);
+            this._bigImageList = new ImageList(this.components);
+            this.sellSelList = new List<int>();
+            this.rentSelList = new List<int>();
+            this._saveObj = new object();
+            this._dictDbClick = new Dictionary<int, System.DateTime>();
+            this.deleteInfo = "确定要删除选中的房源吗？";
+            this.msMain = new StyleMenuStrip();
+            this.toolStrip = new StyleToolStrip();
+            this.ssStatus = new StyleStatusStrip();
+            this.tsMainStatus = new ToolStripStatusLabel();
+            this.acStyle = new AppearanceControl();
+            this.mainTab = new TabControl();
+            this.mainSellPage = new TabPage();
+            this.mainRentPage = new TabPage();
+            this.mainListView = new ListView();
+            this.mainSplit = new XSplitContainer();
+            this.xSplitContainer1 = new XSplitContainer();
+            this.splitContainer1 = new SplitContainer();
+            this.splitContainer2 = new SplitContainer();
+            this.panelRight = new Panel();
+            this.cbHouseType = new ComboBox();
+            this.cbRentHouseType = new ComboBox();
+            this.cbSellHouseType = new ComboBox();
+            this.cbHouseRentType = new ComboBox();
+            this.cbSellStatus = new ComboBox();
+            this.cbRentStatus = new ComboBox();
+            this.cbSellIsPost = new ComboBox();
+            this.cbRentIsPost = new ComboBox();
+            this.txtAreaName = new TextBox();
+            this.txtRentArea = new TextBox();
+            this.txtSellMobileNo = new TextBox();
+            this.txtSellName = new TextBox();
+            this.txtRentMobileNo = new TextBox();
+            this.txtRentName = new TextBox();
+            this.txtStartSize = new NumericTextBox();
+            this.txtEndSize = new NumericTextBox();
+            this.txtStartPrice = new NumericTextBox();
+            this.txtEndPrice = new NumericTextBox();
+            this.txtSellFloor = new NumericTextBox();
+            this.txtSellFloorCount = new NumericTextBox();
+            this.txtRentStartSize = new NumericTextBox();
+            this.txtRentEndAreaSize = new NumericTextBox();
+            this.txtRentStartPrice = new NumericTextBox();
+            this.txtRentEndPrice = new NumericTextBox();
+            this.txtRentFloor = new NumericTextBox();
+            this.txtRentFloorCount = new NumericTextBox();
+            this.btnClear = new ImageButton();
+            this.btnDelete = new ImageButton();
+            this.btnClearRent = new ImageButton();
+            this.btnDeleteRent = new ImageButton();
+            this.btnSellExpand = new ImageButton();
+            this.btnRentExpand = new ImageButton();
+            this.btnSelColumn = new ImageButton();
+            this.btnRentSelCol = new ImageButton();
+            this.cbSellSelectAll = new ButtonXP();
+            this.cbRentSelectAll = new ButtonXP();
+            this.btnSellMore = new ButtonXP();
+            this.btnRentMore = new ButtonXP();
+            this.btnRefreshHouse = new ButtonXP();
+            this.btnRefeshPostHouse2 = new ButtonXP();
+            this.dataGrid = new DevDataGridView();
+            this.dataGridRent = new DevDataGridView();
+            this.IsCheck = new DataGridViewCheckBoxColumn();
+            this.dataGridViewCheckBoxColumn1 = new DataGridViewCheckBoxColumn();
+            this.pgSell = new Pager();
+            this.pgRent = new Pager();
+            this.cmGrid = new ContextMenuStrip(this.components);
+            this.tmEdit = new ToolStripMenuItem();
+            this.tmCopy = new ToolStripMenuItem();
+            this.tmDelete = new ToolStripMenuItem();
+            this.tmRefresh = new ToolStripMenuItem();
+            this.tmDeleteSiteData = new ToolStripMenuItem();
+            this.tsSplit1 = new ToolStripSeparator();
+            this.tsSplit2 = new ToolStripSeparator();
+            this.tmFollowUp = new ToolStripMenuItem();
+            this.tmShare = new ToolStripMenuItem();
+            this.cmMore = new ContextMenuStrip(this.components);
+            this.tmDeleteHouse = new ToolStripMenuItem();
+            this.tmImportStores = new ToolStripMenuItem();
+            this.tsExport = new ToolStripMenuItem();
+            this.tsImport = new ToolStripMenuItem();
+            this.niTip = new NotifyIcon(this.components);
+            this.cmNotifyIcon = new StyleContextMenu();
+            this.cmNotifyIconLogin = new ToolStripMenuItem();
+            this.cmNotifyIconExit = new ToolStripMenuItem();
+            this.pnlNotify = new Panel();
+            this.pbNotify = new PictureBox();
+            this.lbNotify = new Label();
+            this.pnlMarquee = new MarqueePanel();
+            this.toolTip1 = new ToolTip(this.components);
+            this.pnlWaiting = new Panel();
+            this.pbWaiting = new PictureBox();
+            this.label24 = new Label();
+            this.lbPhone = new Label();
+            this.lbRentPhone = new Label();
+            this.label1 = new Label(); this.label2 = new Label(); this.label3 = new Label(); this.label4 = new Label();
+            this.label5 = new Label(); this.label6 = new Label(); this.label7 = new Label(); this.label8 = new Label();
+            this.label9 = new Label(); this.label10 = new Label(); this.label11 = new Label(); this.label12 = new Label();
+            this.label13 = new Label(); this.label14 = new Label(); this.label15 = new Label(); this.label16 = new Label();
+            this.label17 = new Label(); this.label18 = new Label(); this.label19 = new Label(); this.label20 = new Label();
+            this.label21 = new Label(); this.label22 = new Label(); this.label23 = new Label(); this.label28 = new Label();
+            this.SuspendLayout();
+            // 菜单、工具栏、状态栏
+            this.msMain.Dock = DockStyle.Top;
+            this.toolStrip.Dock = DockStyle.Top;
+            this.toolStrip.ImageScalingSize = new Size(32, 32);
+            this.toolStrip.TextImageRelation = TextImageRelation.ImageAboveText;
+            this.ssStatus.Items.Add(this.tsMainStatus);
+            this.pnlMarquee.Dock = DockStyle.Bottom;
+            this.pnlMarquee.Height = 22;
+            this.mainListView.Dock = DockStyle.Left;
+            this.mainListView.Width = 96;
+            this.mainListView.Visible = false;
+            // 提示、等待面板
+            this.pnlNotify.Size = new Size(300, 28);
+            this.pnlNotify.Visible = false;
+            this.pnlNotify.BackColor = Color.LightYellow;
+            this.pbNotify.Dock = DockStyle.Left;
+            this.pbNotify.Width = 24;
+            this.lbNotify.Dock = DockStyle.Fill;
+            this.lbNotify.TextAlign = ContentAlignment.MiddleLeft;
+            this.pnlNotify.Controls.Add(this.lbNotify);
+            this.pnlNotify.Controls.Add(this.pbNotify);
+            this.pnlWaiting.Size = new Size(220, 40);
+            this.pnlWaiting.Visible = false;
+            this.label24.Text = "正在处理，请稍候...";
+            this.label24.Dock = DockStyle.Fill;
+            this.pbWaiting.Dock = DockStyle.Left;
+            this.pbWaiting.Width = 32;
+            this.pnlWaiting.Controls.Add(this.label24);
+            this.pnlWaiting.Controls.Add(this.pbWaiting);
+            // 主标签页
+            this.mainTab.Dock = DockStyle.Fill;
+            this.mainTab.Controls.Add(this.mainSellPage);
+            this.mainTab.Controls.Add(this.mainRentPage);
+            this.mainTab.SelectedIndexChanged += new System.EventHandler(this.mainTab_SelectedIndexChanged);
+            this.mainTab.MouseDoubleClick += new MouseEventHandler(this.mainTab_MouseDoubleClick);
+            this.mainSellPage.Name = "mainSellPage";
+            this.mainSellPage.Text = "出售房源";
+            this.mainRentPage.Name = "mainRentPage";
+            this.mainRentPage.Text = "出租房源";
+            // 出售页
+            this.InitHousePage(this.mainSellPage, this.mainSplit, this.splitContainer1, this.dataGrid, this.IsCheck, this.pgSell, this.lbPhone, this.label9,
+                new Control[] {
+                    this.label1, this.cbSellHouseType, this.label28, this.cbHouseType, this.label2, this.txtAreaName,
+                    this.label3, this.txtStartSize, this.label4, this.txtEndSize, this.label5, this.txtStartPrice, this.label6, this.txtEndPrice,
+                    this.label16, this.txtSellFloor, this.label17, this.txtSellFloorCount, this.label18, this.txtSellName, this.label19, this.txtSellMobileNo,
+                    this.cbSellStatus, this.cbSellIsPost, this.btnClear, this.btnSellExpand, this.btnSelColumn },
+                new Control[] { this.cbSellSelectAll, this.btnDelete, this.btnRefreshHouse, this.btnSellMore });
+            this.SetLabels(new Label[] { this.label1, this.label28, this.label2, this.label3, this.label4, this.label5, this.label6, this.label16, this.label17, this.label18, this.label19 },
+                new string[] { "类型", "房型", "小区", "面积", "至", "价格", "至", "楼层", "总层", "业主", "电话" });
+            // 出租页
+            this.InitHousePage(this.mainRentPage, this.xSplitContainer1, this.splitContainer2, this.dataGridRent, this.dataGridViewCheckBoxColumn1, this.pgRent, this.lbRentPhone, this.label15,
+                new Control[] {
+                    this.label7, this.cbHouseRentType, this.label14, this.cbRentHouseType, this.label8, this.txtRentArea,
+                    this.label10, this.txtRentStartSize, this.label11, this.txtRentEndAreaSize, this.label12, this.txtRentStartPrice, this.label13, this.txtRentEndPrice,
+                    this.label20, this.txtRentFloor, this.label21, this.txtRentFloorCount, this.label22, this.txtRentName, this.label23, this.txtRentMobileNo,
+                    this.cbRentStatus, this.cbRentIsPost, this.btnClearRent, this.btnRentExpand, this.btnRentSelCol },
+                new Control[] { this.cbRentSelectAll, this.btnDeleteRent, this.btnRefeshPostHouse2, this.btnRentMore });
+            this.SetLabels(new Label[] { this.label7, this.label14, this.label8, this.label10, this.label11, this.label12, this.label13, this.label20, this.label21, this.label22, this.label23 },
+                new string[] { "类型", "房型", "小区", "面积", "至", "租金", "至", "楼层", "总层", "业主", "电话" });
+            this.cbSellSelectAll.Text = "全选";
+            this.cbRentSelectAll.Text = "全选";
+            this.btnDelete.Text = "删除";
+            this.btnDeleteRent.Text = "删除";
+            this.btnClear.Text = "清空";
+            this.btnClearRent.Text = "清空";
+            this.btnSellExpand.Text = "展开";
+            this.btnRentExpand.Text = "展开";
+            this.btnSelColumn.Text = "列";
+            this.btnRentSelCol.Text = "列";
+            this.btnRefreshHouse.Text = "刷新";
+            this.btnRefeshPostHouse2.Text = "刷新";
+            this.btnSellMore.Text = "更多";
+            this.btnRentMore.Text = "更多";
+            // 查询条件事件
+            this.txtAreaName.TextChanged += new System.EventHandler(this.txtAreaName_TextChanged);
+            this.txtRentArea.TextChanged += new System.EventHandler(this.txtRentArea_TextChanged);
+            this.cbSellHouseType.SelectedIndexChanged += new System.EventHandler(this.cbHouseType_SelectedIndexChanged);
+            this.cbHouseRentType.SelectedIndexChanged += new System.EventHandler(this.cbHouseType_SelectedIndexChanged);
+            this.cbHouseType.SelectedIndexChanged += new System.EventHandler(this.cbHouseType_SelectedIndexChanged);
+            this.cbRentHouseType.SelectedIndexChanged += new System.EventHandler(this.cbHouseType_SelectedIndexChanged);
+            this.cbSellIsPost.SelectedIndexChanged += new System.EventHandler(this.cbIsPost_SelectedIndexChanged);
+            this.cbRentIsPost.SelectedIndexChanged += new System.EventHandler(this.cbIsPost_SelectedIndexChanged);
+            this.cbSellStatus.SelectedIndexChanged += new System.EventHandler(this.cbSell_CheckedChanged);
+            this.cbRentStatus.SelectedIndexChanged += new System.EventHandler(this.cbSell_CheckedChanged);
+            this.btnClear.Click += new System.EventHandler(this.btnClear_Click);
+            this.btnClearRent.Click += new System.EventHandler(this.btnClearRent_Click);
+            this.btnDelete.Click += new System.EventHandler(this.btnDelete_Click);
+            this.btnDeleteRent.Click += new System.EventHandler(this.btnDeleteRent_Click);
+            this.btnRefreshHouse.Click += new System.EventHandler(this.btnRefreshHouse_Click);
+            this.btnRefeshPostHouse2.Click += new System.EventHandler(this.btnRefreshHouse_Click);
+            this.btnSelColumn.Click += new System.EventHandler(this.btnSelColumn_Click);
+            this.btnRentSelCol.Click += new System.EventHandler(this.btnSelColumn_Click);
+            this.btnSellExpand.Click += new System.EventHandler(this.btnSellExpand_Click);
+            this.btnRentExpand.Click += new System.EventHandler(this.btnSellExpand_Click);
+            this.btnSellMore.Click += new System.EventHandler(this.btnSellMore_Click);
+            this.btnRentMore.Click += new System.EventHandler(this.btnSellMore_Click);
+            this.cbSellSelectAll.Click += new System.EventHandler(this.cbSellSelectAll_CheckedChanged);
+            this.cbRentSelectAll.Click += new System.EventHandler(this.cbRentSelectAll_CheckedChanged);
+            // 表格事件
+            foreach (DevDataGridView grid in new DevDataGridView[] { this.dataGrid, this.dataGridRent })
+            {
+                grid.CellClick += new DataGridViewCellEventHandler(this.dataGrid_CellClick);
+                grid.CellDoubleClick += new DataGridViewCellEventHandler(this.dataGrid_CellDoubleClick);
+                grid.CellEndEdit += new DataGridViewCellEventHandler(this.dataGrid_CellEndEdit);
+                grid.CellMouseUp += new DataGridViewCellMouseEventHandler(this.dataGrid_CellMouseUp);
+                grid.Sorted += new System.EventHandler(this.dataGrid_Sorted);
+                grid.EditingControlShowing += new DataGridViewEditingControlShowingEventHandler(this.dataGridRent_EditingControlShowing);
+            }
+            // 表格右键菜单
+            this.tmEdit.Text = "编辑";
+            this.tmCopy.Text = "复制";
+            this.tmDelete.Text = "删除";
+            this.tmRefresh.Text = "刷新";
+            this.tmDeleteSiteData.Text = "删除网站房源";
+            this.tmFollowUp.Text = "跟进";
+            this.tmShare.Text = "共享";
+            this.cmGrid.Items.AddRange(new ToolStripItem[] { this.tmEdit, this.tmCopy, this.tmDelete, this.tsSplit1, this.tmRefresh, this.tmDeleteSiteData, this.tsSplit2, this.tmFollowUp, this.tmShare });
+            foreach (ToolStripMenuItem tm in new ToolStripMenuItem[] { this.tmEdit, this.tmCopy, this.tmDelete, this.tmRefresh, this.tmDeleteSiteData, this.tmFollowUp, this.tmShare })
+            {
+                tm.Click += new System.EventHandler(this.tmEdit_Click);
+            }
+            this.tmDeleteHouse.Text = "删除网站房源";
+            this.tmDeleteHouse.Click += new System.EventHandler(this.btnDeletePostHouse_Click);
+            this.tmImportStores.Text = "导入门店房源";
+            this.tmImportStores.Click += new System.EventHandler(this.tmImportStores_Click);
+            this.tsExport.Text = "导出";
+            this.tsExport.Click += new System.EventHandler(this.tsExport_Click);
+            this.tsImport.Text = "导入";
+            this.tsImport.Click += new System.EventHandler(this.tsImport_Click);
+            this.cmMore.Items.AddRange(new ToolStripItem[] { this.tmDeleteHouse, this.tmImportStores, this.tsExport, this.tsImport });
+            // 托盘
+            this.cmNotifyIconLogin.Text = "登录";
+            this.cmNotifyIconLogin.Click += new System.EventHandler(this.cmNotifyIconLogin_Click);
+            this.cmNotifyIconExit.Text = "退出";
+            this.cmNotifyIconExit.Click += new System.EventHandler(this.cmNotifyIconExit_Click);
+            this.cmNotifyIcon.Items.AddRange(new ToolStripItem[] { this.cmNotifyIconLogin, this.cmNotifyIconExit });
+            this.niTip.ContextMenuStrip = this.cmNotifyIcon;
+            this.niTip.MouseDoubleClick += new MouseEventHandler(this.niTip_MouseDoubleClick);
+            this.toolTip1.Popup += new PopupEventHandler(this.toolTip1_Popup);
+            // MainForm
+            this.ClientSize = new Size(1024, 700);
+            this.Controls.Add(this.pnlWaiting);
+            this.Controls.Add(this.pnlNotify);
+            this.Controls.Add(this.mainTab);
+            this.Controls.Add(this.mainListView);
+            this.Controls.Add(this.pnlMarquee);
+            this.Controls.Add(this.toolStrip);
+            this.Controls.Add(this.msMain);
+            this.Controls.Add(this.ssStatus);
+            this.MainMenuStrip = this.msMain;
+            this.Name = "MainForm";
+            this.StartPosition = FormStartPosition.CenterScreen;
+            this.ResumeLayout(false);
+            this.PerformLayout();
+        }
+
+        /// <summary> 一个房源页：上方查询条件，下方表格与分页 </summary>
+        private void InitHousePage(TabPage page, XSplitContainer split, SplitContainer gridSplit, DevDataGridView grid, DataGridViewCheckBoxColumn checkColumn,
+            Pager pager, Label phone, Label phoneTitle, Control[] searchControls, Control[] buttons)
+        {
+            split.Dock = DockStyle.Fill;
+            split.Orientation = Orientation.Horizontal;
+            split.SplitterDistance = 64;
+            FlowLayoutPanel search = new FlowLayoutPanel() { Dock = DockStyle.Fill };
+            foreach (Control ctrl in searchControls)
+            {
+                ctrl.Width = ctrl is Label ? 36 : 80;
+                search.Controls.Add(ctrl);
+            }
+            split.Panel1.Controls.Add(search);
+            gridSplit.Dock = DockStyle.Fill;
+            gridSplit.Orientation = Orientation.Horizontal;
+            gridSplit.FixedPanel = FixedPanel.Panel2;
+            checkColumn.HeaderText = "";
+            checkColumn.Name = checkColumn == this.IsCheck ? "IsCheck" : "dataGridViewCheckBoxColumn1";
+            checkColumn.Width = 30;
+            grid.Columns.Add(checkColumn);
+            grid.Dock = DockStyle.Fill;
+            grid.AllowUserToAddRows = false;
+            grid.RowHeadersVisible = false;
+            grid.ContextMenuStrip = this.cmGrid;
+            gridSplit.Panel1.Controls.Add(grid);
+            FlowLayoutPanel bottom = new FlowLayoutPanel() { Dock = DockStyle.Fill };
+            bottom.Controls.AddRange(buttons);
+            bottom.Controls.Add(pager);
+            phoneTitle.Text = "客服电话：";
+            phoneTitle.AutoSize = true;
+            phone.AutoSize = true;
+            bottom.Controls.Add(phoneTitle);
+            bottom.Controls.Add(phone);
+            gridSplit.Panel2.Controls.Add(bottom);
+            split.Panel2.Controls.Add(gridSplit);
+            page.Controls.Add(split);
+        }
+
+        private void SetLabels(Label[] labels, string[] texts)
+        {
+            for (int i = 0; i < labels.Length; i++)
+            {
+                labels[i].Text = texts[i];
+                labels[i].TextAlign = ContentAlignment.MiddleRight;
+            }
+        }
+    }
+}

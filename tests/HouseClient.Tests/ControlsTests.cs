@@ -1,0 +1,97 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using Melrovik.Client.Controls;
+using Melrovik.Client.Controls.TreeList;
+using Melrovik.Client.Utils;
+using Xunit;
+
+namespace HouseClient.Tests
+{
+    public class ControlsTests
+    {
+        class KeyBox : TextBox
+        {
+            public KeyPressEventArgs Press(char ch)
+            {
+                var e = new KeyPressEventArgs(ch);
+                OnKeyPress(e);
+                return e;
+            }
+        }
+
+        [Fact]
+        public void XNumericUpDownChecksTheRangeAsTyped()
+        {
+            using (var box = new XNumericUpDown { Minimum = 0, Maximum = 100 })
+            {
+                int outOfRange = 0;
+                box.OnValueOutOfRange += (s, e) => outOfRange++;
+                box.Text = "150";
+                Assert.Equal(1, outOfRange);
+                Assert.Equal(0m, box.Value);
+                box.Text = "42";
+                Assert.Equal(42m, box.Value);
+                box.Text = "-";
+                Assert.Equal(1, outOfRange);
+            }
+        }
+
+        [Fact]
+        public void DigitOnlyFilterDropsOtherCharsAndWidensFullWidthDigits()
+        {
+            using (var box = new KeyBox())
+            {
+                ControlHelper.SetAcceptDigitOnly(box);
+                Assert.False(box.Press('7').Handled);
+                Assert.True(box.Press('a').Handled);
+                Assert.Equal('5', box.Press('\uFF15').KeyChar);
+                box.Text = "12ab3";
+                Assert.Equal("123", box.Text);
+            }
+        }
+
+        [Fact]
+        public void MobileAndPasswordFiltersKeepOnlyTheirChars()
+        {
+            using (var mobile = new KeyBox())
+            using (var password = new KeyBox())
+            {
+                ControlHelper.SetAcceptMobileNoOnly(mobile);
+                mobile.Text = "138x0013 8000";
+                Assert.Equal("13800138000", mobile.Text);
+                Assert.True(mobile.Press('x').Handled);
+
+                ControlHelper.SetAcceptPasswordChar(password);
+                Assert.True(password.Press(' ').Handled);
+                Assert.False(password.Press('#').Handled);
+                Assert.False(ControlHelper.IsValidPassword("abc12"));
+                Assert.True(ControlHelper.IsValidPassword("abc!1234"));
+            }
+        }
+
+        [Fact]
+        public void TreeListHitTestFindsHeaderCellsAndTheirResizeEdge()
+        {
+            using (var tree = new TreeListView())
+            {
+                var name = new TreeListColumn("name", "Name") { Width = 100 };
+                var price = new TreeListColumn("price", "Price") { Width = 60 };
+                tree.Columns.Add(name);
+                tree.Columns.Add(price);
+                int left = tree.ColumnsOptions.LeftMargin;
+
+                HitInfo hit = tree.CalcHitInfo(new Point(left + 10, 5));
+                Assert.Equal(HitInfo.eHitType.kColumnHeader, hit.HitType);
+                Assert.Same(name, hit.Column);
+
+                hit = tree.CalcHitInfo(new Point(left + 101, 5));
+                Assert.Equal(HitInfo.eHitType.kColumnHeaderResize, hit.HitType);
+                Assert.Same(name, hit.Column);
+
+                Assert.Same(price, tree.CalcHitInfo(new Point(left + 130, 5)).Column);
+                Assert.Null(tree.CalcHitInfo(new Point(left + 10, tree.ColumnsOptions.HeaderHeight + 2)));
+            }
+        }
+    }
+}
