@@ -375,6 +375,7 @@ namespace HouseClient
 
         public override void InputImageCodeCallback(string imageCode, Action<bool, string> callback)
         {
+            InputImageCodeCallbackHandler = callback;
             Submit(imageCode);
         }
 

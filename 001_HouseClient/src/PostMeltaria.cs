@@ -113,7 +113,7 @@ namespace HouseClient
                     // page URL; a missing action becomes the empty string.
                     string url = curPage.Form.GetAttributeString("action", string.Empty);
                     url = GetContextUrl(CurUrl, url);
-                    PostHelper.PostForm(url, CurUrl, curPage, null, out body);
+                    PostHelper.PostForm(url, CurUrl, curPage, null, ref body);
                     if (!string.IsNullOrEmpty(body))
                     {
                         if (body.Contains("登录成功"))
@@ -783,8 +783,8 @@ namespace HouseClient
             // The form and images are posted together through UploadImages to the insert action,
             // resolved against the form page URL.
             string url = GetContextUrl(CurUrl, "/code/bin/post/post_action.php?up=/code/bin/post/post_msg.php&cmd=insert");
-            string resultContent;
-            PostHelper.UploadImages(url, CurUrl, curPage, null, out resultContent);
+            string resultContent = null;
+            PostHelper.UploadImages(url, CurUrl, curPage, null, ref resultContent);
             if (!string.IsNullOrEmpty(resultContent))
             {
                 // The success text alone does not end the item; a view link must also be found on

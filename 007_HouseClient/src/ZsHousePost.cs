@@ -61,7 +61,7 @@ namespace HouseClient
 				string url = GetContextUrl(CurUrl, curPage.Form.GetAttributeString("action", string.Empty));
 				curPage.SetValue("username", CurrentSiteUser.UserName);
 				curPage.SetValue("passwd", CurrentSiteUser.Password);
-				this.PostHelper.PostForm(url, CurUrl, curPage, null, out htmlText);
+				this.PostHelper.PostForm(url, CurUrl, curPage, null, ref htmlText);
 				if (!string.IsNullOrEmpty(htmlText))
 				{
                     string tmp = null;
@@ -305,7 +305,7 @@ namespace HouseClient
 						}
 
 						string postUrl = GetContextUrl(CurUrl, this.CurrentHouseData.DataType == HouseDataType.Sell ? "/member/houseSale.php?action=save" : "/member/houseRent.php?action=save");
-						this.PostHelper.PostForm(postUrl, CurUrl, curPage, null, out htmlText);
+						this.PostHelper.PostForm(postUrl, CurUrl, curPage, null, ref htmlText);
 
 						if (!string.IsNullOrEmpty(htmlText))
 						{
@@ -440,7 +440,7 @@ namespace HouseClient
 					webpage.SetSelectByText(webpage.GetFieldByName("addBoroughCityarea").Ele, CurrentHouseData.Wymc, -1);
 					webpage.SetValue("addBoroughAddr", CurrentHouseData.Address);
 
-					this.PostHelper.PostForm(GetContextUrl(CurUrl, "/member/ajax.php?action=saveBorough"), webpage, out htmlText);
+					this.PostHelper.PostForm(GetContextUrl(CurUrl, "/member/ajax.php?action=saveBorough"), webpage, ref htmlText);
 					if (!string.IsNullOrEmpty(htmlText))
 					{
 						// The save reply is accepted only when it has exactly two '|' parts; the

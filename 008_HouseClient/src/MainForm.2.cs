@@ -177,6 +177,7 @@ namespace HouseClient
             this.LockLoad();
             this.SetPostWebSiteImage();
             this.PostForAbnormalClose();
+            this.AddHome();
         }
 
         protected override void OnClosing(CancelEventArgs e)

@@ -914,6 +914,13 @@ namespace HouseClient
                 LogManager.Error("MainForm.DoWorkerRemind", ex);
             }                     
         }
+        /// <summary>
+        /// 点击工作提醒窗口：打开工作提醒标签页
+        /// </summary>
+        private void WorkerRemindNotifyForm(object sender, EventArgs e)
+        {
+            ShowWorderRemindForm();
+        }
         private void DoHasRentedHouseRemind(HasRentedHouseRemind hasRentedHouseRemind)
         {
 

@@ -117,7 +117,7 @@ public static class Program
 
         Hashtable ht1 = (Hashtable)JSON.JsonDecode(result);
         string formerror = null;
-        if (!CrawlHelper.TrySubString(result, "msg\":\"", "\"", out formerror))
+        if (!CrawlHelper.TrySubString(result, "msg\":\"", "\"", ref formerror))
         {
             formerror = StringResource.FormError;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 
 namespace HouseCommon
 {
@@ -9,6 +10,7 @@ namespace HouseCommon
     [Flags()]
     public enum HouseDataMainType
     {
+        None = 0,
         House = 1,
         Villa = 2,
         Shop = 4,
@@ -66,6 +68,13 @@ namespace HouseCommon
     public enum HouseSaveMode{
         None,
         Local,
-        Net
+        Net,
+        // the callers name the same modes in other ways
+        OnlyLocal = Local,
+        Online = Net,
+        OnlyNet = Net,
+        云端在线模式 = Net,
+        Cloud = Net,
+        SaveInLocal = Net
     }
 }

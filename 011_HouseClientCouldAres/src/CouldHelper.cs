@@ -178,7 +178,7 @@ namespace HouseClient.CouldAres
             page.SetValue("NewPic", img.IsNewPic ? "1" : "0");
             page.SetValue("HouseId", data.DbId.ToString());
             string result = string.Empty;
-            _postHelper.UploadImages(str2 + url, null, page, null, out result);
+            _postHelper.UploadImages(str2 + url, null, page, null, ref result);
             if (result == "1")
             {
                 HouseDbHelper.SaveImageCrc(houseImageCrc, img.ServerId, img.CreateDate);
@@ -858,7 +858,7 @@ namespace HouseClient.CouldAres
             {
                 try
                 {
-                    string url = GetServerIp() + GetRequestUrl("Handler/HouseFollowUpHandler.ashx?o=addlist");
+                    string url = GetServerIp() + GetRequestUrl("/Handler/HouseFollowUpHandler.ashx?o=addlist");
                     result = ProtobufHttpHelper.Post<List<HouseFollowUp>, HouseFollowUpAddResult>(url, list);
                 }
                 catch (Exception exception)
@@ -876,7 +876,7 @@ namespace HouseClient.CouldAres
             };
             try
             {
-                string url = GetServerIp() + GetRequestUrl("Handler/HouseFollowUpHandler.ashx?o=add");
+                string url = GetServerIp() + GetRequestUrl("/Handler/HouseFollowUpHandler.ashx?o=add");
                 result = ProtobufHttpHelper.Post<HouseFollowUpAddArgs, HouseFollowUpAddResult>(url, args);
             }
             catch (Exception exception)
@@ -891,7 +891,7 @@ namespace HouseClient.CouldAres
             HouseFollowUpSearchResult result = new HouseFollowUpSearchResult();
             try
             {
-                string url = GetServerIp() + GetRequestUrl("Handler/HouseFollowUpHandler.ashx?o=get");
+                string url = GetServerIp() + GetRequestUrl("/Handler/HouseFollowUpHandler.ashx?o=get");
                 result = ProtobufHttpHelper.Post<HouseFollowUpSearchArgs, HouseFollowUpSearchResult>(url, args);
             }
             catch (Exception exception)

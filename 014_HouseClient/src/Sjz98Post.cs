@@ -540,7 +540,7 @@ namespace HouseClient
 
                                                             // Bit 2 of HouseExtType ticks the second input in
                                                             // the price row.
-                                                            if ((this.CurrentHouseData.HouseExtType & 2) == 2)
+                                                            if (((int)this.CurrentHouseData.HouseExtType & 2) == 2)
                                                             {
                                                                 this.curPage.GetFieldByHtmlElement(arrItems[1]).Checked = true;
                                                             }

@@ -1,0 +1,12 @@
+using Google.ProtoBuf;
+
+namespace HouseClient
+{
+    /// <summary>A follow-up to save.</summary>
+    [ProtoContract]
+    public class HouseFollowUpAddArgs
+    {
+        [ProtoMember(1)]
+        public HouseFollowUp HouseFollowUp;
+    }
+}

@@ -1,0 +1,76 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using HouseClient.Updater;
+using HouseCommon;
+using Xunit;
+
+namespace HouseClient.Tests
+{
+    // Starts the company server stand-in (stubs/CompanyServer, built here if the solution has not) on a free port
+    // and points the client's ServerHost at it.
+    public class CompanyServerFixture : IDisposable
+    {
+        public readonly string Host;
+        private readonly Process server;
+
+        public CompanyServerFixture()
+        {
+            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "HouseClient.slnx"))) dir = Path.GetDirectoryName(dir);
+            var exe = Path.Combine(dir, "stubs", "CompanyServer", "bin", "Debug", "net48", "CompanyServer.exe");
+            if (!File.Exists(exe))
+                Process.Start(new ProcessStartInfo("dotnet", "build \"" + Path.Combine(dir, "stubs", "CompanyServer") + "\"") { UseShellExecute = false }).WaitForExit();
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
+            Host = "http://127.0.0.1:" + port + "/";
+            for (int i = 0; i < 50; i++)
+            {
+                try { using (new WebClient().OpenRead(Host + "test.html")) break; }
+                catch (WebException) { Thread.Sleep(200); }
+            }
+            StringResource.ServerHost = Host;
+        }
+
+        public void Dispose() => server.Kill();
+    }
+
+    public class LoginTests : IClassFixture<CompanyServerFixture>
+    {
+        private readonly CompanyServerFixture fixture;
+
+        public LoginTests(CompanyServerFixture fixture) { this.fixture = fixture; }
+
+        [Fact]
+        public void LoginRefusesAWrongPasswordAndFillsTheUserForTheRightOne()
+        {
+            Assert.False(LoginHelper.Login("demo", "wrong", out string error));
+            Assert.False(string.IsNullOrEmpty(error));
+            Assert.NotEqual("demo", HouseGlobal.CurrentUser.UserName);
+
+            Assert.True(LoginHelper.Login("demo", "demo123", out error));
+            Assert.Equal("demo", HouseGlobal.CurrentUser.UserName);
+            Assert.Equal(1, HouseGlobal.CurrentUser.UserId);
+            Assert.Equal(HouseSaveMode.Local, HouseGlobal.CurrentUser.SaveModel);
+            Assert.Equal(0, HouseGlobal.En);
+            Assert.True(LoginHelper.KeepAlive());
+        }
+
+        [Fact]
+        public void UpgradeCheckAnswersNoUpgradeForTheCurrentVersion()
+        {
+            bool? needUpgrade = null;
+            var done = new ManualResetEvent(false);
+            UpdaterManager.StartUpdater(need => { needUpgrade = need; done.Set(); });
+            Assert.True(done.WaitOne(30000));
+            Assert.False(needUpgrade);
+            Assert.Equal(fixture.Host, SystemSettingManager.Setting.UpgradeServerHost);
+        }
+    }
+}
