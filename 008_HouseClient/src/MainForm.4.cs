@@ -548,6 +548,14 @@ namespace HouseClient
                 LogManager.Error("MainForm.ShowTip", ex);
             }
         }
+
+        /// <summary>
+        /// 关闭右下角消息提示
+        /// </summary>
+        private void CloseTip()
+        {
+            flashTip.Close();
+        }
         #endregion
         #region 站点链接操作
         public static void GotoWebSite(string url)

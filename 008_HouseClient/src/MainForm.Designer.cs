@@ -8,15 +8,6 @@ namespace HouseClient
 {
     partial class MainForm
     {
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
-        }
-
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();

@@ -549,6 +549,7 @@ namespace HouseClient
 
                                         if (!_dictFormList.TryGetValue(strFormName, out newForm))
                                         {
+                                            newForm = Activator.CreateInstance(Type.GetType(strFormName, true)) as BaseForm;
                                             if (newForm != null)
                                             {
                                                 TabPage page = new TabPage(node.Attributes["text"].Value);

@@ -9,6 +9,8 @@
 // It listens with a TcpListener on 127.0.0.1: Mono's HttpListener bound to 127.0.0.1 rejects (400) proxy
 // requests, whose host is the site's, and a wildcard prefix would listen on every interface.
 //
+// The listing sites that the posting classes post to are answered by Listing/*.cs in the same process.
+//
 // Run: mono CrawledSites.exe [port, default 8091] [path of the built HouseClient.exe or .dll]
 using System;
 using System.Collections;
@@ -50,6 +52,7 @@ public static class Program
         int port = args.Length > 0 ? int.Parse(args[0]) : 8091;
         string path = args.Length > 1 ? args[1] : FindClient();
         client = Assembly.LoadFrom(path);
+        Listing.Sites.Load(client);
         // XmhouseSpider serves one city only: the user's city is set to the one it knows.
         var areas = (IDictionary)Spider("XmhouseSpider").GetField("AreaRootUrls", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         object user = client.GetType("HouseCommon.HouseGlobal").GetField("CurrentUser").GetValue(null);
@@ -117,9 +120,16 @@ public static class Program
             using (tcp)
             using (NetworkStream stream = tcp.GetStream())
             {
-                var reader = new StreamReader(stream, Encoding.ASCII);
-                string requestLine = reader.ReadLine() ?? "";
-                while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                var request = Listing.Request.Read(stream);
+                string requestLine = request.RequestLine;
+                // The listing sites that the posting classes post to (Listing/*.cs).
+                Listing.Reply reply = Listing.Sites.Answer(request);
+                if (reply != null)
+                {
+                    Console.WriteLine(requestLine + " -> " + reply.Status);
+                    reply.Write(stream);
+                    return;
+                }
                 string[] parts = requestLine.Split(' ');
                 int status = 404;
                 Encoding encode = Encoding.UTF8;

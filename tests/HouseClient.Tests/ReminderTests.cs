@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using HouseClient.WorkerRemind;
 using HouseClient.WorkerRemind.UI;
 using HouseCommon;
@@ -8,14 +9,23 @@ using Xunit;
 
 namespace HouseClient.Tests
 {
-    public class ReminderTests
+    public class ReminderTests : IDisposable
     {
+        private readonly string userName = "remindtest" + Guid.NewGuid().ToString("N");
         private readonly List<WorkerRemindItem> fired = new List<WorkerRemindItem>();
 
         public ReminderTests()
         {
-            HouseGlobal.CurrentUser = new HouseUser { UserName = "remindtest" + Guid.NewGuid().ToString("N") };
+            HouseGlobal.CurrentUser = new HouseUser { UserName = userName };
             WorkerRemindManager.WorkerRemindHandler = new WorkerRemindHandler(fired.Add);
+        }
+
+        public void Dispose()
+        {
+            foreach (string dir in Directory.GetDirectories(CityManager.CurrentPath, userName + "*"))
+            {
+                Directory.Delete(dir, true);
+            }
         }
 
         private static WorkerRemindItem Add(string des, DateTime time)
@@ -50,11 +60,10 @@ namespace HouseClient.Tests
             DateTime now = DateTime.Now;
             Add("call back", now.AddMinutes(-5));
             WorkerRemindManager.Check(now);
-            HouseUser user = HouseGlobal.CurrentUser;
 
-            HouseGlobal.CurrentUser = new HouseUser { UserName = user.UserName + "other" };
+            HouseGlobal.CurrentUser = new HouseUser { UserName = userName + "other" };
             Assert.Empty(WorkerRemindManager.Items);
-            HouseGlobal.CurrentUser = user;
+            HouseGlobal.CurrentUser = new HouseUser { UserName = userName };
 
             WorkerRemindItem reloaded = Assert.Single(WorkerRemindManager.Items);
             Assert.True(reloaded.IsReminded);

@@ -153,62 +153,6 @@ namespace Melrovik.Client.Controls
 
 namespace HouseClient
 {
-    /// <summary> 菜单、工具栏命令 </summary>
-    public class HouseMenuItem
-    {
-        public string Key { get; set; }
-
-        public string Text { get; set; }
-    }
-}
-
-namespace HouseClient.UI
-{
-    /// <summary> 悬浮提示：在主窗体下方显示几秒 </summary>
-    public class FlashTip
-    {
-        private readonly Label label;
-        private readonly Panel panel;
-        private readonly Timer timer = new Timer() { Interval = 3000 };
-
-        public FlashTip(Label label, Panel panel)
-        {
-            this.label = label;
-            this.panel = panel;
-            timer.Tick += (s, e) => Close();
-        }
-
-        public void ShowTip(string text)
-        {
-            if (panel.InvokeRequired)
-            {
-                panel.BeginInvoke(new Action<string>(ShowTip), text);
-                return;
-            }
-            label.Text = text;
-            Control parent = panel.Parent;
-            if (parent != null)
-            {
-                panel.Location = new Point((parent.ClientSize.Width - panel.Width) / 2, parent.ClientSize.Height - panel.Height - 40);
-            }
-            panel.Visible = true;
-            panel.BringToFront();
-            timer.Stop();
-            timer.Start();
-        }
-
-        public void Close()
-        {
-            if (panel.InvokeRequired)
-            {
-                panel.BeginInvoke(new Action(Close));
-                return;
-            }
-            timer.Stop();
-            panel.Visible = false;
-        }
-    }
-
     /// <summary> 右下角弹出的提示窗 </summary>
     public class NotifyWindow : Form
     {
@@ -281,6 +225,62 @@ namespace HouseClient.UI
             {
             }
             window.Notify(Form.ActiveForm);
+        }
+    }
+
+    /// <summary> 菜单、工具栏命令 </summary>
+    public class HouseMenuItem
+    {
+        public string Key { get; set; }
+
+        public string Text { get; set; }
+    }
+}
+
+namespace HouseClient.UI
+{
+    /// <summary> 悬浮提示：在主窗体下方显示几秒 </summary>
+    public class FlashTip
+    {
+        private readonly Label label;
+        private readonly Panel panel;
+        private readonly Timer timer = new Timer() { Interval = 3000 };
+
+        public FlashTip(Label label, Panel panel)
+        {
+            this.label = label;
+            this.panel = panel;
+            timer.Tick += (s, e) => Close();
+        }
+
+        public void ShowTip(string text)
+        {
+            if (panel.InvokeRequired)
+            {
+                panel.BeginInvoke(new Action<string>(ShowTip), text);
+                return;
+            }
+            label.Text = text;
+            Control parent = panel.Parent;
+            if (parent != null)
+            {
+                panel.Location = new Point((parent.ClientSize.Width - panel.Width) / 2, parent.ClientSize.Height - panel.Height - 40);
+            }
+            panel.Visible = true;
+            panel.BringToFront();
+            timer.Stop();
+            timer.Start();
+        }
+
+        public void Close()
+        {
+            if (panel.InvokeRequired)
+            {
+                panel.BeginInvoke(new Action(Close));
+                return;
+            }
+            timer.Stop();
+            panel.Visible = false;
         }
     }
 

@@ -32,7 +32,7 @@ namespace HouseClient.WorkerRemind.UI
             cbTradeType.Items.AddRange(new object[] { HouseDataType.Sell.ToDisplayString(), HouseDataType.Rent.ToDisplayString() });
             cbTradeType.SelectedIndex = 0;
             dtTime.Value = DateTime.Now.AddHours(1);
-            FlowLayoutPanel input = new FlowLayoutPanel() { Dock = DockStyle.Top, Height = 34 };
+            FlowLayoutPanel input = new FlowLayoutPanel() { Dock = DockStyle.Top, AutoSize = true };
             input.Controls.AddRange(new Control[] { new Label() { Text = "时间", AutoSize = true }, dtTime, new Label() { Text = "事项", AutoSize = true }, txtDes,
                 new Label() { Text = "客户", AutoSize = true }, txtCustomer, cbTradeType, new Label() { Text = "房源", AutoSize = true }, txtHouse, btnAdd, btnDelete });
             foreach (string column in new string[] { "提醒时间", "事项", "客户", "类型", "房源", "状态" })

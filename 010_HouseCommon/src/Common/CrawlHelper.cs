@@ -151,7 +151,7 @@ namespace HouseCommon
         /// <summary>
         /// s 包含 value（不分大小写）；有一个为空时为 false
         /// </summary>
-        public static bool ContainsString(string s, string value)
+        public static bool ContainsString(this string s, string value)
         {
             if (string.IsNullOrEmpty(s) || string.IsNullOrEmpty(value))
             {

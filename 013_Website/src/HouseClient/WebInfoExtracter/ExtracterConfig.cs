@@ -1,4 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
+using HouseCommon;
 
 namespace HouseClient.WebInfoExtracter
 {
@@ -36,5 +40,50 @@ namespace HouseClient.WebInfoExtracter
 
         /// <summary>Minutes between two crawls.</summary>
         public static int Interval = 10;
+
+        public const string FileName = "extracterconfig.xml";
+
+        private static string SettingFile
+        {
+            get { return Path.Combine(CityManager.UserPath, FileName); }
+        }
+
+        /// <summary>Reads the settings saved in the user's folder; without a saved file they stay as they are.</summary>
+        public static void Load()
+        {
+            if (!File.Exists(SettingFile))
+                return;
+            try
+            {
+                ExtracterSetting setting;
+                using (FileStream stream = File.OpenRead(SettingFile))
+                    setting = (ExtracterSetting)new XmlSerializer(typeof(ExtracterSetting)).Deserialize(stream);
+                KeyWords = setting.KeyWords ?? new List<string>();
+                IsRemind = setting.IsRemind;
+                Interval = setting.Interval;
+                PerhouseVersionType = setting.PerhouseVersionType;
+            }
+            catch (Exception ex)
+            {
+                LogManager.Error("ExtracterConfig.Load", ex);
+            }
+        }
+
+        /// <summary>Saves the settings to the user's folder.</summary>
+        public static void Save()
+        {
+            ExtracterSetting setting = new ExtracterSetting { KeyWords = KeyWords, IsRemind = IsRemind, Interval = Interval, PerhouseVersionType = PerhouseVersionType };
+            using (FileStream stream = File.Create(SettingFile))
+                new XmlSerializer(typeof(ExtracterSetting)).Serialize(stream, setting);
+        }
+    }
+
+    /// <summary>ExtracterConfig as saved in the user's folder.</summary>
+    public class ExtracterSetting
+    {
+        public List<string> KeyWords { get; set; }
+        public bool IsRemind { get; set; }
+        public int Interval { get; set; }
+        public PerhouseVersionTypeEnum PerhouseVersionType { get; set; }
     }
 }

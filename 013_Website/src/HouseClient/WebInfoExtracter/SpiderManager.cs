@@ -48,6 +48,7 @@ namespace HouseClient.WebInfoExtracter
         {
             if (_thread != null && _thread.IsAlive)
                 return;
+            ExtracterConfig.Load();
             _stop = false;
             _thread = new Thread(Run);
             _thread.IsBackground = true;
@@ -84,14 +85,21 @@ namespace HouseClient.WebInfoExtracter
                 List<string> known;
                 lock (_houses)
                     known = new List<string>(_knownUrls);
+                List<RemindHouseInfo> found = new List<RemindHouseInfo>();
                 foreach (RemindHouseInfo data in spider.Run(known))
                 {
                     lock (_houses)
                     {
                         if (_knownUrls.Add(data.PageURL))
+                        {
                             _houses.Add(data);
+                            found.Add(data);
+                        }
                     }
                 }
+                // The other edition shows its listings from PSVNewHouseData.
+                if (ExtracterConfig.PerhouseVersionType != PerhouseVersionTypeEnum.生意管家)
+                    PSVNewHouseData.Add(found);
             }
             catch (Exception ex)
             {
