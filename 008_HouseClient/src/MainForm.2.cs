@@ -1,23 +1,18 @@
 namespace HouseClient
 {
-    using CityData;
     using CouldAres;
     using HouseClient.HouseManage;
     using HouseClient.HouseManage.HasRentedHouse.UI;
     using HouseClient.HouseManage.RentedHouse;
     using HouseClient.HouseManage.SpiderCapture;
     using HouseClient.HouseManage.SpiderCapture.UI;
-    using HouseClient.SendSms;
     using HouseClient.Updater;
-    using HouseClient.UserAccount;
-    using HouseClient.Vipin;
     using HouseClient.WebInfoExtracter;
     using HouseClient.WebInfoExtracter.UI;
     using HouseClient.WorkerRemind;
     using HouseClient.WorkerRemind.UI;
     using HouseClientHelper;
     using HouseClientHelper.Ui;
-    using HouseClientUIControls;
     using HouseCommon;
     using HouseManage;
     using HouseResource;

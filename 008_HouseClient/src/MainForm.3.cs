@@ -7,32 +7,20 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Threading;
 
-using Melrovik.Common;
 
 using HouseClient.WebInfoExtracter;
 using HouseClient.WebInfoExtracter.UI;
-using HouseClient.HouseManage.BasicManagement.UI;
 using HouseClient.WorkerRemind.UI;
 using HouseClient.WebInfoImport;
 using HouseClient.WebInfoImport.Sell;
 using HouseClient.WebInfoImport.Rent;
 
-using HouseClient.Ui;
-using HouseClient.Ui.UiModel;
 using HouseCommon;
 using Melrovik.Client.Controls;
 using DiskCommon;
-using ZdCapture;
-using HouseClient.Common;
-using Api_Wrapper.Request;
-using HouseClient.Ui.HouseSearch;
-using Api_Wrapper.Exceptions;
 using System.Web;
 using HousePostBaseManager;
 using HouseResource;
-using HouseClient.HouseDll;
-using HouseClient.ImageManage;
-using Api_Wrapper.Models;
 using HousePostCommon;
 
 namespace HouseClient

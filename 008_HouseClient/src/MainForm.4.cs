@@ -16,15 +16,11 @@ using HouseClient.CouldAres;
 using HouseClient.HouseManage.HasRentedHouse;
 using HouseClient.HouseManage.HasRentedHouse.UI;
 using HouseClient.UI;
-using HouseClient.UI.CustomControl;
-using HouseClient.UI.Plugins;
 using HouseClient.WebInfoExtracter;
-using HouseClient.WebInfoExtracter.Plugins;
 using HouseClient.WebInfoExtracter.UI;
 using HouseClient.WebInfoImport;
 using HouseClient.WorkerRemind.UI;
 using HouseCommon;
-using Partner.Perhouse.Task.Common;
 using WorkerRemind;
 
 namespace HouseClient
@@ -558,7 +554,7 @@ namespace HouseClient
         }
         #endregion
         #region 站点链接操作
-        public static void GotoWebSite(string url)
+        public void GotoWebSite(string url)
         {
             IEHelper.OpenUrl(StringResource.ServerHost + url + "?username=" + HttpUtility.UrlEncode(HouseGlobal.CurrentUser.UserName) + "&password=" + HouseGlobal.CurrentUser.Password);
         }

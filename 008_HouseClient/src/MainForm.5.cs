@@ -8,33 +8,11 @@ using System.Windows.Forms;
 using Melrovik.Client.Controls;
 using HouseClient.CouldAres;
 using HouseClient.HouseManage;
-using HouseClient.HouseManage.BusinessArea;
 using HouseClient.HouseManage.HasRentedHouse;
-using HouseClient.WorkPlan;
 using HouseClientHelper.Common;
 using HousePostBaseManager;
 using HousePostCommon;
-using HousePostCommon.AccountManagement;
-using HousePostCommon.Config;
-using HouseWorkPlan;
-using Protocol;
-using HouseClient.Install;
-using HouseClient.HouseManage.Certificate;
 using System.Security.Permissions;
-using wexCommon;
-using HouseClient.Plugin;
-using Utility.IO;
-using HouseClient.UI.Controls;
-using HouseClient.WorkPlan.Custom.WorkTask;
-using HouseClient.HouseManage.Client.UI;
-using HouseClient.HouseManage.Client;
-using HouseClient.TelSales;
-using HouseClient.TelSales.UI;
-using HouseClient.HouseManage.F9Client;
-using HouseClient.FilterHouse;
-using HouseClient.FilterHouse.UI;
-using HouseClient.DZD.UI;
-using GADataUtility;
 
 namespace HouseClient
 {

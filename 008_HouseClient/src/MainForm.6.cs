@@ -4,15 +4,10 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 
-using WebInfoExtracter;
 using WorkerRemind;
 using HouseCommon;
-using HouseManage;
-using HouseClientUIControls;
-using Melrovik.Client.Controls.ExtendControl;
 using Melrovik.Client.Controls;
 
-using ZdCapture;
 using HouseResource;
 using WebInfoImport;
 using HousePostCommon;

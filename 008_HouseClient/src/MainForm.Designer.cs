@@ -118,7 +118,6 @@ namespace HouseClient
             this.msMain.Dock = DockStyle.Top;
             this.toolStrip.Dock = DockStyle.Top;
             this.toolStrip.ImageScalingSize = new Size(32, 32);
-            this.toolStrip.TextImageRelation = TextImageRelation.ImageAboveText;
             this.ssStatus.Items.Add(this.tsMainStatus);
             this.pnlMarquee.Dock = DockStyle.Bottom;
             this.pnlMarquee.Height = 22;
@@ -173,6 +172,25 @@ namespace HouseClient
                 new Control[] { this.cbRentSelectAll, this.btnDeleteRent, this.btnRefeshPostHouse2, this.btnRentMore });
             this.SetLabels(new Label[] { this.label7, this.label14, this.label8, this.label10, this.label11, this.label12, this.label13, this.label20, this.label21, this.label22, this.label23 },
                 new string[] { "类型", "房型", "小区", "面积", "至", "租金", "至", "楼层", "总层", "业主", "电话" });
+            // 查询下拉框：户型（0 不限，4 为四室以上）、类型（下标即 HouseDataSubType）、状态、是否已发布
+            foreach (ComboBox cb in new ComboBox[] { this.cbHouseType, this.cbRentHouseType })
+            {
+                cb.Items.AddRange(new object[] { "不限", "一室", "二室", "三室", "四室以上" });
+            }
+            foreach (ComboBox cb in new ComboBox[] { this.cbSellHouseType, this.cbHouseRentType })
+            {
+                cb.Items.AddRange(new object[] { "住宅", "别墅", "商铺", "写字楼", "厂房", "仓库", "土地", "车位" });
+            }
+            this.cbSellStatus.Items.AddRange(new object[] { "", "有效", "暂不售", "已售", "无效" });
+            this.cbRentStatus.Items.AddRange(new object[] { "", "有效", "暂不租", "已租", "无效" });
+            foreach (ComboBox cb in new ComboBox[] { this.cbSellIsPost, this.cbRentIsPost })
+            {
+                cb.Items.AddRange(new object[] { "不限", "已发布", "未发布" });
+            }
+            foreach (ComboBox cb in new ComboBox[] { this.cbHouseType, this.cbRentHouseType, this.cbSellHouseType, this.cbHouseRentType, this.cbSellIsPost, this.cbRentIsPost })
+            {
+                cb.DropDownStyle = ComboBoxStyle.DropDownList;
+            }
             this.cbSellSelectAll.Text = "全选";
             this.cbRentSelectAll.Text = "全选";
             this.btnDelete.Text = "删除";
@@ -299,7 +317,6 @@ namespace HouseClient
             FlowLayoutPanel bottom = new FlowLayoutPanel() { Dock = DockStyle.Fill };
             bottom.Controls.AddRange(buttons);
             bottom.Controls.Add(pager);
-            phoneTitle.Text = "客服电话：";
             phoneTitle.AutoSize = true;
             phone.AutoSize = true;
             bottom.Controls.Add(phoneTitle);

@@ -103,7 +103,8 @@ namespace HouseClient
                     throw;
                 }
             }
-            using (response)
+            // The response itself stays open (only its stream is closed): callers read its
+            // ResponseUri, ContentType and StatusCode afterwards, which Mono refuses once disposed.
             using (Stream rs = response.GetResponseStream())
             using (MemoryStream ms = new MemoryStream())
             {

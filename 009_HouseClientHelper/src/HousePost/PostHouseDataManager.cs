@@ -114,6 +114,10 @@ namespace HouseClient
                     {
                         DateTime? time = postTime.HasValue ? postTime.Value.AddMinutes(i * PostEnableSiteManage.Instance.PostMinute) : postTime;
                         PostItem item = new PostItem { SiteUser = site, Data = list[i], Action = action, PostTime = time };
+                        if (action != PostAction.Post)
+                        {
+                            LoadDataId(item);
+                        }
                         _items.Add(item);
                         _pending.Add(item);
                     }
@@ -205,6 +209,11 @@ namespace HouseClient
         /// 把发布成功记入数据库（PostHouseDataManager.Db.cs）
         /// </summary>
         partial void SavePost(PostItem item);
+
+        /// <summary>
+        /// 刷新、删除前取回发布时网站给的编号
+        /// </summary>
+        partial void LoadDataId(PostItem item);
 
         private void OnItemFinished(HousePostStatus status, PostItem item)
         {

@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using System.Xml.Serialization;
+using HouseCommon;
+
+namespace HouseClient
+{
+    /// <summary>
+    /// 房源的导出（选中的房源或全部备份）与导入。文件是 XML：每条房源连同它的图片文件内容
+    /// </summary>
+    public static class HouseMainHelper
+    {
+        private const string FileFilter = "房源备份文件|*.hdb|所有文件|*.*";
+
+        /// <summary>
+        /// 导出房源到用户选的文件；list 为 null 时备份本地库里的全部房源
+        /// </summary>
+        public static void ShowExportDialog(List<HouseData> list, Icon icon)
+        {
+            if (list == null)
+            {
+                list = GetAllHouses();
+            }
+            if (list.Count == 0)
+            {
+                BaseForm.ShowInfo("没有要导出的房源，请先选择房源");
+                return;
+            }
+            using (SaveFileDialog dlg = new SaveFileDialog())
+            {
+                dlg.Filter = FileFilter;
+                dlg.FileName = "房源" + DateTime.Now.ToString("yyyyMMddHHmm") + ".hdb";
+                if (dlg.ShowDialog() != DialogResult.OK)
+                {
+                    return;
+                }
+                try
+                {
+                    List<HouseData> full = new List<HouseData>(list.Count);
+                    foreach (HouseData data in list)
+                    {
+                        // 列表里的房源可能只有列表显示的资料，导出时从库里取完整的
+                        HouseData dbData = data.DbId > 0 ? HouseDbHelper.GetHouseData(data.DbId) : null;
+                        full.Add(dbData ?? data);
+                    }
+                    Export(full, dlg.FileName);
+                    BaseForm.ShowInfo(string.Format("成功导出 {0} 条房源", full.Count));
+                }
+                catch (Exception ex)
+                {
+                    LogManager.Error("HouseMainHelper.Export", ex);
+                    BaseForm.ShowInfo("导出失败：" + ex.Message);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 从用户选的文件导入房源到本地库，完成后调用 callback（主窗口重新查询）
+        /// </summary>
+        public static void Import(Icon icon, Form owner, Action<object, EventArgs> callback)
+        {
+            using (OpenFileDialog dlg = new OpenFileDialog())
+            {
+                dlg.Filter = FileFilter;
+                if (dlg.ShowDialog(owner) != DialogResult.OK)
+                {
+                    return;
+                }
+                try
+                {
+                    int count = Import(dlg.FileName);
+                    BaseForm.ShowInfo(string.Format("成功导入 {0} 条房源", count));
+                }
+                catch (Exception ex)
+                {
+                    LogManager.Error("HouseMainHelper.Import", ex);
+                    BaseForm.ShowInfo("导入失败，文件不是房源备份文件：" + ex.Message);
+                    return;
+                }
+            }
+            if (callback != null)
+            {
+                callback(null, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
+        /// 导入文件里的房源，都作为新房源存入本地库，返回条数
+        /// </summary>
+        public static int Import(string fileName)
+        {
+            List<HouseData> list = Read(fileName, DBKey.Default.ImagePath);
+            foreach (HouseData data in list)
+            {
+                data.DbId = 0;
+                data.UserId = HouseGlobal.CurrentUser.UserId;
+                HouseDbHelper.SaveHouseData(data);
+            }
+            return list.Count;
+        }
+
+        /// <summary>
+        /// 写出房源文件，图片文件的内容一起写入
+        /// </summary>
+        public static void Export(List<HouseData> list, string fileName)
+        {
+            HouseFile file = new HouseFile();
+            foreach (HouseData data in list)
+            {
+                HouseFileItem item = new HouseFileItem { Data = data.Clone(false) };
+                foreach (HouseImage image in data.AllImagesWithoutDefault)
+                {
+                    if (!string.IsNullOrEmpty(image.LocalImage) && File.Exists(image.LocalImage)
+                        && !item.Images.Exists(i => i.Path == image.LocalImage))
+                    {
+                        item.Images.Add(new HouseFileImage { Path = image.LocalImage, Content = File.ReadAllBytes(image.LocalImage) });
+                    }
+                }
+                file.Houses.Add(item);
+            }
+            using (FileStream stream = File.Create(fileName))
+            {
+                new XmlSerializer(typeof(HouseFile)).Serialize(stream, file);
+            }
+        }
+
+        /// <summary>
+        /// 读出房源文件，图片写到 imageDir 下，房源的图片指向这些新文件
+        /// </summary>
+        public static List<HouseData> Read(string fileName, string imageDir)
+        {
+            HouseFile file;
+            using (FileStream stream = File.OpenRead(fileName))
+            {
+                file = (HouseFile)new XmlSerializer(typeof(HouseFile)).Deserialize(stream);
+            }
+            Directory.CreateDirectory(imageDir);
+            List<HouseData> list = new List<HouseData>(file.Houses.Count);
+            foreach (HouseFileItem item in file.Houses)
+            {
+                foreach (HouseFileImage image in item.Images)
+                {
+                    string newFile = Path.Combine(imageDir, Guid.NewGuid().ToString("N") + Path.GetExtension(image.Path));
+                    File.WriteAllBytes(newFile, image.Content);
+                    foreach (HouseImage hi in item.Data.AllImagesWithoutDefault)
+                    {
+                        if (hi.LocalImage == image.Path)
+                        {
+                            hi.LocalImage = newFile;
+                            hi.HouseLocalName = Path.GetFileName(newFile);
+                        }
+                    }
+                }
+                list.Add(item.Data);
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// 本地库里当前用户的全部房源（完整资料）
+        /// </summary>
+        public static List<HouseData> GetAllHouses()
+        {
+            List<HouseData> list = new List<HouseData>();
+            DBKey dbKey = HouseGlobal.CurrentUser.SaveModel == HouseSaveMode.OnlyLocal ? DBKey.Init(HouseGlobal.CurrentUser.UserId) : DBKey.Default;
+            int count;
+            foreach (HouseData data in HouseDbHelper.GetLocalHouseData(dbKey, true, false, HouseGlobal.CurrentUser.UserId, string.Empty, 1, out count, 0x03, null, 0))
+            {
+                list.Add(HouseDbHelper.GetHouseData(data.DbId) ?? data);
+            }
+            return list;
+        }
+    }
+
+    [XmlRoot("Houses")]
+    public class HouseFile
+    {
+        [XmlElement("House")]
+        public List<HouseFileItem> Houses = new List<HouseFileItem>();
+    }
+
+    public class HouseFileItem
+    {
+        public HouseData Data;
+        public List<HouseFileImage> Images = new List<HouseFileImage>();
+    }
+
+    public class HouseFileImage
+    {
+        /// <summary> 导出时的图片文件 </summary>
+        [XmlAttribute]
+        public string Path;
+        public byte[] Content;
+    }
+}

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using HouseClientHelper;
+using HouseCommon;
+using Xunit;
+
+namespace HouseClient.Tests
+{
+    public class HouseFormsTests
+    {
+        private static string NewDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "forms7-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        private static string NewImage(string dir)
+        {
+            string file = Path.Combine(dir, "room.png");
+            using (Bitmap bmp = new Bitmap(120, 80))
+            {
+                using (Graphics g = Graphics.FromImage(bmp))
+                {
+                    g.Clear(Color.Blue);
+                }
+                bmp.Save(file, ImageFormat.Png);
+            }
+            return file;
+        }
+
+        [Fact]
+        public void ExportedHousesReadBackWithTheirImages()
+        {
+            string dir = NewDir();
+            string image = NewImage(dir);
+            HouseData data = new HouseData { DbId = 7, Title = "两房出租", AreaName = "城东", DataType = HouseDataType.Rent, Price = 2500, BuildArea = 80.5f };
+            data.HouseType.RoomCount = 2;
+            data.HouseFloor.ProFloor = 5;
+            data.CustomerData.CustomerTel = "13800000000";
+            data.Images.Add(new HouseImage { LocalImage = image, ImageType = HouseImageEnum.RoomImage });
+            data.HouseTypeImages.Add(new HouseImage { LocalImage = image, ImageType = HouseImageEnum.HouseTypeImage });
+
+            string file = Path.Combine(dir, "houses.hdb");
+            HouseMainHelper.Export(new List<HouseData> { data }, file);
+            List<HouseData> list = HouseMainHelper.Read(file, Path.Combine(dir, "imported"));
+
+            HouseData back = Assert.Single(list);
+            Assert.Equal("两房出租", back.Title);
+            Assert.Equal(HouseDataType.Rent, back.DataType);
+            Assert.Equal(2500f, back.Price);
+            Assert.Equal(2, back.HouseType.RoomCount);
+            Assert.Equal(5, back.HouseFloor.ProFloor);
+            Assert.Equal("13800000000", back.CustomerData.CustomerTel);
+            // 同一个图片文件只写入一次，两处图片都指向导入后的新文件
+            Assert.Single(Directory.GetFiles(Path.Combine(dir, "imported")));
+            Assert.Equal(back.Images[0].LocalImage, back.HouseTypeImages[0].LocalImage);
+            Assert.NotEqual(image, back.Images[0].LocalImage);
+            Assert.Equal(File.ReadAllBytes(image), File.ReadAllBytes(back.Images[0].LocalImage));
+        }
+
+        [Fact]
+        public void WatermarkIsDrawnOnlyWhenEnabled()
+        {
+            string image = NewImage(NewDir());
+            byte[] before = File.ReadAllBytes(image);
+
+            new WaterSetting { Enabled = false, WaterText = "水印" }.DrawImage(image);
+            Assert.Equal(before, File.ReadAllBytes(image));
+
+            new WaterSetting { Enabled = true, WaterText = "水印", Alpha = 255, FontSize = 20 }.DrawImage(image);
+            using (Bitmap bmp = (Bitmap)ImageDeal.GetImageFromFile(image))
+            {
+                Assert.Equal(120, bmp.Width);
+                Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(2, 2).ToArgb());
+                bool marked = false;
+                for (int x = 60; x < 120 && !marked; x++)
+                {
+                    for (int y = 40; y < 80 && !marked; y++)
+                    {
+                        marked = bmp.GetPixel(x, y).ToArgb() != Color.Blue.ToArgb();
+                    }
+                }
+                Assert.True(marked);
+            }
+        }
+
+        [Fact]
+        public void SettingsSurviveAReload()
+        {
+            new WaterSetting { Enabled = true, WaterText = "某某地产", Alpha = 100 }.Save();
+            WaterSetting water = WaterSetting.Load();
+            Assert.True(water.Enabled);
+            Assert.Equal("某某地产", water.WaterText);
+            Assert.Equal(100, water.Alpha);
+
+            RefreshSetting.Save(new Dictionary<int, List<int>> { { 9, new List<int> { 0, 30 } }, { 14, new List<int> { 15 } } });
+            Dictionary<int, List<int>> times = RefreshSetting.Load();
+            Assert.Equal(new List<int> { 0, 30 }, times[9]);
+            Assert.Equal(new List<int> { 15 }, times[14]);
+
+            HouseSaveMode old = HouseGlobal.CurrentUser.SaveModel;
+            try
+            {
+                SetUserMode.SaveSaveMode(HouseSaveMode.Net);
+                Assert.Equal(HouseSaveMode.Net, SetUserMode.LoadSaveMode());
+            }
+            finally
+            {
+                HouseGlobal.CurrentUser.SaveModel = old;
+            }
+        }
+    }
+}
