@@ -172,6 +172,8 @@ namespace HouseClient
             string formHtml = HousePostWebPage.GetFormHtmlByIndex(html, 3);
             curPage = HousePostWebPage.Create(formHtml);
             curPage.SetValue("__EVENTTARGET", "doDel");
+            curPage.SetValue("__EVENTARGUMENT", CurDataRefId);
+            PostHelper.PostForm(url, url, curPage, null, ref html);
             return true;
         }
 

@@ -678,8 +678,9 @@ namespace HouseClient
                 else
                 {
                     // In OnlyNet mode the grid is not filled here. The waiting panel stays up
-                    // until NetSeachHandler hides it and fills the grid.
+                    // until NetSeachHandler (CouldHelper.Handler) hides it and fills the grid.
                     pnlWaiting.Visible = true;
+                    CouldHelper.GetDataList(new HouseListRequest { SubType = (HouseDataSubType)subType, Type = (HouseDataType)mainTab.SelectedIndex }, null);
                 }
             }
         }

@@ -19,6 +19,10 @@ namespace HouseClient.CouldAres
         private static Random _ran = null;
         public static List<HousePostItem> _postItems = null;
         public static int NewServerId = 0x2710;
+        /// <summary>
+        /// Where the pictures of servers NewServerId are read from: appSettings "OssImageHost", {0} is the user's ServerId.
+        /// </summary>
+        public static string OssImageHost = ConfigurationManager.AppSettings["OssImageHost"];
         public const string DateFormat = "yyMMdd";
         private static object SyncRoot = new object();
         private static bool _isStart = false;
@@ -437,7 +441,8 @@ namespace HouseClient.CouldAres
                             image9.LocalImage = dictionary[image9.Md5];
                             dictionary3[image9.Id] = image9;
                             HouseAllImageRsp rsp4 = null;
-                            if (((dictionary2.TryGetValue(image9.Md5, out rsp4) && (rsp4.Number > 0)) || list5.Contains(image9.Md5)) || image9.IsNewPic)
+                            // New pictures (IsNewPic) are uploaded too: UploadImage sends them to the user's server with NewPic=1.
+                            if ((dictionary2.TryGetValue(image9.Md5, out rsp4) && (rsp4.Number > 0)) || list5.Contains(image9.Md5))
                             {
                                 continue;
                             }
@@ -718,7 +723,7 @@ namespace HouseClient.CouldAres
                                 str5 = Path.Combine(str5, image.HouseId.ToString());
                                 str5 = Path.Combine(str5, image.Md5);
                                 str5 = str5.Replace(@"\", "/");
-                                str7 = string.Concat(new object[] { "http://images", HouseGlobal.CurrentUser.ServerId, ".storage.example/", str5 });
+                                str7 = string.Format(OssImageHost, HouseGlobal.CurrentUser.ServerId) + str5;
                                 flag = _postHelper.UploadData(new Uri(str7), null, null, null, HttpMethod.Get, out buffer, out str8, 3);
                                 if ((buffer == null) && (response.Data.CreateTime < OssHouseImageSplitTime))
                                 {

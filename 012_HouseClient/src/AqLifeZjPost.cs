@@ -46,9 +46,11 @@ namespace HouseClient
             string html = "";
             TcpClient client = new TcpClient();
             Uri uu = new Uri(URL);
-            client.Connect(uu.Host, uu.Port);
+            // With the HttpProxy setting the request goes to that proxy, asking for the absolute address.
+            Uri proxy = string.IsNullOrEmpty(HttpClient.ProxyUrl) ? null : new Uri(HttpClient.ProxyUrl);
+            client.Connect(proxy == null ? uu.Host : proxy.Host, proxy == null ? uu.Port : proxy.Port);
             StringBuilder rebuid = new StringBuilder();
-            rebuid.AppendFormat("{0} {1} HTTP/1.1\r\n", "GET", uu.PathAndQuery);
+            rebuid.AppendFormat("{0} {1} HTTP/1.1\r\n", "GET", proxy == null ? uu.PathAndQuery : uu.AbsoluteUri);
             rebuid.AppendFormat("Connection:close\r\n");
             rebuid.AppendFormat("Host:{0}\r\n", uu.Host);
             rebuid.AppendFormat("Accept:*/*\r\n");
@@ -315,14 +317,19 @@ namespace HouseClient
 
         public override void InputImageCodeCallback(string imageCode, Action<bool,string> callback)
         {
-            // Only checks the typed code against the site. Success requires the exact
-            // "CDATA[succeed]" marker in the reply.
+            // Checks the typed code against the site (success requires the exact "CDATA[succeed]"
+            // marker in the reply), then posts it with the login form to finish the login.
             string checkUrl = "http://www.aqlife.com/misc.php?mod=seccode&action=check&inajax=1&&idhash="
                 + formhash + "&secverify=" + imageCode;
             string body = PostHelper.DownloadString(checkUrl, loginUrl);
             if (body.Contains("CDATA[succeed]"))
             {
                 callback(true,string.Empty);
+                curPage.SetValue("username", CurrentSiteUser.UserName);
+                curPage.SetValue("password", CurrentSiteUser.Password);
+                curPage.SetValue("seccodeverify", imageCode);
+                PostHelper.PostForm(GetContextUrl(loginUrl, curPage.Form.GetAttributeString("action", string.Empty)) + "&inajax=1", curPage, ref body);
+                LoginCallback(body.Contains("欢迎您回来"), StringResource.LoginErrorUser);
             }
             else
             {

@@ -16,6 +16,8 @@
 // POST Handler/UpImageModule.ashx?a=1         multipart (Crc, CreateTime, ServerId, file) -> "1" when
 //                                             the file's MD5 is Crc, else "0"
 //                                  a=2        UploadImageArgs -> UploadImageArgs with Buffer
+// GET  Handler/OssImage.ashx?server=&path=yyMM/dd/<UserId>/<HouseId>/<crc>   the uploaded file (500 when
+//                                             none); the picture host of appSettings OssImageHost
 // POST Handler/HouseFollowUpHandler.ashx?o=add|addlist|get    -> HouseFollowUpAddResult {Code 200} /
 //                                                                HouseFollowUpSearchResult {List}
 // POST Handler/HouseShareHandler.ashx?o=addlist   HouseShareAddArgs -> {Code 200}
@@ -233,6 +235,17 @@ public static class Cloud
             var path = ImageFile(args.String(1));
             if (File.Exists(path)) args.Set(6, File.ReadAllBytes(path));
             return args.ToBytes();
+        }
+    }
+
+    [Handler("Handler/OssImage.ashx")]
+    static byte[] OssImage(HttpListenerRequest request, byte[] body)
+    {
+        lock (sync)
+        {
+            var path = ImageFile((request.QueryString["path"] ?? "").Split('/').Last());
+            if (!File.Exists(path)) throw new FileNotFoundException(path);
+            return File.ReadAllBytes(path);
         }
     }
 

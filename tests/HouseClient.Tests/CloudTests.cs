@@ -1,16 +1,124 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using HouseClient.CouldAres;
 using HouseCommon;
+using Melrovik.Client.Controls;
 using Xunit;
 
 namespace HouseClient.Tests
 {
-    public class CloudTests
+    public class CloudTests : IClassFixture<CompanyServerFixture>
     {
+        private readonly CompanyServerFixture fixture;
+
+        public CloudTests(CompanyServerFixture fixture)
+        {
+            this.fixture = fixture;
+            DbHelper.Initial();
+            HouseDbHelper.InitTalbe();
+        }
+
+        // The stand-in's demo account in cloud mode; the cloud and its picture host are the stand-in.
+        private void UseCloud()
+        {
+            HouseGlobal.CurrentUser = new HouseUser { UserId = 1, UserName = "demo", Password = "demo123", City = "Hangzhou", ServerId = 1, RegisterTime = new DateTime(2024, 1, 1), SaveModel = HouseSaveMode.Net };
+            HouseGlobal.ServerIps = HouseGlobal.MainServerIps = new[] { fixture.Host.TrimEnd('/') };
+            CouldHelper.OssImageHost = fixture.Host + "Handler/OssImage.ashx?server={0}&path=";
+        }
+
+        // CouldHelper answers through InvokeControl: the messages are pumped while waiting.
+        private static void WaitFor(Func<bool> done)
+        {
+            for (int i = 0; i < 3000 && !done(); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            Assert.True(done());
+        }
+
+        [Fact]
+        public void HouseWithAnImageIsSavedListedFetchedAndDeletedThroughTheCloud()
+        {
+            UseCloud();
+            using (MainForm form = new MainForm())
+            {
+                int answers = 0;
+                CouldHelper.InvokeControl = form;
+                CouldHelper.Handler = (ok, page) => { form.NetSeachHandler(ok, page); answers++; };
+                Assert.NotEqual(IntPtr.Zero, form.Handle);
+                string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".jpg");
+                using (Bitmap bmp = new Bitmap(8, 8))
+                {
+                    bmp.SetPixel(1, 1, Color.FromArgb(new Random().Next()));
+                    bmp.SetPixel(2, 2, Color.FromArgb(new Random().Next()));
+                    bmp.Save(file, ImageFormat.Png);
+                }
+                HouseData data = new HouseData { Title = "云端花园 3室", CommName = "云端花园", AreaName = "西湖", Price = 200, BuildArea = 90 };
+                data.HouseFloor.ProFloor = 5;
+                data.HouseFloor.FloorNum = 18;
+                data.HouseType.RoomCount = 3;
+                data.Images.Add(new HouseImage { LocalImage = file, ImageType = HouseImageEnum.RoomImage });
+                bool? saved = null;
+                CouldHelper.SaveHouseData(data, (ok, o) => saved = ok);
+                WaitFor(() => saved != null);
+                Assert.True(saved);
+                int id = data.DbId;
+                string md5 = data.Images[0].Md5;
+
+                // A restart with an empty local database: no local house, image file or picture cache.
+                HouseDbHelper.Delete(id);
+                Directory.Delete(Path.Combine(DBKey.Default.ImagePath, id.ToString()), true);
+                File.Delete(Path.Combine(CityManager.CurrentPath, "crc", "2401", "01", md5));
+
+                DevDataGridView grid = (DevDataGridView)typeof(MainForm).GetField("dataGrid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                MethodInfo search = typeof(MainForm).GetMethod("btnSearch_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+                search.Invoke(form, new object[] { null, EventArgs.Empty });
+                WaitFor(() => answers == 1);
+                HouseData listed = grid.Rows.Cast<DataGridViewRow>().Select(r => r.Tag as HouseData).Single(h => h.DbId == id);
+                Assert.Equal(3, listed.HouseType.RoomCount);
+
+                List<HouseData> fetched = null;
+                CouldHelper.DownloadList(new List<HouseData> { listed }, list => fetched = list);
+                WaitFor(() => fetched != null);
+                HouseData back = Assert.Single(fetched);
+                Assert.Equal("5/18", back.HouseFloor.ToString());
+                Assert.Equal(3, back.HouseType.RoomCount);
+                // A watermark, when one is set, keeps the downloaded original as <file>.source.
+                string local = Assert.Single(back.Images).LocalImage;
+                Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(File.Exists(local + ".source") ? local + ".source" : local));
+
+                bool deleted = false;
+                CouldHelper.Delete(new List<int> { id }, () => deleted = true);
+                WaitFor(() => deleted);
+                search.Invoke(form, new object[] { null, EventArgs.Empty });
+                WaitFor(() => answers == 2);
+                Assert.DoesNotContain(grid.Rows.Cast<DataGridViewRow>(), r => ((HouseData)r.Tag).DbId == id);
+            }
+        }
+
+        [Fact]
+        public void FollowUpIsSavedAndListedInTheCloudInCloudMode()
+        {
+            UseCloud();
+            int houseId = new Random().Next(1000000, int.MaxValue);
+            HouseFollowUpSearchArgs args = new HouseFollowUpSearchArgs { HouseId = houseId, UserId = 1 };
+
+            Assert.Equal(200, HouseFollowUpM.SaveHouseFollowUp(new HouseFollowUpAddArgs { HouseFollowUp = new HouseFollowUp { HouseId = houseId, Content = "带看一次", CreateTime = DateTime.Now } }).Code);
+
+            Assert.Equal("带看一次", Assert.Single(HouseFollowUpM.GetHouseFollowUpList(args).List).Content);
+            Assert.Empty(HouseDbHelper.GetHouseFollowUpList(args).List ?? new List<HouseFollowUp>());
+        }
+
         // Answers one request of CouldHelper as the cloud would: reads the protobuf message, sends a reply.
         private static string ServeOnce(Func<HttpListenerRequest, byte[]> answer)
         {

@@ -50,6 +50,7 @@ namespace HouseClient.Tests
         [Fact]
         public void LoginRefusesAWrongPasswordAndFillsTheUserForTheRightOne()
         {
+            HouseGlobal.CurrentUser = new HouseUser();
             Assert.False(LoginHelper.Login("demo", "wrong", out string error));
             Assert.False(string.IsNullOrEmpty(error));
             Assert.NotEqual("demo", HouseGlobal.CurrentUser.UserName);

@@ -60,8 +60,8 @@ namespace HouseClient
             return new List<HouseColumn>
             {
                 new HouseColumn("Title", "标题", 200, true, true, HouseColumnType.String),
+                new HouseColumn("AreaName", "小区", 100, true, true, HouseColumnType.String),
                 new HouseColumn("Images", "图", 30, true, false, HouseColumnType.Image),
-                new HouseColumn("AreaName", "区域", 100, true, true, HouseColumnType.String),
                 new HouseColumn("HouseType", "户型", 80, true, true, HouseColumnType.String),
                 new HouseColumn("BuildArea", "面积", 60, true, true, HouseColumnType.String),
                 new HouseColumn("Price", priceName, 60, true, true, HouseColumnType.String),

@@ -303,6 +303,7 @@ namespace HouseClient
                     System.Threading.Thread.Sleep(wait);
                 }
                 CurrentHouseData = _current.Data;
+                Content = CurrentHouseData == null ? null : CurrentHouseData.Content;
                 CurDataRefId = _current.DataId;
                 try
                 {

@@ -148,10 +148,15 @@ namespace HouseClient
         [ProtoMember(35)]
         public string TempCustomerTel { get; set; }
 
+        [ProtoMember(42)]
         public HouseFloor HouseFloor = new HouseFloor();
+        [ProtoMember(43)]
         public HouseType HouseType = new HouseType();
+        [ProtoMember(44)]
         public RentData RentData = new RentData();
+        [ProtoMember(45)]
         public ShopData ShopData = new ShopData();
+        [ProtoMember(46)]
         public OfficeData OfficeData = new OfficeData();
         [ProtoMember(36)]
         public CustomerData CustomerData = new CustomerData();

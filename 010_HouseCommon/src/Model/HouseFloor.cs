@@ -1,15 +1,20 @@
 using System;
 using System.Text.RegularExpressions;
+using Google.ProtoBuf;
 
 namespace HouseClient
 {
     /// <summary>
     /// 楼层：所在层 ProFloor，总层数 FloorNum
     /// </summary>
+    [ProtoContract]
     public class HouseFloor
     {
+        [ProtoMember(1)]
         public int ProFloor { get; set; }
+        [ProtoMember(2)]
         public int FloorNum { get; set; }
+        [ProtoMember(3)]
         public float ProTotalArea { get; set; }
 
         /// <summary>

@@ -1,17 +1,24 @@
 using System;
 using System.Text.RegularExpressions;
+using Google.ProtoBuf;
 
 namespace HouseClient
 {
     /// <summary>
     /// 户型：几室几厅几卫几厨几阳台
     /// </summary>
+    [ProtoContract]
     public class HouseType
     {
+        [ProtoMember(1)]
         public int RoomCount { get; set; }
+        [ProtoMember(2)]
         public int OfficeCount { get; set; }
+        [ProtoMember(3)]
         public int ToiletCount { get; set; }
+        [ProtoMember(4)]
         public int CookroomCount { get; set; }
+        [ProtoMember(5)]
         public int BalconyCount { get; set; }
 
         public HouseType()

@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using HouseCommon;
+using Xunit;
+
+namespace HouseClient.Tests
+{
+    // Starts the listing-site stand-in (stubs/CrawledSites, brought up to date here) on a free port with the
+    // client built for these tests, and points the posting HttpClient's proxy at it.
+    public class ListingSitesFixture : IDisposable
+    {
+        public readonly string Proxy;
+        private readonly Process server;
+
+        public ListingSitesFixture()
+        {
+            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "HouseClient.slnx"))) dir = Path.GetDirectoryName(dir);
+            var exe = Path.Combine(dir, "stubs", "CrawledSites", "bin", "Debug", "net48", "CrawledSites.exe");
+            Process.Start(new ProcessStartInfo("dotnet", "build \"" + Path.Combine(dir, "stubs", "CrawledSites") + "\"") { UseShellExecute = false }).WaitForExit();
+            File.Delete(Path.Combine(Path.GetDirectoryName(exe), "data", "posted.json"));
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " \"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HouseClient.exe") + "\"")
+            { UseShellExecute = false, RedirectStandardOutput = true });
+            Proxy = "http://127.0.0.1:" + port + "/";
+            for (int i = 0; i < 100; i++)
+            {
+                try { Get("http://listing.standin/code/szxx"); break; }
+                catch (WebException) { Thread.Sleep(200); }
+            }
+            HttpClient.ProxyUrl = Proxy;
+            HouseGlobal.CurrentUser.DisplayName = "王先生";
+            HouseGlobal.CurrentUser.MobileNO = "13800138000";
+        }
+
+        // A page through the stand-in, in the given encoding.
+        public string Get(string url, Encoding encode = null)
+        {
+            using (var client = new WebClient { Proxy = new WebProxy(Proxy), Encoding = encode ?? Encoding.UTF8 })
+                return client.DownloadString(url);
+        }
+
+        public void Dispose() => server.Kill();
+    }
+
+    public class SitePostTests : IClassFixture<ListingSitesFixture>
+    {
+        private readonly ListingSitesFixture sites;
+
+        public SitePostTests(ListingSitesFixture sites)
+        {
+            this.sites = sites;
+            HouseGlobal.CurrentUser = new HouseUser { MobileNO = "13800000000" };
+        }
+
+        private static readonly string Picture = MakePicture();
+
+        private static string MakePicture()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "sitepost-room.jpg");
+            using (var bmp = new Bitmap(40, 30))
+                bmp.Save(file, System.Drawing.Imaging.ImageFormat.Jpeg);
+            return file;
+        }
+
+        private static HouseData House(string title, HouseDataType type = HouseDataType.Sell)
+        {
+            var house = new HouseData
+            {
+                Title = title, DataType = type, SubType = HouseDataSubType.LiveHouse, Content = "<p>南北通透，拎包入住</p>",
+                CommName = "阳光花园", Wymc = "阳光花园", AreaName = "福田", Address = "福华路88号", Price = 120, BuildArea = 89, HouseAge = 2008, HouseOri = "南北", FitmentType = "精装修",
+            };
+            house.HouseType.RoomCount = 3;
+            house.HouseType.OfficeCount = 2;
+            house.HouseType.ToiletCount = 1;
+            house.HouseFloor.ProFloor = 5;
+            house.HouseFloor.FloorNum = 18;
+            house.Images.Add(new HouseImage { LocalImage = Picture, ImageType = HouseImageEnum.House, Title = "客厅" });
+            return house;
+        }
+
+        // Posts the houses through the engine with one account of the site; a captcha is read off the stand-in and typed.
+        private List<PostItem> Post(string site, string password, int seconds, params HouseData[] houses)
+        {
+            PostHouseDataManager.Instance.Clear();
+            PostHouseDataManager.Instance.InputImageCodeHandler = args =>
+            {
+                Assert.NotNull(args.Image);
+                string code = sites.Get("http://listing.standin/code/" + site);
+                ThreadPool.QueueUserWorkItem(_ => args.Input(code, (ok, msg) => { }));
+            };
+            SiteUserInfo user = new SiteUserInfo { SiteName = site, UserName = "agent", Password = password, WebSite = new PostWebSite { SiteId = 1, SiteKeyName = site } };
+            PostHouseDataManager.Instance.AddPostInfo(new List<SiteUserInfo> { user }, houses.ToList());
+            PostHouseDataManager.Instance.Start();
+            for (int i = 0; i < seconds * 10 && PostHouseDataManager.Instance.IsRun; i++)
+            {
+                Thread.Sleep(100);
+            }
+            return PostHouseDataManager.Instance.Items;
+        }
+
+        // A house posted to the site ends stored there, at the address the class reports (the page shows the title,
+        // or for a site whose form has no title, the given field of the house).
+        private void PostsAndStores(string site, int seconds = 30, Encoding encode = null, HouseDataType type = HouseDataType.Sell, Func<HouseData, string> shown = null)
+        {
+            HouseData house = House(site + "阳光花园三房" + DateTime.Now.Ticks % 1000, type);
+            List<PostItem> items = Post(site, "agent123", seconds, house);
+
+            Assert.Single(items);
+            Assert.True(items[0].Status != null && items[0].Status.IsSuccess, items[0].Status?.Message);
+            Assert.Contains((shown ?? (h => h.Title))(house), sites.Get(items[0].Status.Url, encode));
+        }
+
+        [Fact]
+        public void Szxx() => PostsAndStores("szxx");
+
+        // Masff waits 30 s after each post (its own wait).
+        [Fact]
+        public void Masff() => PostsAndStores("masff", 60, shown: h => h.Address);
+
+        [Fact]
+        public void Bxxx() => PostsAndStores("bxxx");
+
+        [Fact]
+        public void Wz577() => PostsAndStores("wz577");
+
+        // Cylafen finds the user's city on its portal.
+        [Fact]
+        public void Cylafen()
+        {
+            if (string.IsNullOrEmpty(HouseGlobal.CurrentUser.City))
+                HouseGlobal.CurrentUser.City = "深圳";
+            PostsAndStores("cylafen");
+        }
+
+        // HF365 waits 2 × 10 s in each post (its own waits).
+        [Fact]
+        public void HF365() => PostsAndStores("hf365", 50);
+
+        // Sjz98 waits 30 s before each submit (its own wait).
+        [Fact]
+        public void Sjz98() => PostsAndStores("sjz98", 60, Encoding.GetEncoding("GBK"));
+
+        [Fact]
+        public void ZsHouse() => PostsAndStores("zshouse", 30, Encoding.GetEncoding("gb2312"));
+
+        [Fact]
+        public void Home0577() => PostsAndStores("home0577");
+
+        // Meltaria finds the user's city among its links; its form asks for a code.
+        [Fact]
+        public void Meltaria()
+        {
+            if (string.IsNullOrEmpty(HouseGlobal.CurrentUser.City))
+                HouseGlobal.CurrentUser.City = "深圳";
+            PostsAndStores("meltaria");
+        }
+
+        // Taltelor's city code comes from the city's SiteArea.config.
+        [Fact]
+        public void Taltelor()
+        {
+            if (string.IsNullOrEmpty(HouseGlobal.CurrentUser.City))
+                HouseGlobal.CurrentUser.City = "深圳";
+            string config = Path.Combine(HouseAreaManager.GetCurrentPath, "SiteArea.config");
+            if (!File.Exists(config) || !File.ReadAllText(config).Contains("taltelor="))
+                File.AppendAllText(config, "\ntaltelor=sz\n");
+            PostsAndStores("taltelor");
+        }
+
+        // AqLife waits 120 s before each post (its own wait); its login asks for the seccode.
+        [Fact]
+        public void AqLife() => PostsAndStores("aqlife", 150, Encoding.GetEncoding("gb2312"));
+
+        [Fact]
+        public void AWrongPasswordFailsThePostWithTheSitesMessage()
+        {
+            List<PostItem> items = Post("szxx", "wrong", 30, House("a"), House("b"));
+
+            Assert.All(items, i => Assert.Equal("用户名或密码错误", i.Status.Message));
+        }
+    }
+}
