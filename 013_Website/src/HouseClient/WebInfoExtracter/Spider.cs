@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -93,8 +94,9 @@ namespace HouseClient.WebInfoExtracter
         protected virtual string DownloadPage(string url)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-            if (!string.IsNullOrEmpty(HttpClient.ProxyUrl))
-                request.Proxy = new WebProxy(HttpClient.ProxyUrl);
+            string proxy = ConfigurationManager.AppSettings["HttpProxy"];
+            if (!string.IsNullOrEmpty(proxy))
+                request.Proxy = new WebProxy(proxy);
             request.Timeout = 30000;
             request.UserAgent = "Mozilla/4.0 (compatible; MSIE 8.0; Windows NT 6.1)";
             using (WebResponse response = request.GetResponse())
