@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -50,59 +49,62 @@ namespace HouseClient.Tests
         public void HouseWithAnImageIsSavedListedFetchedAndDeletedThroughTheCloud()
         {
             UseCloud();
-            // The form stays open: its rented-house reminder (RentedHouseManager) waits for its window.
-            MainForm form = new MainForm();
-            int answers = 0;
-            CouldHelper.InvokeControl = form;
-            CouldHelper.Handler = (ok, page) => { form.NetSeachHandler(ok, page); answers++; };
-            Assert.NotEqual(IntPtr.Zero, form.Handle);
-            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".jpg");
-            using (Bitmap bmp = new Bitmap(8, 8))
+            // No rented-house reminders: MainForm's reminder would wait for the window after the test has closed it.
+            StringResource.ServerHost = CompanyServerFixture.NothingListens();
+            using (MainForm form = new MainForm())
             {
-                bmp.SetPixel(1, 1, Color.FromArgb(new Random().Next()));
-                bmp.SetPixel(2, 2, Color.FromArgb(new Random().Next()));
-                bmp.Save(file, ImageFormat.Png);
+                int answers = 0;
+                CouldHelper.InvokeControl = form;
+                CouldHelper.Handler = (ok, page) => { form.NetSeachHandler(ok, page); answers++; };
+                Assert.NotEqual(IntPtr.Zero, form.Handle);
+                string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".jpg");
+                using (Bitmap bmp = new Bitmap(8, 8))
+                {
+                    bmp.SetPixel(1, 1, Color.FromArgb(new Random().Next()));
+                    bmp.SetPixel(2, 2, Color.FromArgb(new Random().Next()));
+                    bmp.Save(file, ImageFormat.Png);
+                }
+                HouseData data = new HouseData { Title = "云端花园 3室", CommName = "云端花园", AreaName = "西湖", Price = 200, BuildArea = 90 };
+                data.HouseFloor.ProFloor = 5;
+                data.HouseFloor.FloorNum = 18;
+                data.HouseType.RoomCount = 3;
+                data.Images.Add(new HouseImage { LocalImage = file, ImageType = HouseImageEnum.RoomImage });
+                bool? saved = null;
+                CouldHelper.SaveHouseData(data, (ok, o) => saved = ok);
+                WaitFor(() => saved != null);
+                Assert.True(saved);
+                int id = data.DbId;
+                string md5 = data.Images[0].Md5;
+
+                // A restart with an empty local database: no local house, image file or picture cache.
+                HouseDbHelper.Delete(id);
+                Directory.Delete(Path.Combine(DBKey.Default.ImagePath, id.ToString()), true);
+                File.Delete(Path.Combine(CityManager.CurrentPath, "crc", "2401", "01", md5));
+
+                DevDataGridView grid = (DevDataGridView)typeof(MainForm).GetField("dataGrid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                MethodInfo search = typeof(MainForm).GetMethod("btnSearch_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+                search.Invoke(form, new object[] { null, EventArgs.Empty });
+                WaitFor(() => answers == 1);
+                HouseData listed = grid.Rows.Cast<DataGridViewRow>().Select(r => r.Tag as HouseData).Single(h => h.DbId == id);
+                Assert.Equal(3, listed.HouseType.RoomCount);
+
+                List<HouseData> fetched = null;
+                CouldHelper.DownloadList(new List<HouseData> { listed }, list => fetched = list);
+                WaitFor(() => fetched != null);
+                HouseData back = Assert.Single(fetched);
+                Assert.Equal("5/18", back.HouseFloor.ToString());
+                Assert.Equal(3, back.HouseType.RoomCount);
+                // A watermark, when one is set, keeps the downloaded original as <file>.source.
+                string local = Assert.Single(back.Images).LocalImage;
+                Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(File.Exists(local + ".source") ? local + ".source" : local));
+
+                bool deleted = false;
+                CouldHelper.Delete(new List<int> { id }, () => deleted = true);
+                WaitFor(() => deleted);
+                search.Invoke(form, new object[] { null, EventArgs.Empty });
+                WaitFor(() => answers == 2);
+                Assert.DoesNotContain(grid.Rows.Cast<DataGridViewRow>(), r => ((HouseData)r.Tag).DbId == id);
             }
-            HouseData data = new HouseData { Title = "云端花园 3室", CommName = "云端花园", AreaName = "西湖", Price = 200, BuildArea = 90 };
-            data.HouseFloor.ProFloor = 5;
-            data.HouseFloor.FloorNum = 18;
-            data.HouseType.RoomCount = 3;
-            data.Images.Add(new HouseImage { LocalImage = file, ImageType = HouseImageEnum.RoomImage });
-            bool? saved = null;
-            CouldHelper.SaveHouseData(data, (ok, o) => saved = ok);
-            WaitFor(() => saved != null);
-            Assert.True(saved);
-            int id = data.DbId;
-            string md5 = data.Images[0].Md5;
-
-            // A restart with an empty local database: no local house, image file or picture cache.
-            HouseDbHelper.Delete(id);
-            Directory.Delete(Path.Combine(DBKey.Default.ImagePath, id.ToString()), true);
-            File.Delete(Path.Combine(CityManager.CurrentPath, "crc", "2401", "01", md5));
-
-            DevDataGridView grid = (DevDataGridView)typeof(MainForm).GetField("dataGrid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-            MethodInfo search = typeof(MainForm).GetMethod("btnSearch_Click", BindingFlags.NonPublic | BindingFlags.Instance);
-            search.Invoke(form, new object[] { null, EventArgs.Empty });
-            WaitFor(() => answers == 1);
-            HouseData listed = grid.Rows.Cast<DataGridViewRow>().Select(r => r.Tag as HouseData).Single(h => h.DbId == id);
-            Assert.Equal(3, listed.HouseType.RoomCount);
-
-            List<HouseData> fetched = null;
-            CouldHelper.DownloadList(new List<HouseData> { listed }, list => fetched = list);
-            WaitFor(() => fetched != null);
-            HouseData back = Assert.Single(fetched);
-            Assert.Equal("5/18", back.HouseFloor.ToString());
-            Assert.Equal(3, back.HouseType.RoomCount);
-            // A watermark, when one is set, keeps the downloaded original as <file>.source.
-            string local = Assert.Single(back.Images).LocalImage;
-            Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(File.Exists(local + ".source") ? local + ".source" : local));
-
-            bool deleted = false;
-            CouldHelper.Delete(new List<int> { id }, () => deleted = true);
-            WaitFor(() => deleted);
-            search.Invoke(form, new object[] { null, EventArgs.Empty });
-            WaitFor(() => answers == 2);
-            Assert.DoesNotContain(grid.Rows.Cast<DataGridViewRow>(), r => ((HouseData)r.Tag).DbId == id);
         }
 
         [Fact]
@@ -121,11 +123,7 @@ namespace HouseClient.Tests
         [Fact]
         public void SaveHouseFollowUpAnswers500WhenTheCloudFails()
         {
-            // A cloud address where nothing listens.
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            HouseGlobal.ServerIps = new[] { "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port };
-            probe.Stop();
+            HouseGlobal.ServerIps = new[] { CompanyServerFixture.NothingListens() };
             HouseGlobal.CurrentUser = new HouseUser { ServerId = 1, UserName = "demo", Password = "pw" };
             Assert.Equal(500, CouldHelper.SaveHouseFollowUp(new HouseFollowUpAddArgs()).Code);
         }

@@ -39,6 +39,16 @@ namespace HouseClient.Tests
         }
 
         public void Dispose() => server.Kill();
+
+        // An address on this machine where nothing listens.
+        public static string NothingListens()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return "http://127.0.0.1:" + port + "/";
+        }
     }
 
     public class LoginTests : IClassFixture<CompanyServerFixture>

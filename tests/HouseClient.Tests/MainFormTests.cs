@@ -28,31 +28,33 @@ namespace HouseClient.Tests
         {
             int userId = new Random().Next(1000000, int.MaxValue);
             HouseGlobal.CurrentUser = new HouseUser { UserId = userId, UserName = "main" + userId, Password = "p", City = "Hangzhou", SaveModel = HouseSaveMode.Local, RegisterTime = DateTime.Now };
-            // The form stays open: its rented-house reminder (RentedHouseManager) waits for its window.
-            MainForm form = new MainForm();
-            Assert.NotEqual(IntPtr.Zero, form.Handle);
-            int houses = HouseDbHelper.PageSize + 2;
-            for (int i = 0; i < houses; i++)
+            // No rented-house reminders: MainForm's reminder would wait for the window after the test has closed it.
+            StringResource.ServerHost = CompanyServerFixture.NothingListens();
+            using (MainForm form = new MainForm())
             {
-                HouseData data = new HouseData { UserId = userId, Title = (i == 0 ? "西湖花园" : "滨江小区") + " " + i, CommName = i == 0 ? "西湖花园" : "滨江小区", AreaName = "西湖", Price = 100 + i, BuildArea = 80 };
-                HouseDbHelper.SaveHouseData(data);
+                int houses = HouseDbHelper.PageSize + 2;
+                for (int i = 0; i < houses; i++)
+                {
+                    HouseData data = new HouseData { UserId = userId, Title = (i == 0 ? "西湖花园" : "滨江小区") + " " + i, CommName = i == 0 ? "西湖花园" : "滨江小区", AreaName = "西湖", Price = 100 + i, BuildArea = 80 };
+                    HouseDbHelper.SaveHouseData(data);
+                }
+                DevDataGridView grid = Field<DevDataGridView>(form, "dataGrid");
+                Pager pager = Field<Pager>(form, "pgSell");
+
+                Search(form);
+                Assert.Equal(HouseDbHelper.PageSize, grid.Rows.Count);
+                Assert.Equal(2, pager.PageCount);
+
+                pager.PageIndex = 2;
+                Search(form);
+                Assert.Equal(2, grid.Rows.Count);
+
+                pager.PageIndex = 1;
+                Field<TextBox>(form, "txtAreaName").Text = "西湖花园";
+                Search(form);
+                Assert.Equal(1, grid.Rows.Count);
+                Assert.Equal("西湖花园 0", Assert.IsType<HouseData>(grid.Rows[0].Tag).Title);
             }
-            DevDataGridView grid = Field<DevDataGridView>(form, "dataGrid");
-            Pager pager = Field<Pager>(form, "pgSell");
-
-            Search(form);
-            Assert.Equal(HouseDbHelper.PageSize, grid.Rows.Count);
-            Assert.Equal(2, pager.PageCount);
-
-            pager.PageIndex = 2;
-            Search(form);
-            Assert.Equal(2, grid.Rows.Count);
-
-            pager.PageIndex = 1;
-            Field<TextBox>(form, "txtAreaName").Text = "西湖花园";
-            Search(form);
-            Assert.Equal(1, grid.Rows.Count);
-            Assert.Equal("西湖花园 0", Assert.IsType<HouseData>(grid.Rows[0].Tag).Title);
         }
     }
 }
