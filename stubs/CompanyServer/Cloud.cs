@@ -20,7 +20,8 @@
 //                                             none); the picture host of appSettings OssImageHost
 // POST Handler/HouseFollowUpHandler.ashx?o=add|addlist|get    -> HouseFollowUpAddResult {Code 200} /
 //                                                                HouseFollowUpSearchResult {List}
-// POST Handler/HouseShareHandler.ashx?o=addlist   HouseShareAddArgs -> {Code 200}
+// POST Handler/HouseShareHandler.ashx?o=addlist   HouseShareAddArgs {MobileNo, List} -> {Code 200}, kept for the
+//                                    account with that mobile number; 404 when no account has it
 //                                    o=isval&mobileno=X   -> {Code 200} when an account has mobile X, else 404
 using System;
 using System.Collections.Generic;
@@ -37,7 +38,8 @@ public static class Cloud
     // Field numbers of the client's contracts (011_HouseClientCouldAres/src/Cloud, Domain; HouseData
     // and HouseImage in 010_HouseCommon/src/Model).
     const int DataDbId = HouseDataTags.DbId, DataUserId = HouseDataTags.UserId, DataType = HouseDataTags.DataType,
-              DataSubType = HouseDataTags.SubType, DataStatus = HouseDataTags.Status, DataSaveImages = HouseDataTags.HouseSaveImages;
+              DataSubType = HouseDataTags.SubType, DataStatus = HouseDataTags.Status, DataSaveImages = HouseDataTags.HouseSaveImages,
+              DataTitle = HouseDataTags.Title, DataPrice = HouseDataTags.Price, DataBuildArea = HouseDataTags.BuildArea;
     const int ImageId = HouseImageTags.Id, ImageHouseId = HouseImageTags.HouseId, ImageMd5 = HouseImageTags.Md5,
               ImageLocalName = HouseImageTags.HouseLocalName;
 
@@ -308,17 +310,40 @@ public static class Cloud
     static byte[] Shares(HttpListenerRequest request, byte[] body)
     {
         int userId = UserId(request, body);
+        var accounts = Program.Json.Deserialize<List<Dictionary<string, object>>>(Program.ReadData("accounts.json"));
+        Dictionary<string, object> WithMobile(string mobile) => accounts.FirstOrDefault(a => a.TryGetValue("MobileNO", out var m) && (string)m == mobile);
         if (request.QueryString["o"] == "isval")
-        {
-            var accounts = Program.Json.Deserialize<List<Dictionary<string, object>>>(Program.ReadData("accounts.json"));
-            bool known = accounts.Any(a => a.TryGetValue("MobileNO", out var m) && (string)m == request.QueryString["mobileno"]);
-            return new Proto().Add(1, known ? 200 : 404).ToBytes();
-        }
+            return new Proto().Add(1, WithMobile(request.QueryString["mobileno"]) != null ? 200 : 404).ToBytes();
+        // HouseShareAddArgs {1 MobileNo, 2 List<HouseData>}: each house is kept for the account with that mobile
+        // number, as an item of user/sharehouse.aspx (HouseLists.cs).
+        var args = Proto.Parse(body);
+        var to = WithMobile(args.String(1));
+        if (to == null) return new Proto().Add(1, 404).ToBytes();
+        var from = accounts.First(a => (int)a["UserId"] == userId);
         lock (sync)
         {
-            File.AppendAllText(Path.Combine(Dir(userId.ToString()), "shares.txt"), Convert.ToBase64String(body) + Environment.NewLine);
+            var shares = SharedHouses();
+            foreach (var house in args.All(2).Select(Proto.Parse))
+            {
+                bool sell = house.Int(DataType) == 0;
+                shares.Add(new Dictionary<string, object>
+                {
+                    ["ToUserId"] = to["UserId"], ["From"] = from["DisplayName"], ["Type"] = sell ? "出售" : "出租", ["Title"] = house.String(DataTitle),
+                    ["Price"] = house.Float(DataPrice) + (sell ? "万" : "元/月"), ["Area"] = house.Float(DataBuildArea) + "平米", ["Date"] = DateTime.Today.ToString("yyyy-MM-dd"),
+                });
+            }
+            File.WriteAllText(SharesFile, Program.Json.Serialize(shares));
         }
         return new Proto().Add(1, 200).ToBytes();
+    }
+
+    static string SharesFile => Path.Combine(Dir(), "shares.json");
+
+    // The houses shared so far.
+    public static List<Dictionary<string, object>> SharedHouses()
+    {
+        lock (sync)
+            return File.Exists(SharesFile) ? Program.Json.Deserialize<List<Dictionary<string, object>>>(File.ReadAllText(SharesFile)) : new List<Dictionary<string, object>>();
     }
 }
 
@@ -390,6 +415,12 @@ public class Proto
         }
     }
 
+    public float Float(int tag)
+    {
+        var f = fields.LastOrDefault(x => x.Tag == tag && x.Wire == 5);
+        return f.Raw == null ? 0 : BitConverter.ToSingle(f.Raw, 0);
+    }
+
     public string String(int tag) => fields.Where(x => x.Tag == tag && x.Wire == 2).Select(x => Encoding.UTF8.GetString(x.Raw)).LastOrDefault();
 
     public IEnumerable<byte[]> All(int tag) => fields.Where(x => x.Tag == tag && x.Wire == 2).Select(x => x.Raw);
@@ -427,5 +458,5 @@ public class Proto
 }
 
 // Field numbers of the client's HouseData and HouseImage (010_HouseCommon/src/Model).
-static class HouseDataTags { public const int DbId = 1, UserId = 3, DataType = 5, SubType = 6, Status = 7, HouseSaveImages = 41; }
+static class HouseDataTags { public const int DbId = 1, UserId = 3, DataType = 5, SubType = 6, Status = 7, Title = 16, Price = 24, BuildArea = 25, HouseSaveImages = 41; }
 static class HouseImageTags { public const int Id = 1, HouseId = 2, HouseLocalName = 6, Md5 = 9; }

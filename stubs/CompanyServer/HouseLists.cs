@@ -6,7 +6,8 @@
 // GET partner/customer.aspx    the account's customers ("Customer", by UserId)
 // GET user/rentedhouse.aspx[&id=N]  the account's rented-out houses (data/rentedhouses.json, the data of
 //                              RentedHouse.cs); house N (the one a reminder points at) is marked
-// GET user/sharehouse.aspx     houses shared to the account ("Share", by ToUserId)
+// GET user/sharehouse.aspx     houses shared to the account ("Share", by ToUserId, and those shared through
+//                              HouseShareHandler.ashx, Cloud.cs)
 //
 // A wrong user name or password gets a page asking to log in.
 using System;
@@ -83,7 +84,7 @@ public static class HouseLists
     {
         var account = Account(request, body);
         if (account == null) return LoginPage();
-        var list = Data("Share").Where(h => (int)h["ToUserId"] == (int)account["UserId"]).ToList();
+        var list = Data("Share").Concat(Cloud.SharedHouses()).Where(h => (int)h["ToUserId"] == (int)account["UserId"]).ToList();
         return Page("共享房源", new[] { "共享人", "类型", "房源", "价格", "面积", "日期" },
             list.Select(h => new[] { h["From"], h["Type"], h["Title"], h["Price"], h["Area"], h["Date"] }));
     }

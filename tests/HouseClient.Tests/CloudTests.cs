@@ -120,6 +120,33 @@ namespace HouseClient.Tests
             Assert.Empty(HouseDbHelper.GetHouseFollowUpList(args).List ?? new List<HouseFollowUp>());
         }
 
+        // A house shared in the share dialog shows on the shared-houses page of the colleague with that mobile number;
+        // a number that no user has is refused.
+        [Fact]
+        public void SharedHouseShowsOnTheColleaguesSharedHousesPage()
+        {
+            UseCloud();
+            StringResource.ServerHost = fixture.Host;
+            string title = "共享花园 " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            using (ShareHouse dialog = new ShareHouse(new List<HouseData> { new HouseData { Title = title, Price = 300, BuildArea = 88 } }))
+            using (System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 200 })
+            {
+                // Closes the message box that the dialog shows.
+                closer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => f.Close());
+                closer.Start();
+                TextBox mobile = (TextBox)typeof(ShareHouse).GetField("txtMobileNo", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+                MethodInfo share = typeof(ShareHouse).GetMethod("btnShare_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+                mobile.Text = "13900000009";
+                share.Invoke(dialog, new object[] { null, EventArgs.Empty });
+                Assert.Equal(DialogResult.None, dialog.DialogResult);
+                mobile.Text = "13900000000";
+                share.Invoke(dialog, new object[] { null, EventArgs.Empty });
+                Assert.Equal(DialogResult.OK, dialog.DialogResult);
+            }
+            using (WebClient client = new WebClient { Encoding = System.Text.Encoding.UTF8 })
+                Assert.Contains(title, client.DownloadString(fixture.Host + "user/sharehouse.aspx?username=colleague&password=colleague123"));
+        }
+
         [Fact]
         public void SaveHouseFollowUpAnswers500WhenTheCloudFails()
         {

@@ -33,9 +33,7 @@ namespace HouseClient
                 ShowError("手机号[" + mobileNo + "]不是本软件的用户", this.txtMobileNo);
                 return;
             }
-            // PENDING(libs): HouseShareAddArgs has no fields yet; the mobile number and the house ids
-            // (_list) belong in it once it has them.
-            HouseShareAddArgs args = new HouseShareAddArgs();
+            HouseShareAddArgs args = new HouseShareAddArgs { MobileNo = mobileNo, List = _list };
             if (CouldHelper.SaveHouseShare(args).Code != 200)
             {
                 ShowError("共享失败，请稍后再试", this.txtMobileNo);
