@@ -90,8 +90,9 @@ namespace HouseClient.Tests
             return house;
         }
 
-        // Posts the houses through the engine with one account of the site; a captcha is read off the stand-in and typed.
-        private List<PostItem> Post(string site, string password, int seconds, params HouseData[] houses)
+        // Posts (or deletes) the houses through the engine with one account of the site; a captcha is read off the
+        // stand-in and typed.
+        private List<PostItem> Post(string site, string password, int seconds, HouseData[] houses, bool delete = false)
         {
             PostHouseDataManager.Instance.Clear();
             PostHouseDataManager.Instance.InputImageCodeHandler = args =>
@@ -101,7 +102,10 @@ namespace HouseClient.Tests
                 ThreadPool.QueueUserWorkItem(_ => args.Input(code, (ok, msg) => { }));
             };
             SiteUserInfo user = new SiteUserInfo { SiteName = site, UserName = "agent", Password = password, WebSite = new PostWebSite { SiteId = 1, SiteKeyName = site } };
-            PostHouseDataManager.Instance.AddPostInfo(new List<SiteUserInfo> { user }, houses.ToList());
+            if (delete)
+                PostHouseDataManager.Instance.AddDeleteInfo(new List<SiteUserInfo> { user }, houses.ToList());
+            else
+                PostHouseDataManager.Instance.AddPostInfo(new List<SiteUserInfo> { user }, houses.ToList());
             PostHouseDataManager.Instance.Start();
             for (int i = 0; i < seconds * 10 && PostHouseDataManager.Instance.IsRun; i++)
             {
@@ -110,16 +114,30 @@ namespace HouseClient.Tests
             return PostHouseDataManager.Instance.Items;
         }
 
-        // A house posted to the site ends stored there, at the address the class reports (the page shows the title,
-        // or for a site whose form has no title, the given field of the house).
-        private void PostsAndStores(string site, int seconds = 30, Encoding encode = null, HouseDataType type = HouseDataType.Sell, Func<HouseData, string> shown = null)
+        // A sell and a rent house posted to the site end stored there, at the addresses the class reports (the page
+        // shows the title, or for a site whose form has no title, the given field of the house). Where the class
+        // deletes, deleting them (by the site's id kept in the post records) removes their pages.
+        private void PostsAndStores(string site, int seconds = 30, Encoding encode = null, Func<HouseData, string> shown = null, bool deletes = false)
         {
-            HouseData house = House(site + "阳光花园三房" + DateTime.Now.Ticks % 1000, type);
-            List<PostItem> items = Post(site, "agent123", seconds, house);
+            long n = DateTime.Now.Ticks % 1000;
+            HouseData[] houses = { House(site + "阳光花园三房" + n), House(site + "阳光花园出租" + n, HouseDataType.Rent) };
+            DbHelper.Initial();
+            HouseDbHelper.InitTalbe();
+            foreach (HouseData house in houses)
+                HouseDbHelper.SaveHouseData(house);
+            List<PostItem> items = Post(site, "agent123", seconds * 2, houses);
 
-            Assert.Single(items);
-            Assert.True(items[0].Status != null && items[0].Status.IsSuccess, items[0].Status?.Message);
-            Assert.Contains((shown ?? (h => h.Title))(house), sites.Get(items[0].Status.Url, encode));
+            Assert.Equal(2, items.Count);
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.True(items[i].Status != null && items[i].Status.IsSuccess, items[i].Status?.Message);
+                Assert.Contains((shown ?? (h => h.Title))(houses[i]), sites.Get(items[i].Status.Url, encode));
+            }
+            if (!deletes)
+                return;
+            List<PostItem> deleted = Post(site, "agent123", seconds * 2, houses, true);
+            Assert.All(deleted, d => Assert.True(d.Status != null && d.Status.IsSuccess, d.Status?.Message));
+            Assert.All(items, i => Assert.Throws<WebException>(() => sites.Get(i.Status.Url, encode)));
         }
 
         [Fact]
@@ -130,7 +148,7 @@ namespace HouseClient.Tests
         public void Masff() => PostsAndStores("masff", 60, shown: h => h.Address);
 
         [Fact]
-        public void Bxxx() => PostsAndStores("bxxx");
+        public void Bxxx() => PostsAndStores("bxxx", deletes: true);
 
         [Fact]
         public void Wz577() => PostsAndStores("wz577");
@@ -156,7 +174,7 @@ namespace HouseClient.Tests
         public void ZsHouse() => PostsAndStores("zshouse", 30, Encoding.GetEncoding("gb2312"));
 
         [Fact]
-        public void Home0577() => PostsAndStores("home0577");
+        public void Home0577() => PostsAndStores("home0577", deletes: true);
 
         // Meltaria finds the user's city among its links; its form asks for a code.
         [Fact]
@@ -186,7 +204,7 @@ namespace HouseClient.Tests
         [Fact]
         public void AWrongPasswordFailsThePostWithTheSitesMessage()
         {
-            List<PostItem> items = Post("szxx", "wrong", 30, House("a"), House("b"));
+            List<PostItem> items = Post("szxx", "wrong", 30, new[] { House("a"), House("b") });
 
             Assert.All(items, i => Assert.Equal("用户名或密码错误", i.Status.Message));
         }

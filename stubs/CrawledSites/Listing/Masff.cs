@@ -1,6 +1,7 @@
 // Stand-in for the masff listing site (MasffPost), UTF-8, www. and sell. hosts sharing the session.
 // Login: captcha validateImage.ashx, POST /Ajax/AjaxServer.ashx?action=dologin (username, password, valicode) ->
-// "登陆成功" or an alert. post_hire.aspx[?type=N]: the third form holds <p><label> rows ("所在区域" …), posted back
+// "登陆成功" or an alert. post_hire.aspx[?type=N]: the third form holds <p><label> rows ("所在区域" …; for a rent,
+// no type or type=1, also "出租方式", the payment select and "配置"), posted back
 // as an ASP.NET async postback -> "房源发布成功" with the new listing's key as `data": "key",`.
 // /sell/saveUpload.aspx takes a picture (Filedata) -> {"data":"\/path",…}. user/MyHouse.aspx lists the user's
 // listings (links ShowHouse.aspx?id=key) and, its third form posted with __EVENTTARGET=doDel, deletes the listing
@@ -63,7 +64,11 @@ public class Masff : Site
                 + p("小区名称：", text("txtCommunity"))
                 + p("所在区域：", "<select name=\"ddlArea\"><option value=\"0\">请选择</option><option value=\"1\">花山区</option><option value=\"2\">雨山区</option><option value=\"3\">博望区</option></select>")
                 + p("面积：", text("txtArea") + "平米") + p("楼层：", "第" + text("txtFloor") + "层 共" + text("txtFloors") + "层")
-                + p("整套户型：", text("txtRoom") + "室" + text("txtHall") + "厅" + text("txtToilet") + "卫") + p("价格：", text("txtPrice"))
+                + p("整套户型：", text("txtRoom") + "室" + text("txtHall") + "厅" + text("txtToilet") + "卫")
+                + (r["type"] == null || r["type"] == "1" ? p("出租方式：", "<input type=\"radio\" name=\"rdoRent\" value=\"1\" />整租<input type=\"radio\" name=\"rdoRent\" value=\"2\" />合租")
+                    + p("价格：", text("txtPrice") + "元/月<select name=\"ddlPay\">" + string.Concat(new[] { "押零付零", "押一付一", "押一付三", "押二付三", "面议" }.Select(x => "<option>" + x + "</option>")) + "</select>")
+                    + p("配置：", string.Concat(new[] { "床", "空调", "热水器", "宽带" }.Select((x, i) => "<input type=\"checkbox\" name=\"cbHave" + i + "\" value=\"1\" />" + x)))
+                    : p("价格：", text("txtPrice")))
                 + p("地址：", text("txtAddress")) + p("房源描述：", "<textarea name=\"txtContent\"></textarea>") + p("手机：", text("txtMobile")) + p("联系人：", text("txtLinkman"))
                 + "<p><input type=\"checkbox\" name=\"check2\" value=\"1\" />同意发布协议</p><input type=\"image\" name=\"Submit_fa\" src=\"/images/fabu.gif\" /></form>");
         }
