@@ -183,6 +183,18 @@ namespace HouseClient.Tests
         [Fact]
         public void AqLife() => PostsAndStores("aqlife", 150, Encoding.GetEncoding("gb2312"));
 
+        // Qd8's city sub-domain comes from the city's SiteArea.config; it waits 300 s after each submit (its own wait).
+        [Fact]
+        public void Qd8()
+        {
+            if (string.IsNullOrEmpty(HouseGlobal.CurrentUser.City))
+                HouseGlobal.CurrentUser.City = "深圳";
+            string config = Path.Combine(HouseAreaManager.GetCurrentPath, "SiteArea.config");
+            if (!File.Exists(config) || !File.ReadAllText(config).Contains("qd8="))
+                File.AppendAllText(config, "\nqd8=sz\n");
+            PostsAndStores("qd8", 330);
+        }
+
         [Fact]
         public void AWrongPasswordFailsThePostWithTheSitesMessage()
         {
