@@ -183,6 +183,16 @@ namespace HouseClient.Tests
         [Fact]
         public void AqLife() => PostsAndStores("aqlife", 150, Encoding.GetEncoding("gb2312"));
 
+        // Sytatec's city sub-domain comes from the city's SiteArea.config.
+        [Fact]
+        public void Sytatec()
+        {
+            string config = Path.Combine(HouseAreaManager.GetCurrentPath, "SiteArea.config");
+            if (!File.Exists(config) || !File.ReadAllText(config).Contains("sytatec="))
+                File.AppendAllText(config, "\nsytatec=sz\n");
+            PostsAndStores("sytatec", 30, Encoding.GetEncoding("gb2312"));
+        }
+
         [Fact]
         public void AWrongPasswordFailsThePostWithTheSitesMessage()
         {
