@@ -140,6 +140,15 @@ namespace HouseClient.Tests
             Assert.All(items, i => Assert.Throws<WebException>(() => sites.Get(i.Status.Url, encode)));
         }
 
+        // The current city (深圳) with the site's code for it in the city's SiteArea.config.
+        private static void CityCode(string site)
+        {
+            HouseGlobal.CurrentUser.City = "深圳";
+            string config = Path.Combine(HouseAreaManager.GetCurrentPath, "SiteArea.config");
+            if (!File.Exists(config) || !File.ReadAllText(config).Contains(site + "="))
+                File.AppendAllText(config, "\n" + site + "=sz\n");
+        }
+
         [Fact]
         public void Szxx() => PostsAndStores("szxx");
 
@@ -185,15 +194,11 @@ namespace HouseClient.Tests
             PostsAndStores("meltaria");
         }
 
-        // Taltelor's city code comes from the city's SiteArea.config.
+        // Taltelor's city code comes from SiteArea.config.
         [Fact]
         public void Taltelor()
         {
-            if (string.IsNullOrEmpty(HouseGlobal.CurrentUser.City))
-                HouseGlobal.CurrentUser.City = "深圳";
-            string config = Path.Combine(HouseAreaManager.GetCurrentPath, "SiteArea.config");
-            if (!File.Exists(config) || !File.ReadAllText(config).Contains("taltelor="))
-                File.AppendAllText(config, "\ntaltelor=sz\n");
+            CityCode("taltelor");
             PostsAndStores("taltelor");
         }
 
@@ -201,16 +206,20 @@ namespace HouseClient.Tests
         [Fact]
         public void AqLife() => PostsAndStores("aqlife", 150, Encoding.GetEncoding("gb2312"));
 
-        // Qd8's city sub-domain comes from the city's SiteArea.config; it waits 300 s after each submit (its own wait).
+        // Qd8's city sub-domain comes from SiteArea.config; it waits 300 s after each submit (its own wait).
         [Fact]
         public void Qd8()
         {
-            if (string.IsNullOrEmpty(HouseGlobal.CurrentUser.City))
-                HouseGlobal.CurrentUser.City = "深圳";
-            string config = Path.Combine(HouseAreaManager.GetCurrentPath, "SiteArea.config");
-            if (!File.Exists(config) || !File.ReadAllText(config).Contains("qd8="))
-                File.AppendAllText(config, "\nqd8=sz\n");
+            CityCode("qd8");
             PostsAndStores("qd8", 330);
+        }
+
+        // Sytatec's city sub-domain comes from SiteArea.config.
+        [Fact]
+        public void Sytatec()
+        {
+            CityCode("sytatec");
+            PostsAndStores("sytatec", 30, Encoding.GetEncoding("gb2312"));
         }
 
         [Fact]
