@@ -115,7 +115,7 @@ namespace HouseClient
 
         public override bool CheckLogin()
         {
-            return CheckLogin(string.Format("http://"+domain+"/eldavexx/eldavex.user.system.RentHouseYAction.do?optiontype=addRentHouse&cityCode={0}", _cityCode), "房屋信息");
+            return !string.IsNullOrEmpty(domain) && CheckLogin(string.Format("http://"+domain+"/eldavexx/eldavex.user.system.RentHouseYAction.do?optiontype=addRentHouse&cityCode={0}", _cityCode), "房屋信息");
         }
 
         private EldavexAreaExpand _eldavexAreaExpand;

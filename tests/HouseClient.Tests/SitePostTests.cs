@@ -183,6 +183,18 @@ namespace HouseClient.Tests
         [Fact]
         public void AqLife() => PostsAndStores("aqlife", 150, Encoding.GetEncoding("gb2312"));
 
+        // Eldavexx's city sub-domain comes from the city's SiteArea.config.
+        [Fact]
+        public void Eldavexx()
+        {
+            if (string.IsNullOrEmpty(HouseGlobal.CurrentUser.City))
+                HouseGlobal.CurrentUser.City = "深圳";
+            string config = Path.Combine(HouseAreaManager.GetCurrentPath, "SiteArea.config");
+            if (!File.Exists(config) || !File.ReadAllText(config).Contains("eldavexx="))
+                File.AppendAllText(config, "\neldavexx=sz\n");
+            PostsAndStores("eldavexx", 30, Encoding.GetEncoding("GBK"));
+        }
+
         [Fact]
         public void AWrongPasswordFailsThePostWithTheSitesMessage()
         {
