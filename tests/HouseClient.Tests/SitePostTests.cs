@@ -222,6 +222,14 @@ namespace HouseClient.Tests
             PostsAndStores("sytatec", 30, Encoding.GetEncoding("gb2312"));
         }
 
+        // Eldavexx's city sub-domain comes from SiteArea.config.
+        [Fact]
+        public void Eldavexx()
+        {
+            CityCode("eldavexx");
+            PostsAndStores("eldavexx", 30, Encoding.GetEncoding("GBK"));
+        }
+
         [Fact]
         public void AWrongPasswordFailsThePostWithTheSitesMessage()
         {

@@ -229,6 +229,14 @@ namespace HouseClient
             try
             {
                 isLogin = CheckLogin();
+            }
+            catch (Exception ex)
+            {
+                // A check that cannot run before the first login (e.g. its address comes from the login) is no login.
+                LogManager.Error(GetType().Name + ".CheckLogin", ex);
+            }
+            try
+            {
                 if (!isLogin)
                 {
                     LoginProc();

@@ -5,12 +5,12 @@ using Openlab.Utils.Html;
 namespace HouseClient
 {
     /// <summary>
-    /// 标签适用的房源类型：Common 为都适用，S（销售）为出售，R（整租）为出租
+    /// 标签适用的房源类型：Common（或不设）为都适用，S（销售）为出售，R（整租）为出租；Common | S 也都适用
     /// </summary>
     [Flags]
     public enum HDTFlags
     {
-        Common = 0,
+        Common = 4,
         S = 1,
         销售 = 1,
         R = 2,
@@ -47,7 +47,7 @@ namespace HouseClient
 
         internal bool IsFor(HouseDataType? type)
         {
-            if (!type.HasValue || HDTFlags == HDTFlags.Common)
+            if (!type.HasValue || HDTFlags == 0 || (HDTFlags & HDTFlags.Common) != 0)
             {
                 return true;
             }
