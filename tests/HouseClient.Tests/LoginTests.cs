@@ -29,6 +29,8 @@ namespace HouseClient.Tests
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
+            // Its log of requests is read and dropped, so a full pipe never stops it.
+            server.BeginOutputReadLine();
             Host = "http://127.0.0.1:" + port + "/";
             for (int i = 0; i < 50; i++)
             {

@@ -33,6 +33,8 @@ namespace HouseClient.Tests
             probe.Stop();
             server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " \"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HouseClient.exe") + "\"")
             { UseShellExecute = false, RedirectStandardOutput = true });
+            // Its log of requests is read and dropped, so a full pipe never stops it.
+            server.BeginOutputReadLine();
             Proxy = "http://127.0.0.1:" + port + "/";
             for (int i = 0; i < 100; i++)
             {
