@@ -9,7 +9,6 @@
 using System;
 using System.Collections.Specialized;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 
 namespace CrawledSites.Listing;
@@ -19,26 +18,6 @@ public class Eldavexx : Site
     public override string Key => "eldavexx";
     public override Encoding Encode => Encoding.GetEncoding("GBK");
     public override string PostClass => "PostEldavexx";
-
-    // The class names its site only as the format "http://{0}.…/" in LoginProc (the city code for {0}), no address:
-    // that format with a city gives the domain whose sub-domains are answered.
-    public Eldavexx()
-    {
-        MethodBase m = Client.Type(PostClass).GetMethod("LoginProc", BindingFlags.Instance | BindingFlags.NonPublic);
-        byte[] il = m.GetMethodBody().GetILAsByteArray();
-        for (int i = 0; i + 4 < il.Length; i++)
-        {
-            if (il[i] != 0x72 || il[i + 4] != 0x70)
-                continue;
-            try
-            {
-                string v = m.Module.ResolveString(BitConverter.ToInt32(il, i + 1));
-                if (v.StartsWith("http://{0}."))
-                    Hosts.Add(new Uri(string.Format(v, "www")).Host);
-            }
-            catch (ArgumentException) { }
-        }
-    }
 
     static readonly (string Name, string[] Areas)[] Districts = { ("福田", new[] { "车公庙", "香蜜湖", "阳光花园" }), ("南山", new[] { "蛇口", "科技园" }) };
 

@@ -7,7 +7,6 @@
 // stores the listing -> "发布成功" with a "查看该信息" link to /info/N.html, or <script>alert('…') when it lacks a field.
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 
 namespace CrawledSites.Listing;
@@ -20,18 +19,6 @@ public class Qd8 : Site
 
     static readonly (string Id, string Name)[] Areas = { ("101", "市南区"), ("102", "市北区"), ("103", "崂山区") };
     static readonly (string Id, string Area, string Name)[] Districts = { ("1011", "101", "香港中路"), ("1012", "101", "阳光花园"), ("1021", "102", "台东"), ("1031", "103", "石老人") };
-
-    // The class names its hosts only as "http://{0}.…" formats (the city code for {0}), which are no addresses: the
-    // host of its own form address, built with a city code, gives the domain whose city sub-domains are answered.
-    public Qd8()
-    {
-        Type t = Client.Type(PostClass);
-        object post = Activator.CreateInstance(t);
-        t.GetProperty("CityId").SetValue(post, "www");
-        PropertyInfo house = t.GetProperty("CurrentHouseData");
-        house.SetValue(post, Activator.CreateInstance(house.PropertyType));
-        Hosts.Add(new Uri((string)t.GetProperty("_formUrl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(post)).Host);
-    }
 
     static string Options(params (string Value, string Text)[] items) => string.Concat(items.Select(o => "<option value=\"" + o.Value + "\">" + o.Text + "</option>"));
 

@@ -295,7 +295,8 @@ public static class Client
         return null;
     }
 
-    // The hosts of the absolute addresses in the class's string fields (after construction) and string literals.
+    // The hosts of the absolute addresses in the class's string fields (after construction) and string literals; an
+    // address format whose sub-domain is the city code ("http://{0}.…") counts with the sub-domain www.
     public static IEnumerable<string> Hosts(string postClass)
     {
         Type t = Type(postClass);
@@ -316,7 +317,7 @@ public static class Client
         }
         foreach (string v in values)
         {
-            if (v != null && v.StartsWith("http") && Uri.TryCreate(v, UriKind.Absolute, out Uri u) && u.Host.Contains("."))
+            if (v != null && v.StartsWith("http") && Uri.TryCreate(v.Replace("//{0}.", "//www."), UriKind.Absolute, out Uri u) && u.Host.Contains("."))
                 yield return u.Host;
         }
     }
