@@ -18,11 +18,12 @@ public static class Accounts
 {
     static readonly string[] NotProfile = { "Password", "En", "Et", "MaxHouseCount", "MaxHouseCountSec", "HasAgentInUserArea" };
 
+    public static List<Dictionary<string, object>> All() => Program.Json.Deserialize<List<Dictionary<string, object>>>(Program.ReadData("accounts.json"));
+
     // The account whose user name and password match, or null.
     public static Dictionary<string, object> Find(string userName, string password)
     {
-        var list = Program.Json.Deserialize<List<Dictionary<string, object>>>(Program.ReadData("accounts.json"));
-        return list.FirstOrDefault(a => string.Equals((string)a["UserName"], userName, StringComparison.OrdinalIgnoreCase)
+        return All().FirstOrDefault(a => string.Equals((string)a["UserName"], userName, StringComparison.OrdinalIgnoreCase)
                                         && (string)a["Password"] == password);
     }
 

@@ -310,7 +310,7 @@ public static class Cloud
     static byte[] Shares(HttpListenerRequest request, byte[] body)
     {
         int userId = UserId(request, body);
-        var accounts = Program.Json.Deserialize<List<Dictionary<string, object>>>(Program.ReadData("accounts.json"));
+        var accounts = Accounts.All();
         Dictionary<string, object> WithMobile(string mobile) => accounts.FirstOrDefault(a => a.TryGetValue("MobileNO", out var m) && (string)m == mobile);
         if (request.QueryString["o"] == "isval")
             return new Proto().Add(1, WithMobile(request.QueryString["mobileno"]) != null ? 200 : 404).ToBytes();

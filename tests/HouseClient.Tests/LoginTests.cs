@@ -24,10 +24,7 @@ namespace HouseClient.Tests
             var exe = Path.Combine(dir, "stubs", "CompanyServer", "bin", "Debug", "net48", "CompanyServer.exe");
             if (!File.Exists(exe))
                 Process.Start(new ProcessStartInfo("dotnet", "build \"" + Path.Combine(dir, "stubs", "CompanyServer") + "\"") { UseShellExecute = false }).WaitForExit();
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = FreePort();
             server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
             // Its log of requests is read and dropped, so a full pipe never stops it.
             server.BeginOutputReadLine();
@@ -42,15 +39,18 @@ namespace HouseClient.Tests
 
         public void Dispose() => server.Kill();
 
-        // An address on this machine where nothing listens.
-        public static string NothingListens()
+        // A port on this machine where nothing listens.
+        public static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            return "http://127.0.0.1:" + port + "/";
+            return port;
         }
+
+        // An address on this machine where nothing listens.
+        public static string NothingListens() => "http://127.0.0.1:" + FreePort() + "/";
     }
 
     public class LoginTests : IClassFixture<CompanyServerFixture>

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using HouseCommon;
@@ -27,10 +26,7 @@ namespace HouseClient.Tests
             var exe = Path.Combine(dir, "stubs", "CrawledSites", "bin", "Debug", "net48", "CrawledSites.exe");
             Process.Start(new ProcessStartInfo("dotnet", "build \"" + Path.Combine(dir, "stubs", "CrawledSites") + "\"") { UseShellExecute = false }).WaitForExit();
             File.Delete(Path.Combine(Path.GetDirectoryName(exe), "data", "posted.json"));
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = CompanyServerFixture.FreePort();
             server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " \"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HouseClient.exe") + "\"")
             { UseShellExecute = false, RedirectStandardOutput = true });
             // Its log of requests is read and dropped, so a full pipe never stops it.
