@@ -1,8 +1,6 @@
 using System;
-using System.Drawing;
 using System.Windows.Forms;
 using Melrovik.Client.Controls;
-using Melrovik.Client.Controls.TreeList;
 using Melrovik.Client.Utils;
 using Xunit;
 
@@ -67,30 +65,6 @@ namespace HouseClient.Tests
                 Assert.False(password.Press('#').Handled);
                 Assert.False(ControlHelper.IsValidPassword("abc12"));
                 Assert.True(ControlHelper.IsValidPassword("abc!1234"));
-            }
-        }
-
-        [Fact]
-        public void TreeListHitTestFindsHeaderCellsAndTheirResizeEdge()
-        {
-            using (var tree = new TreeListView())
-            {
-                var name = new TreeListColumn("name", "Name") { Width = 100 };
-                var price = new TreeListColumn("price", "Price") { Width = 60 };
-                tree.Columns.Add(name);
-                tree.Columns.Add(price);
-                int left = tree.ColumnsOptions.LeftMargin;
-
-                HitInfo hit = tree.CalcHitInfo(new Point(left + 10, 5));
-                Assert.Equal(HitInfo.eHitType.kColumnHeader, hit.HitType);
-                Assert.Same(name, hit.Column);
-
-                hit = tree.CalcHitInfo(new Point(left + 101, 5));
-                Assert.Equal(HitInfo.eHitType.kColumnHeaderResize, hit.HitType);
-                Assert.Same(name, hit.Column);
-
-                Assert.Same(price, tree.CalcHitInfo(new Point(left + 130, 5)).Column);
-                Assert.Null(tree.CalcHitInfo(new Point(left + 10, tree.ColumnsOptions.HeaderHeight + 2)));
             }
         }
     }

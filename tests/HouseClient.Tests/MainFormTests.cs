@@ -43,7 +43,6 @@ namespace HouseClient.Tests
 
                 Search(form);
                 Assert.Equal(HouseDbHelper.PageSize, grid.Rows.Count);
-                Assert.Equal(2, pager.PageCount);
 
                 pager.PageIndex = 2;
                 Search(form);

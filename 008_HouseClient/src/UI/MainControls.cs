@@ -110,11 +110,6 @@ namespace Melrovik.Client.Controls
             set { pageIndex = Math.Max(1, value); ShowInfo(); }
         }
 
-        public int PageCount
-        {
-            get { return pageCount; }
-        }
-
         /// <summary> 设置总页数与总记录数 </summary>
         public void SetPager(int pageCount, int recordCount)
         {

@@ -3,7 +3,7 @@
 // (one file per site). Each site keeps sessions in a cookie, checks logins against data/site-accounts.json,
 // serves the forms the client fills, captcha images, accepts uploads and stores listings (Store.cs), in the
 // encoding the site class uses. Hosts whose names are hidden strings in the client are taken at run time from
-// the site class's own fields (Client.Field), never written here.
+// the site class's own fields and literals (Client.Hosts), never written here.
 // http://listing.standin/code/<site> answers the last captcha code the site issued (what the user reads off the image).
 using System;
 using System.Collections.Generic;
@@ -260,11 +260,6 @@ public abstract class Site
         s.Code = null;
         return ok;
     }
-
-    // The value of a field of the site class (instance or static, any visibility) after construction.
-    protected static string Field(string postClass, string name) => Client.Field(postClass, name)?.ToString();
-
-    protected string Field(string name) => Field(PostClass, name);
 }
 
 public static class Client
@@ -282,17 +277,6 @@ public static class Client
                 instances[postClass] = o = Activator.CreateInstance(Type(postClass));
             return o;
         }
-    }
-
-    public static object Field(string postClass, string name)
-    {
-        for (Type t = Type(postClass); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null)
-                return f.GetValue(f.IsStatic ? null : Instance(postClass));
-        }
-        return null;
     }
 
     // The hosts of the absolute addresses in the class's string fields (after construction) and string literals; an

@@ -41,12 +41,6 @@ namespace Melrovik.Client.XControls
         public XTabPageCollection TabPages { get { return tabPages; } }
         public int TabCount { get { return tabPages.Count; } }
 
-        public IXTabDrawer Drawer
-        {
-            get { return drawer; }
-            set { drawer = value; Invalidate(); }
-        }
-
         public TabAlignment Alignment
         {
             get { return alignment; }

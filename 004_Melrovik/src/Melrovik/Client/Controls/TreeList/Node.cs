@@ -27,7 +27,6 @@ namespace Melrovik.Client.Controls.TreeList
         public object Tag { get { return tag; } set { tag = value; } }
         public int ImageId { get { return imageId; } set { imageId = value; } }
         public bool Expanded { get { return expanded; } set { expanded = value; } }
-        public Node Parent { get { return parent; } }
         public IList<Node> Nodes { get { return nodes.AsReadOnly(); } }
 
         public object this[string fieldname]

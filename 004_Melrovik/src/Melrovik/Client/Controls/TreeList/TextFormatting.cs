@@ -18,9 +18,6 @@ namespace Melrovik.Client.Controls.TreeList
         public Color ForeColor { get { return foreColor; } set { foreColor = value; } }
         public Padding Padding { get { return padding; } set { padding = value; } }
 
-        [DefaultValue(ContentAlignment.MiddleLeft)]
-        public ContentAlignment TextAlignment { get { return textAlignment; } set { textAlignment = value; } }
-
         public TextFormatFlags GetFormattingFlags()
         {
             TextFormatFlags flags = TextFormatFlags.SingleLine;

@@ -13,7 +13,6 @@ namespace Melrovik.Client.Controls.TreeList
     /// </summary>
     public class TreeListView : Control
     {
-        const int ResizeMargin = 3;
         const int Indent = 16;
 
         private TreeListColumnCollection columns;
@@ -21,7 +20,6 @@ namespace Melrovik.Client.Controls.TreeList
         private List<Node> nodes = new List<Node>();
         private ColumnHeaderPainter painter = new ColumnHeaderPainter();
         private TextFormatting cellFormat = new TextFormatting();
-        private ImageList images;
         private Node selectedNode;
         private int rowHeight = 18;
 
@@ -42,8 +40,6 @@ namespace Melrovik.Client.Controls.TreeList
         public CollumnSetting ColumnsOptions { get { return columnsOptions; } }
 
         public List<Node> Nodes { get { return nodes; } }
-        public ImageList Images { get { return images; } set { images = value; Invalidate(); } }
-        public int RowHeight { get { return rowHeight; } set { rowHeight = value; Invalidate(); } }
 
         public Node SelectedNode
         {
@@ -57,37 +53,6 @@ namespace Melrovik.Client.Controls.TreeList
                     AfterSelect(this, value);
                 }
             }
-        }
-
-        /// <summary>
-        /// The header cell at the point: its right edge (within 3 pixels) is a resize hit.
-        /// Null outside the header.
-        /// </summary>
-        public HitInfo CalcHitInfo(Point pt)
-        {
-            if (pt.Y < 0 || pt.Y >= columnsOptions.HeaderHeight)
-            {
-                return null;
-            }
-            foreach (TreeListColumn column in columns.VisibleColumns)
-            {
-                Rectangle r = column.CalculatedRect;
-                if (Math.Abs(pt.X - r.Right) <= ResizeMargin)
-                {
-                    HitInfo info = new HitInfo();
-                    info.HitType = HitInfo.eHitType.kColumnHeaderResize;
-                    info.Column = column;
-                    return info;
-                }
-                if (pt.X >= r.Left && pt.X < r.Right)
-                {
-                    HitInfo info = new HitInfo();
-                    info.HitType = HitInfo.eHitType.kColumnHeader;
-                    info.Column = column;
-                    return info;
-                }
-            }
-            return null;
         }
 
         /// <summary>
@@ -150,11 +115,6 @@ namespace Melrovik.Client.Controls.TreeList
                     if (first)
                     {
                         int indent = node.Level * Indent;
-                        if (images != null && node.ImageId >= 0 && node.ImageId < images.Images.Count)
-                        {
-                            g.DrawImage(images.Images[node.ImageId], cell.X + indent, y + (rowHeight - images.ImageSize.Height) / 2);
-                            indent += images.ImageSize.Width + 2;
-                        }
                         cell = new Rectangle(cell.X + indent, y, cell.Width - indent, rowHeight);
                         text = node.Text;
                         first = false;
