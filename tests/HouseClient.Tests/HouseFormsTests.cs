@@ -101,17 +101,6 @@ namespace HouseClient.Tests
             Dictionary<int, List<int>> times = RefreshSetting.Load();
             Assert.Equal(new List<int> { 0, 30 }, times[9]);
             Assert.Equal(new List<int> { 15 }, times[14]);
-
-            HouseSaveMode old = HouseGlobal.CurrentUser.SaveModel;
-            try
-            {
-                SetUserMode.SaveSaveMode(HouseSaveMode.Net);
-                Assert.Equal(HouseSaveMode.Net, SetUserMode.LoadSaveMode());
-            }
-            finally
-            {
-                HouseGlobal.CurrentUser.SaveModel = old;
-            }
         }
     }
 }

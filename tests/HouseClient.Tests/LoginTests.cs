@@ -75,6 +75,23 @@ namespace HouseClient.Tests
             Assert.True(LoginHelper.KeepAlive());
         }
 
+        // The mode chosen in 数据保存方式 holds over the server's SaveModel at the next login.
+        [Fact]
+        public void ChosenSaveModeHoldsAtTheNextLogin()
+        {
+            Assert.True(LoginHelper.Login("demo", "demo123", out string error), error);
+            SetUserMode.SaveSaveMode(HouseSaveMode.Net);
+            try
+            {
+                Assert.True(LoginHelper.Login("demo", "demo123", out error), error);
+                Assert.Equal(HouseSaveMode.Net, HouseGlobal.CurrentUser.SaveModel);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(CityManager.UserPath, SetUserMode.FileName));
+            }
+        }
+
         [Fact]
         public void UpgradeCheckAnswersNoUpgradeForTheCurrentVersion()
         {

@@ -72,6 +72,11 @@ public static class LoginHelper
             SaveModel = (HouseSaveMode)Enum.Parse(typeof(HouseSaveMode), (string)user["SaveModel"]),
             VipUserExpires = Convert.ToInt32(user["VipUserExpires"]),
         };
+        HouseSaveMode saveMode = SetUserMode.LoadSaveMode();
+        if (saveMode != HouseSaveMode.None)
+        {
+            HouseGlobal.CurrentUser.SaveModel = saveMode;
+        }
         HouseGlobal.SrvDateTime = DateTime.Parse((string)result["SrvDateTime"]);
         HouseGlobal.En = Convert.ToInt32(result["En"]);
         HouseGlobal.Et = (string)result["Et"];
