@@ -45,12 +45,13 @@ namespace HouseClient
         }
 
         /// <summary>
-        /// 设为当前用户的保存方式并记下
+        /// 设为当前用户的保存方式并记下，该方式的库（DBKey.Default）没有表时建表
         /// </summary>
         public static void SaveSaveMode(HouseSaveMode mode)
         {
             HouseGlobal.CurrentUser.SaveModel = mode;
             File.WriteAllText(SettingFile, mode.ToString());
+            HouseDbHelper.InitTalbe();
         }
 
         private void btnSave_Click(object sender, EventArgs e)

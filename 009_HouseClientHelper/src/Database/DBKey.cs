@@ -24,11 +24,11 @@ namespace HouseClient
         }
 
         /// <summary>
-        /// 当前数据目录下的库，不按用户区分
+        /// 当前数据目录下的库，不按用户区分；云端模式下是用户目录下的库，存 CouldHelper 留在本机的云端房源，与本地房源分开
         /// </summary>
         public static DBKey Default
         {
-            get { return Init(0); }
+            get { return Init(0, HouseGlobal.CurrentUser.SaveModel == HouseSaveMode.Net ? CityManager.UserPath : CityManager.CurrentPath); }
         }
 
         /// <summary>
@@ -36,11 +36,16 @@ namespace HouseClient
         /// </summary>
         public static DBKey Init(int userId)
         {
+            return Init(userId, CityManager.CurrentPath);
+        }
+
+        private static DBKey Init(int userId, string path)
+        {
             return new DBKey
             {
                 UserId = userId,
-                DbFile = Path.Combine(CityManager.CurrentPath, DbFileName),
-                ImagePath = Path.Combine(CityManager.CurrentPath, ImageFolder)
+                DbFile = Path.Combine(path, DbFileName),
+                ImagePath = Path.Combine(path, ImageFolder)
             };
         }
     }
