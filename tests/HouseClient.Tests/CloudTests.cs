@@ -32,6 +32,7 @@ namespace HouseClient.Tests
             HouseGlobal.CurrentUser = new HouseUser { UserId = 1, UserName = "demo", Password = "demo123", City = "Hangzhou", ServerId = 1, RegisterTime = new DateTime(2024, 1, 1), SaveModel = HouseSaveMode.Net };
             HouseGlobal.ServerIps = HouseGlobal.MainServerIps = new[] { fixture.Host.TrimEnd('/') };
             CouldHelper.OssImageHost = fixture.Host + "Handler/OssImage.ashx?server={0}&path=";
+            HouseDbHelper.InitTalbe();
         }
 
         // CouldHelper answers through InvokeControl: the messages are pumped while waiting.
@@ -105,6 +106,40 @@ namespace HouseClient.Tests
                 WaitFor(() => answers == 2);
                 Assert.DoesNotContain(grid.Rows.Cast<DataGridViewRow>(), r => ((HouseData)r.Tag).DbId == id);
             }
+        }
+
+        // In cloud mode the edit dialog saves a new house and an edit to the cloud; the copy that CouldHelper keeps
+        // is not among the local houses.
+        [Fact]
+        public void EditDialogSavesToTheCloudAndLeavesTheLocalHouses()
+        {
+            UseCloud();
+            string title = "云端编辑 " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            MethodInfo save = typeof(HouseEdit).GetMethod("btnSave_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+            using (Form invoker = new Form())
+            {
+                CouldHelper.InvokeControl = invoker;
+                Assert.NotEqual(IntPtr.Zero, invoker.Handle);
+                HouseData data = new HouseData { Title = title };
+                foreach (float price in new[] { 150f, 155f })
+                {
+                    data.Price = price;
+                    using (HouseEdit edit = new HouseEdit())
+                    {
+                        edit.BindHouseData(data);
+                        edit.Show();
+                        save.Invoke(edit, new object[] { null, EventArgs.Empty });
+                        WaitFor(() => edit.IsSave);
+                    }
+                }
+                HouseData back = null;
+                CouldHelper.GetHouseData(data.DbId, h => back = h);
+                WaitFor(() => back != null);
+                Assert.Equal(155f, back.Price);
+            }
+            HouseGlobal.CurrentUser.SaveModel = HouseSaveMode.Local;
+            HouseDbHelper.InitTalbe();
+            Assert.DoesNotContain(HouseDbHelper.GetLocalHouseData(DBKey.Init(1), true, false, 1, null, 1, out int count, 0, null, 0), h => h.Title == title);
         }
 
         [Fact]

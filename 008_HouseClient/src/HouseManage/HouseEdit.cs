@@ -1,11 +1,12 @@
 using System;
 using System.Windows.Forms;
+using HouseClient.CouldAres;
 using HouseCommon;
 
 namespace HouseClient
 {
     /// <summary>
-    /// 新增或修改一条房源。保存时写入本地库（HouseDbHelper），IsSave 为 true，CurrentData 是保存的房源
+    /// 新增或修改一条房源。保存时写入本地库（HouseDbHelper），云端模式下存到云端（CouldHelper），IsSave 为 true，CurrentData 是保存的房源
     /// </summary>
     public partial class HouseEdit : BaseForm
     {
@@ -117,6 +118,24 @@ namespace HouseClient
                 data.CreateTime = DateTime.Now;
             }
             data.UpdateTime = DateTime.Now;
+            if (HouseGlobal.CurrentUser.SaveModel == HouseSaveMode.Net)
+            {
+                // 云端模式下房源只存到云端（CouldHelper 在本机留一份），存好后才关闭
+                this.btnSave.Enabled = false;
+                CouldHelper.SaveHouseData(data, (ok, result) =>
+                {
+                    this.btnSave.Enabled = true;
+                    if (!ok)
+                    {
+                        ShowError("保存失败", this.txtTitle);
+                        return;
+                    }
+                    this.DataType = data.DataType;
+                    this.IsSave = true;
+                    this.DialogResult = DialogResult.OK;
+                });
+                return;
+            }
             HouseDbHelper.SaveHouseData(data);
             this.DataType = data.DataType;
             this.IsSave = true;
