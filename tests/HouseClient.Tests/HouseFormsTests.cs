@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
 using HouseClientHelper;
 using HouseCommon;
 using Xunit;
@@ -86,6 +88,25 @@ namespace HouseClient.Tests
                 }
                 Assert.True(marked);
             }
+        }
+
+        // A watermark saved in 水印设置 applies to the next picture saved, through the handler that MainForm binds at its start.
+        [Fact]
+        public void SavedWatermarkAppliesToTheNextPicture()
+        {
+            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            WaterSetting.Instance.Enabled = false;
+            WaterDelegate handler = new WaterDelegate(WaterSetting.Instance.DrawImage);
+            using (WaterForm form = new WaterForm())
+            {
+                ((CheckBox)typeof(WaterForm).GetField("cbEnabled", flags).GetValue(form)).Checked = true;
+                ((TextBox)typeof(WaterForm).GetField("txtText", flags).GetValue(form)).Text = "水印";
+                typeof(WaterForm).GetMethod("btnSave_Click", flags).Invoke(form, new object[] { null, EventArgs.Empty });
+            }
+            string image = NewImage(NewDir());
+            byte[] before = File.ReadAllBytes(image);
+            handler(image);
+            Assert.NotEqual(before, File.ReadAllBytes(image));
         }
 
         [Fact]

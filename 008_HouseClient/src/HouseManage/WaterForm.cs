@@ -34,17 +34,18 @@ namespace HouseClient
 
         private void btnSave_Click(object sender, EventArgs e)
         {
-            WaterSetting setting = new WaterSetting();
+            if (this.cbEnabled.Checked && this.txtText.Text.Trim().Length == 0 && this.txtImage.Text.Trim().Length == 0)
+            {
+                ShowError("请输入水印文字或选择水印图片", this.txtText);
+                return;
+            }
+            // 改的是 WaterSetting.Instance，主窗口交给 HouseDbHelper.WaterHandler 的就是它，下一张保存的图片即用新设置
+            WaterSetting setting = WaterSetting.Instance;
             setting.Enabled = this.cbEnabled.Checked;
             setting.WaterText = this.txtText.Text.Trim();
             setting.WaterImage = this.txtImage.Text.Trim();
             setting.FontSize = (float)this.nudFontSize.Value;
             setting.Alpha = this.tbAlpha.Value;
-            if (setting.Enabled && setting.WaterText.Length == 0 && setting.WaterImage.Length == 0)
-            {
-                ShowError("请输入水印文字或选择水印图片", this.txtText);
-                return;
-            }
             setting.Save();
             this.DialogResult = DialogResult.OK;
         }
