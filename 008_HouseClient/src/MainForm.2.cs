@@ -98,6 +98,9 @@ namespace HouseClient
 
         private void MainForm_Load(object sender, EventArgs e)
         {
+            // Load runs once: under Mono each change of ShowInTaskbar (lock and unlock) gives the
+            // window a new handle and raises Load again.
+            base.Load -= new EventHandler(this.MainForm_Load);
             this.ReSetStatusInfo();
             this.ShowRenew();
             CouldHelper.InvokeControl = this;
