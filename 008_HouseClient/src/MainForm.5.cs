@@ -308,8 +308,7 @@ namespace HouseClient
                 if (HouseGlobal.CurrentUser.SaveModel == HouseSaveMode.OnlyNet)
                 {
                     // Each AddDataToGrid call inserts at row 0, so walking the list backwards
-                    // leaves the rows in list order. The forward loop below shows them in reverse
-                    // list order.
+                    // leaves the rows in list order. The local branch below walks it the same way.
                     for (Int32 i = houseList.Count - 1; i > -1; i--)
                     {
                         HouseData h = houseList[i];
@@ -324,8 +323,9 @@ namespace HouseClient
                 }
                 else
                 {
-                    foreach (HouseData h in houseList)
+                    for (Int32 i = houseList.Count - 1; i > -1; i--)
                     {
+                        HouseData h = houseList[i];
                         AddDataToGrid(h, false);
                         if (selList.Contains(h.DbId))
                         {

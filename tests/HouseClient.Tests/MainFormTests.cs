@@ -43,6 +43,8 @@ namespace HouseClient.Tests
 
                 Search(form);
                 Assert.Equal(HouseDbHelper.PageSize, grid.Rows.Count);
+                // The query's order (newest first) is the grid's order.
+                Assert.Equal("滨江小区 " + (houses - 1), Assert.IsType<HouseData>(grid.Rows[0].Tag).Title);
 
                 pager.PageIndex = 2;
                 Search(form);
