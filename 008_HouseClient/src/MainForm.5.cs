@@ -641,6 +641,9 @@ namespace HouseClient
                 }
 
                 // 清除数据
+                // The edit that EditOnEnter began is cancelled first (its ticks were read above):
+                // under Mono ending it focuses the grid, and the search box would lose the focus.
+                dgv.CancelEdit();
                 dgv.Rows.Clear();
                 DBKey dbKey = DBKey.Default;
 

@@ -208,6 +208,14 @@ namespace HouseClient
             // 查询条件事件
             this.txtAreaName.TextChanged += new System.EventHandler(this.txtAreaName_TextChanged);
             this.txtRentArea.TextChanged += new System.EventHandler(this.txtRentArea_TextChanged);
+            foreach (TextBox tb in new TextBox[] { this.txtStartSize, this.txtEndSize, this.txtStartPrice, this.txtEndPrice, this.txtSellFloor, this.txtSellFloorCount, this.txtSellName, this.txtSellMobileNo })
+            {
+                tb.TextChanged += new System.EventHandler(this.txtAreaName_TextChanged);
+            }
+            foreach (TextBox tb in new TextBox[] { this.txtRentStartSize, this.txtRentEndAreaSize, this.txtRentStartPrice, this.txtRentEndPrice, this.txtRentFloor, this.txtRentFloorCount, this.txtRentName, this.txtRentMobileNo })
+            {
+                tb.TextChanged += new System.EventHandler(this.txtRentArea_TextChanged);
+            }
             this.cbSellHouseType.SelectedIndexChanged += new System.EventHandler(this.cbHouseType_SelectedIndexChanged);
             this.cbHouseRentType.SelectedIndexChanged += new System.EventHandler(this.cbHouseType_SelectedIndexChanged);
             this.cbHouseType.SelectedIndexChanged += new System.EventHandler(this.cbHouseType_SelectedIndexChanged);

@@ -55,6 +55,9 @@ namespace HouseClient.Tests
                 Search(form);
                 Assert.Equal(1, grid.Rows.Count);
                 Assert.Equal("西湖花园 0", Assert.IsType<HouseData>(grid.Rows[0].Tag).Title);
+                // The range fields start the search too.
+                Field<NumericTextBox>(form, "txtStartPrice").Text = "101";
+                Assert.Equal(0, grid.Rows.Count);
             }
         }
     }
