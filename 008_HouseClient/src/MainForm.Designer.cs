@@ -156,9 +156,9 @@ namespace HouseClient
             this.InitHousePage(this.mainSellPage, this.mainSplit, this.splitContainer1, this.dataGrid, this.IsCheck, this.pgSell, this.lbPhone, this.label9,
                 new Control[] {
                     this.label1, this.cbSellHouseType, this.label28, this.cbHouseType, this.label2, this.txtAreaName,
-                    this.label3, this.txtStartSize, this.label4, this.txtEndSize, this.label5, this.txtStartPrice, this.label6, this.txtEndPrice,
+                    this.label3, this.txtStartSize, this.label4, this.txtEndSize, this.btnClear, this.btnSellExpand, this.btnSelColumn, this.label5, this.txtStartPrice, this.label6, this.txtEndPrice,
                     this.label16, this.txtSellFloor, this.label17, this.txtSellFloorCount, this.label18, this.txtSellName, this.label19, this.txtSellMobileNo,
-                    this.cbSellStatus, this.cbSellIsPost, this.btnClear, this.btnSellExpand, this.btnSelColumn },
+                    this.cbSellStatus, this.cbSellIsPost },
                 new Control[] { this.cbSellSelectAll, this.btnDelete, this.btnRefreshHouse, this.btnSellMore });
             this.SetLabels(new Label[] { this.label1, this.label28, this.label2, this.label3, this.label4, this.label5, this.label6, this.label16, this.label17, this.label18, this.label19 },
                 new string[] { "类型", "房型", "小区", "面积", "至", "价格", "至", "楼层", "总层", "业主", "电话" });
@@ -166,9 +166,9 @@ namespace HouseClient
             this.InitHousePage(this.mainRentPage, this.xSplitContainer1, this.splitContainer2, this.dataGridRent, this.dataGridViewCheckBoxColumn1, this.pgRent, this.lbRentPhone, this.label15,
                 new Control[] {
                     this.label7, this.cbHouseRentType, this.label14, this.cbRentHouseType, this.label8, this.txtRentArea,
-                    this.label10, this.txtRentStartSize, this.label11, this.txtRentEndAreaSize, this.label12, this.txtRentStartPrice, this.label13, this.txtRentEndPrice,
+                    this.label10, this.txtRentStartSize, this.label11, this.txtRentEndAreaSize, this.btnClearRent, this.btnRentExpand, this.btnRentSelCol, this.label12, this.txtRentStartPrice, this.label13, this.txtRentEndPrice,
                     this.label20, this.txtRentFloor, this.label21, this.txtRentFloorCount, this.label22, this.txtRentName, this.label23, this.txtRentMobileNo,
-                    this.cbRentStatus, this.cbRentIsPost, this.btnClearRent, this.btnRentExpand, this.btnRentSelCol },
+                    this.cbRentStatus, this.cbRentIsPost },
                 new Control[] { this.cbRentSelectAll, this.btnDeleteRent, this.btnRefeshPostHouse2, this.btnRentMore });
             this.SetLabels(new Label[] { this.label7, this.label14, this.label8, this.label10, this.label11, this.label12, this.label13, this.label20, this.label21, this.label22, this.label23 },
                 new string[] { "类型", "房型", "小区", "面积", "至", "租金", "至", "楼层", "总层", "业主", "电话" });
@@ -303,11 +303,14 @@ namespace HouseClient
             split.Dock = DockStyle.Fill;
             split.Orientation = Orientation.Horizontal;
             split.SplitterDistance = 64;
+            // 查询区高度固定：收起（31）只显示第一行，含清空、展开、列按钮；展开（57）显示两行
+            split.FixedPanel = FixedPanel.Panel1;
             FlowLayoutPanel search = new FlowLayoutPanel() { Dock = DockStyle.Fill };
             foreach (Control ctrl in searchControls)
             {
                 ctrl.Width = ctrl is Label ? 36 : 80;
                 search.Controls.Add(ctrl);
+                search.SetFlowBreak(ctrl, ctrl == this.btnSelColumn || ctrl == this.btnRentSelCol);
             }
             split.Panel1.Controls.Add(search);
             gridSplit.Dock = DockStyle.Fill;
