@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Windows.Forms;
 using HouseCommon;
@@ -58,6 +59,28 @@ namespace HouseClient.Tests
                 // The range fields start the search too.
                 Field<NumericTextBox>(form, "txtStartPrice").Text = "101";
                 Assert.Equal(0, grid.Rows.Count);
+            }
+        }
+
+        [Fact]
+        public void CurSelectListTakesARowThatTheProgramTickedDuringTheEdit()
+        {
+            int userId = new Random().Next(1000000, int.MaxValue);
+            HouseGlobal.CurrentUser = new HouseUser { UserId = userId, UserName = "main" + userId, Password = "p", City = "Hangzhou", SaveModel = HouseSaveMode.Local, RegisterTime = DateTime.Now };
+            StringResource.ServerHost = CompanyServerFixture.NothingListens();
+            using (MainForm form = new MainForm())
+            {
+                HouseData data = new HouseData { UserId = userId, Title = "西湖花园", CommName = "西湖花园", AreaName = "西湖", Price = 100, BuildArea = 80 };
+                HouseDbHelper.SaveHouseData(data);
+                DevDataGridView grid = Field<DevDataGridView>(form, "dataGrid");
+                Search(form);
+                // The grid edits its current cell on enter; then the program ticks that row, as for a house just saved.
+                grid.CurrentCell = grid.Rows[0].Cells[0];
+                grid.BeginEdit(false);
+                grid.Rows[0].Cells[0].Value = true;
+
+                object list = typeof(MainForm).GetProperty("CurSelectList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                Assert.Equal(data.DbId, Assert.Single((List<HouseData>)list).DbId);
             }
         }
     }
