@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Windows.Forms;
 using HouseClientHelper;
 using HouseCommon;
 using Xunit;
@@ -60,6 +61,22 @@ namespace HouseClient.Tests
             Assert.Equal(back.Images[0].LocalImage, back.HouseTypeImages[0].LocalImage);
             Assert.NotEqual(image, back.Images[0].LocalImage);
             Assert.Equal(File.ReadAllBytes(image), File.ReadAllBytes(back.Images[0].LocalImage));
+        }
+
+        // HouseEdit saves the numbers the boxes show, typed ones too (Mono takes up a first typed text late)
+        [Fact]
+        public void HouseEditSavesTypedNumbers()
+        {
+            DbHelper.Initial();
+            HouseDbHelper.InitTalbe();
+            using (HouseEdit edit = new HouseEdit())
+            {
+                edit.Show();
+                edit.Controls.Find("txtTitle", true)[0].Text = "三房";
+                edit.Controls.Find("nudRoom", true)[0].Text = "3";
+                ((Button)edit.Controls.Find("btnSave", true)[0]).PerformClick();
+                Assert.Equal(3, HouseDbHelper.GetHouseData(edit.CurrentData.DbId).HouseType.RoomCount);
+            }
         }
 
         [Fact]

@@ -80,6 +80,15 @@ namespace HouseClient
             return Math.Max(nud.Minimum, Math.Min(nud.Maximum, (decimal)value));
         }
 
+        /// <summary>
+        /// 框里显示的数：Mono 的 NumericUpDown 不把载入后第一次键入的文字算作 Value
+        /// </summary>
+        private static decimal Typed(NumericUpDown nud)
+        {
+            decimal value;
+            return decimal.TryParse(nud.Text, out value) ? Math.Max(nud.Minimum, Math.Min(nud.Maximum, value)) : nud.Value;
+        }
+
         private void cbDataType_SelectedIndexChanged(object sender, EventArgs e)
         {
             this.lbPriceUnit.Text = this.cbDataType.SelectedIndex == (int)HouseDataType.Rent ? "元/月" : "万元";
@@ -98,13 +107,13 @@ namespace HouseClient
             data.Title = this.txtTitle.Text.Trim();
             data.AreaName = this.txtAreaName.Text.Trim();
             data.Address = this.txtAddress.Text.Trim();
-            data.BuildArea = (float)this.nudBuildArea.Value;
-            data.Price = (float)this.nudPrice.Value;
-            data.HouseType.RoomCount = (int)this.nudRoom.Value;
-            data.HouseType.OfficeCount = (int)this.nudHall.Value;
-            data.HouseType.ToiletCount = (int)this.nudToilet.Value;
-            data.HouseFloor.ProFloor = (int)this.nudFloor.Value;
-            data.HouseFloor.FloorNum = (int)this.nudFloorNum.Value;
+            data.BuildArea = (float)Typed(this.nudBuildArea);
+            data.Price = (float)Typed(this.nudPrice);
+            data.HouseType.RoomCount = (int)Typed(this.nudRoom);
+            data.HouseType.OfficeCount = (int)Typed(this.nudHall);
+            data.HouseType.ToiletCount = (int)Typed(this.nudToilet);
+            data.HouseFloor.ProFloor = (int)Typed(this.nudFloor);
+            data.HouseFloor.FloorNum = (int)Typed(this.nudFloorNum);
             data.FitmentType = this.cbFitment.Text.Trim();
             data.HouseOri = this.cbHouseOri.Text.Trim();
             data.Content = this.txtContent.Text;
