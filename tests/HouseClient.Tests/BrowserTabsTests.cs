@@ -16,7 +16,7 @@ namespace HouseClient.Tests
 
         public BrowserTabsTests()
         {
-            HouseGlobal.CurrentUser = new HouseUser { UserName = "demo", Password = "demo 123", City = city };
+            HouseGlobal.CurrentUser = new HouseUser { UserId = 7, UserName = "demo", Password = "demo 123", City = city };
         }
 
         public void Dispose()
@@ -62,8 +62,8 @@ namespace HouseClient.Tests
                          HouseListForm.GetPartnerUrl(HousePartnerType.LiveMySelf, "http://127.0.0.1:8090/user/rentedhouse.aspx?id=2"));
         }
 
-        // ImportSoufunHouse: a rent page is read into a house and handed, on the main window's thread, to the
-        // handler that downloads its images and saves it.
+        // ImportSoufunHouse: a rent page is read into a house of the current user and handed, on the main window's
+        // thread, to the handler that downloads its images and saves it.
         [Fact]
         public void ImportedPageBecomesAHouseHandedToTheSaveHandler()
         {
@@ -75,6 +75,7 @@ namespace HouseClient.Tests
             HouseData data = WebInfoImportBase.Create(HouseDataType.Rent).Import(Openlab.Utils.Html.HtmlDocument.Create(html), url, "demosite");
 
             Assert.Equal(HouseDataType.Rent, data.DataType);
+            Assert.Equal(7, data.UserId);
             Assert.Equal("西溪花园 两室一厅", data.Title);
             Assert.Equal(3200f, data.Price);
             Assert.Equal(89.5f, data.BuildArea);

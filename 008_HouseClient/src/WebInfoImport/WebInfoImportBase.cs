@@ -48,6 +48,7 @@ namespace HouseClient.WebInfoImport
         {
             HouseData data = new HouseData();
             data.DataType = DataType;
+            data.UserId = HouseGlobal.CurrentUser.UserId;
             data.CurrentUrl = url;
             data.RootPath = websiteKey;
             Match id = Regex.Match(url, @"(\d+)\D*$");
