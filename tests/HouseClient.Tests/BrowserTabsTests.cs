@@ -99,6 +99,13 @@ namespace HouseClient.Tests
             }
         }
 
+        // ImportSoufunHouse: an address whose page can't be had fails (the form logs it as failed) rather than giving a page.
+        [Fact]
+        public void AnAddressThatFailsGivesNoPage()
+        {
+            Assert.Throws<System.Net.WebException>(() => PostHouseDataManager.GetCurrentProxyDocumentProc("b12none", CompanyServerFixture.NothingListens() + "house/1.html"));
+        }
+
         /// <summary>A site whose login accepts only the password "ok".</summary>
         public class LoginOnlyPost : HousePostBase
         {

@@ -266,13 +266,18 @@ namespace HouseClient
         }
 
         /// <summary>
-        /// 以该网站已登录的会话下载网页，没有登录过时直接下载
+        /// 以该网站已登录的会话下载网页，没有登录过时直接下载；下载失败时抛出 WebException
         /// </summary>
         public static string GetProxyUrlProc(string siteKeyName, string url)
         {
             HousePostBase poster = FindLoginPoster(siteKeyName);
             HousePostData helper = poster != null ? poster.PostHelper : new HousePostData(System.Text.Encoding.UTF8, new HttpClient());
-            return helper.DownloadString(url);
+            string html, contentType;
+            if (!helper.DownloadString(url, null, null, out html, out contentType))
+            {
+                throw new System.Net.WebException("下载网页失败");
+            }
+            return html;
         }
 
         /// <summary>
