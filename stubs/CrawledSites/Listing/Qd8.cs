@@ -5,7 +5,10 @@
 // "信息标题：" …, hidden #Hidden2); users/ajax.ashx (raw body _type=_GetCityList / _GetDistrict&cid=) -> <option>s, the
 // city list ending in "$"; users/upload.aspx (__VIEWSTATE, file1) -> uploadsuccess('path'); users/submit/Default.aspx
 // stores the listing -> "发布成功" with a "查看该信息" link to /info/N.html, or <script>alert('…') when it lacks a field.
+// /info/N.html shows a listing as "…：…" items with its pictures (Hidden2); fangwucs/ and fangwucz/ list the sell and
+// rent listings; upload/… answers the pictures kept in data/qd8/upload.
 using System;
+using System.IO;
 using System.Linq;
 using System.Text;
 
@@ -19,6 +22,9 @@ public class Qd8 : Site
 
     static readonly (string Id, string Name)[] Areas = { ("101", "市南区"), ("102", "市北区"), ("103", "崂山区") };
     static readonly (string Id, string Area, string Name)[] Districts = { ("1011", "101", "香港中路"), ("1012", "101", "阳光花园"), ("1021", "102", "台东"), ("1031", "103", "石老人") };
+
+    // The category ids of sell listings (the rest are rent).
+    static bool Sell(string id) => new[] { "42", "277", "280" }.Contains(id);
 
     static string Options(params (string Value, string Text)[] items) => string.Concat(items.Select(o => "<option value=\"" + o.Value + "\">" + o.Text + "</option>"));
 
@@ -37,8 +43,18 @@ public class Qd8 : Site
         if (page.StartsWith("/info/") && page.EndsWith(".html"))
         {
             Posted v = Store.Get(Key, page.Substring(6).Replace(".html", ""));
-            return v == null ? Reply.NotFound() : Page("<h1>" + H(v.Title) + "</h1><div>" + H(v.F("content")) + "</div>");
+            string item(string label, string value) => "<li>" + label + "：" + H(value) + "</li>";
+            return v == null ? Reply.NotFound() : Page("<h1>" + H(v.Title) + "</h1><ul>" + item("所在小区", v.F("xiaoqu"))
+                + item("户型", v.F("shi") + "室" + v.F("ting") + "厅" + v.F("wei") + "卫") + item("建筑面积", v.F("mianji") + "平方米")
+                + (Sell(v.Kind) ? item("出售价格", v.F("jiage") + "万元") : item("租金", v.F("zj") + v.F("zujin"))) + item("楼层", v.F("louceng"))
+                + item("联系人", v.F("lianxiren")) + item("联系电话", v.F("shouji")) + "</ul><div>" + H(v.F("content")) + "</div>"
+                + string.Concat(v.F("Hidden2").Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Select(p => "<img src=\"" + H(p) + "\" />")));
         }
+        if (page == "/fangwucs/" || page == "/fangwucz/")
+            return Page("<ul>" + string.Concat(Store.Of(Key).Where(l => Sell(l.Kind) == page.Contains("cs")).Select(l => "<li><a href=\"/info/" + l.Id + ".html\">" + H(l.Title) + "</a></li>")) + "</ul>");
+        string picture = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", Key + page);
+        if (page.StartsWith("/upload/") && File.Exists(picture))
+            return new Reply { Bytes = File.ReadAllBytes(picture), ContentType = "image/jpeg" };
         if (s.User == null)
             return Reply.Redirect("/users_login.aspx");
         switch (page)
@@ -65,7 +81,7 @@ public class Qd8 : Site
         string[] parts = page.Split('/');
         if (parts.Length != 4 || parts[1] != "users" || parts[3] != "default.aspx" || !new[] { "fangwucs", "fangwucz", "dianpu", "xiezilou" }.Contains(parts[2]))
             return null;
-        bool sell = new[] { "42", "277", "280" }.Contains(r.Query["id"]);
+        bool sell = Sell(r.Query["id"]);
         string row(string label, string inputs) => "<tr><td>" + label + "</td><td>" + inputs + "</td></tr>";
         string input(string name) => "<input type=\"text\" name=\"" + name + "\" />";
         string checks(string name, params string[] texts) => string.Concat(texts.Select(t => "<input type=\"checkbox\" name=\"" + name + "\" value=\"" + t + "\" />" + t + " "));

@@ -1,5 +1,6 @@
 // Stand-in store of the listing sites (see Site.cs): the site accounts of data/site-accounts.json and the listings
-// posted to the sites, kept in data/posted.json next to the program.
+// posted to the sites, kept in data/posted.json next to the program, with the houses that other members posted
+// (data/houses.json: a sell and a rent house on qd8).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -49,7 +50,12 @@ public static class Store
     static List<Posted> All()
     {
         if (listings == null)
+        {
             listings = File.Exists(postedFile) ? new JavaScriptSerializer().Deserialize<List<Posted>>(File.ReadAllText(postedFile, Encoding.UTF8)) : new List<Posted>();
+            // The houses that other members posted (data/houses.json) are always there.
+            var houses = new JavaScriptSerializer().Deserialize<List<Posted>>(File.ReadAllText(Path.Combine(dir, "houses.json"), Encoding.UTF8));
+            listings.AddRange(houses.Where(h => !listings.Any(l => l.Site == h.Site && l.Id == h.Id)));
+        }
         return listings;
     }
 
@@ -59,7 +65,7 @@ public static class Store
     {
         lock (dir)
         {
-            var l = new Posted { Id = All().Select(x => x.Id).DefaultIfEmpty(1000).Max() + 1, Site = site, User = user, Title = title, Kind = kind, Images = images, PostedAt = DateTime.Now, Refreshed = DateTime.Now };
+            var l = new Posted { Id = All().Select(x => x.Id).Concat(new[] { 1000 }).Max() + 1, Site = site, User = user, Title = title, Kind = kind, Images = images, PostedAt = DateTime.Now, Refreshed = DateTime.Now };
             foreach (string k in fields.AllKeys.Where(k => k != null))
                 l.Fields[k] = fields[k];
             All().Add(l);
@@ -79,6 +85,13 @@ public static class Store
     {
         lock (dir)
             return All().Where(l => l.Site == site && l.User == user).OrderByDescending(l => l.Id).ToList();
+    }
+
+    // All the site's listings, newest first.
+    public static List<Posted> Of(string site)
+    {
+        lock (dir)
+            return All().Where(l => l.Site == site).OrderByDescending(l => l.Id).ToList();
     }
 
     public static bool Delete(string site, string user, string id)
