@@ -52,6 +52,17 @@ namespace HouseClient.Tests
             Assert.False(item.WebSite.CheckIsRightUrl("http://hz.demosite.test/rent/4711.html", WebSiteType.collect, ref reg));
         }
 
+        // SelectHouseList: where the data folder has no list file nor city codes, those shipped with the program serve.
+        [Fact]
+        public void ShippedListsAndCityCodesServeWhereTheDataFolderHasNone()
+        {
+            HouseGlobal.CurrentUser.City = "杭州";
+            HouseListUrl item = Assert.Single(SelectHouseList.GetLists(WebSiteType.Rent, HouseDataSubType.None));
+            string code = null;
+            Assert.True(AreaManager.Instance.CheckSite(item.WebSite.EnName, ref code));
+            Assert.Equal("http://hz.qd8.com.cn/fangwucz/", string.Format(item.Url, code));
+        }
+
         // The company's list pages carry the user; a reminder's URL keeps its own query.
         [Fact]
         public void PartnerPagesCarryTheUser()

@@ -59,7 +59,7 @@ namespace HouseClient
     }
 
     /// <summary>
-    /// 选择要浏览的网站房源列表。列表取自数据目录（CityManager.CurrentPath）下的 HouseListSites.xml：
+    /// 选择要浏览的网站房源列表。列表取自数据目录（CityManager.CurrentPath）下的 HouseListSites.xml（没有时取随程序发布的）：
     /// &lt;HouseList&gt;&lt;WebSite EnName="" Name="" SellReg="" RentReg=""&gt;&lt;List Type="collect|Rent" Name="" Url="" [SubType=""]/&gt;...
     /// </summary>
     public class SelectHouseList : BaseForm
@@ -89,12 +89,12 @@ namespace HouseClient
         }
 
         /// <summary>
-        /// HouseListSites.xml 里的全部列表，没有文件时为空
+        /// HouseListSites.xml 里的全部列表（数据目录里没有时用随程序发布的），都没有时为空
         /// </summary>
         public static List<HouseListUrl> Load()
         {
             List<HouseListUrl> list = new List<HouseListUrl>();
-            string file = Path.Combine(CityManager.CurrentPath, FileName);
+            string file = CityManager.OrShipped(Path.Combine(CityManager.CurrentPath, FileName));
             if (!File.Exists(file))
             {
                 return list;

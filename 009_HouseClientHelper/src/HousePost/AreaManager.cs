@@ -6,7 +6,8 @@ namespace HouseClient
 {
     /// <summary>
     /// 各网站对当前城市的编码（子域名、城市号等，发房类的 CityId、列表网址的 {0}）。
-    /// 取自当前城市数据目录（HouseAreaManager.GetCurrentPath）下的 SiteArea.config，每行“网站键名=编码”。
+    /// 取自当前城市数据目录（HouseAreaManager.GetCurrentPath）下的 SiteArea.config，每行“网站键名=编码”；
+    /// 没有时取随程序发布的（程序目录下“城市\SiteArea.config”）。
     /// </summary>
     public class AreaManager
     {
@@ -18,7 +19,7 @@ namespace HouseClient
         public bool CheckSite(string siteName, ref string code)
         {
             string value;
-            if (AreaConfig.Read(Path.Combine(HouseAreaManager.GetCurrentPath, "SiteArea.config")).TryGetValue(siteName ?? string.Empty, out value))
+            if (AreaConfig.Read(CityManager.OrShipped(Path.Combine(HouseAreaManager.GetCurrentPath, "SiteArea.config"))).TryGetValue(siteName ?? string.Empty, out value))
             {
                 code = value;
                 return true;

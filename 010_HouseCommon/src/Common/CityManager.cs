@@ -46,6 +46,14 @@ namespace HouseCommon
             get { return string.Equals(ConfigurationManager.AppSettings["IsServer"], "true", StringComparison.OrdinalIgnoreCase); }
         }
 
+        /// <summary>
+        /// 数据目录下的文件 file；数据目录里没有时为程序目录下同一位置随程序发布的文件
+        /// </summary>
+        public static string OrShipped(string file)
+        {
+            return File.Exists(file) ? file : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file.Substring(CurrentPath.Length + 1));
+        }
+
         internal static string EnsureDirectory(string path)
         {
             if (!Directory.Exists(path))
