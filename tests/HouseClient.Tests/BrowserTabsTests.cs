@@ -16,7 +16,7 @@ namespace HouseClient.Tests
 
         public BrowserTabsTests()
         {
-            HouseGlobal.CurrentUser = new HouseUser { UserName = "demo", Password = "demo 123", City = city };
+            HouseGlobal.CurrentUser = new HouseUser { UserId = 7, UserName = "demo", Password = "demo 123", City = city };
         }
 
         public void Dispose()
@@ -52,6 +52,17 @@ namespace HouseClient.Tests
             Assert.False(item.WebSite.CheckIsRightUrl("http://hz.demosite.test/rent/4711.html", WebSiteType.collect, ref reg));
         }
 
+        // SelectHouseList: where the data folder has no list file nor city codes, those shipped with the program serve.
+        [Fact]
+        public void ShippedListsAndCityCodesServeWhereTheDataFolderHasNone()
+        {
+            HouseGlobal.CurrentUser.City = "杭州";
+            HouseListUrl item = Assert.Single(SelectHouseList.GetLists(WebSiteType.Rent, HouseDataSubType.None));
+            string code = null;
+            Assert.True(AreaManager.Instance.CheckSite(item.WebSite.EnName, ref code));
+            Assert.Equal("http://hz.qd8.com.cn/fangwucz/", string.Format(item.Url, code));
+        }
+
         // The company's list pages carry the user; a reminder's URL keeps its own query.
         [Fact]
         public void PartnerPagesCarryTheUser()
@@ -62,8 +73,8 @@ namespace HouseClient.Tests
                          HouseListForm.GetPartnerUrl(HousePartnerType.LiveMySelf, "http://127.0.0.1:8090/user/rentedhouse.aspx?id=2"));
         }
 
-        // ImportSoufunHouse: a rent page is read into a house and handed, on the main window's thread, to the
-        // handler that downloads its images and saves it.
+        // ImportSoufunHouse: a rent page is read into a house of the current user and handed, on the main window's
+        // thread, to the handler that downloads its images and saves it.
         [Fact]
         public void ImportedPageBecomesAHouseHandedToTheSaveHandler()
         {
@@ -75,6 +86,7 @@ namespace HouseClient.Tests
             HouseData data = WebInfoImportBase.Create(HouseDataType.Rent).Import(Openlab.Utils.Html.HtmlDocument.Create(html), url, "demosite");
 
             Assert.Equal(HouseDataType.Rent, data.DataType);
+            Assert.Equal(7, data.UserId);
             Assert.Equal("西溪花园 两室一厅", data.Title);
             Assert.Equal(3200f, data.Price);
             Assert.Equal(89.5f, data.BuildArea);
@@ -96,6 +108,13 @@ namespace HouseClient.Tests
                 Assert.Equal("demosite", savedSite);
                 Assert.Same(data, done);
             }
+        }
+
+        // ImportSoufunHouse: an address whose page can't be had fails (the form logs it as failed) rather than giving a page.
+        [Fact]
+        public void AnAddressThatFailsGivesNoPage()
+        {
+            Assert.Throws<System.Net.WebException>(() => PostHouseDataManager.GetCurrentProxyDocumentProc("b12none", CompanyServerFixture.NothingListens() + "house/1.html"));
         }
 
         /// <summary>A site whose login accepts only the password "ok".</summary>

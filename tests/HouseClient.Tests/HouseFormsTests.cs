@@ -64,6 +64,22 @@ namespace HouseClient.Tests
             Assert.Equal(File.ReadAllBytes(image), File.ReadAllBytes(back.Images[0].LocalImage));
         }
 
+        // HouseEdit saves the numbers the boxes show, typed ones too (Mono takes up a first typed text late)
+        [Fact]
+        public void HouseEditSavesTypedNumbers()
+        {
+            DbHelper.Initial();
+            HouseDbHelper.InitTalbe();
+            using (HouseEdit edit = new HouseEdit())
+            {
+                edit.Show();
+                edit.Controls.Find("txtTitle", true)[0].Text = "三房";
+                edit.Controls.Find("nudRoom", true)[0].Text = "3";
+                ((Button)edit.Controls.Find("btnSave", true)[0]).PerformClick();
+                Assert.Equal(3, HouseDbHelper.GetHouseData(edit.CurrentData.DbId).HouseType.RoomCount);
+            }
+        }
+
         [Fact]
         public void WatermarkIsDrawnOnlyWhenEnabled()
         {
