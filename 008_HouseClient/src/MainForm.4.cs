@@ -262,6 +262,8 @@ namespace HouseClient
             RefreshPostDetailHandler = new Action(RefreshPostDetail);
             PostHouseDataManager.Instance.ShowPostStatusWindow = ShowPostStatusWindowHandler;
             PostHouseDataManager.Instance.RefreshStatusWindow = RefreshPostStatusWindowHandler;
+            // 发房和登录网站要输入验证码时，在界面线程上弹出验证码窗口
+            PostHouseDataManager.Instance.InputImageCodeHandler = args => BeginInvoke(new Action(() => InputImageCode.Open(this, args, string.Empty)));
         }
         /// <summary>
         /// 刷新按钮事件

@@ -7,7 +7,7 @@ namespace HouseClient
 {
     /// <summary>
     /// 发布、刷新、删除的进度和结果：每条工作一行（网站、账号、房源、操作、状态、结果网址或消息）。
-    /// 主窗口在开始执行时 ReBind、一条有了结果时 ReLoad；关闭时只隐藏，发房中要输入验证码时由它弹出验证码窗口
+    /// 主窗口在开始执行时 ReBind、一条有了结果时 ReLoad；关闭时只隐藏
     /// </summary>
     public partial class ShowPostDataDetail : BaseForm
     {
@@ -18,7 +18,6 @@ namespace HouseClient
             InitializeComponent();
             HouseHelper.SetDoubleBuffered(this.dgvItems, true);
             Current = this;
-            PostHouseDataManager.Instance.InputImageCodeHandler = InputImageCodeProc;
         }
 
         /// <summary>
@@ -90,14 +89,6 @@ namespace HouseClient
             {
                 this.dgvItems.Rows.Clear();
             }
-        }
-
-        /// <summary>
-        /// 发房线程请用户输入验证码：在界面线程上弹出验证码窗口
-        /// </summary>
-        private void InputImageCodeProc(InputImageCodeArgs args)
-        {
-            BeginInvoke(new Action(() => InputImageCode.Open(this, args, string.Empty)));
         }
 
         private void dgvItems_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
