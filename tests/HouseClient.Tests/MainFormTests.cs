@@ -1,5 +1,8 @@
 using System;
+using System.Linq;
 using System.Reflection;
+using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using HouseCommon;
 using Melrovik.Client.Controls;
@@ -53,6 +56,55 @@ namespace HouseClient.Tests
                 Search(form);
                 Assert.Equal(1, grid.Rows.Count);
                 Assert.Equal("西湖花园 0", Assert.IsType<HouseData>(grid.Rows[0].Tag).Title);
+            }
+        }
+
+        /// <summary>A site whose login asks for a captcha and takes "good".</summary>
+        public class CaptchaLoginPost : HousePostBase
+        {
+            public CaptchaLoginPost() : base(Encoding.UTF8) { }
+
+            protected override void LoginProc() => AutoYzmEx("请输入登录验证码", code => LoginCallback(code == "good", string.Empty));
+
+            protected override void PostHouseData() { }
+        }
+
+        private static void Pump(Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(50);
+            }
+        }
+
+        // LoginWebSite before the post window was ever opened: the main window asks for the captcha, and the login
+        // is the engine's own session for that account, which the import then uses.
+        [Fact]
+        public void ALoginWebSiteCaptchaIsAskedInAWindowAndTheLoginIsKeptForTheImport()
+        {
+            HousePostBaseManager.CreateManager.PostClasses["b19captcha"] = typeof(CaptchaLoginPost).AssemblyQualifiedName;
+            HouseGlobal.CurrentUser = new HouseUser { UserId = 19, UserName = "main19", Password = "p", City = "杭州", SaveModel = HouseSaveMode.Local, RegisterTime = DateTime.Now };
+            StringResource.ServerHost = CompanyServerFixture.NothingListens();
+            PostHouseDataManager.Instance.Clear();
+            PostHouseDataManager.Instance.InputImageCodeHandler = null;
+            using (MainForm form = new MainForm())
+            {
+                IntPtr handle = form.Handle;
+                string result = null;
+                AutoLoginForm.Login(new SiteUserInfo { SiteName = "b19captcha", UserName = "u" }, (ok, msg) => result = ok + msg);
+                Pump(() =>
+                {
+                    InputImageCode captcha = Application.OpenForms.OfType<InputImageCode>().FirstOrDefault(f => f.Visible);
+                    if (captcha != null)
+                    {
+                        captcha.Controls.Find("txtCode", true)[0].Text = "good";
+                        ((Button)captcha.Controls.Find("btnOk", true)[0]).PerformClick();
+                    }
+                    return result != null;
+                });
+                Assert.Equal("True", result);
+                Assert.True(PostHouseDataManager.GetCurrentProxyStateProc("b19captcha"));
             }
         }
     }

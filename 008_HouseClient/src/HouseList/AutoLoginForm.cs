@@ -59,21 +59,15 @@ namespace HouseClient
         }
 
         /// <summary>
-        /// 用网站的发房类登录 user：先看是否已登录，未登录时执行该类的登录，结果交给 callback
+        /// 用发房引擎为该账号保留的发房类实例登录 user（转载房源以它的会话取网页）：先看是否已登录，未登录时执行该类的登录，结果交给 callback
         /// </summary>
         public static void Login(SiteUserInfo user, Action<bool, string> callback)
         {
-            HousePostBase poster = CreateManager.GetHousePost(user.SiteName);
+            HousePostBase poster = PostHouseDataManager.Instance.GetPoster(user);
             if (poster == null)
             {
                 callback(false, "不支持该网站：" + user.SiteName);
                 return;
-            }
-            poster.CurrentSiteUser = user;
-            string cityId = null;
-            if (AreaManager.Instance.CheckSite(user.SiteName, ref cityId))
-            {
-                poster.CityId = cityId;
             }
             poster.LoginCallback = callback;
             try

@@ -177,9 +177,9 @@ namespace HouseClient
         }
 
         /// <summary>
-        /// 账号的发房类实例，同一账号共用一个（保留登录的 Cookie）
+        /// 账号的发房类实例，同一账号共用一个（保留登录的 Cookie；登录网站也用它）
         /// </summary>
-        private HousePostBase GetPoster(SiteUserInfo siteUser)
+        internal HousePostBase GetPoster(SiteUserInfo siteUser)
         {
             string key = siteUser.SiteName + "\n" + siteUser.UserName;
             lock (_sync)
