@@ -5,6 +5,7 @@ using System.Data;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Web;
@@ -264,6 +265,8 @@ namespace HouseClient
             PostHouseDataManager.Instance.RefreshStatusWindow = RefreshPostStatusWindowHandler;
             // 发房和登录网站要输入验证码时，在界面线程上弹出验证码窗口
             PostHouseDataManager.Instance.InputImageCodeHandler = args => BeginInvoke(new Action(() => InputImageCode.Open(this, args, string.Empty)));
+            // 上次保存的定时刷新时间，展开方式与“刷新设置”保存时相同
+            PostEnableSiteManage.Instance.RefreshTimes = RefreshSetting.Load().SelectMany(t => t.Value.Select(m => new Size(t.Key, m))).ToList();
         }
         /// <summary>
         /// 刷新按钮事件
@@ -352,6 +355,21 @@ namespace HouseClient
             }
             PostHouseDataManager.Instance.AddRefreshInfo(siteList, list, postTime);
             // 执行刷新
+            DoPost();
+        }
+
+        /// <summary>
+        /// 定时刷新：发布过的房源在发布时的网站、账号上刷新，与刷新按钮同走 AddRefreshInfo、DoPost；
+        /// 服务到期的网站和刷新按钮一样不能选
+        /// </summary>
+        private void RefreshPostedHouses()
+        {
+            List<PostWebSite> sites = PostWebSiteManager.Instance.WebSiteList.FindAll(s => s.EnabledPost);
+            DateTime? postTime = PostEnableSiteManage.Instance.PostMinute > 0 ? HouseGlobal.SrvDateTime : (DateTime?)null;
+            foreach (SiteUserInfo user in GetSiteUserListByPostUser(sites, null))
+            {
+                PostHouseDataManager.Instance.AddRefreshInfo(new List<SiteUserInfo> { user }, HouseDbHelper.GetPostedHouses(user.WebSite.SiteId, user.UserName), postTime);
+            }
             DoPost();
         }
 
@@ -760,6 +778,12 @@ namespace HouseClient
             // 个人房源
             try
             {
+                // 刷新设置的时间点到了（每分钟查一次）
+                DateTime now = DateTime.Now;
+                if (PostEnableSiteManage.Instance.RefreshTimes.Contains(new Size(now.Hour, now.Minute)))
+                {
+                    this.Invoke(new MethodInvoker(RefreshPostedHouses));
+                }
                 if (ExtracterConfig.PerhouseVersionType == PerhouseVersionTypeEnum.生意管家)
                 {
                     if (personalHouseListForm == null)

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -105,6 +107,48 @@ namespace HouseClient.Tests
                 });
                 Assert.Equal("True", result);
                 Assert.True(PostHouseDataManager.GetCurrentProxyStateProc("b19captcha"));
+            }
+        }
+
+        // A saved refresh time, loaded when the main window starts, refreshes the posted houses through the engine
+        // when it comes, each on the site and account it was posted with; a site whose service ended is left out.
+        [Fact]
+        public void ASavedRefreshTimeRefreshesThePostedHousesOnSitesInService()
+        {
+            HousePostBaseManager.CreateManager.PostClasses["b19paid"] = typeof(PostingEngineTests.FakePost).AssemblyQualifiedName;
+            HouseGlobal.CurrentUser = new HouseUser { UserId = 19, UserName = "main19", Password = "p", City = "杭州", SaveModel = HouseSaveMode.Local, RegisterTime = DateTime.Now };
+            StringResource.ServerHost = CompanyServerFixture.NothingListens();
+            PostHouseDataManager.Instance.Clear();
+            PostEnableSiteManage.Instance.RefreshTimes = null;
+            DateTime now = DateTime.Now;
+            RefreshSetting.Save(new[] { now, now.AddMinutes(1) }.GroupBy(t => t.Hour).ToDictionary(g => g.Key, g => g.Select(t => t.Minute).ToList()));
+            try
+            {
+                using (MainForm form = new MainForm())
+                {
+                    IntPtr handle = form.Handle;
+                    PostWebSite paid = new PostWebSite { SiteId = 9101, SiteKeyName = "b19paid", SiteName = "b19paid", Free = true, Users = new List<PostWebSiteUser> { new PostWebSiteUser { Id = 1, UserName = "u" } } };
+                    PostWebSite ended = new PostWebSite { SiteId = 9102, SiteKeyName = "b19ended", SiteName = "b19ended", ServiceEndTime = now.AddDays(-1), Users = new List<PostWebSiteUser> { new PostWebSiteUser { Id = 2, UserName = "u" } } };
+                    PostWebSiteManager.Instance.WebSiteList.AddRange(new[] { paid, ended });
+                    HouseData house = new HouseData { UserId = 19, Title = "定时刷新" + now.Ticks };
+                    HouseDbHelper.SaveHouseData(house);
+                    HouseDbHelper.UpdatePost(house.DbId, paid.SiteId, house.Title, "http://site/1", "r1", "u", now, false);
+                    HouseDbHelper.UpdatePost(house.DbId, ended.SiteId, house.Title, "http://site/2", "r2", "u", now, false);
+                    typeof(MainForm).GetMethod("remindTimerCallBack", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null });
+                    Pump(() => !PostHouseDataManager.Instance.IsRun);
+
+                    PostItem item = Assert.Single(PostHouseDataManager.Instance.Items);
+                    Assert.Equal(PostAction.Refresh, item.Action);
+                    Assert.Equal(new[] { "b19paid", "u", house.Title, "r1" }, new[] { item.SiteUser.SiteName, item.SiteUser.UserName, item.Data.Title, item.DataId });
+                    ShowPostDataDetail.Current.Dispose();
+                }
+            }
+            finally
+            {
+                File.Delete(Path.Combine(CityManager.UserPath, RefreshSetting.FileName));
+                PostEnableSiteManage.Instance.RefreshTimes = null;
+                PostWebSiteManager.Instance.ClearCachePostList();
+                PostHouseDataManager.Instance.Clear();
             }
         }
     }

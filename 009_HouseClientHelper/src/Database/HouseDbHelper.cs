@@ -393,6 +393,26 @@ namespace HouseClient
         }
 
         /// <summary>
+        /// 用该账号发布到该网站的房源（定时刷新用）
+        /// </summary>
+        public static List<HouseData> GetPostedHouses(int siteId, string accountName)
+        {
+            List<int> ids = new List<int>();
+            using (SqliteConnection conn = DbHelper.Open(DBKey.Default))
+            using (SqliteCommand cmd = DbHelper.Command(conn, "SELECT DISTINCT HouseId FROM PostInfo WHERE SiteId=@SiteId AND AccountName=@AccountName", "@SiteId", siteId, "@AccountName", accountName))
+            using (SqliteDataReader reader = cmd.ExecuteReader())
+            {
+                while (reader.Read())
+                {
+                    ids.Add(reader.GetInt32(0));
+                }
+            }
+            List<HouseData> list = ids.ConvertAll(GetHouseData);
+            list.RemoveAll(d => d == null);
+            return list;
+        }
+
+        /// <summary>
         /// 房源是否已用同一账号、同一标题发布到该网站；该网站有此房源的发布记录时 isExists 设为 true
         /// </summary>
         public static bool CheckIsPost(int houseId, int siteId, string title, string accountName, ref bool isExists)
