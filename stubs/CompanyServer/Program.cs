@@ -72,7 +72,9 @@ public static class Program
                 body = ms.ToArray();
             }
             byte[] answer;
-            if (handlers.TryGetValue(Normalize(request.Url.AbsolutePath), out var handle))
+            // A handler for "dir/*" answers every file in dir that has no handler of its own.
+            if (handlers.TryGetValue(Normalize(request.Url.AbsolutePath), out var handle)
+                || handlers.TryGetValue(Regex.Replace(Normalize(request.Url.AbsolutePath), "[^/]+$", "*"), out handle))
             {
                 answer = handle(request, body);
             }
