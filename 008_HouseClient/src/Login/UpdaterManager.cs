@@ -58,7 +58,7 @@ public static class UpdaterManager
     {
         try
         {
-            Process.Start(Path.Combine(CityManager.CurrentPath, UpdaterFileName));
+            Process.Start(Path.Combine(HouseHelper.GetExecuteDir(), UpdaterFileName));
         }
         catch (Exception ex)
         {
