@@ -458,7 +458,6 @@ namespace HouseClient.CouldAres
                         foreach (HouseImage image10 in response2.Images)
                         {
                             HouseImage image11 = image10;
-                            HouseDbHelper.InsertImagesToDb(data, image11, DBKey.Default);
                             string sourceFileName = Path.Combine(str, image11.HouseLocalName);
                             if ((sourceFileName != image11.LocalImage) && IsInsideFolder(str, sourceFileName))
                             {
@@ -502,6 +501,7 @@ namespace HouseClient.CouldAres
                                     HouseDbHelper.SafeWaterProc(image11);
                                 }
                             }
+                            HouseDbHelper.InsertImagesToDb(data, image11, DBKey.Default);
                         }
                     }
                 }

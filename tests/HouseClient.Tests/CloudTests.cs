@@ -76,6 +76,8 @@ namespace HouseClient.Tests
                 Assert.True(saved);
                 int id = data.DbId;
                 string md5 = data.Images[0].Md5;
+                // The copy that CouldHelper keeps names the picture in the house's folder, the one a watermark is drawn on.
+                Assert.Equal(Path.Combine(DBKey.Default.ImagePath, id.ToString()), Path.GetDirectoryName(HouseDbHelper.GetHouseData(id).Images[0].LocalImage));
 
                 // A restart with an empty local database: no local house, image file or picture cache.
                 HouseDbHelper.Delete(id);
