@@ -271,8 +271,12 @@ namespace HouseClient
         {
             using (SqliteCommand cmd = DbHelper.Command(conn, "SELECT Data FROM CustomerInfo WHERE HouseId=@HouseId", "@HouseId", data.DbId))
             {
+                // 没有联系人记录时（云端房源在本机的一份不存联系人）用房源自己带的
                 string xml = cmd.ExecuteScalar() as string;
-                data.CustomerData = xml == null ? null : FromXml<CustomerData>(xml);
+                if (xml != null)
+                {
+                    data.CustomerData = FromXml<CustomerData>(xml);
+                }
             }
         }
 
