@@ -560,7 +560,27 @@ namespace HouseClient
                         {
                             this._dictDbClick[data.DbId] = DateTime.Now;
 
-                            EditHouseData(row, data, false);
+                            if (HouseGlobal.CurrentUser.SaveModel == HouseSaveMode.云端在线模式)
+                            {
+                                // A listed cloud house names no picture files of this machine: it is edited as
+                                // fetched (the kept copy, or the cloud's), so its pictures are saved back with it.
+                                CouldHelper.DownloadList(new List<HouseData> { data }, (dList) =>
+                                {
+                                    if (dList.Count > 0)
+                                    {
+                                        EditHouseData(row, dList[0], false);
+                                    }
+                                    else
+                                    {
+                                        this._dictDbClick.Remove(data.DbId);
+                                        this.ShowTip("下载房源失败");
+                                    }
+                                });
+                            }
+                            else
+                            {
+                                EditHouseData(row, data, false);
+                            }
                         }
                     }
                 }

@@ -101,11 +101,28 @@ namespace HouseClient.Tests
                 string local = Assert.Single(back.Images).LocalImage;
                 Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(File.Exists(local + ".source") ? local + ".source" : local));
 
+                // Edited in the main window, the house keeps its picture in the cloud, though the listed house names a file
+                // this machine no longer has: the edit starts from the copy that CouldHelper keeps.
+                File.Delete(file);
+                MethodInfo save = typeof(HouseEdit).GetMethod("btnSave_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+                using (System.Windows.Forms.Timer saver = new System.Windows.Forms.Timer { Interval = 200 })
+                {
+                    saver.Tick += (s, e) => Application.OpenForms.OfType<HouseEdit>().Take(1).ToList().ForEach(f => { saver.Stop(); save.Invoke(f, new object[] { null, EventArgs.Empty }); });
+                    saver.Start();
+                    int row = grid.Rows.Cast<DataGridViewRow>().Single(r => ((HouseData)r.Tag).DbId == id).Index;
+                    typeof(MainForm).GetMethod("dataGrid_CellDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { grid, new DataGridViewCellEventArgs(1, row) });
+                    WaitFor(() => answers == 2);
+                }
+                HouseData edited = null;
+                CouldHelper.GetHouseData(id, h => edited = h);
+                WaitFor(() => edited != null);
+                Assert.Single(edited.HouseSaveImages);
+
                 bool deleted = false;
                 CouldHelper.Delete(new List<int> { id }, () => deleted = true);
                 WaitFor(() => deleted);
                 search.Invoke(form, new object[] { null, EventArgs.Empty });
-                WaitFor(() => answers == 2);
+                WaitFor(() => answers == 3);
                 Assert.DoesNotContain(grid.Rows.Cast<DataGridViewRow>(), r => ((HouseData)r.Tag).DbId == id);
             }
         }
