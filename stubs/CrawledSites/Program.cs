@@ -8,6 +8,8 @@
 //
 // It listens with a TcpListener on 127.0.0.1: Mono's HttpListener bound to 127.0.0.1 rejects (400) proxy
 // requests, whose host is the site's, and a wildcard prefix would listen on every interface.
+// Each answer closes its connection and says so in Proxy-Connection too: through a proxy, Mono's client reads
+// that header, not Connection, and would otherwise send its next request on the closed connection.
 //
 // The listing sites that the posting classes post to are answered by Listing/*.cs in the same process.
 //
@@ -146,7 +148,7 @@ public static class Program
                 Console.WriteLine(requestLine + " -> " + status);
                 byte[] body = encode.GetBytes(page);
                 byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + (status == 200 ? " OK" : " Not Found") + "\r\nContent-Type: text/html; charset=" + encode.WebName
-                    + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                    + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n");
                 stream.Write(head, 0, head.Length);
                 stream.Write(body, 0, body.Length);
             }

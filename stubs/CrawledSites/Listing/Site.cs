@@ -163,7 +163,7 @@ public class Reply
     public void Write(NetworkStream stream)
     {
         string reason = Status == 200 ? "OK" : Status == 302 ? "Found" : Status == 404 ? "Not Found" : "Error";
-        var head = new StringBuilder("HTTP/1.1 " + Status + " " + reason + "\r\nContent-Type: " + ContentType + "\r\nContent-Length: " + Bytes.Length + "\r\nConnection: close\r\n");
+        var head = new StringBuilder("HTTP/1.1 " + Status + " " + reason + "\r\nContent-Type: " + ContentType + "\r\nContent-Length: " + Bytes.Length + "\r\nConnection: close\r\nProxy-Connection: close\r\n");
         foreach (string h in Headers)
             head.Append(h).Append("\r\n");
         byte[] b = Encoding.UTF8.GetBytes(head.Append("\r\n").ToString());
