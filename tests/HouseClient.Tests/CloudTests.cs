@@ -161,6 +161,28 @@ namespace HouseClient.Tests
             Assert.DoesNotContain(HouseDbHelper.GetLocalHouseData(DBKey.Init(1), true, false, 1, null, 1, out int count, 0, null, 0), h => h.Title == title);
         }
 
+        // In cloud mode the houses of a backup file are imported into the cloud.
+        [Fact]
+        public void ABackupFileIsImportedIntoTheCloudInCloudMode()
+        {
+            UseCloud();
+            string title = "云端导入 " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            string file = Path.Combine(Path.GetTempPath(), title + ".hdb");
+            HouseMainHelper.Export(new List<HouseData> { new HouseData { Title = title } }, file);
+            using (Form invoker = new Form())
+            {
+                CouldHelper.InvokeControl = invoker;
+                Assert.NotEqual(IntPtr.Zero, invoker.Handle);
+                List<HouseData> saved = null;
+                HouseMainHelper.ImportToCloud(file, list => saved = list);
+                WaitFor(() => saved != null);
+                HouseData back = null;
+                CouldHelper.GetHouseData(Assert.Single(saved).DbId, h => back = h);
+                WaitFor(() => back != null);
+                Assert.Equal(title, back.Title);
+            }
+        }
+
         [Fact]
         public void FollowUpIsSavedAndListedInTheCloudInCloudMode()
         {

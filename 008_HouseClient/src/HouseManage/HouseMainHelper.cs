@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml.Serialization;
+using HouseClient.CouldAres;
 using HouseCommon;
 
 namespace HouseClient
@@ -58,7 +59,7 @@ namespace HouseClient
         }
 
         /// <summary>
-        /// 从用户选的文件导入房源到本地库，完成后调用 callback（主窗口重新查询）
+        /// 从用户选的文件导入房源到本地库（云端模式下存到云端），完成后调用 callback（主窗口重新查询）
         /// </summary>
         public static void Import(Icon icon, Form owner, Action<object, EventArgs> callback)
         {
@@ -71,6 +72,15 @@ namespace HouseClient
                 }
                 try
                 {
+                    if (HouseGlobal.CurrentUser.SaveModel == HouseSaveMode.Net)
+                    {
+                        ImportToCloud(dlg.FileName, saved =>
+                        {
+                            BaseForm.ShowInfo(string.Format("成功导入 {0} 条房源", saved.Count));
+                            callback?.Invoke(null, EventArgs.Empty);
+                        });
+                        return;
+                    }
                     int count = Import(dlg.FileName);
                     BaseForm.ShowInfo(string.Format("成功导入 {0} 条房源", count));
                 }
@@ -100,6 +110,31 @@ namespace HouseClient
                 HouseDbHelper.SaveHouseData(data);
             }
             return list.Count;
+        }
+
+        /// <summary>
+        /// 云端模式：文件里的房源都作为新房源存到云端（CouldHelper 在本机留一份），都有了结果后把存好的交给 done
+        /// </summary>
+        public static void ImportToCloud(string fileName, Action<List<HouseData>> done)
+        {
+            List<HouseData> list = Read(fileName, DBKey.Default.ImagePath), saved = new List<HouseData>();
+            int left = list.Count;
+            foreach (HouseData data in list)
+            {
+                data.DbId = 0;
+                data.UserId = HouseGlobal.CurrentUser.UserId;
+                CouldHelper.SaveHouseData(data, (ok, result) =>
+                {
+                    if (ok)
+                    {
+                        saved.Add(data);
+                    }
+                    if (--left == 0)
+                    {
+                        done(saved);
+                    }
+                });
+            }
         }
 
         /// <summary>
