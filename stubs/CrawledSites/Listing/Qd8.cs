@@ -44,7 +44,7 @@ public class Qd8 : Site
         {
             Posted v = Store.Get(Key, page.Substring(6).Replace(".html", ""));
             string item(string label, string value) => "<li>" + label + "：" + H(value) + "</li>";
-            return v == null ? Reply.NotFound() : Page("<h1>" + H(v.Title) + "</h1><ul>" + item("所在小区", v.F("xiaoqu"))
+            return v == null ? Reply.NotFound() : Page("<h1>" + H(v.Title) + "</h1><ul>" + item("所在区域", Areas.FirstOrDefault(a => a.Id == v.F("area1")).Name) + item("所在小区", v.F("xiaoqu"))
                 + item("户型", v.F("shi") + "室" + v.F("ting") + "厅" + v.F("wei") + "卫") + item("建筑面积", v.F("mianji") + "平方米")
                 + (Sell(v.Kind) ? item("出售价格", v.F("jiage") + "万元") : item("租金", v.F("zj") + v.F("zujin"))) + item("楼层", v.F("louceng"))
                 + item("联系人", v.F("lianxiren")) + item("联系电话", v.F("shouji")) + "</ul><div>" + H(v.F("content")) + "</div>"
