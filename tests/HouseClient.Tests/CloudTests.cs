@@ -15,7 +15,7 @@ using Xunit;
 
 namespace HouseClient.Tests
 {
-    public class CloudTests : IClassFixture<CompanyServerFixture>
+    public class CloudTests : IClassFixture<CompanyServerFixture>, IDisposable
     {
         private readonly CompanyServerFixture fixture;
 
@@ -25,6 +25,9 @@ namespace HouseClient.Tests
             DbHelper.Initial();
             HouseDbHelper.InitTalbe();
         }
+
+        // The classes after this one save and read local houses.
+        public void Dispose() => HouseGlobal.CurrentUser.SaveModel = HouseSaveMode.Local;
 
         // The stand-in's demo account in cloud mode; the cloud and its picture host are the stand-in.
         private void UseCloud()

@@ -68,7 +68,6 @@ namespace HouseClient.Tests
         [Fact]
         public void HouseEditSavesTypedNumbers()
         {
-            HouseGlobal.CurrentUser = new HouseUser { UserId = 18, UserName = "forms18", SaveModel = HouseSaveMode.Local };
             DbHelper.Initial();
             HouseDbHelper.InitTalbe();
             using (HouseEdit edit = new HouseEdit())

@@ -89,6 +89,7 @@ namespace HouseClient.Tests
             finally
             {
                 File.Delete(Path.Combine(CityManager.UserPath, SetUserMode.FileName));
+                HouseGlobal.CurrentUser.SaveModel = HouseSaveMode.Local;
             }
         }
 
