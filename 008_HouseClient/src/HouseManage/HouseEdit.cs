@@ -87,7 +87,7 @@ namespace HouseClient
         private static decimal Typed(NumericUpDown nud)
         {
             decimal value;
-            return decimal.TryParse(nud.Text, out value) ? Math.Max(nud.Minimum, Math.Min(nud.Maximum, value)) : nud.Value;
+            return decimal.TryParse(nud.Text, out value) ? ToDecimal((float)value, nud) : nud.Value;
         }
 
         private void cbDataType_SelectedIndexChanged(object sender, EventArgs e)
