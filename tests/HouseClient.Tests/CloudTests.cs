@@ -39,7 +39,7 @@ namespace HouseClient.Tests
         }
 
         // CouldHelper answers through InvokeControl: the messages are pumped while waiting.
-        private static void WaitFor(Func<bool> done)
+        internal static void WaitFor(Func<bool> done)
         {
             for (int i = 0; i < 3000 && !done(); i++)
             {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using HouseCommon;
 using Melrovik.Client.Controls;
@@ -98,15 +97,6 @@ namespace HouseClient.Tests
             protected override void PostHouseData() { }
         }
 
-        private static void Pump(Func<bool> done)
-        {
-            for (int i = 0; i < 100 && !done(); i++)
-            {
-                Application.DoEvents();
-                Thread.Sleep(50);
-            }
-        }
-
         // LoginWebSite before the post window was ever opened: the main window asks for the captcha, and the login
         // is the engine's own session for that account, which the import then uses.
         [Fact]
@@ -122,7 +112,7 @@ namespace HouseClient.Tests
                 IntPtr handle = form.Handle;
                 string result = null;
                 AutoLoginForm.Login(new SiteUserInfo { SiteName = "b19captcha", UserName = "u" }, (ok, msg) => result = ok + msg);
-                Pump(() =>
+                CloudTests.WaitFor(() =>
                 {
                     InputImageCode captcha = Application.OpenForms.OfType<InputImageCode>().FirstOrDefault(f => f.Visible);
                     if (captcha != null)
@@ -162,7 +152,7 @@ namespace HouseClient.Tests
                     HouseDbHelper.UpdatePost(house.DbId, paid.SiteId, house.Title, "http://site/1", "r1", "u", now, false);
                     HouseDbHelper.UpdatePost(house.DbId, ended.SiteId, house.Title, "http://site/2", "r2", "u", now, false);
                     typeof(MainForm).GetMethod("remindTimerCallBack", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null });
-                    Pump(() => !PostHouseDataManager.Instance.IsRun);
+                    CloudTests.WaitFor(() => !PostHouseDataManager.Instance.IsRun);
 
                     PostItem item = Assert.Single(PostHouseDataManager.Instance.Items);
                     Assert.Equal(PostAction.Refresh, item.Action);
