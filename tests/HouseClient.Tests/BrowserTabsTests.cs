@@ -110,11 +110,13 @@ namespace HouseClient.Tests
             }
         }
 
-        // ImportSoufunHouse: an address whose page can't be had fails (the form logs it as failed) rather than giving a page.
+        // ImportSoufunHouse and 内部采集: an address whose page can't be had fails (the form logs it as failed, the capture
+        // tab shows 抓取失败) rather than giving a page.
         [Fact]
         public void AnAddressThatFailsGivesNoPage()
         {
             Assert.Throws<System.Net.WebException>(() => PostHouseDataManager.GetCurrentProxyDocumentProc("b12none", CompanyServerFixture.NothingListens() + "house/1.html"));
+            Assert.Throws<System.Net.WebException>(() => HouseClient.HouseManage.SpiderCapture.UI.CaptureMainForm.Capture(CompanyServerFixture.NothingListens() + "house/1.html", HouseDataType.Sell));
         }
 
         /// <summary>A site whose login accepts only the password "ok".</summary>

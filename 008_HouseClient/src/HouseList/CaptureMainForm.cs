@@ -79,11 +79,16 @@ namespace HouseClient.HouseManage.SpiderCapture.UI
         }
 
         /// <summary>
-        /// 下载内网的房源网页 url，读出房源
+        /// 下载内网的房源网页 url，读出房源；下载失败时抛出 WebException
         /// </summary>
         public static HouseData Capture(string url, HouseDataType type)
         {
-            string html = new HousePostData(Encoding.UTF8, new HttpClient()).DownloadString(url);
+            string html;
+            string contentType;
+            if (!new HousePostData(Encoding.UTF8, new HttpClient()).DownloadString(url, null, null, out html, out contentType))
+            {
+                throw new System.Net.WebException("下载网页失败");
+            }
             return WebInfoImportBase.Create(type).Import(Openlab.Utils.Html.HtmlDocument.Create(html), url, "capture");
         }
 
