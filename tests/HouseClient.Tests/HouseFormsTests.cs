@@ -34,6 +34,27 @@ namespace HouseClient.Tests
             return file;
         }
 
+        // 导入网站房源 and 内部采集: 出售 and 出租 lie clear of each other and of the controls beside them, so each takes
+        // its own clicks (under Mono a radio button's AutoSize is not applied; it keeps the size it is given).
+        [Fact]
+        public void SellAndRentChoicesLieClearOfTheirNeighbours()
+        {
+            foreach (Form form in new Form[] { new WebInfoImport.WebInfoImportForm(), new HouseManage.SpiderCapture.UI.CaptureMainForm() })
+            {
+                using (form)
+                {
+                    foreach (string name in new[] { "rdoSell", "rdoRent" })
+                    {
+                        Control radio = form.Controls.Find(name, true)[0];
+                        foreach (Control other in radio.Parent.Controls)
+                        {
+                            Assert.True(other == radio || !other.Bounds.IntersectsWith(radio.Bounds), name + " overlaps " + other.Name);
+                        }
+                    }
+                }
+            }
+        }
+
         [Fact]
         public void ExportedHousesReadBackWithTheirImages()
         {

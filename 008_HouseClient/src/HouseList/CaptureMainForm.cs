@@ -152,6 +152,7 @@ namespace HouseClient.HouseManage.SpiderCapture.UI
             this.rdoSell.Checked = true;
             this.rdoSell.Location = new System.Drawing.Point(530, 8);
             this.rdoSell.Name = "rdoSell";
+            this.rdoSell.Size = new System.Drawing.Size(47, 16);
             this.rdoSell.Text = "出售";
             //
             // rdoRent
@@ -159,6 +160,7 @@ namespace HouseClient.HouseManage.SpiderCapture.UI
             this.rdoRent.AutoSize = true;
             this.rdoRent.Location = new System.Drawing.Point(585, 8);
             this.rdoRent.Name = "rdoRent";
+            this.rdoRent.Size = new System.Drawing.Size(47, 16);
             this.rdoRent.Text = "出租";
             //
             // btnCapture

@@ -176,6 +176,7 @@ namespace HouseClient.WebInfoImport
             this.rdoSell.Checked = true;
             this.rdoSell.Location = new System.Drawing.Point(60, 40);
             this.rdoSell.Name = "rdoSell";
+            this.rdoSell.Size = new System.Drawing.Size(47, 16);
             this.rdoSell.Text = "出售";
             //
             // rdoRent
@@ -183,6 +184,7 @@ namespace HouseClient.WebInfoImport
             this.rdoRent.AutoSize = true;
             this.rdoRent.Location = new System.Drawing.Point(130, 40);
             this.rdoRent.Name = "rdoRent";
+            this.rdoRent.Size = new System.Drawing.Size(47, 16);
             this.rdoRent.Text = "出租";
             //
             // lblUrls
