@@ -77,7 +77,10 @@ namespace HouseClient
                         ImportToCloud(dlg.FileName, saved =>
                         {
                             BaseForm.ShowInfo(string.Format("成功导入 {0} 条房源", saved.Count));
-                            callback?.Invoke(null, EventArgs.Empty);
+                            if (callback != null)
+                            {
+                                callback(null, EventArgs.Empty);
+                            }
                         });
                         return;
                     }
@@ -102,11 +105,9 @@ namespace HouseClient
         /// </summary>
         public static int Import(string fileName)
         {
-            List<HouseData> list = Read(fileName, DBKey.Default.ImagePath);
+            List<HouseData> list = ReadNewHouses(fileName);
             foreach (HouseData data in list)
             {
-                data.DbId = 0;
-                data.UserId = HouseGlobal.CurrentUser.UserId;
                 HouseDbHelper.SaveHouseData(data);
             }
             return list.Count;
@@ -117,12 +118,11 @@ namespace HouseClient
         /// </summary>
         public static void ImportToCloud(string fileName, Action<List<HouseData>> done)
         {
-            List<HouseData> list = Read(fileName, DBKey.Default.ImagePath), saved = new List<HouseData>();
+            List<HouseData> list = ReadNewHouses(fileName);
+            List<HouseData> saved = new List<HouseData>();
             int left = list.Count;
             foreach (HouseData data in list)
             {
-                data.DbId = 0;
-                data.UserId = HouseGlobal.CurrentUser.UserId;
                 CouldHelper.SaveHouseData(data, (ok, result) =>
                 {
                     if (ok)
@@ -135,6 +135,20 @@ namespace HouseClient
                     }
                 });
             }
+        }
+
+        /// <summary>
+        /// 读出文件里的房源，都作为当前用户的新房源（未存入库）
+        /// </summary>
+        private static List<HouseData> ReadNewHouses(string fileName)
+        {
+            List<HouseData> list = Read(fileName, DBKey.Default.ImagePath);
+            foreach (HouseData data in list)
+            {
+                data.DbId = 0;
+                data.UserId = HouseGlobal.CurrentUser.UserId;
+            }
+            return list;
         }
 
         /// <summary>
