@@ -95,6 +95,9 @@ namespace HouseClient.Tests
             Assert.Equal("西溪花园", data.CommName);
             Assert.Equal("13800000000", data.CustomerData.CustomerTel);
             Assert.Equal("demosite4711", data.Id);
+            // Saved as a new house of now, as 新增房源 gives, so its new row shows the time.
+            Assert.InRange(data.CreateTime, DateTime.Now.AddMinutes(-1), DateTime.Now);
+            Assert.Equal(data.CreateTime, data.UpdateTime);
             Assert.Equal("http://hz.demosite.test/pic/1.jpg", Assert.Single(data.Images).Image);
 
             using (Form main = new Form())

@@ -164,7 +164,7 @@ namespace HouseClient.Tests
             Assert.DoesNotContain(HouseDbHelper.GetLocalHouseData(DBKey.Init(1), true, false, 1, null, 1, out int count, 0, null, 0), h => h.Title == title);
         }
 
-        // In cloud mode the houses of a backup file are imported into the cloud.
+        // In cloud mode the houses of a backup file are imported into the cloud; a file without houses is done at once (0 imported).
         [Fact]
         public void ABackupFileIsImportedIntoTheCloudInCloudMode()
         {
@@ -183,6 +183,11 @@ namespace HouseClient.Tests
                 CouldHelper.GetHouseData(Assert.Single(saved).DbId, h => back = h);
                 WaitFor(() => back != null);
                 Assert.Equal(title, back.Title);
+
+                HouseMainHelper.Export(new List<HouseData>(), file);
+                saved = null;
+                HouseMainHelper.ImportToCloud(file, list => saved = list);
+                Assert.Empty(saved);
             }
         }
 

@@ -114,13 +114,17 @@ namespace HouseClient
         }
 
         /// <summary>
-        /// 云端模式：文件里的房源都作为新房源存到云端（CouldHelper 在本机留一份），都有了结果后把存好的交给 done
+        /// 云端模式：文件里的房源都作为新房源存到云端（CouldHelper 在本机留一份），都有了结果后（文件里没有房源时即刻）把存好的交给 done
         /// </summary>
         public static void ImportToCloud(string fileName, Action<List<HouseData>> done)
         {
             List<HouseData> list = ReadNewHouses(fileName);
             List<HouseData> saved = new List<HouseData>();
             int left = list.Count;
+            if (left == 0)
+            {
+                done(saved);
+            }
             foreach (HouseData data in list)
             {
                 CouldHelper.SaveHouseData(data, (ok, result) =>

@@ -49,6 +49,8 @@ namespace HouseClient.WebInfoImport
             HouseData data = new HouseData();
             data.DataType = DataType;
             data.UserId = HouseGlobal.CurrentUser.UserId;
+            data.CreateTime = DateTime.Now;
+            data.UpdateTime = data.CreateTime;
             data.CurrentUrl = url;
             data.RootPath = websiteKey;
             Match id = Regex.Match(url, @"(\d+)\D*$");
