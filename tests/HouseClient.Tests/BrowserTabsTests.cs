@@ -95,6 +95,9 @@ namespace HouseClient.Tests
             Assert.Equal("西溪花园", data.CommName);
             Assert.Equal("13800000000", data.CustomerData.CustomerTel);
             Assert.Equal("demosite4711", data.Id);
+            // Saved as a new house of now, as 新增房源 gives, so its new row shows the time.
+            Assert.InRange(data.CreateTime, DateTime.Now.AddMinutes(-1), DateTime.Now);
+            Assert.Equal(data.CreateTime, data.UpdateTime);
             Assert.Equal("http://hz.demosite.test/pic/1.jpg", Assert.Single(data.Images).Image);
 
             using (Form main = new Form())
@@ -110,11 +113,13 @@ namespace HouseClient.Tests
             }
         }
 
-        // ImportSoufunHouse: an address whose page can't be had fails (the form logs it as failed) rather than giving a page.
+        // ImportSoufunHouse and 内部采集: an address whose page can't be had fails (the form logs it as failed, the capture
+        // tab shows 抓取失败) rather than giving a page.
         [Fact]
         public void AnAddressThatFailsGivesNoPage()
         {
             Assert.Throws<System.Net.WebException>(() => PostHouseDataManager.GetCurrentProxyDocumentProc("b12none", CompanyServerFixture.NothingListens() + "house/1.html"));
+            Assert.Throws<System.Net.WebException>(() => HouseClient.HouseManage.SpiderCapture.UI.CaptureMainForm.Capture(CompanyServerFixture.NothingListens() + "house/1.html", HouseDataType.Sell));
         }
 
         /// <summary>A site whose login accepts only the password "ok".</summary>

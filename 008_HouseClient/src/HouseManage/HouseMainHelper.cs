@@ -77,7 +77,10 @@ namespace HouseClient
                         ImportToCloud(dlg.FileName, saved =>
                         {
                             BaseForm.ShowInfo(string.Format("成功导入 {0} 条房源", saved.Count));
-                            callback?.Invoke(null, EventArgs.Empty);
+                            if (callback != null)
+                            {
+                                callback(null, EventArgs.Empty);
+                            }
                         });
                         return;
                     }
@@ -102,27 +105,28 @@ namespace HouseClient
         /// </summary>
         public static int Import(string fileName)
         {
-            List<HouseData> list = Read(fileName, DBKey.Default.ImagePath);
+            List<HouseData> list = ReadNewHouses(fileName);
             foreach (HouseData data in list)
             {
-                data.DbId = 0;
-                data.UserId = HouseGlobal.CurrentUser.UserId;
                 HouseDbHelper.SaveHouseData(data);
             }
             return list.Count;
         }
 
         /// <summary>
-        /// 云端模式：文件里的房源都作为新房源存到云端（CouldHelper 在本机留一份），都有了结果后把存好的交给 done
+        /// 云端模式：文件里的房源都作为新房源存到云端（CouldHelper 在本机留一份），都有了结果后（文件里没有房源时即刻）把存好的交给 done
         /// </summary>
         public static void ImportToCloud(string fileName, Action<List<HouseData>> done)
         {
-            List<HouseData> list = Read(fileName, DBKey.Default.ImagePath), saved = new List<HouseData>();
+            List<HouseData> list = ReadNewHouses(fileName);
+            List<HouseData> saved = new List<HouseData>();
             int left = list.Count;
+            if (left == 0)
+            {
+                done(saved);
+            }
             foreach (HouseData data in list)
             {
-                data.DbId = 0;
-                data.UserId = HouseGlobal.CurrentUser.UserId;
                 CouldHelper.SaveHouseData(data, (ok, result) =>
                 {
                     if (ok)
@@ -135,6 +139,20 @@ namespace HouseClient
                     }
                 });
             }
+        }
+
+        /// <summary>
+        /// 读出文件里的房源，都作为当前用户的新房源（未存入库）
+        /// </summary>
+        private static List<HouseData> ReadNewHouses(string fileName)
+        {
+            List<HouseData> list = Read(fileName, DBKey.Default.ImagePath);
+            foreach (HouseData data in list)
+            {
+                data.DbId = 0;
+                data.UserId = HouseGlobal.CurrentUser.UserId;
+            }
+            return list;
         }
 
         /// <summary>
