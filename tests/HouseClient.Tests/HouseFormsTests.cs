@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
+using HouseClient.WebInfoExtracter;
 using HouseClientHelper;
 using HouseCommon;
 using Xunit;
@@ -138,6 +139,25 @@ namespace HouseClient.Tests
             Dictionary<int, List<int>> times = RefreshSetting.Load();
             Assert.Equal(new List<int> { 0, 30 }, times[9]);
             Assert.Equal(new List<int> { 15 }, times[14]);
+
+            // Each user has his own settings: the next one to log in, who saved none, gets the defaults, not the watermark or
+            // the personal-listing interval of the one before.
+            HouseUser user = HouseGlobal.CurrentUser;
+            ExtracterConfig.Interval = 5;
+            HouseGlobal.CurrentUser = new HouseUser { UserName = "colleague-" + Guid.NewGuid().ToString("N") };
+            try
+            {
+                Assert.False(WaterSetting.Instance.Enabled);
+                ExtracterConfig.Load();
+                Assert.Equal(10, ExtracterConfig.Interval);
+            }
+            finally
+            {
+                Directory.Delete(CityManager.UserPath, true);
+                HouseGlobal.CurrentUser = user;
+                ExtracterConfig.Interval = 10;
+            }
+            Assert.Equal("某某地产", WaterSetting.Instance.WaterText);
         }
     }
 }

@@ -15,6 +15,7 @@ namespace HouseClientHelper
         public const string FileName = "watersetting.xml";
 
         private static WaterSetting _instance;
+        private static string _instanceFile;
 
         /// <summary> 是否加水印 </summary>
         public bool Enabled { get; set; }
@@ -31,9 +32,11 @@ namespace HouseClientHelper
         {
             get
             {
-                if (_instance == null)
+                // 每个用户自己的设置：换了用户（注销后另一账号登录）时读入该用户的，没保存过时为默认设置
+                if (_instance == null || _instanceFile != SettingFile)
                 {
                     _instance = Load();
+                    _instanceFile = SettingFile;
                 }
                 return _instance;
             }

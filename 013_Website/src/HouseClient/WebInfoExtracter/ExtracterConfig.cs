@@ -48,16 +48,16 @@ namespace HouseClient.WebInfoExtracter
             get { return Path.Combine(CityManager.UserPath, FileName); }
         }
 
-        /// <summary>Reads the settings saved in the user's folder; without a saved file they stay as they are.</summary>
+        /// <summary>Reads the settings saved in the user's folder; without a saved file they are the defaults, not those of
+        /// the user logged in before.</summary>
         public static void Load()
         {
-            if (!File.Exists(SettingFile))
-                return;
             try
             {
-                ExtracterSetting setting;
-                using (FileStream stream = File.OpenRead(SettingFile))
-                    setting = (ExtracterSetting)new XmlSerializer(typeof(ExtracterSetting)).Deserialize(stream);
+                ExtracterSetting setting = new ExtracterSetting();
+                if (File.Exists(SettingFile))
+                    using (FileStream stream = File.OpenRead(SettingFile))
+                        setting = (ExtracterSetting)new XmlSerializer(typeof(ExtracterSetting)).Deserialize(stream);
                 KeyWords = setting.KeyWords ?? new List<string>();
                 IsRemind = setting.IsRemind;
                 Interval = setting.Interval;
@@ -78,12 +78,12 @@ namespace HouseClient.WebInfoExtracter
         }
     }
 
-    /// <summary>ExtracterConfig as saved in the user's folder.</summary>
+    /// <summary>ExtracterConfig as saved in the user's folder; a new one holds the defaults.</summary>
     public class ExtracterSetting
     {
         public List<string> KeyWords { get; set; }
-        public bool IsRemind { get; set; }
-        public int Interval { get; set; }
+        public bool IsRemind { get; set; } = true;
+        public int Interval { get; set; } = 10;
         public PerhouseVersionTypeEnum PerhouseVersionType { get; set; }
     }
 }
