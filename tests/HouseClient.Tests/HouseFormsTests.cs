@@ -12,8 +12,17 @@ using Xunit;
 
 namespace HouseClient.Tests
 {
-    public class HouseFormsTests
+    public class HouseFormsTests : IDisposable
     {
+        // The classes after this one save pictures without a watermark and have no saved refresh times: the settings
+        // that the tests enable and save go, with their files.
+        public void Dispose()
+        {
+            new WaterSetting().Save();
+            File.Delete(Path.Combine(CityManager.UserPath, WaterSetting.FileName));
+            File.Delete(Path.Combine(CityManager.UserPath, RefreshSetting.FileName));
+        }
+
         private static string NewDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "forms7-" + Guid.NewGuid().ToString("N"));
