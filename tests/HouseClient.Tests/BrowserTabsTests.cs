@@ -142,8 +142,11 @@ namespace HouseClient.Tests
             string result = null;
             AutoLoginForm.Login(new SiteUserInfo { SiteName = "b12login", UserName = "u", Password = "ok" }, (ok, msg) => result = ok + msg);
             Assert.Equal("True", result);
+            Assert.True(PostHouseDataManager.GetCurrentProxyStateProc("b12login"));
             AutoLoginForm.Login(new SiteUserInfo { SiteName = "b12login", UserName = "u", Password = "x" }, (ok, msg) => result = ok + msg);
             Assert.Equal("False密码错误", result);
+            // Only a login that succeeded counts for the import.
+            Assert.False(PostHouseDataManager.GetCurrentProxyStateProc("b12login"));
             AutoLoginForm.Login(new SiteUserInfo { SiteName = "nosuchsite", UserName = "u" }, (ok, msg) => result = ok + msg);
             Assert.Equal("False不支持该网站：nosuchsite", result);
         }

@@ -69,6 +69,13 @@ namespace HouseClient
                 callback(false, "不支持该网站：" + user.SiteName);
                 return;
             }
+            // 结果记在发房类上：登录失败的会话不算已登录，转载房源不用它
+            Action<bool, string> done = callback;
+            callback = (ok, msg) =>
+            {
+                poster.IsLogin = ok;
+                done(ok, msg);
+            };
             poster.LoginCallback = callback;
             try
             {

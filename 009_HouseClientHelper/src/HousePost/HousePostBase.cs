@@ -64,6 +64,15 @@ namespace HouseClient
         public Action<bool, string> LoginCallback { get; set; }
 
         /// <summary>
+        /// 该账号已登录（最近一次登录成功）；转载房源只用已登录的会话（PostHouseDataManager.FindLoginPoster）
+        /// </summary>
+        internal bool IsLogin
+        {
+            get { return _isLogin; }
+            set { _isLogin = value; }
+        }
+
+        /// <summary>
         /// 一条结束时（成功或失败）通知管理器
         /// </summary>
         internal Action<PostItem> ItemFinished;

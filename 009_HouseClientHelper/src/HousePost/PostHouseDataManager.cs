@@ -256,7 +256,7 @@ namespace HouseClient
             {
                 foreach (HousePostBase poster in Instance._posters.Values)
                 {
-                    if (poster.CurrentSiteUser.SiteName == siteKeyName)
+                    if (poster.CurrentSiteUser.SiteName == siteKeyName && poster.IsLogin)
                     {
                         return poster;
                     }
