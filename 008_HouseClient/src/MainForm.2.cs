@@ -56,6 +56,8 @@ namespace HouseClient
             HouseDbHelper.InitTalbe();
             HouseDbHelper.WaterHandler = new WaterDelegate(HouseClientHelper.WaterSetting.Instance.DrawImage);
             HouseUserHelper.Initial();
+            // Closing the window ends the program; only logout clears this (see OnClosing).
+            this.isCloseAll = true;
             this.LockInit();
             this.MenuInit();
             this.HouseInit();
@@ -217,8 +219,9 @@ namespace HouseClient
             }
             try
             {
-                // Without a login form, none of the cleanup below runs.
-                if (this.LoginForm != null)
+                // Without a login form, none of the cleanup below runs; nor once it is closed: under
+                // Mono, Application.Exit below raises this window's closing again, with no guard of its own.
+                if (this.LoginForm != null && !this.LoginForm.IsDisposed)
                 {
                     foreach (Form openForm in OpenWindowManager.Instance.OpenFormList)
                     {

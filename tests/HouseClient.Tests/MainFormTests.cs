@@ -87,6 +87,31 @@ namespace HouseClient.Tests
             }
         }
 
+        [Fact]
+        public void ClosingTheMainWindowEndsTheProgramWhereLogoutBringsTheLoginBack()
+        {
+            int userId = new Random().Next(1000000, int.MaxValue);
+            HouseGlobal.CurrentUser = new HouseUser { UserId = userId, UserName = "main" + userId, Password = "p", City = "Hangzhou", SaveModel = HouseSaveMode.Local, RegisterTime = DateTime.Now };
+            StringResource.ServerHost = CompanyServerFixture.NothingListens();
+            using (ClientLoginForm login = new ClientLoginForm())
+            {
+                using (MainForm form = new MainForm { LoginForm = login })
+                {
+                    form.Show();
+                    typeof(MainForm).GetMethod("MenuClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { new HouseMenuItem { Key = "UserUnRegister" } });
+                    Assert.True(login.Visible);
+                    Assert.False(login.IsDisposed);
+                }
+                login.Visible = false;
+                using (MainForm form = new MainForm { LoginForm = login })
+                {
+                    form.Show();
+                    form.Close();
+                    Assert.True(login.IsDisposed);
+                }
+            }
+        }
+
         /// <summary>A site whose login asks for a captcha and takes "good".</summary>
         public class CaptchaLoginPost : HousePostBase
         {

@@ -122,12 +122,7 @@ public class ClientLoginForm : BaseForm
             RootForm = null;
             if (IsLoginExit)
             {
-                // 退出：主窗体关闭时做清理（并把登录窗体显示出来），再关闭登录窗体，程序结束
                 root.Close();
-                if (root.IsDisposed)
-                {
-                    Close();
-                }
                 return;
             }
             IsClose = false;
