@@ -309,13 +309,6 @@ namespace HouseClient
 
                 // Commits a pending checkbox edit so the last click is counted. Checked rows that
                 // fail CheckBaseInfo are left out without notice.
-                // A box that was not clicked keeps its value: its edit is cancelled, because under
-                // Mono EndEdit writes the edit's copy, taken before the program ticked the box, over it.
-                IDataGridViewEditingCell editCell = dgv.CurrentCell as IDataGridViewEditingCell;
-                if (editCell != null && !editCell.EditingCellValueChanged)
-                {
-                    dgv.CancelEdit();
-                }
                 dgv.EndEdit();
                 List<HouseData> dataList = new List<HouseData>(dgv.Rows.Count);
                 foreach (DataGridViewRow row in dgv.Rows)

@@ -66,7 +66,7 @@ namespace HouseClient.Tests
         }
 
         [Fact]
-        public void CurSelectListTakesARowThatTheProgramTickedDuringTheEdit()
+        public void ARowThatTheProgramTickedDuringTheEditStaysTicked()
         {
             int userId = new Random().Next(1000000, int.MaxValue);
             HouseGlobal.CurrentUser = new HouseUser { UserId = userId, UserName = "main" + userId, Password = "p", City = "Hangzhou", SaveModel = HouseSaveMode.Local, RegisterTime = DateTime.Now };
@@ -81,6 +81,9 @@ namespace HouseClient.Tests
                 grid.CurrentCell = grid.Rows[0].Cells[0];
                 grid.BeginEdit(false);
                 grid.Rows[0].Cells[0].Value = true;
+                // The user clicks another cell: the box's edit ends.
+                grid.CurrentCell = grid.Rows[0].Cells[1];
+                Assert.True((bool)grid.Rows[0].Cells[0].Value);
 
                 object list = typeof(MainForm).GetProperty("CurSelectList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
                 Assert.Equal(data.DbId, Assert.Single((List<HouseData>)list).DbId);

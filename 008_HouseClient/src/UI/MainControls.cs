@@ -81,6 +81,20 @@ namespace Melrovik.Client.Controls
                 graphics.DrawImage(BgImage, (Width - BgImage.Width) / 2, (Height - BgImage.Height) / 2, BgImage.Width, BgImage.Height);
             }
         }
+
+        /// <summary>
+        /// A value the program sets on the cell in edit (a tick on the current row) is taken into the
+        /// edit too: under Mono leaving the cell writes the edit's copy, taken before, over the value.
+        /// </summary>
+        protected override void OnCellValueChanged(DataGridViewCellEventArgs e)
+        {
+            IDataGridViewEditingCell editCell = CurrentCell as IDataGridViewEditingCell;
+            if (editCell != null && IsCurrentCellInEditMode && CurrentCell.RowIndex == e.RowIndex && CurrentCell.ColumnIndex == e.ColumnIndex)
+            {
+                editCell.PrepareEditingCellForEdit(false);
+            }
+            base.OnCellValueChanged(e);
+        }
     }
 
     /// <summary> 分页控件，页码从 1 开始 </summary>
