@@ -66,7 +66,7 @@ namespace HouseClient.Tests
         }
 
         [Fact]
-        public void CurSelectListTakesARowThatTheProgramTickedDuringTheEdit()
+        public void ARowThatTheProgramTickedDuringTheEditStaysTicked()
         {
             int userId = new Random().Next(1000000, int.MaxValue);
             HouseGlobal.CurrentUser = new HouseUser { UserId = userId, UserName = "main" + userId, Password = "p", City = "Hangzhou", SaveModel = HouseSaveMode.Local, RegisterTime = DateTime.Now };
@@ -81,9 +81,37 @@ namespace HouseClient.Tests
                 grid.CurrentCell = grid.Rows[0].Cells[0];
                 grid.BeginEdit(false);
                 grid.Rows[0].Cells[0].Value = true;
+                // The user clicks another cell: the box's edit ends.
+                grid.CurrentCell = grid.Rows[0].Cells[1];
+                Assert.True((bool)grid.Rows[0].Cells[0].Value);
 
                 object list = typeof(MainForm).GetProperty("CurSelectList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
                 Assert.Equal(data.DbId, Assert.Single((List<HouseData>)list).DbId);
+            }
+        }
+
+        [Fact]
+        public void ClosingTheMainWindowEndsTheProgramWhereLogoutBringsTheLoginBack()
+        {
+            int userId = new Random().Next(1000000, int.MaxValue);
+            HouseGlobal.CurrentUser = new HouseUser { UserId = userId, UserName = "main" + userId, Password = "p", City = "Hangzhou", SaveModel = HouseSaveMode.Local, RegisterTime = DateTime.Now };
+            StringResource.ServerHost = CompanyServerFixture.NothingListens();
+            using (ClientLoginForm login = new ClientLoginForm())
+            {
+                using (MainForm form = new MainForm { LoginForm = login })
+                {
+                    form.Show();
+                    typeof(MainForm).GetMethod("MenuClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { new HouseMenuItem { Key = "UserUnRegister" } });
+                    Assert.True(login.Visible);
+                    Assert.False(login.IsDisposed);
+                }
+                login.Visible = false;
+                using (MainForm form = new MainForm { LoginForm = login })
+                {
+                    form.Show();
+                    form.Close();
+                    Assert.True(login.IsDisposed);
+                }
             }
         }
 
