@@ -17,12 +17,18 @@ namespace HouseClient
         private const string FileFilter = "房源备份文件|*.hdb|所有文件|*.*";
 
         /// <summary>
-        /// 导出房源到用户选的文件；list 为 null 时备份本地库里的全部房源
+        /// 导出房源到用户选的文件；list 为 null 时备份本地库里的全部房源（云端模式下是云端列出的全部房源）
         /// </summary>
         public static void ShowExportDialog(List<HouseData> list, Icon icon)
         {
             if (list == null)
             {
+                if (HouseGlobal.CurrentUser.SaveModel == HouseSaveMode.Net)
+                {
+                    // 本机的库里只是取过的云端房源的副本（删掉的也还在），备份的是云端现在列出的房源
+                    GetCloudHouses(houses => ShowExportDialog(houses, icon));
+                    return;
+                }
                 list = GetAllHouses();
             }
             if (list.Count == 0)
@@ -207,6 +213,34 @@ namespace HouseClient
                 list.Add(HouseDbHelper.GetHouseData(data.DbId) ?? data);
             }
             return list;
+        }
+
+        /// <summary>
+        /// 云端模式：云端列出的当前用户的全部房源（主窗口的出售、出租各类型），取来的完整资料（本机的副本或云端的）交给 done
+        /// </summary>
+        public static void GetCloudHouses(Action<List<HouseData>> done)
+        {
+            List<HouseData> list = new List<HouseData>();
+            int left = 2 * 8;
+            foreach (HouseDataType type in new HouseDataType[] { HouseDataType.出售, HouseDataType.出租 })
+            {
+                // 类型下拉框的 住宅 … 车位
+                for (int subType = 0; subType < 8; subType++)
+                {
+                    CouldHelper.GetDataList(new HouseListRequest { SubType = (HouseDataSubType)subType, Type = type }, (ok, page) =>
+                    {
+                        HouseListPage housePage = page as HouseListPage;
+                        if (ok && housePage.List != null)
+                        {
+                            list.AddRange(housePage.List);
+                        }
+                        if (--left == 0)
+                        {
+                            CouldHelper.DownloadList(list, done);
+                        }
+                    });
+                }
+            }
         }
     }
 
