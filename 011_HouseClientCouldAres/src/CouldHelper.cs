@@ -521,6 +521,17 @@ namespace HouseClient.CouldAres
                 {
                     string url = GetRequestUrl("/Handler/getHouseHandler.ashx?o=us");
                     int num = ProtobufHttpHelper.Post<HouseStatusArgs, int>(GetServerIp() + url, args);
+                    if (num == 1)
+                    {
+                        // The copy kept here takes the status too: the cloud leaves the house's UpdateTime, so DownloadList
+                        // goes on taking the copy, and an edit starting from it would save the old status back.
+                        HouseData houseData = HouseDbHelper.GetHouseData(args.HouseId);
+                        if (houseData != null)
+                        {
+                            houseData.Status = args.Stauts;
+                            HouseDbHelper.SaveHouseData(DBKey.Default, houseData, false, false, false, false);
+                        }
+                    }
                     InvokeControl.Invoke(callback, new object[] { num == 1 });
                 }
                 catch (Exception exception)

@@ -94,10 +94,11 @@ namespace HouseClient.Tests
                 HouseData listed = grid.Rows.Cast<DataGridViewRow>().Select(r => r.Tag as HouseData).Single(h => h.DbId == id);
                 Assert.Equal(3, listed.HouseType.RoomCount);
 
+                // 备份全部房源 in cloud mode takes the houses the cloud lists, fetched: this one, not kept here, too.
                 List<HouseData> fetched = null;
-                CouldHelper.DownloadList(new List<HouseData> { listed }, list => fetched = list);
+                HouseMainHelper.GetCloudHouses(list => fetched = list);
                 WaitFor(() => fetched != null);
-                HouseData back = Assert.Single(fetched);
+                HouseData back = fetched.Single(h => h.DbId == id);
                 Assert.Equal("5/18", back.HouseFloor.ToString());
                 Assert.Equal(3, back.HouseType.RoomCount);
                 // A watermark, when one is set, keeps the downloaded original as <file>.source.
@@ -107,6 +108,18 @@ namespace HouseClient.Tests
                 // Edited in the main window, the house keeps its picture in the cloud, though the listed house names a file
                 // this machine no longer has: the edit starts from the copy that CouldHelper keeps.
                 File.Delete(file);
+                // A status set in the grid reaches the cloud; the edit starts from the house with that status.
+                int statusRow = grid.Rows.Cast<DataGridViewRow>().Single(r => ((HouseData)r.Tag).DbId == id).Index;
+                grid.Rows[statusRow].Cells["HouseStatus"].Value = "重点推荐";
+                typeof(MainForm).GetMethod("dataGrid_CellEndEdit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { grid, new DataGridViewCellEventArgs(grid.Columns["HouseStatus"].Index, statusRow) });
+                string cloudStatus = null;
+                for (int i = 0; i < 50 && cloudStatus != "重点推荐"; i++)
+                {
+                    cloudStatus = null;
+                    CouldHelper.GetDataList(new HouseListRequest(), (ok, page) => cloudStatus = ((HouseListPage)page).List.Single(h => h.DbId == id).Status);
+                    WaitFor(() => cloudStatus != null);
+                }
+                Assert.Equal("重点推荐", cloudStatus);
                 MethodInfo save = typeof(HouseEdit).GetMethod("btnSave_Click", BindingFlags.NonPublic | BindingFlags.Instance);
                 using (System.Windows.Forms.Timer saver = new System.Windows.Forms.Timer { Interval = 200 })
                 {
@@ -120,6 +133,7 @@ namespace HouseClient.Tests
                 CouldHelper.GetHouseData(id, h => edited = h);
                 WaitFor(() => edited != null);
                 Assert.Single(edited.HouseSaveImages);
+                Assert.Equal("重点推荐", edited.Status);
 
                 bool deleted = false;
                 CouldHelper.Delete(new List<int> { id }, () => deleted = true);
@@ -127,6 +141,11 @@ namespace HouseClient.Tests
                 search.Invoke(form, new object[] { null, EventArgs.Empty });
                 WaitFor(() => answers == 3);
                 Assert.DoesNotContain(grid.Rows.Cast<DataGridViewRow>(), r => ((HouseData)r.Tag).DbId == id);
+                // The deleted house, still kept here, is not backed up.
+                fetched = null;
+                HouseMainHelper.GetCloudHouses(list => fetched = list);
+                WaitFor(() => fetched != null);
+                Assert.DoesNotContain(fetched, h => h.DbId == id);
             }
         }
 
