@@ -6,8 +6,8 @@ using System.Windows.Forms;
 namespace Melrovik.Client.XControls
 {
     /// <summary>
-    /// Tab control painted by an IXTabDrawer (DefaultDrawer: tabs on top; MsnStyleDrawer: tabs on the
-    /// left). Shows the selected page in XTabPageRectangle; the scroll buttons move the tabs.
+    /// Tab control painted by a DefaultDrawer (tabs on top). Shows the selected page in
+    /// XTabPageRectangle; the scroll buttons move the tabs.
     /// </summary>
     public class XTabControl : Control
     {

@@ -6,7 +6,7 @@ namespace Melrovik.Client.Controls.TreeList
 
     /// <summary>
     /// A row of a TreeListView: its text (first column), values of the other columns by field name,
-    /// an image index in the view's image list and child nodes.
+    /// an image index (the view draws no images) and child nodes.
     /// </summary>
     public class Node
     {

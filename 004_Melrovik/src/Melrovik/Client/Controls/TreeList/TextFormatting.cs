@@ -5,14 +5,13 @@ using System.Windows.Forms;
 namespace Melrovik.Client.Controls.TreeList
 {
     /// <summary>
-    /// Colours, padding and alignment of a cell's text.
+    /// Colours and padding of a cell's text, which is drawn on one line, vertically centred, at the left.
     /// </summary>
     public class TextFormatting
     {
         private Color backColor = Color.Transparent;
         private Color foreColor = SystemColors.ControlText;
         private Padding padding = new Padding(2, 0, 2, 0);
-        private ContentAlignment textAlignment = ContentAlignment.MiddleLeft;
 
         public Color BackColor { get { return backColor; } set { backColor = value; } }
         public Color ForeColor { get { return foreColor; } set { foreColor = value; } }
@@ -20,15 +19,7 @@ namespace Melrovik.Client.Controls.TreeList
 
         public TextFormatFlags GetFormattingFlags()
         {
-            TextFormatFlags flags = TextFormatFlags.SingleLine;
-            int a = (int)textAlignment;
-            if ((a & 0x007) != 0) flags |= TextFormatFlags.Top;
-            else if ((a & 0x070) != 0) flags |= TextFormatFlags.VerticalCenter;
-            else flags |= TextFormatFlags.Bottom;
-            if ((a & 0x111) != 0) flags |= TextFormatFlags.Left;
-            else if ((a & 0x222) != 0) flags |= TextFormatFlags.HorizontalCenter;
-            else flags |= TextFormatFlags.Right;
-            return flags;
+            return TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter | TextFormatFlags.Left;
         }
     }
 
