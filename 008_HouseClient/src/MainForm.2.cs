@@ -420,19 +420,7 @@ namespace HouseClient
                         settingFrom.ShowDialog();
                         if (settingFrom.IsSave)
                         {
-                            // Flattens the setting into pairs, with Width as the key and Height as
-                            // each listed value. For example, {9: [0, 30]} becomes (9, 0) and (9,
-                            // 30).
-                            Dictionary<int, List<int>> result = settingFrom.Result;
-                            List<Size> refreshTimes = new List<Size>(10);
-                            foreach (KeyValuePair<int, List<int>> item in result)
-                            {
-                                foreach (int first in item.Value)
-                                {
-                                    refreshTimes.Add(new Size(item.Key, first));
-                                }
-                            }
-                            PostEnableSiteManage.Instance.RefreshTimes = refreshTimes;
+                            SetRefreshTimes(settingFrom.Result);
                         }
                         return;
                     }

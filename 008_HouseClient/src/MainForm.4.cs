@@ -5,7 +5,6 @@ using System.Data;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
-using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Web;
@@ -265,8 +264,27 @@ namespace HouseClient
             PostHouseDataManager.Instance.RefreshStatusWindow = RefreshPostStatusWindowHandler;
             // 发房和登录网站要输入验证码时，在界面线程上弹出验证码窗口
             PostHouseDataManager.Instance.InputImageCodeHandler = args => BeginInvoke(new Action(() => InputImageCode.Open(this, args, string.Empty)));
-            // 上次保存的定时刷新时间，展开方式与“刷新设置”保存时相同
-            PostEnableSiteManage.Instance.RefreshTimes = RefreshSetting.Load().SelectMany(t => t.Value.Select(m => new Size(t.Key, m))).ToList();
+            // 上次保存的定时刷新时间
+            SetRefreshTimes(RefreshSetting.Load());
+        }
+
+        /// <summary>
+        /// 定时刷新的时间点（“刷新设置”保存的或上次保存的）交给 PostEnableSiteManage
+        /// </summary>
+        private static void SetRefreshTimes(Dictionary<int, List<int>> result)
+        {
+            // Flattens the setting into pairs, with Width as the key and Height as
+            // each listed value. For example, {9: [0, 30]} becomes (9, 0) and (9,
+            // 30).
+            List<Size> refreshTimes = new List<Size>(10);
+            foreach (KeyValuePair<int, List<int>> item in result)
+            {
+                foreach (int first in item.Value)
+                {
+                    refreshTimes.Add(new Size(item.Key, first));
+                }
+            }
+            PostEnableSiteManage.Instance.RefreshTimes = refreshTimes;
         }
         /// <summary>
         /// 刷新按钮事件
