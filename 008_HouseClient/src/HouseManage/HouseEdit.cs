@@ -139,13 +139,19 @@ namespace HouseClient
                         ShowError("保存失败", this.txtTitle);
                         return;
                     }
-                    this.DataType = data.DataType;
-                    this.IsSave = true;
-                    this.DialogResult = DialogResult.OK;
+                    CloseSaved(data);
                 });
                 return;
             }
             HouseDbHelper.SaveHouseData(data);
+            CloseSaved(data);
+        }
+
+        /// <summary>
+        /// 房源存好后关闭窗口，IsSave 和 DataType 告诉调用方存了哪类房源
+        /// </summary>
+        private void CloseSaved(HouseData data)
+        {
             this.DataType = data.DataType;
             this.IsSave = true;
             this.DialogResult = DialogResult.OK;
