@@ -793,15 +793,16 @@ namespace HouseClient
         private void remindTimerCallBack(object state)
         {
            
-            // 个人房源
             try
             {
-                // 刷新设置的时间点到了（每分钟查一次）
+                // 定时刷新：刷新设置的时间点到了（每分钟查一次）
                 DateTime now = DateTime.Now;
                 if (PostEnableSiteManage.Instance.RefreshTimes.Contains(new Size(now.Hour, now.Minute)))
                 {
                     this.Invoke(new MethodInvoker(RefreshPostedHouses));
                 }
+
+                // 个人房源
                 if (ExtracterConfig.PerhouseVersionType == PerhouseVersionTypeEnum.生意管家)
                 {
                     if (personalHouseListForm == null)
