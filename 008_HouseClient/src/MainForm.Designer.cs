@@ -208,14 +208,22 @@ namespace HouseClient
             // 查询条件事件
             this.txtAreaName.TextChanged += new System.EventHandler(this.txtAreaName_TextChanged);
             this.txtRentArea.TextChanged += new System.EventHandler(this.txtRentArea_TextChanged);
-            foreach (TextBox tb in new TextBox[] { this.txtStartSize, this.txtEndSize, this.txtStartPrice, this.txtEndPrice, this.txtSellFloor, this.txtSellFloorCount, this.txtSellName, this.txtSellMobileNo })
-            {
-                tb.TextChanged += new System.EventHandler(this.txtAreaName_TextChanged);
-            }
-            foreach (TextBox tb in new TextBox[] { this.txtRentStartSize, this.txtRentEndAreaSize, this.txtRentStartPrice, this.txtRentEndPrice, this.txtRentFloor, this.txtRentFloorCount, this.txtRentName, this.txtRentMobileNo })
-            {
-                tb.TextChanged += new System.EventHandler(this.txtRentArea_TextChanged);
-            }
+            this.txtStartSize.TextChanged += new System.EventHandler(this.txtAreaName_TextChanged);
+            this.txtEndSize.TextChanged += new System.EventHandler(this.txtAreaName_TextChanged);
+            this.txtStartPrice.TextChanged += new System.EventHandler(this.txtAreaName_TextChanged);
+            this.txtEndPrice.TextChanged += new System.EventHandler(this.txtAreaName_TextChanged);
+            this.txtSellFloor.TextChanged += new System.EventHandler(this.txtAreaName_TextChanged);
+            this.txtSellFloorCount.TextChanged += new System.EventHandler(this.txtAreaName_TextChanged);
+            this.txtSellName.TextChanged += new System.EventHandler(this.txtAreaName_TextChanged);
+            this.txtSellMobileNo.TextChanged += new System.EventHandler(this.txtAreaName_TextChanged);
+            this.txtRentStartSize.TextChanged += new System.EventHandler(this.txtRentArea_TextChanged);
+            this.txtRentEndAreaSize.TextChanged += new System.EventHandler(this.txtRentArea_TextChanged);
+            this.txtRentStartPrice.TextChanged += new System.EventHandler(this.txtRentArea_TextChanged);
+            this.txtRentEndPrice.TextChanged += new System.EventHandler(this.txtRentArea_TextChanged);
+            this.txtRentFloor.TextChanged += new System.EventHandler(this.txtRentArea_TextChanged);
+            this.txtRentFloorCount.TextChanged += new System.EventHandler(this.txtRentArea_TextChanged);
+            this.txtRentName.TextChanged += new System.EventHandler(this.txtRentArea_TextChanged);
+            this.txtRentMobileNo.TextChanged += new System.EventHandler(this.txtRentArea_TextChanged);
             this.cbSellHouseType.SelectedIndexChanged += new System.EventHandler(this.cbHouseType_SelectedIndexChanged);
             this.cbHouseRentType.SelectedIndexChanged += new System.EventHandler(this.cbHouseType_SelectedIndexChanged);
             this.cbHouseType.SelectedIndexChanged += new System.EventHandler(this.cbHouseType_SelectedIndexChanged);
