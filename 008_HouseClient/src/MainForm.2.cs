@@ -420,7 +420,8 @@ namespace HouseClient
                         settingFrom.ShowDialog();
                         if (settingFrom.IsSave)
                         {
-                            SetRefreshTimes(settingFrom.Result);
+                            Dictionary<int, List<int>> result = settingFrom.Result;
+                            SetRefreshTimes(result);
                         }
                         return;
                     }
