@@ -167,6 +167,7 @@ namespace HouseClient.Tests
             PostEnableSiteManage.Instance.RefreshTimes = null;
             DateTime now = DateTime.Now;
             RefreshSetting.Save(new[] { now, now.AddMinutes(1) }.GroupBy(t => t.Hour).ToDictionary(g => g.Key, g => g.Select(t => t.Minute).ToList()));
+            HouseData house = new HouseData { UserId = 19, Title = "定时刷新" + now.Ticks };
             try
             {
                 using (MainForm form = new MainForm())
@@ -175,7 +176,6 @@ namespace HouseClient.Tests
                     PostWebSite paid = new PostWebSite { SiteId = 9101, SiteKeyName = "b19paid", SiteName = "b19paid", Free = true, Users = new List<PostWebSiteUser> { new PostWebSiteUser { Id = 1, UserName = "u" } } };
                     PostWebSite ended = new PostWebSite { SiteId = 9102, SiteKeyName = "b19ended", SiteName = "b19ended", ServiceEndTime = now.AddDays(-1), Users = new List<PostWebSiteUser> { new PostWebSiteUser { Id = 2, UserName = "u" } } };
                     PostWebSiteManager.Instance.WebSiteList.AddRange(new[] { paid, ended });
-                    HouseData house = new HouseData { UserId = 19, Title = "定时刷新" + now.Ticks };
                     HouseDbHelper.SaveHouseData(house);
                     HouseDbHelper.UpdatePost(house.DbId, paid.SiteId, house.Title, "http://site/1", "r1", "u", now, false);
                     HouseDbHelper.UpdatePost(house.DbId, ended.SiteId, house.Title, "http://site/2", "r2", "u", now, false);
@@ -191,6 +191,8 @@ namespace HouseClient.Tests
             finally
             {
                 File.Delete(Path.Combine(CityManager.UserPath, RefreshSetting.FileName));
+                // The posted house goes too, so the next run's refresh finds only its own.
+                HouseDbHelper.Delete(house.DbId);
                 PostEnableSiteManage.Instance.RefreshTimes = null;
                 PostWebSiteManager.Instance.ClearCachePostList();
                 PostHouseDataManager.Instance.Clear();
