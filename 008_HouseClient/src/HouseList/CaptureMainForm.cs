@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using HouseClient.WebInfoImport;
@@ -83,13 +82,8 @@ namespace HouseClient.HouseManage.SpiderCapture.UI
         /// </summary>
         public static HouseData Capture(string url, HouseDataType type)
         {
-            string html;
-            string contentType;
-            if (!new HousePostData(Encoding.UTF8, new HttpClient()).DownloadString(url, null, null, out html, out contentType))
-            {
-                throw new System.Net.WebException("下载网页失败");
-            }
-            return WebInfoImportBase.Create(type).Import(Openlab.Utils.Html.HtmlDocument.Create(html), url, "capture");
+            // 内网页面没有网站账号的会话，直接下载，与导入网站房源一样失败时抛出
+            return WebInfoImportBase.Create(type).Import(PostHouseDataManager.GetCurrentProxyDocumentProc("capture", url), url, "capture");
         }
 
         private void ShowTip(string text)
