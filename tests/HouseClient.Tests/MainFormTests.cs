@@ -27,13 +27,20 @@ namespace HouseClient.Tests
             typeof(MainForm).GetMethod("btnSearch_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
         }
 
-        [Fact]
-        public void SellListShowsSearchesAndPagesTheLocalHouses()
+        /// <summary>A new local-mode user of its own; no rented-house reminders: MainForm's reminder would wait for the
+        /// window after the test has closed it.</summary>
+        private static int NewLocalUser()
         {
             int userId = new Random().Next(1000000, int.MaxValue);
             HouseGlobal.CurrentUser = new HouseUser { UserId = userId, UserName = "main" + userId, Password = "p", City = "Hangzhou", SaveModel = HouseSaveMode.Local, RegisterTime = DateTime.Now };
-            // No rented-house reminders: MainForm's reminder would wait for the window after the test has closed it.
             StringResource.ServerHost = CompanyServerFixture.NothingListens();
+            return userId;
+        }
+
+        [Fact]
+        public void SellListShowsSearchesAndPagesTheLocalHouses()
+        {
+            int userId = NewLocalUser();
             using (MainForm form = new MainForm())
             {
                 int houses = HouseDbHelper.PageSize + 2;
@@ -68,9 +75,7 @@ namespace HouseClient.Tests
         [Fact]
         public void ARowThatTheProgramTickedDuringTheEditStaysTicked()
         {
-            int userId = new Random().Next(1000000, int.MaxValue);
-            HouseGlobal.CurrentUser = new HouseUser { UserId = userId, UserName = "main" + userId, Password = "p", City = "Hangzhou", SaveModel = HouseSaveMode.Local, RegisterTime = DateTime.Now };
-            StringResource.ServerHost = CompanyServerFixture.NothingListens();
+            int userId = NewLocalUser();
             using (MainForm form = new MainForm())
             {
                 HouseData data = new HouseData { UserId = userId, Title = "西湖花园", CommName = "西湖花园", AreaName = "西湖", Price = 100, BuildArea = 80 };
@@ -93,9 +98,7 @@ namespace HouseClient.Tests
         [Fact]
         public void ClosingTheMainWindowEndsTheProgramWhereLogoutBringsTheLoginBack()
         {
-            int userId = new Random().Next(1000000, int.MaxValue);
-            HouseGlobal.CurrentUser = new HouseUser { UserId = userId, UserName = "main" + userId, Password = "p", City = "Hangzhou", SaveModel = HouseSaveMode.Local, RegisterTime = DateTime.Now };
-            StringResource.ServerHost = CompanyServerFixture.NothingListens();
+            NewLocalUser();
             using (ClientLoginForm login = new ClientLoginForm())
             {
                 using (MainForm form = new MainForm { LoginForm = login })
