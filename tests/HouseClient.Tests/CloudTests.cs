@@ -149,6 +149,41 @@ namespace HouseClient.Tests
             }
         }
 
+        // 清空房源 in cloud mode picks from the houses that the cloud lists, as filtered, and deletes them in the cloud.
+        [Fact]
+        public void ClearingHousesInCloudModeDeletesTheChosenOnesInTheCloud()
+        {
+            UseCloud();
+            using (Form invoker = new Form())
+            using (DelHouseManage manage = new DelHouseManage())
+            using (System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                CouldHelper.InvokeControl = invoker;
+                Assert.NotEqual(IntPtr.Zero, invoker.Handle);
+                List<int> ids = new List<int>();
+                foreach (string status in new[] { "推荐", "有效" })
+                {
+                    HouseData data = new HouseData { Title = "云端清空 " + status, DataType = HouseDataType.出租, Status = status };
+                    bool? saved = null;
+                    CouldHelper.SaveHouseData(data, (ok, o) => saved = ok);
+                    WaitFor(() => saved != null);
+                    ids.Add(data.DbId);
+                }
+                // The confirmation and the count are answered Yes.
+                answer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.DialogResult = DialogResult.Yes);
+                answer.Start();
+                ((ComboBox)manage.Controls.Find("cbDataType", true)[0]).SelectedItem = "出租";
+                ((ComboBox)manage.Controls.Find("cbStatus", true)[0]).SelectedItem = "推荐";
+                typeof(DelHouseManage).GetMethod("btnDelete_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manage, new object[] { null, EventArgs.Empty });
+                WaitFor(() => manage.DialogResult == DialogResult.OK);
+                List<HouseData> fetched = null;
+                HouseMainHelper.GetCloudHouses(list => fetched = list);
+                WaitFor(() => fetched != null);
+                Assert.DoesNotContain(fetched, h => h.DbId == ids[0]);
+                Assert.Contains(fetched, h => h.DbId == ids[1]);
+            }
+        }
+
         // In cloud mode the edit dialog saves a new house and an edit to the cloud; the copy that CouldHelper keeps
         // is not among the local houses.
         [Fact]

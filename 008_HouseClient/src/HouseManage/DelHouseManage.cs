@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using HouseClient.CouldAres;
+using HouseCommon;
 
 namespace HouseClient
 {
     /// <summary>
-    /// 批量删除本地库里的房源：按出售/出租、状态与多少天没更新挑出，确认后删除，再让主窗口重新查询
+    /// 批量删除房源（云端模式下是云端的）：按出售/出租、状态与多少天没更新挑出，确认后删除，再让主窗口重新查询
     /// </summary>
     public class DelHouseManage : BaseForm
     {
@@ -32,9 +34,20 @@ namespace HouseClient
 
         private void btnDelete_Click(object sender, EventArgs e)
         {
+            if (HouseGlobal.CurrentUser.SaveModel == HouseSaveMode.Net)
+            {
+                // 云端模式：从云端列出的房源里挑，在云端删除（同主窗口的删除）
+                HouseMainHelper.GetCloudHouses(DeleteHouses);
+                return;
+            }
+            DeleteHouses(HouseMainHelper.GetAllHouses());
+        }
+
+        private void DeleteHouses(List<HouseData> houses)
+        {
             DateTime before = DateTime.Now.AddDays(-(double)this.nudDays.Value);
             List<int> ids = new List<int>();
-            foreach (HouseData data in HouseMainHelper.GetAllHouses())
+            foreach (HouseData data in houses)
             {
                 if (this.cbDataType.SelectedIndex > 0 && (int)data.DataType != this.cbDataType.SelectedIndex - 1)
                 {
@@ -59,11 +72,21 @@ namespace HouseClient
             {
                 return;
             }
+            if (HouseGlobal.CurrentUser.SaveModel == HouseSaveMode.Net)
+            {
+                CouldHelper.Delete(ids, () => Deleted(ids.Count));
+                return;
+            }
             foreach (int id in ids)
             {
                 HouseDbHelper.Delete(id);
             }
-            ShowInfo(string.Format("已删除 {0} 条房源", ids.Count));
+            Deleted(ids.Count);
+        }
+
+        private void Deleted(int count)
+        {
+            ShowInfo(string.Format("已删除 {0} 条房源", count));
             if (_callback != null)
             {
                 _callback(_owner, EventArgs.Empty);
