@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using HouseClient.Updater;
+using HousePostBaseManager;
 using HouseCommon;
 using Xunit;
 
@@ -90,6 +94,46 @@ namespace HouseClient.Tests
             {
                 File.Delete(Path.Combine(CityManager.UserPath, SetUserMode.FileName));
                 HouseGlobal.CurrentUser.SaveModel = HouseSaveMode.Local;
+            }
+        }
+
+        private static void LogIn(ClientLoginForm login, string userName, string password)
+        {
+            foreach (var field in new[] { ("txtUserName", userName), ("txtPassword", password) })
+                ((TextBox)typeof(ClientLoginForm).GetField(field.Item1, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(login)).Text = field.Item2;
+            typeof(ClientLoginForm).GetMethod("btnLogin_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(login, new object[] { null, EventArgs.Empty });
+        }
+
+        // After 注销 the next user to log in works with their own site list and site accounts, and no site session
+        // that the last user logged in to is used for an import.
+        [Fact]
+        public void TheNextUserAfterALogoutGetsNoneOfTheLastUsersSitesAccountsOrSessions()
+        {
+            StringResource.ServerHost = fixture.Host;
+            CreateManager.PostClasses["b12login"] = typeof(BrowserTabsTests.LoginOnlyPost).AssemblyQualifiedName;
+            using (ClientLoginForm login = new ClientLoginForm())
+            {
+                LogIn(login, "demo", "demo123");
+                using (MainForm demo = MainForm.Instance)
+                {
+                    PostWebSiteManager.Instance.WebSiteList.Add(new PostWebSite { SiteKeyName = "b12login", Users = new List<PostWebSiteUser> { new PostWebSiteUser { Id = 28, UserName = "agent", Password = "ok" } } });
+                    SiteUserInfo account = new SiteUserInfo { Id = 28, SiteName = "b12login", UserName = "agent", Password = "ok" };
+                    SiteUserManager.Instance.AppendUserInfo(account);
+                    string result = null;
+                    AutoLoginForm.Login(account, (ok, msg) => result = ok + msg);
+                    CloudTests.WaitFor(() => result != null);
+                    Assert.True(PostHouseDataManager.GetCurrentProxyStateProc("b12login"));
+                    typeof(MainForm).GetMethod("MenuClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(demo, new object[] { new HouseMenuItem { Key = "UserUnRegister" } });
+                }
+                LogIn(login, "colleague", "colleague123");
+                using (MainForm colleague = MainForm.Instance)
+                {
+                    Assert.Equal("colleague", HouseGlobal.CurrentUser.UserName);
+                    Assert.DoesNotContain(PostWebSiteManager.Instance.WebSiteList, s => s.SiteKeyName == "b12login");
+                    Assert.Null(SiteUserManager.Instance.GetSiteUserInfo("b12login"));
+                    Assert.False(PostHouseDataManager.GetCurrentProxyStateProc("b12login"));
+                    colleague.Close();
+                }
             }
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Threading;
+using HouseCommon;
 using HousePostBaseManager;
 using Openlab.Utils.Html;
 using ProtoBuf;
@@ -388,7 +389,11 @@ namespace HouseClient
             public List<HouseData> List { get; set; }
         }
 
-        public static string FileName = Path.Combine(HouseHelper.GetExecuteDir(), "LasterPostStatus.dat");
+        /// <summary> 在当前用户的目录下：下一个登录的用户不接着上一个用户的发布 </summary>
+        public static string FileName
+        {
+            get { return Path.Combine(CityManager.UserPath, "LasterPostStatus.dat"); }
+        }
 
         internal void Save(List<PostItem> items)
         {

@@ -207,5 +207,13 @@ namespace HouseClient
                 list.Add(info);
             }
         }
+
+        public void Clear()
+        {
+            lock (_users)
+            {
+                _users.Clear();
+            }
+        }
     }
 }
