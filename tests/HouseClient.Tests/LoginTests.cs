@@ -105,7 +105,8 @@ namespace HouseClient.Tests
         }
 
         // After 注销 the next user to log in works with their own site list and site accounts, and no site session
-        // that the last user logged in to is used for an import.
+        // that the last user logged in to is used for an import. Both users have no rented houses: MainForm's rented-house
+        // reminder would wait for a window that the logout has closed.
         [Fact]
         public void TheNextUserAfterALogoutGetsNoneOfTheLastUsersSitesAccountsOrSessions()
         {
@@ -113,8 +114,8 @@ namespace HouseClient.Tests
             CreateManager.PostClasses["b12login"] = typeof(BrowserTabsTests.LoginOnlyPost).AssemblyQualifiedName;
             using (ClientLoginForm login = new ClientLoginForm())
             {
-                LogIn(login, "demo", "demo123");
-                using (MainForm demo = MainForm.Instance)
+                LogIn(login, "colleague", "colleague123");
+                using (MainForm first = MainForm.Instance)
                 {
                     PostWebSiteManager.Instance.WebSiteList.Add(new PostWebSite { SiteKeyName = "b12login", Users = new List<PostWebSiteUser> { new PostWebSiteUser { Id = 28, UserName = "agent", Password = "ok" } } });
                     SiteUserInfo account = new SiteUserInfo { Id = 28, SiteName = "b12login", UserName = "agent", Password = "ok" };
@@ -123,16 +124,16 @@ namespace HouseClient.Tests
                     AutoLoginForm.Login(account, (ok, msg) => result = ok + msg);
                     CloudTests.WaitFor(() => result != null);
                     Assert.True(PostHouseDataManager.GetCurrentProxyStateProc("b12login"));
-                    typeof(MainForm).GetMethod("MenuClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(demo, new object[] { new HouseMenuItem { Key = "UserUnRegister" } });
+                    typeof(MainForm).GetMethod("MenuClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(first, new object[] { new HouseMenuItem { Key = "UserUnRegister" } });
                 }
-                LogIn(login, "colleague", "colleague123");
-                using (MainForm colleague = MainForm.Instance)
+                LogIn(login, "sample_user01", "sample123");
+                using (MainForm next = MainForm.Instance)
                 {
-                    Assert.Equal("colleague", HouseGlobal.CurrentUser.UserName);
+                    Assert.Equal("sample_user01", HouseGlobal.CurrentUser.UserName);
                     Assert.DoesNotContain(PostWebSiteManager.Instance.WebSiteList, s => s.SiteKeyName == "b12login");
                     Assert.Null(SiteUserManager.Instance.GetSiteUserInfo("b12login"));
                     Assert.False(PostHouseDataManager.GetCurrentProxyStateProc("b12login"));
-                    colleague.Close();
+                    next.Close();
                 }
             }
         }
