@@ -170,7 +170,7 @@ namespace HouseClient.Tests
                     ids.Add(data.DbId);
                 }
                 // The confirmation and the count are answered Yes.
-                answer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.DialogResult = DialogResult.Yes);
+                answer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => f.DialogResult = DialogResult.Yes);
                 answer.Start();
                 ((ComboBox)manage.Controls.Find("cbDataType", true)[0]).SelectedItem = "出租";
                 ((ComboBox)manage.Controls.Find("cbStatus", true)[0]).SelectedItem = "推荐";
