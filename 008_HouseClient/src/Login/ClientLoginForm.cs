@@ -135,7 +135,6 @@ public class ClientLoginForm : BaseForm
         // 注销后登录的用户不用上一个用户的网站列表、网站账号和已登录网站的会话
         PostHouseDataManager.Instance.Clear();
         PostWebSiteManager.Instance.ClearCachePostList();
-        SiteUserManager.Instance.Clear();
         MainForm mainForm = new MainForm();
         mainForm.LoginForm = this;
         mainForm.Show();

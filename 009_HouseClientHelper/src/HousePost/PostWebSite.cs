@@ -137,6 +137,8 @@ namespace HouseClient
         public void ClearCachePostList()
         {
             _list = null;
+            // 网站账号是从网站列表里取的，随列表一起丢掉
+            SiteUserManager.Instance.Clear();
         }
 
         public PostWebSite Find(string siteKeyName)
