@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using HouseClient.WebInfoExtracter;
@@ -108,6 +109,29 @@ namespace HouseClient.Tests
                 edit.Controls.Find("nudRoom", true)[0].Text = "3";
                 ((Button)edit.Controls.Find("btnSave", true)[0]).PerformClick();
                 Assert.Equal(3, HouseDbHelper.GetHouseData(edit.CurrentData.DbId).HouseType.RoomCount);
+            }
+        }
+
+        // 清空房源 picks by the days the box shows, typed ones too: a house saved today is not older than 1 day.
+        [Fact]
+        public void ClearingHousesTakesTheTypedDays()
+        {
+            DbHelper.Initial();
+            HouseDbHelper.InitTalbe();
+            using (HouseEdit edit = new HouseEdit())
+            using (DelHouseManage manage = new DelHouseManage())
+            using (Timer answer = new Timer { Interval = 100 })
+            {
+                edit.Show();
+                edit.Controls.Find("txtTitle", true)[0].Text = "今天的房源";
+                ((Button)edit.Controls.Find("btnSave", true)[0]).PerformClick();
+                answer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => f.DialogResult = DialogResult.Yes);
+                answer.Start();
+                manage.Initial(edit, null);
+                manage.Show();
+                manage.Controls.Find("nudDays", true)[0].Text = "1";
+                ((Button)manage.Controls.Find("btnDelete", true)[0]).PerformClick();
+                Assert.NotNull(HouseDbHelper.GetHouseData(edit.CurrentData.DbId));
             }
         }
 

@@ -45,7 +45,7 @@ namespace HouseClient
 
         private void DeleteHouses(List<HouseData> houses)
         {
-            DateTime before = DateTime.Now.AddDays(-(double)this.nudDays.Value);
+            DateTime before = DateTime.Now.AddDays(-(double)HouseEdit.Typed(this.nudDays));
             List<int> ids = new List<int>();
             foreach (HouseData data in houses)
             {

@@ -84,7 +84,7 @@ namespace HouseClient
         /// <summary>
         /// 框里显示的数：Mono 的 NumericUpDown 不把载入后第一次键入的文字算作 Value
         /// </summary>
-        private static decimal Typed(NumericUpDown nud)
+        internal static decimal Typed(NumericUpDown nud)
         {
             decimal value;
             return decimal.TryParse(nud.Text, out value) ? ToDecimal((float)value, nud) : nud.Value;
