@@ -44,6 +44,8 @@ namespace Melrovik.Client.Utils
             }
             else
             {
+                ctrl.ImeModeChanged -= Ctrl_ImeModeChanged;
+                ctrl.ImeMode = ImeMode.NoControl;
                 ctrl.KeyPress -= Ctrl_KeyPress;
                 ctrl.TextChanged -= Ctrl_TextChanged;
             }
@@ -109,7 +111,10 @@ namespace Melrovik.Client.Utils
                 }
                 if (ctrlText.Length < txt.Length)
                 {
+                    TextBoxBase box = sender as TextBoxBase;
+                    int caret = box == null ? 0 : Math.Max(0, box.SelectionStart - txt.Length + ctrlText.Length);
                     ((Control)sender).Text = ctrlText.ToString();
+                    if (box != null) box.SelectionStart = caret;
                 }
             }
             catch
@@ -129,11 +134,13 @@ namespace Melrovik.Client.Utils
             {
                 ForceControlImeDisable(ctrl, true);
                 ctrl.KeyPress += new KeyPressEventHandler(Ctrl_PasswordKeyPress);
+                ctrl.TextChanged += new EventHandler(Ctrl_TextPasswordChanged);
             }
             else
             {
                 ForceControlImeDisable(ctrl, false);
                 ctrl.KeyPress -= Ctrl_PasswordKeyPress;
+                ctrl.TextChanged -= Ctrl_TextPasswordChanged;
             }
         }
         public static bool IsPasswordChar(char ch)
@@ -525,28 +532,28 @@ namespace Melrovik.Client.Utils
                     l = rtParent.Left + (rtParent.Width - cx) / 2;
                     t = rtParent.Top + (rtParent.Height - cy) / 2;
 
-                    if (l < 0)
+                    if (l < rtWorkArea.Left)
                     {
-                        l = 0;
+                        l = rtWorkArea.Left;
                     }
-                    else if (l + cx > rtWorkArea.Width)
+                    else if (l + cx > rtWorkArea.Right)
                     {
-                        l = rtWorkArea.Width - cx;
+                        l = rtWorkArea.Right - cx;
                     }
 
-                    if (t < 0)
+                    if (t < rtWorkArea.Top)
                     {
-                        t = 0;
+                        t = rtWorkArea.Top;
                     }
-                    else if (t + cy > rtWorkArea.Height)
+                    else if (t + cy > rtWorkArea.Bottom)
                     {
-                        t = rtWorkArea.Height - cy;
+                        t = rtWorkArea.Bottom - cy;
                     }
                 }
                 else
                 {
-                    l = (rtWorkArea.Width - cx) / 2;
-                    t = (rtWorkArea.Height - cy) / 2;
+                    l = rtWorkArea.Left + (rtWorkArea.Width - cx) / 2;
+                    t = rtWorkArea.Top + (rtWorkArea.Height - cy) / 2;
                 }
 
                 bMoved = (l != rtWnd.Left || t != rtWnd.Top);
@@ -832,6 +839,7 @@ namespace Melrovik.Client.Utils
             void StopFlash()
             {
                 GlobalTimer.Unregister(new EventHandler(Timer_Tick));
+                m_flashForm.Activated -= FlashForm_Activated;
             }
 
             public void StartFlash()

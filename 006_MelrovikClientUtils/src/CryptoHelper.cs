@@ -26,44 +26,49 @@ namespace Melrovik.Client.Utils
             return MakeMD5(sb.ToString());
         }
         /// <summary>
-        /// DES/3DES加密，返回加密后数据
+        /// AES(CBC)加密，密钥由密码加随机盐经 PBKDF2 生成，返回 盐+IV+加密后数据
         /// </summary>
         /// <param name="original">原始数据</param>
         /// <param name="key">密钥</param>
         /// <returns></returns>
         public static string Encrypt(string original, string key)
         {
-            TripleDESCryptoServiceProvider p = new TripleDESCryptoServiceProvider();
-            byte[] data = Encoding.UTF8.GetBytes(original);
-            byte[] passBytes = Encoding.UTF8.GetBytes(key);
-            p.Key = HashKey(passBytes);
-            p.Mode = CipherMode.ECB;
+            using (Aes p = Aes.Create())
+            using (Rfc2898DeriveBytes kdf = new Rfc2898DeriveBytes(key, 16, 10000, HashAlgorithmName.SHA256))
+            {
+                byte[] data = Encoding.UTF8.GetBytes(original);
+                p.Key = kdf.GetBytes(32);
+                p.Mode = CipherMode.CBC;
 
-            byte[] crypt = p.CreateEncryptor().TransformFinalBlock(data, 0, data.Length);
-            p.Clear();
-            return Convert.ToBase64String(crypt);
+                using (ICryptoTransform t = p.CreateEncryptor())
+                {
+                    byte[] crypt = t.TransformFinalBlock(data, 0, data.Length);
+                    return Convert.ToBase64String(kdf.Salt.Concat(p.IV).Concat(crypt).ToArray());
+                }
+            }
         }
 
         /// <summary>
-        /// DES/3DES解密，返回解密后数据
+        /// AES(CBC)解密 Encrypt 的结果，返回解密后数据
         /// </summary>
         /// <param name="encrypted">加密数据</param>
         /// <param name="key">密钥</param>
         /// <returns></returns>
         public static string Decrypt(string encrypted, string key)
         {
-            TripleDESCryptoServiceProvider p = new TripleDESCryptoServiceProvider();
+            Aes p = Aes.Create();
             try
             {
                 byte[] data = Convert.FromBase64String(encrypted);
-                byte[] passBytes = Encoding.UTF8.GetBytes(key);
 
-                p.Key = HashKey(passBytes);
-                p.Mode = CipherMode.ECB;
-                byte[] plain = p.CreateDecryptor().TransformFinalBlock(data, 0, data.Length);
-
-                p.Clear();
-                return Encoding.UTF8.GetString(plain);
+                p.Mode = CipherMode.CBC;
+                using (Rfc2898DeriveBytes kdf = new Rfc2898DeriveBytes(key, data.Take(16).ToArray(), 10000, HashAlgorithmName.SHA256))
+                using (ICryptoTransform t = p.CreateDecryptor(kdf.GetBytes(32), data.Skip(16).Take(16).ToArray()))
+                {
+                    byte[] plain = t.TransformFinalBlock(data, 32, data.Length - 32);
+                    p.Clear();
+                    return Encoding.UTF8.GetString(plain);
+                }
             }
             catch
             {

@@ -32,13 +32,13 @@ namespace Melrovik.Client.Utils
         }
 
         /// <summary>
-        /// is interval overlapping ie an end of range lies inside the interval
+        /// is interval overlapping ie an end of either lies inside the other
         /// </summary>
         /// <param name="range"></param>
         /// <returns></returns>
         public bool IsOverlapping(DoubleRange range)
         {
-            return IsInside(range._min) || IsInside(range._max);
+            return IsInside(range._min) || IsInside(range._max) || range.IsInside(_min);
         }
 
         /// <summary>

@@ -94,14 +94,15 @@ namespace Melrovik.Client.Utils
                     using (GZipStream zs = new GZipStream(ms, CompressionMode.Decompress))
                     {
                         byte[] buffer = new byte[decompressLength];
-                        zs.Read(buffer, 0, decompressLength);
-                        result = _encoding.GetString(buffer);
+                        int read = 0, n;
+                        while (read < decompressLength && (n = zs.Read(buffer, read, decompressLength - read)) > 0) read += n;
+                        result = _encoding.GetString(buffer, 0, read);
                     }
                 }
             }
             catch
             {
-
+                result = null;
             }
 
             return result;
