@@ -1,6 +1,8 @@
 using System;
+using System.Drawing;
 using System.Windows.Forms;
 using Melrovik.Client.Controls;
+using Melrovik.Client.Controls.TreeList;
 using Melrovik.Client.Utils;
 using Xunit;
 
@@ -65,6 +67,27 @@ namespace HouseClient.Tests
                 Assert.False(password.Press('#').Handled);
                 Assert.False(ControlHelper.IsValidPassword("abc12"));
                 Assert.True(ControlHelper.IsValidPassword("abc!1234"));
+            }
+        }
+
+        static int DarkPixels(Bitmap bitmap, Rectangle r)
+        {
+            int dark = 0;
+            for (int x = r.Left; x < r.Right; x++)
+                for (int y = r.Top; y < r.Bottom; y++)
+                    if (bitmap.GetPixel(x, y).GetBrightness() < 0.3f) dark++;
+            return dark;
+        }
+
+        [Fact]
+        public void ColumnHeaderShowsItsCaptionWithoutVisualStyles()
+        {
+            using (var bitmap = new Bitmap(120, 24))
+            using (var g = Graphics.FromImage(bitmap))
+            {
+                g.Clear(Color.White);
+                new ColumnHeaderPainter().DrawHeader(g, new Rectangle(0, 0, 120, 24), new TreeListColumn("name", "Name"), new TextFormatting(), false);
+                Assert.True(DarkPixels(bitmap, new Rectangle(3, 3, 110, 18)) > 10);
             }
         }
     }

@@ -42,7 +42,6 @@ namespace Melrovik.Client.Controls.TreeList
 			if (!Application.RenderWithVisualStyles)
 			{
 				ControlPaint.DrawButton(dc, cellRect, ButtonState.Flat);
-				return;
 			}
 
 			VisualStyleElement element = VisualStyleElement.Header.Item.Normal;
@@ -50,24 +49,24 @@ namespace Melrovik.Client.Controls.TreeList
 			if (isHot)
 				element = VisualStyleElement.Header.Item.Hot;
 
-			if (VisualStyleRenderer.IsElementDefined(element))
+			if (Application.RenderWithVisualStyles && VisualStyleRenderer.IsElementDefined(element))
 			{
 				VisualStyleRenderer renderer = new VisualStyleRenderer(element);
 				renderer.DrawBackground(dc, cellRect);
-
-				if (format.BackColor != Color.Transparent)
-				{
-					SolidBrush brushBackground = new SolidBrush(format.BackColor);
-					dc.FillRectangle(brushBackground, cellRect);
-					brushBackground.Dispose();
-				}
-
-				cellRect = cellRect.ApplyMargins(format.Padding);
-				Color fc = format.ForeColor;
-
-				TextFormatFlags flags = TextFormatFlags.EndEllipsis | format.GetFormattingFlags();
-				TextRenderer.DrawText(dc, column.Caption, column.Font, cellRect, fc, flags);
 			}
+
+			if (format.BackColor != Color.Transparent)
+			{
+				SolidBrush brushBackground = new SolidBrush(format.BackColor);
+				dc.FillRectangle(brushBackground, cellRect);
+				brushBackground.Dispose();
+			}
+
+			cellRect = cellRect.ApplyMargins(format.Padding);
+			Color fc = format.ForeColor;
+
+			TextFormatFlags flags = TextFormatFlags.EndEllipsis | format.GetFormattingFlags();
+			TextRenderer.DrawText(dc, column.Caption, column.Font, cellRect, fc, flags);
 		}
 
 		/// <summary>
