@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using Melrovik.Client.Controls;
 using Melrovik.Client.Controls.TreeList;
 using Melrovik.Client.Utils;
+using Melrovik.Client.XControls;
 using Xunit;
 
 namespace HouseClient.Tests
@@ -88,6 +89,49 @@ namespace HouseClient.Tests
                 g.Clear(Color.White);
                 new ColumnHeaderPainter().DrawHeader(g, new Rectangle(0, 0, 120, 24), new TreeListColumn("name", "Name"), new TextFormatting(), false);
                 Assert.True(DarkPixels(bitmap, new Rectangle(3, 3, 110, 18)) > 10);
+            }
+        }
+
+        [Fact]
+        public void DefaultDrawerDrawsNoScrollButtonOffTheTop()
+        {
+            using (var bitmap = new Bitmap(200, 100))
+            using (var g = Graphics.FromImage(bitmap))
+            using (var tab = new XTabControl { Size = new Size(200, 100), Alignment = TabAlignment.Bottom, ScrollImageButton = new Bitmap(20, 10) })
+            {
+                tab.TabPages.Add(new XTabPage("a"));
+                new DefaultDrawer().DrawScrollButton(g, tab);
+                Assert.Equal(Rectangle.Empty, tab.ScrollRectA);
+            }
+        }
+
+        [Fact]
+        public void MsnStyleDrawerOverflowsWithoutAScrollImage()
+        {
+            using (var bitmap = new Bitmap(200, 100))
+            using (var g = Graphics.FromImage(bitmap))
+            using (var tab = new XTabControl { Size = new Size(200, 100), Alignment = TabAlignment.Left })
+            {
+                for (int i = 0; i < 6; i++) tab.TabPages.Add(new XTabPage("p" + i));
+                new MsnStyleDrawer().DrawTabs(g, tab);
+                Assert.Equal(Rectangle.Empty, tab.TabPages[5].TabRectangle);
+            }
+        }
+
+        [Fact]
+        public void MsnStyleDrawerLeavesOutATabHiddenAfterLayout()
+        {
+            using (var bitmap = new Bitmap(200, 100))
+            using (var g = Graphics.FromImage(bitmap))
+            using (var tab = new XTabControl { Size = new Size(200, 100) })
+            {
+                tab.TabPages.Add(new XTabPage("a"));
+                tab.TabPages.Add(new XTabPage("b") { Image = new Bitmap(8, 8, System.Drawing.Imaging.PixelFormat.Format24bppRgb) });
+                new MsnStyleDrawer().DrawTabs(g, tab);
+                tab.TabPages[1].Hided = true;
+                g.Clear(Color.White);
+                new MsnStyleDrawer().DrawTabs(g, tab);
+                Assert.Equal(0, DarkPixels(bitmap, new Rectangle(30, 24, 20, 19)));
             }
         }
     }

@@ -42,12 +42,12 @@ namespace Melrovik.Client.XControls
                     {
                         g.DrawLines(blackNetPen, new Point[]
 						{
-							new Point(rectangleSelected.X, rectangleSelected.Y + iTabHeight),
+							new Point(rectangleSelected.X + xTab.CurrentOffSet, rectangleSelected.Y + iTabHeight),
 							new Point(iX, iY + iTabHeight),
 							new Point(iX , iY + iHeight - iBorderWidth),
 							new Point(iX + iWidth - 2 * iBorderWidth, iY + iHeight - iBorderWidth),
 							new Point(iX + iWidth - 2 * iBorderWidth, iY + iTabHeight),
-							new Point(rectangleSelected.X + rectangleSelected.Width, rectangleSelected.Y + iTabHeight)
+							new Point(rectangleSelected.X + rectangleSelected.Width + xTab.CurrentOffSet, rectangleSelected.Y + iTabHeight)
 						});
                     }
                 }
@@ -220,7 +220,7 @@ namespace Melrovik.Client.XControls
                     break;
 
                 default:
-                    break;
+                    return;
             }
 
 

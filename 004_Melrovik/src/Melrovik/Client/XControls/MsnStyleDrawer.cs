@@ -96,6 +96,7 @@ namespace Melrovik.Client.XControls
                                 if (tabPageTemp.Hided == true)
                                 {
                                     outTab = true;
+                                    tabPageTemp.TabRectangle = Rectangle.Empty;
                                     continue;
                                 }
                                 //坐标自增
@@ -302,6 +303,7 @@ namespace Melrovik.Client.XControls
             //结果返回对象
             upRect = Rectangle.Empty;
             downRect = Rectangle.Empty;
+            if (xTab.ScrollImageButton == null) { return; }
             Rectangle rectangle = xTab.ClientRectangle;
             width = rectangle.Width; height = rectangle.Height;
             int xTabCount = xTab.TabCount;
@@ -369,10 +371,10 @@ namespace Melrovik.Client.XControls
                     break;
                 case TabAlignment.Top:
                     
-                    break;
+                    return;
                 case TabAlignment.Bottom:
 
-                    break;
+                    return;
             }
             g.DrawImage(image, x, y, imageWidth, imageHeight);
 
