@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using Melrovik.Client.Controls;
 using Melrovik.Client.Controls.TreeList;
 using Melrovik.Client.Utils;
+using Melrovik.Client.WndlessControls;
 using Melrovik.Client.XControls;
 using Xunit;
 
@@ -132,6 +133,18 @@ namespace HouseClient.Tests
                 g.Clear(Color.White);
                 new MsnStyleDrawer().DrawTabs(g, tab);
                 Assert.Equal(0, DarkPixels(bitmap, new Rectangle(30, 24, 20, 19)));
+            }
+        }
+
+        [Fact]
+        public void CentredWndlessControlFollowsOneStepResizes()
+        {
+            using (var owner = new Panel { Size = new Size(100, 100) })
+            {
+                var child = new WndlessControl { Bounds = new Rectangle(40, 40, 20, 20), Anchor = AnchorStyles.None };
+                new WndlessControlCollection(owner).Add(child);
+                for (int size = 101; size <= 110; size++) owner.Size = new Size(size, size);
+                Assert.Equal(new Point(45, 45), child.Bounds.Location);
             }
         }
     }

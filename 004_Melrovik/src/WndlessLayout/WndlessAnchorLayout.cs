@@ -174,7 +174,7 @@ namespace WndlessLayout
                     {
                         if ((control.Anchor & AnchorStyles.Right) == 0)
                         {
-                            newLeft = control.Left + (controls.OwnerControl.Size.Width - this.lastSize.Width) / 2;
+                            newLeft = control.Left + controls.OwnerControl.Size.Width / 2 - this.lastSize.Width / 2;
                         }
                         else
                         {
@@ -202,7 +202,7 @@ namespace WndlessLayout
                     {
                         if ((control.Anchor & AnchorStyles.Bottom) == 0)
                         {
-                            newTop = control.Top + (controls.OwnerControl.Size.Height - this.lastSize.Height) / 2;
+                            newTop = control.Top + controls.OwnerControl.Size.Height / 2 - this.lastSize.Height / 2;
                         }
                         else
                         {
