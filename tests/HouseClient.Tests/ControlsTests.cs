@@ -147,5 +147,16 @@ namespace HouseClient.Tests
                 Assert.Equal(new Point(45, 45), child.Bounds.Location);
             }
         }
+
+        [Fact]
+        public void ImageButtonShowsABackgroundImageSetAfterCreation()
+        {
+            using (var button = new XImageButton())
+            using (var image = new Bitmap(8, 8))
+            {
+                button.BackgroundImage = image;
+                Assert.Same(image, button.Image);
+            }
+        }
     }
 }

@@ -40,6 +40,10 @@ namespace Melrovik.Client.Controls
             }
             set
             {
+                if (this.Image == backgroundImage)
+                {
+                    this.Image = value;
+                }
                 backgroundImage = value;
             }
         }
@@ -109,6 +113,16 @@ namespace Melrovik.Client.Controls
             {
                 this.Image = this.hoverImage;
             }
+        }
+
+        /// <summary>
+        /// 鼠标松开时处理
+        /// </summary>
+        /// <param name="e"></param>
+        protected override void OnMouseUp(MouseEventArgs e)
+        {
+            base.OnMouseUp(e);
+            this.Image = this.hoverImage;
         }
 
         /// <summary>
