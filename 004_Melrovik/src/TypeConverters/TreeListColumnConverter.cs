@@ -24,7 +24,7 @@ namespace TypeConverters
 
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
         {
-            if (destinationType == typeof(string))
+            if (destinationType == typeof(string) && value is TreeListColumn)
             {
                 TreeListColumn tlc = (TreeListColumn)value;
                 return string.Format("({0},{1})", tlc.Caption, tlc.Fieldname);

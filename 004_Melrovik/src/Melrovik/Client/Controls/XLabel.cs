@@ -139,6 +139,7 @@ namespace Melrovik.Client.Controls
 	        if (key!=null)
 	        {
 		        string value=(string)key.GetValue(f.ad("QQBuAGMAaABvAHIAIABVAG4AZABlAHIAbABpAG4AZQA="));
+		        key.Close();
 		        if (value!=null)
 		        {
 			        if (string.Compare(value,f.ad(""),true,System.Globalization.CultureInfo.InvariantCulture)==0)
@@ -173,6 +174,7 @@ namespace Melrovik.Client.Controls
 	        if (key!=null)
 	        {
 		        value=(string)key.GetValue(name);
+		        key.Close();
 		        if (value!=null)
 		        {
 			        string[] RGB=value.Split(',');
@@ -278,7 +280,15 @@ namespace Melrovik.Client.Controls
         private void SetDisplayStyle()
         {
             this.ForeColor = GetLinkColor();
-            this.Font = GetLinkFont();
+            Font linkFont = GetLinkFont();
+            if (linkFont.Equals(this.Font))
+            {
+                linkFont.Dispose();
+            }
+            else
+            {
+                this.Font = linkFont;
+            }
         }
         #endregion
 
@@ -287,28 +297,34 @@ namespace Melrovik.Client.Controls
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            if (this.ForeColor != GetLinkColor() || this.Font.Style != GetLinkFont().Style)
+            Font linkFont = GetLinkFont();
+            if (this.ForeColor != GetLinkColor() || this.Font.Style != linkFont.Style)
             {
                 this.Invalidate();
             }
+            linkFont.Dispose();
         }
 
         protected override void OnMouseLeave(EventArgs e)
         {
             base.OnMouseLeave(e);
-            if (this.ForeColor != GetLinkColor() || this.Font.Style != GetLinkFont().Style)
+            Font linkFont = GetLinkFont();
+            if (this.ForeColor != GetLinkColor() || this.Font.Style != linkFont.Style)
             {
                 this.Invalidate();
             }
+            linkFont.Dispose();
         }
 
         protected override void OnClick(EventArgs e)
         {
             base.OnClick(e);
-            if (this.ForeColor != GetLinkColor() || this.Font != GetLinkFont())
+            Font linkFont = GetLinkFont();
+            if (this.ForeColor != GetLinkColor() || this.Font.Style != linkFont.Style)
             {
                 this.Invalidate();
             }
+            linkFont.Dispose();
         }
 
         protected override void OnMouseClick(MouseEventArgs e)

@@ -114,7 +114,10 @@ namespace Melrovik.Client.Controls
 
             if (clearBottomLine)
             {
-                g.DrawLine(new Pen(bottomColor, 1), BorderWidth, Height - BorderWidth, Width - BorderWidth * 2, Height - BorderWidth);
+                using (Pen bottomPen = new Pen(bottomColor, 1))
+                {
+                    g.DrawLine(bottomPen, BorderWidth, Height - BorderWidth, Width - BorderWidth * 2, Height - BorderWidth);
+                }
             }
         }
 

@@ -100,6 +100,7 @@ namespace Melrovik.Client.XControls
             {
                 list.Insert(index, item);
                 adjustSize(item.Image);
+                _owner.Invalidate();
             }
 
             public void Add(ImageItem item)
@@ -450,9 +451,8 @@ namespace Melrovik.Client.XControls
                 // belongs to. Integer division then picks the slot; for example, x = 124 with
                 // 50-pixel slots gives (124 + 2) / 50 = 2.
                 int index = (xx + splitWidth / 2) / (ImageSize.Width + WidthArraw - 6 + splitWidth);
-                // Clicks past the last item or before the first one are ignored. A click left of
-                // the first slot can still give 0, because the division rounds toward zero.
-                if (index < 0 || index >= Items.Count)
+                // Clicks past the last item or before the first one are ignored.
+                if (xx + splitWidth / 2 < 0 || index >= Items.Count)
                     return;
                 //选择发生变化时发出这个事件
                 if (index != _selectedIndex)
@@ -582,7 +582,7 @@ namespace Melrovik.Client.XControls
         private void drawPics(Graphics g)
         {
             //设置显示图标的区域
-            g.Clip = new Region(showArea());
+            g.SetClip(showArea());
             int xx = _allmargin;
             if (_isArray)
                 xx += WidthArraw;

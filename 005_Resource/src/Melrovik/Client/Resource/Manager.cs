@@ -56,7 +56,9 @@ namespace Melrovik.Client.Resource
             Image image = Image.FromStream(input);
             if (image.RawFormat == ImageFormat.Wmf || image.RawFormat == ImageFormat.Emf)
             {
+                Image bitmap = new Bitmap(image);
                 image.Dispose();
+                image = bitmap;
             }
             return image;
         }

@@ -75,6 +75,10 @@ namespace Melrovik.Client.BizControls.NotifyWindows
 
         protected void SetBackgroundImage(Image image)
         {
+            if (backgroundImage != null)
+            {
+                backgroundImage.Dispose();
+            }
             backgroundImage = new Bitmap(image);
             if (image != null)
             {
@@ -188,10 +192,7 @@ namespace Melrovik.Client.BizControls.NotifyWindows
                                 NotifyWindowEventArgs notifyWindowEventArgs = new NotifyWindowEventArgs(this, element);
                                 element.OnMouseOver(notifyWindowEventArgs);
                                 currentElement = element;
-								if (element.Clickable)
-								{
-									Cursor = Cursors.Hand;
-								}
+								Cursor = element.Clickable ? Cursors.Hand : Cursors.Default;
 								refreshFlag = true;
                             }
 						}
@@ -266,6 +267,19 @@ namespace Melrovik.Client.BizControls.NotifyWindows
 		}
 
         #endregion
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            if (disposing)
+            {
+                toolTip.Dispose();
+                if (backgroundImage != null)
+                {
+                    backgroundImage.Dispose();
+                }
+            }
+        }
 
         public void MakeTransparent(Color transparencyColor)
         {

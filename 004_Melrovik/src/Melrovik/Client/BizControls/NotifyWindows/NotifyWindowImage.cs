@@ -186,7 +186,7 @@ namespace Melrovik.Client.BizControls.NotifyWindows
             if (image != null)
             {
                 CalculateRectangles();
-                g.DrawImage(Image, Rectangle);
+                g.DrawImage(Image, RealRectangle);
             }
         }
         #endregion
