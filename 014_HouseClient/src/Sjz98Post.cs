@@ -451,14 +451,14 @@ namespace HouseClient
                                     this.curPage.SetFieldValue(arrItems[0], this.CurrentHouseData.HouseAge.ToString());
                                 }
                                 else
-                                    if (tagname.Contains("楼层"))
+                                    if (tagname.Contains("地段"))
                                     {
                                         arrItems = ele.GetElementsByTagName("input");
                                         this.curPage.SetFieldValue(arrItems[0], this.CurrentHouseData.CommName);
                                         this.curPage.SetFieldValue(arrItems[1], this.CurrentHouseData.Address);
                                     }
                                     else
-                                        if (tagname.Contains("地段"))
+                                        if (tagname.Contains("楼层"))
                                         {
                                             arrItems = ele.GetElementsByTagName("input");
                                             this.curPage.SetFieldValue(arrItems[0], this.CurrentHouseData.HouseFloor.ProFloor.ToString());
@@ -589,9 +589,9 @@ namespace HouseClient
                 }
                 this.curPage.SetValue("lianxiren", this.DisplayName);
                 this.curPage.SetValue("mobile", this.MobileNo);
-                // Both floor fields take ProFloor.
+                // flo takes the floor, floors the building's floor count.
                 this.curPage.SetValue("flo", this.CurrentHouseData.HouseFloor.ProFloor.ToString());
-                this.curPage.SetValue("floors", this.CurrentHouseData.HouseFloor.ProFloor.ToString());
+                this.curPage.SetValue("floors", this.CurrentHouseData.HouseFloor.FloorNum.ToString());
 
                 string sSellSpell = SpellHelper.MakeSpellCode(this.CurrentHouseData.AreaName, SpellOptions.Default);
                 string sSellLowSpell = SpellHelper.MakeSpellCode(this.CurrentHouseData.AreaName, SpellOptions.FirstLetter);

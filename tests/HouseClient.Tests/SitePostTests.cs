@@ -173,9 +173,9 @@ namespace HouseClient.Tests
         [Fact]
         public void HF365() => PostsAndStores("hf365", 50);
 
-        // Sjz98 waits 30 s before each submit (its own wait).
+        // Sjz98 waits 30 s before each submit (its own wait); its page shows the community, address, floor and floor count.
         [Fact]
-        public void Sjz98() => PostsAndStores("sjz98", 60, Encoding.GetEncoding("GBK"));
+        public void Sjz98() => PostsAndStores("sjz98", 60, Encoding.GetEncoding("GBK"), h => h.CommName + " " + h.Address + " 5/18层");
 
         [Fact]
         public void ZsHouse() => PostsAndStores("zshouse", 30, Encoding.GetEncoding("gb2312"));

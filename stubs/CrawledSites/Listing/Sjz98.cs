@@ -2,7 +2,7 @@
 // XHR /checkusername (username, password) -> empty when right, "no2" for a wrong password, "no" for an unknown user;
 // /dologin opens the session. chushou.asp / chuzu.asp …: the form (tr rows labelled by th, "标题" …); XHR
 // /getcommunityword -> <a idd code code2> for the matching communities; XHR /getpubinfoi -> "yes"; the form is posted
-// as multipart with uploadImg1..5 -> "发布成功" and a "查看信息" link with idd=N. myuser/info.asp refreshes (only=)
+// as multipart with uploadImg1..5 -> "发布成功" and a "查看信息" link with idd=N, whose page shows the community, address and floors. myuser/info.asp refreshes (only=)
 // or deletes (xjone=) a listing.
 using System;
 using System.Linq;
@@ -35,7 +35,7 @@ public class Sjz98 : Site
                 return Login(s, r["username"], r["password"]) ? Reply.Redirect("/myuser/") : Page("<span class=\"f14\">登录失败</span>");
             case "/fang/view.asp":
                 Posted v = Store.Get(Key, r["idd"]);
-                return v == null ? Reply.NotFound() : Page("<h1>" + H(v.Title) + "</h1><div>" + H(v.F("content")) + "</div>");
+                return v == null ? Reply.NotFound() : Page("<h1>" + H(v.Title) + "</h1><p>" + H(v.F("xiaoqu")) + " " + H(v.F("dizhi")) + " " + H(v.F("flo")) + "/" + H(v.F("floors")) + "层</p><div>" + H(v.F("content")) + "</div>");
         }
         if (s.User == null)
             return Page("<script>alert('请先登录');location.href='/denglu';</script>");
@@ -80,7 +80,7 @@ public class Sjz98 : Site
                     + row("租金", input("zujin") + select("fukuan", "押一付一", "押一付三", "面议")) + row("房屋配置", "<input type=\"checkbox\" name=\"peizhi\" value=\"床\" />床")
                   : row("房屋类型", select("leixing", "住宅", "公寓", "别墅") + select("jiegou", "平层", "复式") + select("chaoxiang", "东", "南", "西", "北", "南北") + select("zhuangxiu", "毛", "简", "中", "精", "豪"))
                     + row("总价", input("zongjia") + "万元 <input type=\"checkbox\" name=\"daikuan\" value=\"1\" />可贷款"))
-            + row("建筑年代", input("niandai")) + row("所在楼层", input("xiaoqu") + input("dizhi")) + row("地段", input("louceng") + "/" + input("zonglouceng"))
+            + row("建筑年代", input("niandai")) + row("所在楼层", input("flo") + "/" + input("floors")) + row("地段", input("xiaoqu") + input("dizhi"))
             + row("房源描述", "<textarea name=\"content\"></textarea>") + "</table><input type=\"submit\" name=\"btnSubmit\" value=\"立即发布\" /></form>");
     }
 }
