@@ -257,15 +257,15 @@ namespace HouseClient
                             var inputs = n.GetElementsByTagName("select");
                             string cityId = string.Empty;
                             // cityId starts as the first entry enumerated. It is replaced by the
-                            // first entry for which ContainsString(key, Wymc) holds, so an
-                            // unmatched Wymc still sends a non-empty areaid.
+                            // first entry whose key Wymc contains, so an unmatched Wymc still
+                            // sends a non-empty areaid.
                             foreach (var citem in cs)
                             {
                                 if (string.IsNullOrEmpty(cityId))
                                 {
                                     cityId = citem.Value;
                                 }
-                                if (CrawlHelper.ContainsString(citem.Key, CurrentHouseData.Wymc))
+                                if (CrawlHelper.ContainsString(CurrentHouseData.Wymc, citem.Key))
                                 {
                                     cityId = citem.Value;
                                     break;

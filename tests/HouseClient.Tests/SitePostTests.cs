@@ -115,14 +115,17 @@ namespace HouseClient.Tests
         // A sell and a rent house posted to the site end stored there, at the addresses the class reports (the page
         // shows the title, or for a site whose form has no title, the given field of the house). Where the class
         // deletes, deleting them (by the site's id kept in the post records) removes their pages.
-        private void PostsAndStores(string site, int seconds = 30, Encoding encode = null, Func<HouseData, string> shown = null, bool deletes = false)
+        private void PostsAndStores(string site, int seconds = 30, Encoding encode = null, Func<HouseData, string> shown = null, bool deletes = false, Action<HouseData> change = null)
         {
             long n = DateTime.Now.Ticks % 1000;
             HouseData[] houses = { House(site + "阳光花园三房" + n), House(site + "阳光花园出租" + n, HouseDataType.Rent) };
             DbHelper.Initial();
             HouseDbHelper.InitTalbe();
             foreach (HouseData house in houses)
+            {
+                change?.Invoke(house);
                 HouseDbHelper.SaveHouseData(house);
+            }
             List<PostItem> items = Post(site, "agent123", seconds * 2, houses);
 
             Assert.Equal(2, items.Count);
@@ -154,8 +157,9 @@ namespace HouseClient.Tests
         [Fact]
         public void Masff() => PostsAndStores("masff", 60, shown: h => h.Address);
 
+        // The house's property name holds the town that the site's area list names.
         [Fact]
-        public void Bxxx() => PostsAndStores("bxxx", deletes: true);
+        public void Bxxx() => PostsAndStores("bxxx", deletes: true, change: h => h.Wymc = "敦化市丹江小区", shown: h => h.Title + "（敦化）");
 
         [Fact]
         public void Wz577() => PostsAndStores("wz577");

@@ -2,7 +2,8 @@
 // member.php: the second form logs in (userid, userpwd, checkcode from randcode.php) -> "登录成功" or an alert.
 // publish.php?action=input&catid=N: the third form holds div.p-line rows ("所属地区：" …); swfupload.php takes a
 // picture (Filedata) -> its /attachment/ path; posting the form stores the listing and sends the browser on to
-// publish.php?action=ok&id=N&cityid=…; information.php?id=N shows it; member/index.php?m=info&ac=del&id=N deletes it.
+// publish.php?action=ok&id=N&cityid=…; information.php?id=N shows it (the title with its area's name); member/index.php?m=info&ac=del&id=N deletes it.
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
@@ -13,6 +14,8 @@ public class Bxxx : Site
     public override string Key => "bxxx";
     public override Encoding Encode => Encoding.UTF8;
     public override string PostClass => "BxxxPost";
+
+    static readonly Dictionary<string, string> Areas = new Dictionary<string, string> { ["990"] = "延吉", ["991"] = "敦化" };
 
     static string Search => "<form action=\"/search.php\"><input name=\"keywords\" /></form>";
 
@@ -36,7 +39,7 @@ public class Bxxx : Site
         if (page == "/information.php")
         {
             Posted l = Store.Get(Key, r["id"]);
-            return l == null ? Reply.NotFound() : Page("<h1>" + H(l.Title) + "</h1><div>" + H(l.F("content")) + "</div><p>" + H(l.F("contact_who")) + " " + H(l.F("tel")) + "</p>");
+            return l == null ? Reply.NotFound() : Page("<h1>" + H(l.Title) + "（" + (Areas.TryGetValue(l.F("areaid"), out string area) ? area : "") + "）</h1><div>" + H(l.F("content")) + "</div><p>" + H(l.F("contact_who")) + " " + H(l.F("tel")) + "</p>");
         }
         if (s.User == null)
             return Page("<script>alert('请先登录');location.href='/member.php';</script>");
@@ -63,7 +66,7 @@ public class Bxxx : Site
                 + string.Concat(texts.Select((t, i) => "<option value=\"" + (i + 1) + "\">" + t + "</option>")) + "</select>";
             return Page(Search + "<form action=\"/member.php\"><input name=\"userid\" /></form>"
                 + "<form method=\"post\" action=\"publish.php?action=post\"><input type=\"hidden\" name=\"catid\" value=\"" + H(r["catid"]) + "\" />"
-                + line("所属地区：", "<input type=\"hidden\" name=\"cityid\" value=\"\" /><select name=\"areaid\"><option value=\"990\">延吉</option><option value=\"991\">敦化</option></select>")
+                + line("所属地区：", "<input type=\"hidden\" name=\"cityid\" value=\"\" /><select name=\"areaid\">" + string.Concat(Areas.Select(a => "<option value=\"" + a.Key + "\">" + a.Value + "</option>")) + "</select>")
                 + line("有效期：", "<select name=\"endtime\"><option value=\"0\">长期</option><option value=\"30\">一个月</option></select>")
                 + line("标题：", "<input name=\"title\" />") + line("类型：", select("extra[type]", "住宅", "电梯楼", "地暖楼", "平房", "铺位摊位"))
                 + line("价格：", select("extra[price]", "1", "2", "3", "4", "5")) + line("面积：", select("extra[area]", "1", "2", "3", "4", "5"))
