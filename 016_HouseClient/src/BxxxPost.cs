@@ -148,8 +148,13 @@ namespace HouseClient
             }
             else
             {
-                // An empty login response is counted as a successful login, not as a failure.
-                LoginCallback(true, string.Empty);
+                // An empty login response (the post failed) fails the login; the code itself was not rejected.
+                if (InputImageCodeCallbackHandler != null)
+                {
+                    InputImageCodeCallbackHandler(true, string.Empty);
+                    InputImageCodeCallbackHandler = null;
+                }
+                LoginCallback(false, "请确认网络连接是否正确，并且检查服务是否打开");
             }
         }
 

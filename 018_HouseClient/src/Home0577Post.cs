@@ -202,7 +202,13 @@ namespace HouseClient
 			}
 			else
 			{
-				DoNext();
+				if (InputImageCodeCallbackHandler != null)
+				{
+					InputImageCodeCallbackHandler(true, string.Empty);
+					InputImageCodeCallbackHandler = null;
+				}
+				
+				LoginCallback(false, "请确认网络连接是否正确，并且检查服务是否打开");
 			}
 		}
 		

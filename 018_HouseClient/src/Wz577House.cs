@@ -122,8 +122,13 @@ namespace HouseClient
             }
             else
             {
-                // An empty response skips both callbacks and moves straight on.
-                DoNext();
+                // An empty response (the post failed) fails the login.
+                if (InputImageCodeCallbackHandler != null)
+                {
+                    InputImageCodeCallbackHandler(true, string.Empty);
+                    InputImageCodeCallbackHandler = null;
+                }
+                LoginCallback(false, "请确认网络连接是否正确，并且检查服务是否打开");
             }
         }
 

@@ -89,15 +89,15 @@ namespace HouseClient.Tests
         }
 
         // Posts (or deletes) the houses through the engine with one account of the site; a captcha is read off the
-        // stand-in and typed.
-        private List<PostItem> Post(string site, string password, int seconds, HouseData[] houses, bool delete = false)
+        // stand-in and typed (by type, where given).
+        private List<PostItem> Post(string site, string password, int seconds, HouseData[] houses, bool delete = false, Action<InputImageCodeArgs, string> type = null)
         {
             PostHouseDataManager.Instance.Clear();
             PostHouseDataManager.Instance.InputImageCodeHandler = args =>
             {
                 Assert.NotNull(args.Image);
                 string code = sites.Get("http://listing.standin/code/" + site);
-                ThreadPool.QueueUserWorkItem(_ => args.Input(code, (ok, msg) => { }));
+                ThreadPool.QueueUserWorkItem(_ => (type ?? ((a, c) => a.Input(c, (ok, msg) => { }))).Invoke(args, code));
             };
             SiteUserInfo user = new SiteUserInfo { SiteName = site, UserName = "agent", Password = password, WebSite = new PostWebSite { SiteId = 1, SiteKeyName = site } };
             if (delete)
@@ -230,6 +230,24 @@ namespace HouseClient.Tests
         {
             CityCode("eldavexx");
             PostsAndStores("eldavexx", 30, Encoding.GetEncoding("GBK"));
+        }
+
+        // The network failing after the captcha is read: the login post gets no answer, the login fails, the typed code is answered.
+        [Theory]
+        [InlineData("bxxx")]
+        [InlineData("home0577")]
+        public void ALoginPostWithoutAnswerFailsTheLogin(string site)
+        {
+            bool answered = false;
+            List<PostItem> items = Post(site, "agent123", 30, new[] { House("a") }, type: (args, code) =>
+            {
+                HttpClient.ProxyUrl = "http://127.0.0.1:1/";
+                args.Input(code, (ok, msg) => answered = true);
+            });
+            HttpClient.ProxyUrl = sites.Proxy;
+
+            Assert.True(answered);
+            Assert.Equal("请确认网络连接是否正确，并且检查服务是否打开", Assert.Single(items).Status?.Message);
         }
 
         [Fact]
