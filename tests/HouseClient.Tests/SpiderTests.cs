@@ -50,6 +50,7 @@ namespace HouseClient.Tests
             public Feed Feed = new Feed();
             public FedXiaomayi() : base("xiaomayi", SpiderType.GetRentUrl, "") { }
             protected override string DownloadPage(string url) => Feed.Get(url);
+            public new RemindHouseInfo GetResultFromDetailPage(RemindHouseInfo data, string html) => base.GetResultFromDetailPage(data, html);
         }
 
         [Fact]
@@ -112,6 +113,18 @@ namespace HouseClient.Tests
             Assert.Empty(spider.Run(null));
             Assert.Equal(Spider.MaxPageCount, spider.Feed.Read.Count);
             Assert.Equal(Spider.MaxPageCount, new HashSet<string>(spider.Feed.Read).Count);
+        }
+
+        [Fact]
+        public void XiaomayiDetailPageWithItsTimeNearTheStartOrWithoutItIsRead()
+        {
+            var spider = new FedXiaomayi();
+            foreach (SpiderType type in new[] { SpiderType.GetRentUrl, SpiderType.GetSellUrl })
+            {
+                var r = spider.GetResultFromDetailPage(new RemindHouseInfo("xiaomayi", type, HouseDataSubType.None), "2014-05-06" + D("IgA=") + D("0VNoiI5OOgA=") + "<ul><li>Li</li></ul>");
+                Assert.Equal(new DateTime(2014, 5, 6), r.PublishTime);
+                Assert.Equal("Li", spider.GetResultFromDetailPage(new RemindHouseInfo("xiaomayi", type, HouseDataSubType.None), "<ul><li>Li</li></ul>").Contacter);
+            }
         }
 
         [Fact]

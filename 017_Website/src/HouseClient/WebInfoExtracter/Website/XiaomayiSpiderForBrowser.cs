@@ -107,7 +107,7 @@ namespace HouseClient.WebInfoExtracter.Website {
         public RemindHouseInfo GetRentDetail(RemindHouseInfo data, string html) {
             string publishTime = string.Empty;
             int iShiJian = html.IndexOf(StringCodec.DecodeBase64Text("0VNoiI5OOgA="));
-            publishTime = html.Substring(iShiJian - 40, 40);
+            publishTime = iShiJian < 0 ? string.Empty : html.Substring(System.Math.Max(iShiJian - 40, 0), System.Math.Min(iShiJian, 40));
             if (CrawlHelper.TrySubString1(publishTime, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("IgA="), ref publishTime)) {
                 System.DateTime T = System.DateTime.Now;
                 if (System.DateTime.TryParse(publishTime, out T)) {
@@ -181,7 +181,7 @@ namespace HouseClient.WebInfoExtracter.Website {
         public RemindHouseInfo GetSellDetail(RemindHouseInfo data, string html) {
             string publishTime = string.Empty;
             int iShiJian = html.IndexOf(StringCodec.DecodeBase64Text("0VNoiI5OOgA="));
-            publishTime = html.Substring(iShiJian - 40, 40);
+            publishTime = iShiJian < 0 ? string.Empty : html.Substring(System.Math.Max(iShiJian - 40, 0), System.Math.Min(iShiJian, 40));
             if (CrawlHelper.TrySubString1(publishTime, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("IgA="), ref publishTime)) {
                 System.DateTime T = System.DateTime.Now;
                 if (System.DateTime.TryParse(publishTime, out T)) {
