@@ -53,8 +53,8 @@ namespace HouseClient.WebInfoExtracter.Website
       {
         priceText = CrawlHelper.ClearHTML(priceText);
         price = 0.0f;
-        float.TryParse(priceText, out price);
-        r.Price = price;
+        if (float.TryParse(priceText, out price))
+          r.Price = price;
       }
       if (CrawlHelper.TrySubString1(s, TextDecoder.DecodeBase64Unicode("PGga/w=="), TextDecoder.DecodeBase64Unicode("B04="), ref priceText))
       {
@@ -123,10 +123,10 @@ namespace HouseClient.WebInfoExtracter.Website
       switch (this._context.SpiderType)
       {
         case SpiderType.RentInfo:
-                    url = string.Format(TextDecoder.DecodeBase64Unicode("aAB0AHQAcAA6AC8ALwBlAHMAZgAuAHgAbQBoAG8AdQBzAGUALgBjAG8AbQAvAHIAZQBuAHQALwB0ADEALwBsAC8AYgAvAHUAMgAvAHAALQAvAGEALQAvAGQALwBmADEALwBvADAALwBlADEAMgAvAHkAMQA2AC8AawB7ADAAfQAvAG0AMQAvADEALgBoAHQAbQBsAA=="), this._keyWord);
+                    url = string.Format(TextDecoder.DecodeBase64Unicode("aAB0AHQAcAA6AC8ALwBlAHMAZgAuAHgAbQBoAG8AdQBzAGUALgBjAG8AbQAvAHIAZQBuAHQALwB0ADEALwBsAC8AYgAvAHUAMgAvAHAALQAvAGEALQAvAGQALwBmADEALwBvADAALwBlADEAMgAvAHkAMQA2AC8AawB7ADAAfQAvAG0AMQAvADEALgBoAHQAbQBsAA=="), System.Web.HttpUtility.UrlEncode(this._keyWord, this._encode));
           break;
         case SpiderType.SellInfo:
-                    url = string.Format(TextDecoder.DecodeBase64Unicode(""), this._keyWord);
+                    url = string.Format(TextDecoder.DecodeBase64Unicode(""), System.Web.HttpUtility.UrlEncode(this._keyWord, this._encode));
           break;
       }
       this._rootUrl = XmhouseSpider.AreaRootUrls[HouseGlobal.CurrentUser.City];
