@@ -494,7 +494,15 @@ namespace HouseClient
                 XmlDocument realInfo = new XmlDocument();
                 // With no resolver, external DTDs and entities in the reply are not fetched.
                 realInfo.XmlResolver = null;
-                realInfo.LoadXml(receive);
+                try
+                {
+                    realInfo.LoadXml(receive);
+                }
+                catch (XmlException)
+                {
+                    // Not XML (an error page or an empty body): no candidates.
+                    return comNameList;
+                }
                 XmlNodeList comList = realInfo.GetElementsByTagName("response");
                 if (comList != null)
                 {                  

@@ -428,8 +428,7 @@ namespace HouseClient
             formPage.AddField(new TextField("ctl00%24ContentPlaceHolder1%24TextBox11", refID + ","));
 
             string html = string.Empty;
-            PostHelper.PostForm(deleteUrl, formPage, ref html);
-            return true;
+            return PostHelper.PostForm(deleteUrl, formPage, ref html);
         }
 
         protected override void DeleteHouseData()
@@ -456,7 +455,7 @@ namespace HouseClient
             string url = "http://my.taltelor.com/ajaxpro/SW.BS.AjaxUI.AjaxProFun,Business.ashx";
             HousePostWebPage formPage = new HousePostWebPage();
             formPage.AddField(new TextField("",
-                "{\"keyword\":\"" + communityName + "\",\"cityid\":\"" + _cityId + "\"}",
+                "{\"keyword\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(communityName) + "\",\"cityid\":\"" + _cityId + "\"}",
                 TextFieldType.Json));
             Dictionary<string, string> extraHeaders = new Dictionary<string, string>();
             extraHeaders.Add("ajaxpro-method", "GetListByKeywordNew");
