@@ -94,13 +94,14 @@ namespace HouseClient
 				var g = Graphics.FromImage(img);
 				try
 				{
-					g.FillRectangle(new SolidBrush(Color.White), 0, 0, img.Width, img.Height);
+					g.FillRectangle(Brushes.White, 0, 0, img.Width, img.Height);
 					g.DrawImage(image, 0, 0);
 				}
 				finally
 				{
 					if (g != null)
 						g.Dispose();
+					image.Dispose();
 				}
 				return img;
 			}
@@ -885,7 +886,7 @@ namespace HouseClient
 			var deleteUrl = "http://admin.0577home.net/house/delete.html?id=" + CurDataRefId;
 			var body = PostHelper.DownloadString(deleteUrl);
 			
-			if(body != null )
+			if(body != null && body.Contains("删除成功"))
 			{
 				return true;
 			}
