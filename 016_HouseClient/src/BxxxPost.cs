@@ -148,8 +148,13 @@ namespace HouseClient
             }
             else
             {
-                // An empty login response is counted as a successful login, not as a failure.
-                LoginCallback(true, string.Empty);
+                // An empty login response (the post failed) fails the login; the code itself was not rejected.
+                if (InputImageCodeCallbackHandler != null)
+                {
+                    InputImageCodeCallbackHandler(true, string.Empty);
+                    InputImageCodeCallbackHandler = null;
+                }
+                LoginCallback(false, "请确认网络连接是否正确，并且检查服务是否打开");
             }
         }
 
@@ -257,15 +262,15 @@ namespace HouseClient
                             var inputs = n.GetElementsByTagName("select");
                             string cityId = string.Empty;
                             // cityId starts as the first entry enumerated. It is replaced by the
-                            // first entry for which ContainsString(key, Wymc) holds, so an
-                            // unmatched Wymc still sends a non-empty areaid.
+                            // first entry whose key Wymc contains, so an unmatched Wymc still
+                            // sends a non-empty areaid.
                             foreach (var citem in cs)
                             {
                                 if (string.IsNullOrEmpty(cityId))
                                 {
                                     cityId = citem.Value;
                                 }
-                                if (CrawlHelper.ContainsString(citem.Key, CurrentHouseData.Wymc))
+                                if (CrawlHelper.ContainsString(CurrentHouseData.Wymc, citem.Key))
                                 {
                                     cityId = citem.Value;
                                     break;

@@ -89,15 +89,15 @@ namespace HouseClient.Tests
         }
 
         // Posts (or deletes) the houses through the engine with one account of the site; a captcha is read off the
-        // stand-in and typed.
-        private List<PostItem> Post(string site, string password, int seconds, HouseData[] houses, bool delete = false)
+        // stand-in and typed (by type, where given).
+        private List<PostItem> Post(string site, string password, int seconds, HouseData[] houses, bool delete = false, Action<InputImageCodeArgs, string> type = null)
         {
             PostHouseDataManager.Instance.Clear();
             PostHouseDataManager.Instance.InputImageCodeHandler = args =>
             {
                 Assert.NotNull(args.Image);
                 string code = sites.Get("http://listing.standin/code/" + site);
-                ThreadPool.QueueUserWorkItem(_ => args.Input(code, (ok, msg) => { }));
+                ThreadPool.QueueUserWorkItem(_ => (type ?? ((a, c) => a.Input(c, (ok, msg) => { }))).Invoke(args, code));
             };
             SiteUserInfo user = new SiteUserInfo { SiteName = site, UserName = "agent", Password = password, WebSite = new PostWebSite { SiteId = 1, SiteKeyName = site } };
             if (delete)
@@ -115,14 +115,17 @@ namespace HouseClient.Tests
         // A sell and a rent house posted to the site end stored there, at the addresses the class reports (the page
         // shows the title, or for a site whose form has no title, the given field of the house). Where the class
         // deletes, deleting them (by the site's id kept in the post records) removes their pages.
-        private void PostsAndStores(string site, int seconds = 30, Encoding encode = null, Func<HouseData, string> shown = null, bool deletes = false)
+        private void PostsAndStores(string site, int seconds = 30, Encoding encode = null, Func<HouseData, string> shown = null, bool deletes = false, Action<HouseData> change = null)
         {
             long n = DateTime.Now.Ticks % 1000;
             HouseData[] houses = { House(site + "阳光花园三房" + n), House(site + "阳光花园出租" + n, HouseDataType.Rent) };
             DbHelper.Initial();
             HouseDbHelper.InitTalbe();
             foreach (HouseData house in houses)
+            {
+                change?.Invoke(house);
                 HouseDbHelper.SaveHouseData(house);
+            }
             List<PostItem> items = Post(site, "agent123", seconds * 2, houses);
 
             Assert.Equal(2, items.Count);
@@ -154,8 +157,9 @@ namespace HouseClient.Tests
         [Fact]
         public void Masff() => PostsAndStores("masff", 60, shown: h => h.Address);
 
+        // The house's property name holds the town that the site's area list names.
         [Fact]
-        public void Bxxx() => PostsAndStores("bxxx", deletes: true);
+        public void Bxxx() => PostsAndStores("bxxx", deletes: true, change: h => h.Wymc = "敦化市丹江小区", shown: h => h.Title + "（敦化）");
 
         [Fact]
         public void Wz577() => PostsAndStores("wz577");
@@ -173,9 +177,9 @@ namespace HouseClient.Tests
         [Fact]
         public void HF365() => PostsAndStores("hf365", 50);
 
-        // Sjz98 waits 30 s before each submit (its own wait).
+        // Sjz98 waits 30 s before each submit (its own wait); its page shows the community, address, floor and floor count.
         [Fact]
-        public void Sjz98() => PostsAndStores("sjz98", 60, Encoding.GetEncoding("GBK"));
+        public void Sjz98() => PostsAndStores("sjz98", 60, Encoding.GetEncoding("GBK"), h => h.CommName + " " + h.Address + " 5/18层");
 
         [Fact]
         public void ZsHouse() => PostsAndStores("zshouse", 30, Encoding.GetEncoding("gb2312"));
@@ -226,6 +230,24 @@ namespace HouseClient.Tests
         {
             CityCode("eldavexx");
             PostsAndStores("eldavexx", 30, Encoding.GetEncoding("GBK"));
+        }
+
+        // The network failing after the captcha is read: the login post gets no answer, the login fails, the typed code is answered.
+        [Theory]
+        [InlineData("bxxx")]
+        [InlineData("home0577")]
+        public void ALoginPostWithoutAnswerFailsTheLogin(string site)
+        {
+            bool answered = false;
+            List<PostItem> items = Post(site, "agent123", 30, new[] { House("a") }, type: (args, code) =>
+            {
+                HttpClient.ProxyUrl = "http://127.0.0.1:1/";
+                args.Input(code, (ok, msg) => answered = true);
+            });
+            HttpClient.ProxyUrl = sites.Proxy;
+
+            Assert.True(answered);
+            Assert.Equal("请确认网络连接是否正确，并且检查服务是否打开", Assert.Single(items).Status?.Message);
         }
 
         [Fact]
