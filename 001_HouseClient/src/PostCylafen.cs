@@ -22,9 +22,9 @@ namespace HouseClient
         {
             get
             {
-                return CurrentHouseData.DataType == HouseDataType.BuyOrSell ? "http://post.cylafen.com/post/selectdistrict.aspx?city=beijing&c=101100&b=1&s=6"
-                    : CurrentHouseData.RentData.RentType == RentType.AllRent ? "http://post.cylafen.com/post/selectdistrict.aspx?city=beijing&c=101100&b=1&s=1"
-                    : "http://post.cylafen.com/post/selectdistrict.aspx?city=beijing&c=101100&b=1&s=5";
+                return CurrentHouseData.DataType == HouseDataType.BuyOrSell ? "http://post.cylafen.com/post/selectdistrict.aspx?city=" + _cityCode + "&c=101100&b=1&s=6"
+                    : CurrentHouseData.RentData.RentType == RentType.AllRent ? "http://post.cylafen.com/post/selectdistrict.aspx?city=" + _cityCode + "&c=101100&b=1&s=1"
+                    : "http://post.cylafen.com/post/selectdistrict.aspx?city=" + _cityCode + "&c=101100&b=1&s=5";
             }
         }
         private string _area2Url = string.Empty;
@@ -53,7 +53,6 @@ namespace HouseClient
 
         private void InitPost()
         {
-            _cityCode = string.Empty;
             _area2Url = string.Empty;
             _formUrl = string.Empty;
             _formHtml = string.Empty;
@@ -117,6 +116,7 @@ namespace HouseClient
                     else
                     {
                         Submit(string.Empty);
+                        return;
                     }
                 }
                 else
@@ -133,6 +133,7 @@ namespace HouseClient
 
         private bool TryLoadCityCode()
         {
+            _cityCode = string.Empty;
             string html = PostHelper.DownloadString(_allAreaUrl);
             HtmlDocument doc = HtmlDocument.Create(html);
             foreach (var ele in doc.GetElementsByTagName("a"))
@@ -309,6 +310,10 @@ namespace HouseClient
                     string houseUrl = string.Empty;
                     TryGetViewHouseUrl(pageReturn, out houseUrl);
                     ItemPostStop(HousePostStatus.Create(true, "http://post.cylafen.com/post/" + houseUrl, null));
+                }
+                else
+                {
+                    PostNext(StringResource.FormError);
                 }
             }
         }

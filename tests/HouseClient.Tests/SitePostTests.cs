@@ -160,13 +160,21 @@ namespace HouseClient.Tests
         [Fact]
         public void Wz577() => PostsAndStores("wz577");
 
-        // Cylafen finds the user's city on its portal.
+        // Cylafen finds the user's city on its portal and posts in it; its form asks for a code.
         [Fact]
         public void Cylafen()
         {
             if (string.IsNullOrEmpty(HouseGlobal.CurrentUser.City))
                 HouseGlobal.CurrentUser.City = "深圳";
             PostsAndStores("cylafen");
+        }
+
+        // A post that Cylafen refuses (a blank title) after the code is typed ends failed.
+        [Fact]
+        public void CylafenRefusedPostFails()
+        {
+            HouseGlobal.CurrentUser.City = "深圳";
+            Assert.Equal(StringResource.FormError, Post("cylafen", "agent123", 30, new[] { House("") })[0].Status?.Message);
         }
 
         // HF365 waits 2 × 10 s in each post (its own waits).
