@@ -197,9 +197,9 @@ namespace HouseClient
         {
             comerce=string.Empty;
             int lastIndex = 0;
-            int nextIndex = 0;
+            int nextIndex = -1;
 
-            while ((lastIndex = js.IndexOf("\"", nextIndex) + 1) > 0 && (nextIndex = js.IndexOf("\"", lastIndex)) >= 0)
+            while ((lastIndex = js.IndexOf("\"", nextIndex + 1) + 1) > 0 && (nextIndex = js.IndexOf("\"", lastIndex)) >= 0)
             {
                 string item = js.Substring(lastIndex, nextIndex - lastIndex);
                 var kv = item.Split(',');
