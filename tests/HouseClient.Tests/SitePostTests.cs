@@ -177,9 +177,10 @@ namespace HouseClient.Tests
             Assert.Equal(StringResource.FormError, Post("cylafen", "agent123", 30, new[] { House("") })[0].Status?.Message);
         }
 
-        // HF365 waits 2 × 10 s in each post (its own waits).
+        // HF365 waits 2 × 10 s in each post (its own waits); the sell's page shows its monthly payment (84万 over 240
+        // months at 6.55 %).
         [Fact]
-        public void HF365() => PostsAndStores("hf365", 50);
+        public void HF365() => PostsAndStores("hf365", 50, shown: h => h.DataType == HouseDataType.Sell ? "月供6287元" : h.Title);
 
         // Sjz98 waits 30 s before each submit (its own wait).
         [Fact]

@@ -206,7 +206,7 @@ namespace HouseClient
                 else
                 {
                     Hashtable ht = JSON.JsonDecode(body) as Hashtable;
-                    string erro = ht["error"].ToString();
+                    string erro = ht == null || ht["error"] == null ? StringResource.LoginErrorUser : ht["error"].ToString();
                     if (erro.Contains("验证码") && InputImageCodeCallbackHandler != null)
                     {
                         InputImageCodeCallbackHandler(false, erro);
@@ -609,8 +609,8 @@ namespace HouseClient
 
                         // The down payment is 30% of the price. The monthly figure is 70% of the
                         // price times 10000, multiplied by ratio() and divided by 240. For price
-                        // 100: the down payment is 30, the loan is 700000, and 700000 × 1.010946 /
-                        // 240 gives 2948.
+                        // 100: the down payment is 30, the loan is 700000, and 700000 × 1.796 /
+                        // 240 gives 5239.
                         curPage.SetFieldValue(listFormGroup[0], (int)(CurrentHouseData.Price * 0.3) + "");
 
                         double money = CurrentHouseData.Price * 0.7 * 10000;
@@ -693,17 +693,16 @@ namespace HouseClient
         Dictionary<string, Dictionary<string, string>> _dictArea = null;
 
         /// <summary>
-        /// Uses a monthly rate of 6.55% / 12, about 0.0054583. Because power(s, 240) multiplies s
-        /// 239 times and power(s, 239) multiplies it 238 times, the quotient works out to (1 +
-        /// rate)², about 1.010946.
+        /// Uses a monthly rate of 6.55% / 12, about 0.0054583, over 240 months: the annuity's total
+        /// repayment over the loan, 240 × rate × (1 + rate)^240 / ((1 + rate)^240 - 1), about 1.796.
         /// </summary>
         private double ratio()
         {
             double months = 240;
             double fenzi, fenmu;
             double month_rate = 6.55 / 12 / 100;   //20年以上0.0655
-            fenzi = (1 + month_rate) * power((1 + month_rate), months);
-            fenmu = power((1 + month_rate), months - 1);
+            fenzi = months * month_rate * power((1 + month_rate), months);
+            fenmu = power((1 + month_rate), months) - 1;
 
             double result = fenzi / fenmu;
             return result;
@@ -711,14 +710,13 @@ namespace HouseClient
 
 
         /// <summary>
-        /// Starts from 1 and multiplies by s for each i with i &lt; n - 1. So for n = 240 it
-        /// returns s to the 239th power, and for n ≤ 1 it returns 1.
+        /// Starts from 1 and multiplies by s n times, so it returns s to the nth power.
         /// </summary>
         double power(double s, double n)
         {
             double result;
             result = 1;
-            for (int i = 0; i < n - 1; i++)
+            for (int i = 0; i < n; i++)
             {
                 result = result * s;
             }

@@ -3,7 +3,7 @@
 // User/CheckRegister.ashx?act=checklogin -> {"s":true} or {"error":"…"}. Public/House/add{ershoufang|chuzufang}.aspx:
 // form 1 with div.form-group rows ("房屋户型" …) and the DiQuanDrop options "team_n"; User/modal_UpLoadTempImage.aspx
 // takes a picture (Filedata) -> {"path":"…"}; posting the form stores the listing -> "发布成功" and a "查看信息" link
-// to view-N.html.
+// to view-N.html, which shows a sell's monthly payment (月供).
 using System.Linq;
 using System.Text;
 
@@ -34,7 +34,7 @@ public class HF365 : Site
         if (page.StartsWith("/house/view-"))
         {
             Posted l = Store.Get(Key, page.Substring(12).Replace(".html", ""));
-            return l == null ? Reply.NotFound() : Page("<h1>" + H(l.Title) + "</h1><div>" + l.F("ContentInfo") + "</div>");
+            return l == null ? Reply.NotFound() : Page("<h1>" + H(l.Title) + "</h1><p>月供" + H(l.F("txtMonthPay")) + "元</p><div>" + l.F("ContentInfo") + "</div>");
         }
         if (s.User == null)
             return Reply.Redirect("/user/login.aspx");
