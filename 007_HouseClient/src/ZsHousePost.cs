@@ -367,7 +367,7 @@ namespace HouseClient
 						}
 						else
 						{
-							base.PostNext(StringResource.AreaError);
+							base.PostNext("请确认网络连接是否正确，并且检查服务是否打开");
 						}
 					}
 					else
@@ -413,9 +413,9 @@ namespace HouseClient
 			if (!string.IsNullOrEmpty(htmlText))
 			{	//选择存在的地区
 				string[] tmp = htmlText.Split('\n');
-				// Only a reply with more than two lines counts as a match, and then the first
+				// A reply whose first line is "name|id" counts as a match, and then that
 				// line's name and id are used.
-				if (tmp.Length > 2)
+				if (tmp[0].Contains("|"))
 				{
 					string[] tmpLine = tmp[0].Split('|');
 						

@@ -189,6 +189,15 @@ namespace HouseClient.Tests
         [Fact]
         public void ZsHouse() => PostsAndStores("zshouse", 30, Encoding.GetEncoding("gb2312"));
 
+        // An estate that ZsHouse's lookup finds once is taken (the site adds no second one of its name).
+        [Fact]
+        public void ZsHouseTakesTheOneEstateFound()
+        {
+            HouseData house = House("中山花园两房");
+            house.AreaName = "中山花园";
+            Assert.True(Post("zshouse", "agent123", 30, new[] { house })[0].Status.IsSuccess);
+        }
+
         [Fact]
         public void Home0577() => PostsAndStores("home0577", deletes: true);
 

@@ -1,9 +1,9 @@
 // Stand-in for the zshouse listing site (ZsHousePost), gb2312.
 // login/login.php (username, passwd) -> document.location="…" or li.login_check. member/house{Sale|Rent}.php: the form
 // (tr rows "房屋类型：" …); member/ajax.php?action=getBoroughList -> "name|id" lines of the matching estates, or
-// member/addBorough.php + ajax.php?action=saveBorough -> "id|ok"; upload_new.php takes a picture (Filedata) -> its
-// house/ address; …?action=save stores the listing -> "成功" and .location="manage….php", whose second form links
-// the user's listings as d-N.html.
+// member/addBorough.php + ajax.php?action=saveBorough -> "id|ok" (or "小区已存在" for a name it has); upload_new.php
+// takes a picture (Filedata) -> its house/ address; …?action=save stores the listing -> "成功" and
+// .location="manage….php", whose second form links the user's listings as d-N.html.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -40,12 +40,18 @@ public class ZsHouse : Site
             case "/member/index.php":
                 return Page("<a href=\"houseSale.php\">发布出售</a>");
             case "/member/ajax.php":
+                // The lookup's q comes as the browser's script sends it, in UTF-8.
+                string q = System.Web.HttpUtility.ParseQueryString(r.Url.Query, Encoding.UTF8)["q"] ?? "";
                 if (r["action"] == "getBoroughList")
-                    return Reply.Text(string.Concat(Boroughs.Select((b, i) => (b, i)).Where(x => (r["q"] ?? "").Length > 0 && x.b.Contains(r["q"])).Select(x => x.b + "|" + (x.i + 1) + "\n")), Encode, "text/plain");
+                    return Reply.Text(string.Concat(Boroughs.Select((b, i) => (b, i)).Where(x => q.Length > 0 && x.b.Contains(q)).Select(x => x.b + "|" + (x.i + 1) + "\n")), Encode, "text/plain");
                 if (r["action"] == "saveBorough")
                 {
                     lock (Boroughs)
+                    {
+                        if (Boroughs.Contains(r["addBoroughName"]))
+                            return Reply.Text("小区已存在", Encode, "text/plain");
                         Boroughs.Add(r["addBoroughName"]);
+                    }
                     return Reply.Text(Boroughs.Count + "|ok", Encode, "text/plain");
                 }
                 return null;
