@@ -44,7 +44,7 @@ namespace HouseClient
         private string GetHTMLTCP(string URL)
         {
             string html = "";
-            TcpClient client = new TcpClient();
+            using TcpClient client = new TcpClient();
             Uri uu = new Uri(URL);
             // With the HttpProxy setting the request goes to that proxy, asking for the absolute address.
             Uri proxy = string.IsNullOrEmpty(HttpClient.ProxyUrl) ? null : new Uri(HttpClient.ProxyUrl);
@@ -213,7 +213,7 @@ namespace HouseClient
                 url = rentUrl;
             }
             string areaid = null;
-            // areaid starts as the value of the first enumerated entry, so a Wymc that matches no
+            // areaid starts as the value of the first enumerated entry, so a Wymc that contains no
             // key still gets a district. The first matching entry wins. If areaDict is empty,
             // areaid stays null and the URL carries "districtid=" with no value.
             foreach (KeyValuePair<string, string> item in areaDict)
@@ -222,7 +222,7 @@ namespace HouseClient
                 {
                     areaid = item.Value;
                 }
-                if (CrawlHelper.ContainsString(item.Key, CurrentHouseData.Wymc))
+                if (CrawlHelper.ContainsString(CurrentHouseData.Wymc, item.Key))
                 {
                     areaid = item.Value;
                     break;

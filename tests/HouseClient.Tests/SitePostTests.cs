@@ -5,6 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using HouseCommon;
@@ -221,6 +222,19 @@ namespace HouseClient.Tests
         // AqLife waits 120 s before each post (its own wait); its login asks for the seccode.
         [Fact]
         public void AqLife() => PostsAndStores("aqlife", 150, Encoding.GetEncoding("gb2312"));
+
+        // AqLife posts in the district that the property name holds.
+        [Fact]
+        public void AqLifeTakesTheDistrictOfThePropertyName()
+        {
+            var post = new AqLifeZjPost { CurrentHouseData = House("a") };
+            post.CurrentHouseData.Wymc = "迎江区阳光花园";
+            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            var districts = (Dictionary<string, string>)typeof(AqLifeZjPost).GetField("areaDict", flags).GetValue(post);
+            districts["市区"] = "29";
+            districts["迎江"] = "3";
+            Assert.Contains("&districtid=3&", (string)typeof(AqLifeZjPost).GetMethod("GetPostUrl", flags).Invoke(post, null));
+        }
 
         // Qd8's city sub-domain comes from SiteArea.config; it waits 300 s after each submit (its own wait).
         [Fact]
