@@ -5,6 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using HouseCommon;
@@ -164,7 +165,7 @@ namespace HouseClient.Tests
         [Fact]
         public void Wz577() => PostsAndStores("wz577");
 
-        // Cylafen finds the user's city on its portal.
+        // Cylafen finds the user's city on its portal and posts in it; its form asks for a code.
         [Fact]
         public void Cylafen()
         {
@@ -173,9 +174,18 @@ namespace HouseClient.Tests
             PostsAndStores("cylafen");
         }
 
-        // HF365 waits 2 × 10 s in each post (its own waits).
+        // A post that Cylafen refuses (a blank title) after the code is typed ends failed.
         [Fact]
-        public void HF365() => PostsAndStores("hf365", 50);
+        public void CylafenRefusedPostFails()
+        {
+            HouseGlobal.CurrentUser.City = "深圳";
+            Assert.Equal(StringResource.FormError, Post("cylafen", "agent123", 30, new[] { House("") })[0].Status?.Message);
+        }
+
+        // HF365 waits 2 × 10 s in each post (its own waits); the sell's page shows its monthly payment (84万 over 240
+        // months at 6.55 %).
+        [Fact]
+        public void HF365() => PostsAndStores("hf365", 50, shown: h => h.DataType == HouseDataType.Sell ? "月供6287元" : h.Title);
 
         // Sjz98 waits 30 s before each submit (its own wait); its page shows the community, address, floor and floor count.
         [Fact]
@@ -183,6 +193,15 @@ namespace HouseClient.Tests
 
         [Fact]
         public void ZsHouse() => PostsAndStores("zshouse", 30, Encoding.GetEncoding("gb2312"));
+
+        // An estate that ZsHouse's lookup finds once is taken (the site adds no second one of its name).
+        [Fact]
+        public void ZsHouseTakesTheOneEstateFound()
+        {
+            HouseData house = House("中山花园两房");
+            house.AreaName = "中山花园";
+            Assert.True(Post("zshouse", "agent123", 30, new[] { house })[0].Status.IsSuccess);
+        }
 
         [Fact]
         public void Home0577() => PostsAndStores("home0577", deletes: true);
@@ -207,6 +226,19 @@ namespace HouseClient.Tests
         // AqLife waits 120 s before each post (its own wait); its login asks for the seccode.
         [Fact]
         public void AqLife() => PostsAndStores("aqlife", 150, Encoding.GetEncoding("gb2312"));
+
+        // AqLife posts in the district that the property name holds.
+        [Fact]
+        public void AqLifeTakesTheDistrictOfThePropertyName()
+        {
+            var post = new AqLifeZjPost { CurrentHouseData = House("a") };
+            post.CurrentHouseData.Wymc = "迎江区阳光花园";
+            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            var districts = (Dictionary<string, string>)typeof(AqLifeZjPost).GetField("areaDict", flags).GetValue(post);
+            districts["市区"] = "29";
+            districts["迎江"] = "3";
+            Assert.Contains("&districtid=3&", (string)typeof(AqLifeZjPost).GetMethod("GetPostUrl", flags).Invoke(post, null));
+        }
 
         // Qd8's city sub-domain comes from SiteArea.config; it waits 300 s after each submit (its own wait).
         [Fact]
