@@ -246,7 +246,7 @@ namespace HouseClient.CouldAres
             if (CityManager.IsServer)
             {
                 num = int.Parse(GetServerId());
-                string[] strArray = ConfigurationManager.AppSettings["ServerIds"].Split(new char[] { ',' });
+                string[] strArray = HouseGlobal.ServerIps;
                 return strArray[num - 1];
             }
             return HouseGlobal.ServerIps[HouseGlobal.CurrentUser.ServerId - 1];
@@ -544,7 +544,7 @@ namespace HouseClient.CouldAres
 
         public static void SaveHouseData(HouseData data, Action<bool, object> handler)
         {
-            if (_tempSaveList.Contains(data) && (data.UpdateTime.AddSeconds(10.0) < HouseGlobal.SrvDateTime))
+            if (_tempSaveList.Contains(data) && (data.UpdateTime.AddSeconds(10.0) > HouseGlobal.SrvDateTime))
             {
                 HouseSaveResponse response = new HouseSaveResponse {
                     Id = data.DbId

@@ -185,7 +185,7 @@ namespace HouseClient.Tests
         }
 
         // In cloud mode the edit dialog saves a new house and an edit to the cloud; the copy that CouldHelper keeps
-        // is not among the local houses.
+        // is not among the local houses. Each edit gets a copy of the house, as the main window's edits do.
         [Fact]
         public void EditDialogSavesToTheCloudAndLeavesTheLocalHouses()
         {
@@ -202,7 +202,7 @@ namespace HouseClient.Tests
                     data.Price = price;
                     using (HouseEdit edit = new HouseEdit())
                     {
-                        edit.BindHouseData(data);
+                        edit.BindHouseData(data = data.Clone(false));
                         edit.Show();
                         save.Invoke(edit, new object[] { null, EventArgs.Empty });
                         WaitFor(() => edit.IsSave);
@@ -216,6 +216,52 @@ namespace HouseClient.Tests
             HouseGlobal.CurrentUser.SaveModel = HouseSaveMode.Local;
             HouseDbHelper.InitTalbe();
             Assert.DoesNotContain(HouseDbHelper.GetLocalHouseData(DBKey.Init(1), true, false, 1, null, 1, out int count, 0, null, 0), h => h.Title == title);
+        }
+
+        // A house saved again later (the server's clock 11 s on) reaches the cloud with its change.
+        [Fact]
+        public void AHouseSavedAgainLaterReachesTheCloud()
+        {
+            UseCloud();
+            using (Form invoker = new Form())
+            {
+                CouldHelper.InvokeControl = invoker;
+                Assert.NotEqual(IntPtr.Zero, invoker.Handle);
+                HouseData data = new HouseData { Title = "云端再存" };
+                DateTime srvTime = HouseGlobal.SrvDateTime;
+                foreach (int seconds in new[] { 0, 11 })
+                {
+                    HouseGlobal.SrvDateTime = srvTime.AddSeconds(seconds);
+                    data.Price = 150 + seconds;
+                    bool? saved = null;
+                    CouldHelper.SaveHouseData(data, (ok, o) => saved = ok);
+                    WaitFor(() => saved != null);
+                }
+                HouseGlobal.SrvDateTime = srvTime;
+                HouseData back = null;
+                CouldHelper.GetHouseData(data.DbId, h => back = h);
+                WaitFor(() => back != null);
+                Assert.Equal(161f, back.Price);
+            }
+        }
+
+        // Run as a server (IsServer in the program's settings), the client takes the cloud host that ServerIds numbers.
+        [Fact]
+        public void RunAsAServerTheClientTakesTheCloudHostThatServerIdsNumbers()
+        {
+            string config = Path.GetTempFileName();
+            File.WriteAllText(config, "<configuration><appSettings><add key='IsServer' value='true'/><add key='ServerIds' value='2'/><add key='ServerIps' value='http://cloud1,http://cloud2'/></appSettings></configuration>");
+            AppDomain server = AppDomain.CreateDomain("server", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            try
+            {
+                server.DoCallBack(() => AppDomain.CurrentDomain.SetData("host", CouldHelper.GetServerIp()));
+                Assert.Equal("http://cloud2", server.GetData("host"));
+            }
+            finally
+            {
+                AppDomain.Unload(server);
+                File.Delete(config);
+            }
         }
 
         // In cloud mode the houses of a backup file are imported into the cloud; a file without houses is done at once (0 imported).
