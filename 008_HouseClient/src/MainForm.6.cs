@@ -340,11 +340,11 @@ namespace HouseClient
             DevDataGridView dgv = sender as DevDataGridView;
             if (e.Button == MouseButtons.Right && e.RowIndex > -1)
             {
-                if (!(dgv.Rows[e.RowIndex].Cells[e.ColumnIndex].Selected))
+                if (!(dgv.Rows[e.RowIndex].Cells[Math.Max(e.ColumnIndex, 0)].Selected))
                 {
-                    dgv.Rows[e.RowIndex].Cells[e.ColumnIndex].Selected = true;
+                    dgv.Rows[e.RowIndex].Cells[Math.Max(e.ColumnIndex, 0)].Selected = true;
                 }
-                dgv.CurrentCell = dgv.Rows[e.RowIndex].Cells[e.ColumnIndex];
+                dgv.CurrentCell = dgv.Rows[e.RowIndex].Cells[Math.Max(e.ColumnIndex, 0)];
 
                 // The context menu handlers act on this row, not on the checked rows.
                 this._rowIndex = e.RowIndex;
@@ -485,7 +485,7 @@ namespace HouseClient
 
         private void dataGrid_CellClick(object sender, DataGridViewCellEventArgs e)
         {
-            if (e.RowIndex > -1)
+            if (e.RowIndex > -1 && e.ColumnIndex > -1)
             {
                 DataGridView dgv = sender as DataGridView;
 
@@ -530,8 +530,8 @@ namespace HouseClient
                 HouseData data = row.Tag as HouseData;
                 if (data != null)
                 {
-                    if (dgv.Columns[e.ColumnIndex].Name == "FlowCount" ||
-                        dgv.Columns[e.ColumnIndex].Name == "DaikanCount")
+                    if (e.ColumnIndex > -1 && (dgv.Columns[e.ColumnIndex].Name == "FlowCount" ||
+                        dgv.Columns[e.ColumnIndex].Name == "DaikanCount"))
                     {
                         using (HouseFollowUpForm ff = new HouseFollowUpForm(data))
                         {

@@ -95,6 +95,36 @@ namespace HouseClient.Tests
             }
         }
 
+        private static void Raise(MainForm form, string handler, DataGridView grid, EventArgs e)
+        {
+            typeof(MainForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { grid, e });
+        }
+
+        // Clicks on a row's header (column -1, as the grid reports them) act on that row: a right-click opens the row's
+        // menu, a double-click its editor.
+        [Fact]
+        public void ClicksOnARowHeaderActOnThatRow()
+        {
+            int userId = NewLocalUser();
+            using (MainForm form = new MainForm())
+            using (Timer closer = new Timer { Interval = 200 })
+            {
+                HouseDbHelper.SaveHouseData(new HouseData { UserId = userId, Title = "行头花园", CommName = "行头花园", AreaName = "西湖", Price = 100, BuildArea = 80 });
+                DevDataGridView grid = Field<DevDataGridView>(form, "dataGrid");
+                Search(form);
+                Raise(form, "dataGrid_CellClick", grid, new DataGridViewCellEventArgs(-1, 0));
+                Raise(form, "dataGrid_CellMouseUp", grid, new DataGridViewCellMouseEventArgs(-1, 0, 0, 0, new MouseEventArgs(MouseButtons.Right, 1, 0, 0, 0)));
+                ContextMenuStrip menu = Field<ContextMenuStrip>(form, "cmGrid");
+                Assert.True(menu.Visible);
+                menu.Close();
+                HouseEdit editor = null;
+                closer.Tick += (s, e) => Application.OpenForms.OfType<HouseEdit>().ToList().ForEach(f => { editor = f; f.Close(); });
+                closer.Start();
+                Raise(form, "dataGrid_CellDoubleClick", grid, new DataGridViewCellEventArgs(-1, 0));
+                Assert.Equal("行头花园", editor.CurrentData.Title);
+            }
+        }
+
         [Fact]
         public void ClosingTheMainWindowEndsTheProgramWhereLogoutBringsTheLoginBack()
         {
