@@ -594,7 +594,7 @@ namespace HouseClient
         #region 站点链接操作
         public void GotoWebSite(string url)
         {
-            IEHelper.OpenUrl(StringResource.ServerHost + url + "?username=" + HttpUtility.UrlEncode(HouseGlobal.CurrentUser.UserName) + "&password=" + HouseGlobal.CurrentUser.Password);
+            IEHelper.OpenUrl(StringResource.ServerHost + url + "?username=" + HttpUtility.UrlEncode(HouseGlobal.CurrentUser.UserName) + "&password=" + HttpUtility.UrlEncode(HouseGlobal.CurrentUser.Password));
         }
         #endregion
 

@@ -126,7 +126,7 @@ public partial class UserAccountManager : BaseForm
             {
                 if (!webSite.Free)
                 {
-                    IEHelper.OpenUrl(string.Format(StringResource.OnlinePayBySiteIdUrl, webSite.SiteId) + "&username=" + HttpUtility.UrlEncode(HouseGlobal.CurrentUser.UserName) + "&password=" + HouseGlobal.CurrentUser.Password);
+                    IEHelper.OpenUrl(string.Format(StringResource.OnlinePayBySiteIdUrl, webSite.SiteId) + "&username=" + HttpUtility.UrlEncode(HouseGlobal.CurrentUser.UserName) + "&password=" + HttpUtility.UrlEncode(HouseGlobal.CurrentUser.Password));
                 }
             }
             else if (e.ColumnIndex == this.dgv_UserAccoutManager.Columns["Register"].Index)

@@ -637,7 +637,7 @@ namespace HouseClient.CouldAres
             {
                 baseUrl = baseUrl + "&";
             }
-            return (((baseUrl + "u=" + HouseGlobal.CurrentUser.UserName) + "&p=" + HouseGlobal.CurrentUser.Password) + "&ischeck=1");
+            return (((baseUrl + "u=" + System.Web.HttpUtility.UrlEncode(HouseGlobal.CurrentUser.UserName)) + "&p=" + System.Web.HttpUtility.UrlEncode(HouseGlobal.CurrentUser.Password)) + "&ischeck=1");
         }
 
         public static void DownloadList(List<HouseData> list, Action<List<HouseData>> callback)
