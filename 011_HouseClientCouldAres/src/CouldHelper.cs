@@ -308,6 +308,7 @@ namespace HouseClient.CouldAres
                             image3.Dispose();
                             item.LocalImage = path;
                         }
+                        imageFromFile.Dispose();
                     }
                     item.UserId = HouseGlobal.CurrentUser.UserId;
                     switch (item.ImageType)
@@ -566,7 +567,7 @@ namespace HouseClient.CouldAres
                     HouseSaveResponse response = InnerSaveHouseData(data);
                     if (response != null)
                     {
-                        _tempSaveList.Add(data);
+                        InvokeControl.Invoke(new Action(() => _tempSaveList.Add(data)));
                         InvokeControl.Invoke(handler, new object[] { true, response });
                     }
                     else
@@ -682,7 +683,7 @@ namespace HouseClient.CouldAres
             };
             string url = GetRequestUrl("/Handler/getHouseHandler.ashx?o=get");
             HouseDataResponse response = ProtobufHttpHelper.Post<GetHouseDataArgs, HouseDataResponse>(GetServerIp() + url, args);
-            if (response.Data != null)
+            if (response != null && response.Data != null)
             {
                 string path = Path.Combine(DBKey.Default.ImagePath, response.Data.DbId.ToString());
                 if (!Directory.Exists(path))
@@ -961,7 +962,7 @@ namespace HouseClient.CouldAres
             int userId = HouseGlobal.CurrentUser.UserId;
             string url = GetRequestUrl("/Handler/getHouseHandler.ashx?o=get");
             HouseDataResponse response = ProtobufHttpHelper.Post<GetHouseDataArgs, HouseDataResponse>(txtDownIp + url, args);
-            if (response.Data != null)
+            if (response != null && response.Data != null)
             {
                 response.Data.UserId = userId;
                 response.Data.DbId = 0;
@@ -982,7 +983,7 @@ namespace HouseClient.CouldAres
                 }
                 response.Data.CustomerData = new CustomerData();
             }
-            return response.Data;
+            return response == null ? null : response.Data;
         }
     }
 }
