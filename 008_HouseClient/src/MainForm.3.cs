@@ -395,10 +395,15 @@ namespace HouseClient
                     {
                         LogManager.Info("MainForm.DownloadImage 错误：下载图片时为null");
                     }
-                    data.UpdateImageCount();
+                    bool isLast;
+                    lock (data)
+                    {
+                        data.UpdateImageCount();
+                        isLast = data.CurImageCount >= data.TotalImageCount;
+                    }
                     // Whichever image finishes last, downloaded or skipped, adds the house to the
                     // grid. The callback runs in finally, so it fires even if adding fails.
-                    if (data.CurImageCount >= data.TotalImageCount)
+                    if (isLast)
                     {
                         try
                         {
@@ -421,8 +426,13 @@ namespace HouseClient
             {
                 // An image that is already local or has no URL is counted at once without
                 // downloading, so the completion count still reaches TotalImageCount.
-                data.UpdateImageCount();
-                if (data.CurImageCount >= data.TotalImageCount)
+                bool isLast;
+                lock (data)
+                {
+                    data.UpdateImageCount();
+                    isLast = data.CurImageCount >= data.TotalImageCount;
+                }
+                if (isLast)
                 {
                     try
                     {

@@ -453,9 +453,10 @@ namespace HouseClient
                     }
                     catch
                     {
+                        // A restricted node that fails while being built is left out, not built
+                        // again below as an ordinary item.
+                        continue;
                     }
-                    // If reading this node's attributes above throws, the exception is swallowed
-                    // and the node is built here as an ordinary item.
                     ToolStripMenuItem item = CreateToolStripMenuItem(node);
                     fItem.DropDownItems.Add(item);
                     item.Click += item_Click;

@@ -73,12 +73,13 @@ public static class Program
         RegistryKey rkey = Microsoft.Win32.Registry.CurrentUser;
         rkey = rkey.OpenSubKey("SoftWare\\Microsoft\\Windows NT\\CurrentVersion\\AppCompatFlags\\Layers", true);
         if (rkey == null)
-            rkey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("SoftWare\\Microsoft\\Windows NT\\CurrentVersion\\AppCompatFlags\\Layers");
+            rkey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("SoftWare\\Microsoft\\Windows NT\\CurrentVersion\\AppCompatFlags\\Layers");
         string strVal = minVer < 2 ? "WINXPSP2" : "~ WINXPSP2";
         if (rkey.GetValue(EXEName) == null || rkey.GetValue(EXEName).ToString() != strVal)
         {
             rkey.SetValue(EXEName, strVal);
         }
+        rkey.Close();
     }
 
     private static Dictionary<string, string> LoadConfig(string path)

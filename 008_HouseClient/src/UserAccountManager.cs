@@ -113,7 +113,11 @@ public partial class UserAccountManager : BaseForm
 
     private void dgv_UserAccoutManager_CellContentClick(object sender, DataGridViewCellEventArgs e)
     {
-        int siteId = int.Parse(this.dgv_UserAccoutManager.CurrentRow.Cells["SiteId"].Value.ToString());
+        if (e.RowIndex < 0)
+        {
+            return;
+        }
+        int siteId = int.Parse(this.dgv_UserAccoutManager.Rows[e.RowIndex].Cells["SiteId"].Value.ToString());
         var webSite = PostWebSiteManager.Instance.WebSiteList.Find(ws => ws.SiteId == siteId);
 
         if (webSite != null)

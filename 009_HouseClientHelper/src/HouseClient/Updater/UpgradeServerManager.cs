@@ -162,10 +162,14 @@ namespace HouseClient.Updater
 
             body = body.ToLower();
             //格式：http://a.example/,m;http://b.example/,m;http://c.example/,b
-            string[] hostarray = body.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] hostarray = body.Split(new char[] { ';', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
           
             foreach(string host in hostarray)
             {
+                if (host.IndexOf(',') < 0)
+                {
+                    continue;
+                }
                 string v = host.Split(new char[] { ',' })[0];
                 if (!v.EndsWith("/"))
                 {
@@ -212,7 +216,7 @@ namespace HouseClient.Updater
                 HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(url);
                 request.Method = "get";
                 request.Timeout = 3000;
-                request.GetResponse();
+                request.GetResponse().Close();
                 result = true;
                 LogManager.Error("UpgradeServer TryCall ok: " + url);
             }
