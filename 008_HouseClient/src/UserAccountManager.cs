@@ -113,7 +113,11 @@ public partial class UserAccountManager : BaseForm
 
     private void dgv_UserAccoutManager_CellContentClick(object sender, DataGridViewCellEventArgs e)
     {
-        int siteId = int.Parse(this.dgv_UserAccoutManager.CurrentRow.Cells["SiteId"].Value.ToString());
+        if (e.RowIndex < 0)
+        {
+            return;
+        }
+        int siteId = int.Parse(this.dgv_UserAccoutManager.Rows[e.RowIndex].Cells["SiteId"].Value.ToString());
         var webSite = PostWebSiteManager.Instance.WebSiteList.Find(ws => ws.SiteId == siteId);
 
         if (webSite != null)
@@ -126,7 +130,7 @@ public partial class UserAccountManager : BaseForm
             {
                 if (!webSite.Free)
                 {
-                    IEHelper.OpenUrl(string.Format(StringResource.OnlinePayBySiteIdUrl, webSite.SiteId) + "&username=" + HttpUtility.UrlEncode(HouseGlobal.CurrentUser.UserName) + "&password=" + HouseGlobal.CurrentUser.Password);
+                    IEHelper.OpenUrl(string.Format(StringResource.OnlinePayBySiteIdUrl, webSite.SiteId) + "&username=" + HttpUtility.UrlEncode(HouseGlobal.CurrentUser.UserName) + "&password=" + HttpUtility.UrlEncode(HouseGlobal.CurrentUser.Password));
                 }
             }
             else if (e.ColumnIndex == this.dgv_UserAccoutManager.Columns["Register"].Index)
