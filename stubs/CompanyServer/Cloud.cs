@@ -1,4 +1,4 @@
-// Stand-in for the company's server: the cloud store of houses (CouldHelper in 011). Requests and
+// Stand-in for the company's server: the cloud store of houses (HouseClient.CouldAres.CouldHelper). Requests and
 // replies are protobuf messages (protobuf-net contracts of the client, read and written here at the
 // wire level, field by field, so this program needs no copy of the client's classes). What a user
 // sends is kept under data/cloud/<UserId>/; image files under data/cloud/images/<crc>.
@@ -35,8 +35,8 @@ namespace CompanyServer;
 
 public static class Cloud
 {
-    // Field numbers of the client's contracts (011_HouseClientCouldAres/src/Cloud, Domain; HouseData
-    // and HouseImage in 010_HouseCommon/src/Model).
+    // Field numbers of the client's contracts (src/HouseClient and src/HouseClient/Domain; HouseData
+    // and HouseImage in src/HouseClient).
     const int DataDbId = HouseDataTags.DbId, DataUserId = HouseDataTags.UserId, DataType = HouseDataTags.DataType,
               DataSubType = HouseDataTags.SubType, DataStatus = HouseDataTags.Status, DataSaveImages = HouseDataTags.HouseSaveImages,
               DataTitle = HouseDataTags.Title, DataPrice = HouseDataTags.Price, DataBuildArea = HouseDataTags.BuildArea;
@@ -457,6 +457,6 @@ public class Proto
     }
 }
 
-// Field numbers of the client's HouseData and HouseImage (010_HouseCommon/src/Model).
+// Field numbers of the client's HouseData and HouseImage (src/HouseClient).
 static class HouseDataTags { public const int DbId = 1, UserId = 3, DataType = 5, SubType = 6, Status = 7, Title = 16, Price = 24, BuildArea = 25, HouseSaveImages = 41; }
 static class HouseImageTags { public const int Id = 1, HouseId = 2, HouseLocalName = 6, Md5 = 9; }

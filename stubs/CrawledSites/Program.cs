@@ -1,5 +1,5 @@
-// Stand-in for the listing sites that the personal-listing spiders crawl (013's NhaiduSpider, FfwSpider,
-// XmhouseSpider and 017's XiaomayiSpider). The client reaches it as its HTTP proxy (appSettings HttpProxy):
+// Stand-in for the listing sites that the personal-listing spiders crawl (NhaiduSpider, FfwSpider,
+// XmhouseSpider and XiaomayiSpider). The client reaches it as its HTTP proxy (appSettings HttpProxy):
 // each GET for a site's address is answered with a list page or a detail page built from the listings of
 // data/listings.json (re-read whenever the file changes, so listings can be added while it runs).
 // Which addresses a spider asks for, the page encodings and every marker the spiders look for are taken from
