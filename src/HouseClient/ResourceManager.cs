@@ -6,7 +6,7 @@ using System.Xml;
 namespace HouseClient
 {
     /// <summary>
-    /// 客户端内嵌资源（008_HouseClient/Resources 下的图片与 Menu.xml/Toolbar.xml），资源名为 "HouseResource." + 文件名
+    /// 客户端内嵌资源（src/HouseClient/Resources 下的图片与 Menu.xml/Toolbar.xml），资源名为 "HouseResource." + 文件名
     /// </summary>
     public static class ResourceManager
     {
