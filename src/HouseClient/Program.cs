@@ -15,7 +15,7 @@ namespace HouseClient;
 
 public static class Program
 {
-    private static CheckUpgradeFrom checkUpgradeFrom = null;
+    private static CheckUpgradeForm checkUpgradeFrom = null;
 
     private static ClientLoginForm clientLoginForm = null;
 
@@ -240,7 +240,7 @@ public static class Program
             {
                 UpdaterManager.StartUpdater(CheckUpdater);
 
-                checkUpgradeFrom = new CheckUpgradeFrom();
+                checkUpgradeFrom = new CheckUpgradeForm();
                 checkUpgradeFrom.ShowDialog();
             }
             return;

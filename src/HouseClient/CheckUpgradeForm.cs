@@ -6,11 +6,11 @@ namespace HouseClient;
 /// <summary>
 /// 启动时检查升级的等待窗体，检查完由 Program.CheckUpdater 关闭
 /// </summary>
-public class CheckUpgradeFrom : Form
+public class CheckUpgradeForm : Form
 {
     private Label lbInfo;
 
-    public CheckUpgradeFrom()
+    public CheckUpgradeForm()
     {
         InitializeComponent();
     }
