@@ -89,7 +89,7 @@ namespace HouseClient
             // The handler is set before Init so reminders raised during Init have a target.
             WorkerRemindManager.WorkerRemindHandler = new WorkerRemindHandler(this.DoWorkerRemind);
             WorkerRemindManager.Init();
-            this.workerRemindConfigFrom = new WorkerRemindConfigFrom();
+            this.workerRemindConfigFrom = new WorkerRemindConfigForm();
             this.workerRemindConfigFrom.Icon = this.Icon;
             this.workerRemindConfigFrom.TopLevel = false;
             this.hasRentedHouseListForm = new HasRentedHouseListForm();

@@ -83,7 +83,7 @@ namespace HouseClient
                 {
                     toRemovePage.Controls.Clear();
                 }
-                else if (toRemovePage.Tag is WorkerRemindConfigFrom)
+                else if (toRemovePage.Tag is WorkerRemindConfigForm)
                 {
                     toRemovePage.Controls.Clear();
                 }

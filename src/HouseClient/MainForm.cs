@@ -98,7 +98,7 @@ namespace HouseClient
         /// <summary>
         /// 帮手提醒窗体
         /// </summary>
-        private WorkerRemindConfigFrom workerRemindConfigFrom;
+        private WorkerRemindConfigForm workerRemindConfigFrom;
         /// <summary>
         /// 已租房源窗体
         /// </summary>

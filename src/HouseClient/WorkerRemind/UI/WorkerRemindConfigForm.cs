@@ -13,7 +13,7 @@ namespace HouseClient.WorkerRemind.UI
     /// <summary>
     /// 我的工作提醒：添加、查看、删除提醒。MainPanel 放进主窗体的标签页
     /// </summary>
-    public class WorkerRemindConfigFrom : BaseForm
+    public class WorkerRemindConfigForm : BaseForm
     {
         public Panel MainPanel = new Panel() { Dock = DockStyle.Fill };
         private readonly DateTimePicker dtTime = new DateTimePicker() { Format = DateTimePickerFormat.Custom, CustomFormat = "yyyy-MM-dd HH:mm", Width = 130 };
@@ -25,7 +25,7 @@ namespace HouseClient.WorkerRemind.UI
         private readonly Button btnDelete = new Button() { Text = "删除选中", AutoSize = true };
         private readonly ListView lvRemind = new ListView() { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true };
 
-        public WorkerRemindConfigFrom()
+        public WorkerRemindConfigForm()
         {
             Text = "我的工作提醒";
             Size = new Size(800, 500);
