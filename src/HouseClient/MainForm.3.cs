@@ -186,14 +186,14 @@ namespace HouseClient
             if (sender == this.btnRentSelCol)
             {
                 grid = this.dataGridRent;
-                dlg.Cls = HouseColumnConfig.Instance.RentColumns;
+                dlg.Columns = HouseColumnConfig.Instance.RentColumns;
             }
             else
             {
                 grid = this.dataGrid;
-                dlg.Cls = HouseColumnConfig.Instance.SellColumns;
+                dlg.Columns = HouseColumnConfig.Instance.SellColumns;
             }
-            List<HouseColumn> cls = dlg.Cls;
+            List<HouseColumn> cls = dlg.Columns;
             dlg.Icon = this.Icon;
             if (dlg.ShowDialog() == DialogResult.OK)
             {

@@ -9,7 +9,7 @@ namespace HouseClient
     /// </summary>
     public class SelectColumnForm : BaseForm
     {
-        private List<HouseColumn> _cls;
+        private List<HouseColumn> _columns;
 
         public SelectColumnForm()
         {
@@ -17,12 +17,12 @@ namespace HouseClient
         }
 
         /// <summary> 列表的列 </summary>
-        public List<HouseColumn> Cls
+        public List<HouseColumn> Columns
         {
-            get { return _cls; }
+            get { return _columns; }
             set
             {
-                _cls = value;
+                _columns = value;
                 this.clbColumns.Items.Clear();
                 foreach (HouseColumn col in value)
                 {
@@ -38,9 +38,9 @@ namespace HouseClient
                 ShowError("请至少选择一列", this.clbColumns);
                 return;
             }
-            for (int i = 0; i < _cls.Count; i++)
+            for (int i = 0; i < _columns.Count; i++)
             {
-                _cls[i].Visible = this.clbColumns.GetItemChecked(i);
+                _columns[i].Visible = this.clbColumns.GetItemChecked(i);
             }
             this.DialogResult = DialogResult.OK;
         }
