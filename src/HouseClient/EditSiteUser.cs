@@ -29,7 +29,7 @@ namespace HouseClient
         }
 
         /// <summary> 账号改变后调用（重新读网站列表） </summary>
-        public Action RefreshHanlder { get; set; }
+        public Action RefreshHandler { get; set; }
 
         /// <summary>
         /// 用来删除账号（网站有多个账号时）
@@ -155,9 +155,9 @@ namespace HouseClient
                 ShowInfo("每日修改账号信息不能超过 6 次");
                 return;
             }
-            if (RefreshHanlder != null)
+            if (RefreshHandler != null)
             {
-                RefreshHanlder();
+                RefreshHandler();
             }
             else
             {

@@ -184,7 +184,7 @@ public partial class UserAccountManager : BaseForm
         using var edit = new EditSiteUser();
         edit.Icon = Icon;
         edit.PostWebSite = webSite;
-        edit.RefreshHanlder = () =>
+        edit.RefreshHandler = () =>
         {
             PostWebSiteManager.Instance.Refresh();
             LoadData();
