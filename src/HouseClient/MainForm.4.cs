@@ -1077,7 +1077,7 @@ namespace HouseClient
                 _webInfoImportForm = new WebInfoImportForm();
                 _webInfoImportForm.Icon = this.Icon;
                 _webInfoImportForm.GetProxyUrlHandler = PostHouseDataManager.GetProxyUrlProc;
-                _webInfoImportForm.GetCurrentProxyHanlder = PostHouseDataManager.GetCurrentProxyStateProc;
+                _webInfoImportForm.GetCurrentProxyHandler = PostHouseDataManager.GetCurrentProxyStateProc;
                 _webInfoImportForm.GetCurrentProxyDocumentHandler = PostHouseDataManager.GetCurrentProxyDocumentProc;
                 _webInfoImportForm.DefaultWebsiteKey = defaultWebsiteKey;
             }

@@ -30,7 +30,7 @@ namespace HouseClient.WebInfoImport
         /// <summary>
         /// 网站键名 → 是否有已登录的会话
         /// </summary>
-        public Func<string, bool> GetCurrentProxyHanlder { get; set; }
+        public Func<string, bool> GetCurrentProxyHandler { get; set; }
 
         /// <summary>
         /// (网站键名, 地址) → 解析好的网页
@@ -66,9 +66,9 @@ namespace HouseClient.WebInfoImport
 
         private void cboSite_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (this.cboSite.SelectedIndex >= 0 && GetCurrentProxyHanlder != null)
+            if (this.cboSite.SelectedIndex >= 0 && GetCurrentProxyHandler != null)
             {
-                this.lblState.Text = GetCurrentProxyHanlder(_sites[this.cboSite.SelectedIndex].SiteKeyName)
+                this.lblState.Text = GetCurrentProxyHandler(_sites[this.cboSite.SelectedIndex].SiteKeyName)
                                          ? "已用该网站账号登录，以登录后的会话取网页"
                                          : "未登录该网站，直接取网页";
             }
