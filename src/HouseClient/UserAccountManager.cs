@@ -104,7 +104,7 @@ public partial class UserAccountManager : BaseForm
                     dc.Value = "续费";
                 }
             }
-            if (WebInfoImportGlobal.ContainsWebsit(site.SiteKeyName))
+            if (WebInfoImportGlobal.ContainsWebsite(site.SiteKeyName))
             {
                 r.Cells["Import"].Value = "导入房源";
             }

@@ -124,7 +124,7 @@ namespace HouseClient.WebInfoImport
     /// </summary>
     public static class WebInfoImportGlobal
     {
-        public static bool ContainsWebsit(string siteKeyName)
+        public static bool ContainsWebsite(string siteKeyName)
         {
             return !string.IsNullOrEmpty(siteKeyName) && CreateManager.PostClasses.ContainsKey(siteKeyName);
         }
@@ -134,7 +134,7 @@ namespace HouseClient.WebInfoImport
         /// </summary>
         public static List<PostWebSite> Websites
         {
-            get { return PostWebSiteManager.Instance.WebSiteList.FindAll(s => ContainsWebsit(s.SiteKeyName)); }
+            get { return PostWebSiteManager.Instance.WebSiteList.FindAll(s => ContainsWebsite(s.SiteKeyName)); }
         }
     }
 }
