@@ -37,12 +37,12 @@ namespace HouseClient
             {
                 Instance.BeginInvoke(dlgMethod = delegate
                     {
-                        ModalFormEvent.FormSateChange();
+                        ModalFormEvent.FormStateChange();
                         Notify wx = new Notify();
                         wx.Show("提醒", text, HouseCommon.HouseHelper.GetExecuteDir() + @"\" + ResourceManager.SoundFileName);
                         wx.TitleClicked += (o, e) =>
                         {
-                            ModalFormEvent.FormSateChange();
+                            ModalFormEvent.FormStateChange();
                             if (!String.IsNullOrEmpty(url))
                             {
                                 System.Diagnostics.Process.Start(url);
@@ -50,7 +50,7 @@ namespace HouseClient
                         };
                         wx.TextClicked += (o, e) =>
                         {
-                            ModalFormEvent.FormSateChange();
+                            ModalFormEvent.FormStateChange();
                             if (!String.IsNullOrEmpty(url))
                             {
                                 System.Diagnostics.Process.Start(url);

@@ -57,7 +57,7 @@ namespace HouseClient
     {
         public static event Action FormStateChanged;
 
-        public static void FormSateChange()
+        public static void FormStateChange()
         {
             Action handler = FormStateChanged;
             if (handler != null)
