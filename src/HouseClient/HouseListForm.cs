@@ -101,7 +101,7 @@ namespace HouseClient
                 }
                 if (tip != null)
                 {
-                    this.label2.Text = tip;
+                    this.lblTip.Text = tip;
                 }
             });
             if (isNav)
@@ -144,7 +144,7 @@ namespace HouseClient
             });
         }
 
-        public void SetLableVisible(bool visible)
+        public void SetTipVisible(bool visible)
         {
             InvokeUI(() => this.pnlTip.Visible = visible);
         }
@@ -229,7 +229,7 @@ namespace HouseClient
             this.pnlMain = new System.Windows.Forms.Panel();
             this.webBrowser = new System.Windows.Forms.WebBrowser();
             this.pnlTip = new System.Windows.Forms.Panel();
-            this.label2 = new System.Windows.Forms.Label();
+            this.lblTip = new System.Windows.Forms.Label();
             this.pnlMain.SuspendLayout();
             this.pnlTip.SuspendLayout();
             this.SuspendLayout();
@@ -255,18 +255,18 @@ namespace HouseClient
             //
             // pnlTip
             //
-            this.pnlTip.Controls.Add(this.label2);
+            this.pnlTip.Controls.Add(this.lblTip);
             this.pnlTip.Dock = System.Windows.Forms.DockStyle.Top;
             this.pnlTip.Name = "pnlTip";
             this.pnlTip.Size = new System.Drawing.Size(800, 24);
             this.pnlTip.TabIndex = 0;
             //
-            // label2
+            // lblTip
             //
-            this.label2.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.label2.Name = "label2";
-            this.label2.Text = "点击列表中的房源打开详细页面，在详细页面上点“获取房源”即可加入房源库";
-            this.label2.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            this.lblTip.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.lblTip.Name = "lblTip";
+            this.lblTip.Text = "点击列表中的房源打开详细页面，在详细页面上点“获取房源”即可加入房源库";
+            this.lblTip.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             //
             // HouseListForm
             //
@@ -282,7 +282,7 @@ namespace HouseClient
         private System.Windows.Forms.Panel pnlMain;
         private System.Windows.Forms.WebBrowser webBrowser;
         private System.Windows.Forms.Panel pnlTip;
-        public System.Windows.Forms.Label label2;
+        public System.Windows.Forms.Label lblTip;
 
         #endregion
     }

@@ -640,7 +640,7 @@ namespace HouseClient
                                 listForm = new HouseListForm();
                                 listPage.Controls.Add(listForm.Controls.Find("pnlMain", false)[0]);
                                 this.mainTab.TabPages.Add(listPage);
-                                listForm.StartChangeBgColor(listForm.label2, HouseHelper.GetColor(0xffe396));
+                                listForm.StartChangeBgColor(listForm.lblTip, HouseHelper.GetColor(0xffe396));
                                 HouseListStatusObject statusObject = new HouseListStatusObject(listForm, selectForm.CurrentItem);
                                 listPage.Tag = statusObject;
                                 // Delegate.Combine appends this handler to any handler already

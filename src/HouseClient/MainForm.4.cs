@@ -620,12 +620,12 @@ namespace HouseClient
             {
                 TabPage page = new TabPage(tabString);
                 HouseListForm view = new HouseListForm();
-                view.StartChangeBgColor(view.label2, HouseHelper.GetColor(16769942));
+                view.StartChangeBgColor(view.lblTip, HouseHelper.GetColor(16769942));
                 page.Controls.Add(view.Controls.Find("pnlMain", false)[0]);
                 page.Tag = view;
                 mainTab.TabPages.Add(page);
                 mainTab.SelectedTab = page;
-                view.SetLableVisible(false);
+                view.SetTipVisible(false);
                 PostThreadManager.Instace.GetUseThread(() =>
                 {
                     //初始化功能
@@ -653,12 +653,12 @@ namespace HouseClient
             {
                 TabPage page = new TabPage(tabString);
                 HouseListForm view = new HouseListForm();
-                view.StartChangeBgColor(view.label2, HouseHelper.GetColor(16769942));
+                view.StartChangeBgColor(view.lblTip, HouseHelper.GetColor(16769942));
                 page.Controls.Add(view.Controls.Find("pnlMain", false)[0]);
                 page.Tag = view;
                 mainTab.TabPages.Add(page);
                 mainTab.SelectedTab = page;
-                view.SetLableVisible(false);
+                view.SetTipVisible(false);
                 PostThreadManager.Instace.GetUseThread(() =>
                 {
                     //初始化功能菜单
@@ -1113,12 +1113,12 @@ namespace HouseClient
             {
                 TabPage page = new TabPage("已出租房源");
                 HouseListForm view = new HouseListForm();
-                view.StartChangeBgColor(view.label2, HouseHelper.GetColor(16769942));
+                view.StartChangeBgColor(view.lblTip, HouseHelper.GetColor(16769942));
                 page.Controls.Add(view.Controls.Find("pnlMain", false)[0]);
                 page.Tag = view;
                 mainTab.TabPages.Add(page);
                 mainTab.SelectedTab = page;
-                view.SetLableVisible(false);
+                view.SetTipVisible(false);
                 PostThreadManager.Instace.GetUseThread(() =>
                 {
                     //初始化功能
@@ -1147,12 +1147,12 @@ namespace HouseClient
             {
                 TabPage page = new TabPage("查看共享房源");
                 HouseListForm view = new HouseListForm();
-                view.StartChangeBgColor(view.label2, HouseHelper.GetColor(16769942));
+                view.StartChangeBgColor(view.lblTip, HouseHelper.GetColor(16769942));
                 page.Controls.Add(view.Controls.Find("pnlMain", false)[0]);
                 page.Tag = view;
                 mainTab.TabPages.Add(page);
                 mainTab.SelectedTab = page;
-                view.SetLableVisible(false);
+                view.SetTipVisible(false);
                 PostThreadManager.Instace.GetUseThread(() =>
                 {
                     //初始化功能
