@@ -10,6 +10,6 @@ namespace HouseClient
         /// <summary>
         /// 标出选中的网站、发布成功的行的底色
         /// </summary>
-        public static readonly Color GetPostRightColor = Color.FromArgb(0xDF, 0xF5, 0xDF);
+        public static readonly Color PostRightColor = Color.FromArgb(0xDF, 0xF5, 0xDF);
     }
 }

@@ -73,7 +73,7 @@ namespace HouseClient
                 result = item.Status.IsSuccess ? item.Status.Url : item.Status.Message;
                 if (item.Status.IsSuccess)
                 {
-                    row.DefaultCellStyle.BackColor = ColorDefined.GetPostRightColor;
+                    row.DefaultCellStyle.BackColor = ColorDefined.PostRightColor;
                 }
             }
             row.Cells[this.colStatus.Index].Value = status;

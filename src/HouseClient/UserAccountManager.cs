@@ -75,7 +75,7 @@ public partial class UserAccountManager : BaseForm
 
             if (this.SelectSiteId > 0 && this.SelectSiteId == site.SiteId)
             {
-                r.DefaultCellStyle.BackColor = ColorDefined.GetPostRightColor;
+                r.DefaultCellStyle.BackColor = ColorDefined.PostRightColor;
                 dgv_UserAccoutManager.FirstDisplayedScrollingRowIndex = r.Index;
             }
 
