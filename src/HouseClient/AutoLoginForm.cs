@@ -52,9 +52,8 @@ namespace HouseClient
             }
             foreach (int index in this.lvUsers.CheckedIndices)
             {
-                int i = index;
-                SetState(i, "正在登录...");
-                PostThreadManager.Instace.GetUseThread(() => Login(_users[i], (ok, msg) => SetState(i, ok ? "登录成功" : "登录失败 " + msg)), _users[i]);
+                SetState(index, "正在登录...");
+                PostThreadManager.Instace.GetUseThread(() => Login(_users[index], (ok, msg) => SetState(index, ok ? "登录成功" : "登录失败 " + msg)), _users[index]);
             }
         }
 
