@@ -32,10 +32,10 @@ namespace HouseClient
             {
                 return;
             }
-            foreach (HouseFollowUp f in result.List)
+            foreach (HouseFollowUp followUp in result.List)
             {
-                ListViewItem item = new ListViewItem(f.CreateTime.ToString("yyyy-MM-dd HH:mm"));
-                item.SubItems.Add(f.Content);
+                ListViewItem item = new ListViewItem(followUp.CreateTime.ToString("yyyy-MM-dd HH:mm"));
+                item.SubItems.Add(followUp.Content);
                 this.lvFollowUp.Items.Add(item);
             }
         }
