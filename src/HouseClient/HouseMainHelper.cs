@@ -204,12 +204,12 @@ namespace HouseClient
                 {
                     string newFile = Path.Combine(imageDir, Guid.NewGuid().ToString("N") + Path.GetExtension(image.Path));
                     File.WriteAllBytes(newFile, image.Content);
-                    foreach (HouseImage hi in item.Data.AllImagesWithoutDefault)
+                    foreach (HouseImage houseImage in item.Data.AllImagesWithoutDefault)
                     {
-                        if (hi.LocalImage == image.Path)
+                        if (houseImage.LocalImage == image.Path)
                         {
-                            hi.LocalImage = newFile;
-                            hi.HouseLocalName = Path.GetFileName(newFile);
+                            houseImage.LocalImage = newFile;
+                            houseImage.HouseLocalName = Path.GetFileName(newFile);
                         }
                     }
                 }
