@@ -50,13 +50,13 @@ namespace HouseClient
                 {
                     using (FileStream stream = File.OpenRead(SettingFile))
                     {
-                        foreach (RefreshTime t in (List<RefreshTime>)new XmlSerializer(typeof(List<RefreshTime>)).Deserialize(stream))
+                        foreach (RefreshTime time in (List<RefreshTime>)new XmlSerializer(typeof(List<RefreshTime>)).Deserialize(stream))
                         {
-                            if (!result.ContainsKey(t.Hour))
+                            if (!result.ContainsKey(time.Hour))
                             {
-                                result[t.Hour] = new List<int>();
+                                result[time.Hour] = new List<int>();
                             }
-                            result[t.Hour].Add(t.Minute);
+                            result[time.Hour].Add(time.Minute);
                         }
                     }
                 }
