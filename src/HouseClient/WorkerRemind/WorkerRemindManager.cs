@@ -158,19 +158,19 @@ namespace HouseClient.WorkerRemind
             }
             foreach (string line in File.ReadAllLines(file, Encoding.UTF8))
             {
-                string[] f = line.Split('\t');
-                if (f.Length < 6)
+                string[] fields = line.Split('\t');
+                if (fields.Length < 6)
                 {
                     continue;
                 }
                 list.Add(new WorkerRemindItem
                 {
-                    RemindTime = DateTime.ParseExact(f[0], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
-                    TimeRemindPointDes = f[1],
-                    CustomerName = f[2],
-                    TradeType = (HouseDataType)int.Parse(f[3]),
-                    HouseName = f[4],
-                    IsReminded = f[5] == "1"
+                    RemindTime = DateTime.ParseExact(fields[0], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
+                    TimeRemindPointDes = fields[1],
+                    CustomerName = fields[2],
+                    TradeType = (HouseDataType)int.Parse(fields[3]),
+                    HouseName = fields[4],
+                    IsReminded = fields[5] == "1"
                 });
             }
             return list;
