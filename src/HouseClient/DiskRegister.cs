@@ -54,8 +54,3 @@ namespace HouseClient
         }
     }
 }
-
-// 网盘库的另一个命名空间，主窗体引用但不用其中的类
-namespace DiskInfoRecord
-{
-}

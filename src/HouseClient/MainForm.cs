@@ -17,7 +17,6 @@ using HouseClient.IMNetwork;
 using HouseClient.WorkerRemind.UI;
 using System.Threading;
 using System.Security.Policy;
-using DiskInfoRecord;
 namespace HouseClient
 {
     public partial class MainForm : Form
