@@ -9,7 +9,6 @@ using HouseCommon;
 using Melrovik.Client.Controls;
 
 using HouseResource;
-using WebInfoImport;
 using HousePostCommon;
 using HousePostBaseManager;
 using HouseClient.CouldAres;

@@ -170,6 +170,3 @@ namespace HouseClient.WebInfoImport.Rent
         }
     }
 }
-
-// MainForm.6.cs imports this namespace (using WebInfoImport;) and uses nothing from it.
-namespace WebInfoImport { }
