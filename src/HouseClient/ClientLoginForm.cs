@@ -43,7 +43,7 @@ public class ClientLoginForm : BaseForm
         get { return LoginHelper.SystemNotify; }
     }
 
-    public string GetShareInfo
+    public string ShareInfo
     {
         get { return LoginHelper.ShareInfo; }
     }

@@ -115,7 +115,7 @@ namespace HouseClient
         private void LockLoad()
         {
             pnlMarquee.ReSetList(LoginForm.SystemNotify);
-            _ShareMesage = LoginForm.GetShareInfo;
+            _ShareMesage = LoginForm.ShareInfo;
             NotifyShareHouse();
             //加载非首页需要重新加载的东西// 右下角提示加载信息，将登录时候的信息传送过来
             if (LoginForm != null)
