@@ -115,7 +115,7 @@ namespace HouseClient
         private void LockLoad()
         {
             pnlMarquee.ReSetList(LoginForm.SystemNotify);
-            _ShareMesage = LoginForm.GetShareInfo;
+            _ShareMesage = LoginForm.ShareInfo;
             NotifyShareHouse();
             //加载非首页需要重新加载的东西// 右下角提示加载信息，将登录时候的信息传送过来
             if (LoginForm != null)
@@ -620,12 +620,12 @@ namespace HouseClient
             {
                 TabPage page = new TabPage(tabString);
                 HouseListForm view = new HouseListForm();
-                view.StartChangeBgColor(view.label2, HouseHelper.GetColor(16769942));
+                view.StartChangeBgColor(view.lblTip, HouseHelper.GetColor(16769942));
                 page.Controls.Add(view.Controls.Find("pnlMain", false)[0]);
                 page.Tag = view;
                 mainTab.TabPages.Add(page);
                 mainTab.SelectedTab = page;
-                view.SetLableVisible(false);
+                view.SetTipVisible(false);
                 PostThreadManager.Instace.GetUseThread(() =>
                 {
                     //初始化功能
@@ -653,12 +653,12 @@ namespace HouseClient
             {
                 TabPage page = new TabPage(tabString);
                 HouseListForm view = new HouseListForm();
-                view.StartChangeBgColor(view.label2, HouseHelper.GetColor(16769942));
+                view.StartChangeBgColor(view.lblTip, HouseHelper.GetColor(16769942));
                 page.Controls.Add(view.Controls.Find("pnlMain", false)[0]);
                 page.Tag = view;
                 mainTab.TabPages.Add(page);
                 mainTab.SelectedTab = page;
-                view.SetLableVisible(false);
+                view.SetTipVisible(false);
                 PostThreadManager.Instace.GetUseThread(() =>
                 {
                     //初始化功能菜单
@@ -1077,7 +1077,7 @@ namespace HouseClient
                 _webInfoImportForm = new WebInfoImportForm();
                 _webInfoImportForm.Icon = this.Icon;
                 _webInfoImportForm.GetProxyUrlHandler = PostHouseDataManager.GetProxyUrlProc;
-                _webInfoImportForm.GetCurrentProxyHanlder = PostHouseDataManager.GetCurrentProxyStateProc;
+                _webInfoImportForm.GetCurrentProxyHandler = PostHouseDataManager.GetCurrentProxyStateProc;
                 _webInfoImportForm.GetCurrentProxyDocumentHandler = PostHouseDataManager.GetCurrentProxyDocumentProc;
                 _webInfoImportForm.DefaultWebsiteKey = defaultWebsiteKey;
             }
@@ -1113,12 +1113,12 @@ namespace HouseClient
             {
                 TabPage page = new TabPage("已出租房源");
                 HouseListForm view = new HouseListForm();
-                view.StartChangeBgColor(view.label2, HouseHelper.GetColor(16769942));
+                view.StartChangeBgColor(view.lblTip, HouseHelper.GetColor(16769942));
                 page.Controls.Add(view.Controls.Find("pnlMain", false)[0]);
                 page.Tag = view;
                 mainTab.TabPages.Add(page);
                 mainTab.SelectedTab = page;
-                view.SetLableVisible(false);
+                view.SetTipVisible(false);
                 PostThreadManager.Instace.GetUseThread(() =>
                 {
                     //初始化功能
@@ -1147,12 +1147,12 @@ namespace HouseClient
             {
                 TabPage page = new TabPage("查看共享房源");
                 HouseListForm view = new HouseListForm();
-                view.StartChangeBgColor(view.label2, HouseHelper.GetColor(16769942));
+                view.StartChangeBgColor(view.lblTip, HouseHelper.GetColor(16769942));
                 page.Controls.Add(view.Controls.Find("pnlMain", false)[0]);
                 page.Tag = view;
                 mainTab.TabPages.Add(page);
                 mainTab.SelectedTab = page;
-                view.SetLableVisible(false);
+                view.SetTipVisible(false);
                 PostThreadManager.Instace.GetUseThread(() =>
                 {
                     //初始化功能

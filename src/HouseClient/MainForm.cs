@@ -17,7 +17,6 @@ using HouseClient.IMNetwork;
 using HouseClient.WorkerRemind.UI;
 using System.Threading;
 using System.Security.Policy;
-using DiskInfoRecord;
 namespace HouseClient
 {
     public partial class MainForm : Form
@@ -98,7 +97,7 @@ namespace HouseClient
         /// <summary>
         /// 帮手提醒窗体
         /// </summary>
-        private WorkerRemindConfigFrom workerRemindConfigFrom;
+        private WorkerRemindConfigForm workerRemindConfigFrom;
         /// <summary>
         /// 已租房源窗体
         /// </summary>

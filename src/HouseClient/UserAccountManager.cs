@@ -75,7 +75,7 @@ public partial class UserAccountManager : BaseForm
 
             if (this.SelectSiteId > 0 && this.SelectSiteId == site.SiteId)
             {
-                r.DefaultCellStyle.BackColor = ColorDefined.GetPostRightColor;
+                r.DefaultCellStyle.BackColor = ColorDefined.PostRightColor;
                 dgv_UserAccoutManager.FirstDisplayedScrollingRowIndex = r.Index;
             }
 
@@ -104,7 +104,7 @@ public partial class UserAccountManager : BaseForm
                     dc.Value = "续费";
                 }
             }
-            if (WebInfoImportGlobal.ContainsWebsit(site.SiteKeyName))
+            if (WebInfoImportGlobal.ContainsWebsite(site.SiteKeyName))
             {
                 r.Cells["Import"].Value = "导入房源";
             }
@@ -184,7 +184,7 @@ public partial class UserAccountManager : BaseForm
         using var edit = new EditSiteUser();
         edit.Icon = Icon;
         edit.PostWebSite = webSite;
-        edit.RefreshHanlder = () =>
+        edit.RefreshHandler = () =>
         {
             PostWebSiteManager.Instance.Refresh();
             LoadData();
