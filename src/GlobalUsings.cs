@@ -1,4 +1,4 @@
 // The shared helpers (CrawlHelper, HouseHelper, LogManager, StringResource, HouseGlobal, JSON ...)
-// live in namespace HouseCommon, as 008 names them (HouseCommon.CityManager, HouseCommon.HouseHelper),
+// live in namespace HouseCommon, as their callers name them (HouseCommon.CityManager, HouseCommon.HouseHelper),
 // but many of the site and spider files that call them do not import HouseCommon.
 global using HouseCommon;

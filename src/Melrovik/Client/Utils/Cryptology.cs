@@ -1,7 +1,7 @@
 namespace Melrovik.Client.Utils
 {
     /// <summary>
-    /// UnEscape of the encoded literals; decodes with the existing StringDecoder (005).
+    /// UnEscape of the encoded literals; decodes with StringDecoder.
     /// </summary>
     public class Cryptology
     {
