@@ -468,7 +468,7 @@ namespace HouseClient
         /// </summary>
         public void GetFloor(string text)
         {
-            HouseFloor = HouseFloor.Create1(text);
+            HouseFloor = HouseFloor.Parse(text);
         }
 
         /// <summary>

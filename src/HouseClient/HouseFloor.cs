@@ -20,7 +20,7 @@ namespace HouseClient
         /// <summary>
         /// 从 "5/18层"、"第5层(共18层)"、"5层/共18层" 这样的文字读出楼层
         /// </summary>
-        public static HouseFloor Create1(string text)
+        public static HouseFloor Parse(string text)
         {
             HouseFloor floor = new HouseFloor();
             if (string.IsNullOrEmpty(text))

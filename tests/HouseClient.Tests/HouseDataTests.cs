@@ -29,7 +29,7 @@ namespace HouseClient.Tests
             d.GetFloor("5/18层");
             Assert.Equal(5, d.HouseFloor.ProFloor);
             Assert.Equal(18, d.HouseFloor.FloorNum);
-            var f = HouseFloor.Create1("第3层(共6层)");
+            var f = HouseFloor.Parse("第3层(共6层)");
             Assert.Equal("3/6", f.ToString());
 
             var t = new HouseType("3室2厅1卫");

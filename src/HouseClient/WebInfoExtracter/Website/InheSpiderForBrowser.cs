@@ -104,7 +104,7 @@ namespace HouseClient.WebInfoExtracter.Website
                                             if (info.Contains(StringHelper.DecodeBase64Unicode("fGlCXA==")))
                                             {
                                                 FitmentType = info.Substring(0, info.IndexOf(StringHelper.DecodeBase64Unicode("fGlCXA==")));
-                                                HouseFloor = HouseClient.HouseFloor.Create1(info);
+                                                HouseFloor = HouseClient.HouseFloor.Parse(info);
                                             }
                                             else
                                                 FitmentType = info;
@@ -121,7 +121,7 @@ namespace HouseClient.WebInfoExtracter.Website
                                             continue;
                                         case 4:
                                             if (info.Contains(StringHelper.DecodeBase64Unicode("xYjuTw=="))) FitmentType = InheSpiderForBrowser.GetInfo(info);
-                                            HouseFloor = HouseClient.HouseFloor.Create1(info);
+                                            HouseFloor = HouseClient.HouseFloor.Parse(info);
                                             continue;
                                         case 5:
                                             string Bstr = null;
