@@ -72,7 +72,7 @@ namespace HouseClient
 
         /// <summary>
         /// Logs the body, then tries in order a double-quoted alert, a single-quoted alert via
-        /// TrySubString3, a 'msg':'...' value and the first li text. Failing those, a body under 50
+        /// TrySubStringIgnoreCase, a 'msg':'...' value and the first li text. Failing those, a body under 50
         /// characters is returned as is, and anything longer becomes StringResource.FormError.
         /// </summary>
         private string GetErrorMessage(string body, string flag)
@@ -85,7 +85,7 @@ namespace HouseClient
             }
             if (string.IsNullOrEmpty(errorMsg))
             {
-                CrawlHelper.TrySubString3(body, "alert('", "'", ref errorMsg);
+                CrawlHelper.TrySubStringIgnoreCase(body, "alert('", "'", ref errorMsg);
             }
             if (string.IsNullOrEmpty(errorMsg))
             {

@@ -30,7 +30,7 @@ namespace HouseCommon
         /// <summary>
         /// 同 TrySubString，但查找 start、end 时不区分大小写
         /// </summary>
-        public static bool TrySubString3(string s, string start, string end, ref string result)
+        public static bool TrySubStringIgnoreCase(string s, string start, string end, ref string result)
         {
             return TryCut(s, start, end, StringComparison.OrdinalIgnoreCase, false, ref result);
         }
