@@ -223,7 +223,7 @@ namespace HouseClient
             pageForm.AppendLabel(new TextLabel()
             {
                 FindId = "lbtitle",
-                Value = CrawlHelper.Filter1(CurrentHouseData.Title),
+                Value = CrawlHelper.RemovePunctuation(CurrentHouseData.Title),
                 MinLength = 1,
                 MaxLength = 100,
                 HDTFlags = HDTFlags.销售 | HDTFlags.整租

@@ -265,7 +265,7 @@ namespace HouseClient
             formPage.AppendLabel(new SelectLabel() { FindText = "发布区域：", Index = 2, Value = string.IsNullOrEmpty(_area2) ? "0" : _area2 });
             formPage.AppendLabel(new SelectLabel() { FindText = "信息类别：", Value = (CurrentHouseData.SubType == HouseDataSubType.NewHouse ? "1411" : (CurrentHouseData.SubType == HouseDataSubType.SecondHandHouse ? "1414" : "0")) });
 
-            formPage.AppendLabel(new TextLabel() { FindText = "信息标题：", Value = CrawlHelper.SubOrFillString(CrawlHelper.Filter1(CurrentHouseData.Title), 6, 26) });
+            formPage.AppendLabel(new TextLabel() { FindText = "信息标题：", Value = CrawlHelper.SubOrFillString(CrawlHelper.RemovePunctuation(CurrentHouseData.Title), 6, 26) });
             if (CurrentHouseData.SubType == HouseDataSubType.Shop)
             {
                 formPage.AppendLabel(new TextLabel() { FindText = "可经营行业：", Value = string.Join(",", CurrentHouseData.ShopData.AimOperastion.ToArray()), IsMast = false });

@@ -333,12 +333,12 @@ namespace HouseClient
                 foreach (HtmlElement anchor in anchors)
                 {
                     // Links containing "AddCompare" are the listing entries. Both titles go
-                    // through Filter1 with spaces removed before they are compared, and the first
+                    // through RemovePunctuation with spaces removed before they are compared, and the first
                     // match wins.
                     if (((HtmlNode)anchor).HTML.ContainsString("AddCompare"))
                     {
-                        string viewTitle = CrawlHelper.ClearStrings(CrawlHelper.Filter1(anchor.Text), " ");
-                        string myTitle = CrawlHelper.ClearStrings(CrawlHelper.Filter1(CurrentHouseData.Title), " ");
+                        string viewTitle = CrawlHelper.ClearStrings(CrawlHelper.RemovePunctuation(anchor.Text), " ");
+                        string myTitle = CrawlHelper.ClearStrings(CrawlHelper.RemovePunctuation(CurrentHouseData.Title), " ");
                         if (viewTitle.ContainsString(myTitle))
                         {
                             url = anchor.GetAttributeString("href", string.Empty);

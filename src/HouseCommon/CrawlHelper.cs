@@ -119,7 +119,7 @@ namespace HouseCommon
         /// <summary>
         /// 只留下文字、数字和空白，去掉标点符号等
         /// </summary>
-        public static string Filter1(string s)
+        public static string RemovePunctuation(string s)
         {
             if (string.IsNullOrEmpty(s))
             {
