@@ -163,7 +163,7 @@ namespace HouseCommon
         /// <summary>
         /// 把根地址与相对地址用一个 "/" 连起来，不转义（"{0}" 保持原样）
         /// </summary>
-        public static string CombineUrl1(string root, string relative)
+        public static string CombineUrl(string root, string relative)
         {
             return root.TrimEnd('/') + "/" + relative.TrimStart('/');
         }

@@ -44,7 +44,7 @@ namespace HouseClient.Updater
             }
             
 
-            return string.Format(CrawlHelper.CombineUrl1(rootHost, "GetClientVersion.ashx?version={0}"), version);
+            return string.Format(CrawlHelper.CombineUrl(rootHost, "GetClientVersion.ashx?version={0}"), version);
         }
         /// <summary>
         /// 从服务端获取
