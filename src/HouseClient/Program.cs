@@ -124,7 +124,7 @@ public static class Program
         }
         else
         {
-            formerror = CrawlHelper.ConvertUnionToGB2312(formerror);
+            formerror = CrawlHelper.UnescapeUnicode(formerror);
         }
     }
 

@@ -171,7 +171,7 @@ namespace HouseCommon
         /// <summary>
         /// 把 \uXXXX 形式的 Unicode 转义还原成汉字
         /// </summary>
-        public static string ConvertUnionToGB2312(string s)
+        public static string UnescapeUnicode(string s)
         {
             if (string.IsNullOrEmpty(s))
             {

@@ -29,7 +29,7 @@ namespace HouseClient.Tests
             Assert.Equal("3室 2厅", CrawlHelper.ClearHTML(" <b>3室</b>&nbsp;<!-- x --><i>2厅</i> "));
             Assert.Equal("张三", CrawlHelper.ClearHtmlAndStrings("<a>(张三)</a>", new[] { "(", ")" }));
             Assert.Equal("Hello 世界", CrawlHelper.RemovePunctuation("Hello, 世界！"));
-            Assert.Equal("中文", CrawlHelper.ConvertUnionToGB2312("\\u4e2d\\u6587"));
+            Assert.Equal("中文", CrawlHelper.UnescapeUnicode("\\u4e2d\\u6587"));
             Assert.Equal("http://h/GetClientVersion.ashx?version={0}", CrawlHelper.CombineUrl("http://h/", "/GetClientVersion.ashx?version={0}"));
             Assert.Equal("ab   ", CrawlHelper.SubOrFillString("ab", 5, 8));
             Assert.Equal("abcdefgh", CrawlHelper.SubOrFillString("abcdefghij", 5, 8));
