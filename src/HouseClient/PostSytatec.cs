@@ -377,7 +377,7 @@ namespace HouseClient
             // preferred over the whole div text. An empty result means the login succeeded.
             if (doc.Text.Contains("频繁"))
             {
-                error = StringResource.LoginError1;
+                error = StringResource.LoginTooOftenError;
             }
             else if (OpenlabHtmlHelper.TryGetHtmlElement(doc, TryGetHEByTagEnum.Id, "div", "houseMain", ref tdMain))//将错误提出来
             {

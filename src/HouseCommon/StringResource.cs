@@ -21,7 +21,7 @@ namespace HouseCommon
 
         public static string FormError = "发布失败，网站返回的信息无法识别，请稍后再试。";
         public static string LoginErrorUser = "登录失败，请检查用户名和密码是否正确。";
-        public static string LoginError1 = "登录过于频繁，请稍后再试。";
+        public static string LoginTooOftenError = "登录过于频繁，请稍后再试。";
         public static string CommonNameError = "没有找到对应的小区名称，请检查小区名称。";
         public static string WymcError = "没有找到对应的区域，请检查区域（物业名称）。";
         public static string AreaError = "没有找到对应的区域，请检查房源的区域设置。";
