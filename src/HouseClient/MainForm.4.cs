@@ -316,7 +316,7 @@ namespace HouseClient
                 tempRefreshForm = selectSiteForm;
                 if (tempRefreshForm.SelectSiteList.Count > 0)
                 {
-                    if (HouseGlobal.CurrentUser.SaveModel == HouseSaveMode.SaveInLocal)
+                    if (HouseGlobal.CurrentUser.SaveModel == HouseSaveMode.Net)
                     {
                         //如果房源保存在网盘，先需要判断房源是否在本地
                         ShowTip("正在准备下载房源，请等待...");

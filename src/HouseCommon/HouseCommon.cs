@@ -74,7 +74,6 @@ namespace HouseCommon
         Online = Net,
         OnlyNet = Net,
         云端在线模式 = Net,
-        Cloud = Net,
-        SaveInLocal = Net
+        Cloud = Net
     }
 }
