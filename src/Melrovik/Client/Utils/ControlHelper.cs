@@ -321,7 +321,7 @@ namespace Melrovik.Client.Utils
         }
         public static void DoEventsExceptWnd(IntPtr hwnd)
         {
-            IntPtr ownerWnd = NativeMethods.GetAncestor(hwnd, 3);
+            IntPtr ownerWnd = NativeMethods.GetAncestor(hwnd, NativeMethods.GA_ROOTOWNER);
             MSG msg = new MSG();
             while (NativeMethods.PeekMessage(ref msg, IntPtr.Zero, 0, 0, 0))
             {
@@ -329,9 +329,9 @@ namespace Melrovik.Client.Utils
                 {
                     continue;
                 }
-                IntPtr w1 = NativeMethods.GetAncestor(msg.hwnd, 2);
-                IntPtr w2 = NativeMethods.GetAncestor(msg.hwnd, 3);
-                if (hwnd != w1 && ownerWnd == w2)
+                IntPtr rootWnd = NativeMethods.GetAncestor(msg.hwnd, NativeMethods.GA_ROOT);
+                IntPtr rootOwnerWnd = NativeMethods.GetAncestor(msg.hwnd, NativeMethods.GA_ROOTOWNER);
+                if (hwnd != rootWnd && ownerWnd == rootOwnerWnd)
                 {
                     continue;
                 }

@@ -14,8 +14,8 @@ namespace Melrovik.Client.Utils.Win32
     public partial class NativeMethods
     {
         const int GA_PARENT = 1;
-        const int GA_ROOT = 2;
-        const int GA_ROOTOWNER = 3;
+        public const int GA_ROOT = 2;
+        public const int GA_ROOTOWNER = 3;
 
         public static bool ShowWindow(IntPtr hWnd, int nCmdShow)
         {
