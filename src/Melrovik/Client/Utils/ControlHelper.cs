@@ -891,18 +891,18 @@ namespace Melrovik.Client.Utils
                         }
 
                         //获取文本框光标前的文本 
-                        string Text1 = textBox.Text.Substring(0, textBox.SelectionStart);
+                        string textBeforeCaret = textBox.Text.Substring(0, textBox.SelectionStart);
                         //获取文本框光标后的文本 
-                        string Text2 = textBox.Text.Substring(textBox.SelectionStart + textBox.SelectionLength);
+                        string textAfterCaret = textBox.Text.Substring(textBox.SelectionStart + textBox.SelectionLength);
 
                         for (int i = 0; i < str.Length; ++i)
                         {
-                            if (GetByteCount(Text1 + str.Substring(0, str.Length - i) + Text2) <= byteCountLimited)
+                            if (GetByteCount(textBeforeCaret + str.Substring(0, str.Length - i) + textAfterCaret) <= byteCountLimited)
                             {
                                 //保存光标位置 
                                 int selIndex = textBox.SelectionStart;
                                 //把粘贴的文本追加到光标前文本之后，光标后文本之前 
-                                textBox.Text = Text1 + str.Substring(0, str.Length - i) + Text2;
+                                textBox.Text = textBeforeCaret + str.Substring(0, str.Length - i) + textAfterCaret;
                                 //把光标移动到插入文本之后 
                                 textBox.SelectionStart = selIndex + str.Length - i;
                                 textBox.SelectionLength = 0;
