@@ -211,19 +211,19 @@ namespace Melrovik.Client.Utils
         {
             if (value)
             {
-                ctrl.GotFocus += value_GotFocus;
+                ctrl.GotFocus += Ctrl_HangulGotFocus;
                 ctrl.Disposed += new EventHandler(delegate(object sender, EventArgs e)
                 {
-                    ctrl.GotFocus -= value_GotFocus;
+                    ctrl.GotFocus -= Ctrl_HangulGotFocus;
                 });
             }
             else
             {
-                ctrl.GotFocus -= value_GotFocus;
+                ctrl.GotFocus -= Ctrl_HangulGotFocus;
             }
         }
 
-        static void value_GotFocus(object sender, EventArgs e)
+        static void Ctrl_HangulGotFocus(object sender, EventArgs e)
         {
             ControlHelper.TryForceControlImeHangul((Control)sender);
         }
