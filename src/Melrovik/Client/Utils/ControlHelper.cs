@@ -846,7 +846,7 @@ namespace Melrovik.Client.Utils
             {
                 m_startTime = DateTime.Now;
                 NativeMethods.FlashWindow(m_flashForm.Handle.ToInt32(), 1);
-                GlobalTimer.Register(new EventHandler(Timer_Tick), (IComponent)m_flashForm, m_interval);
+                GlobalTimer.Register(new EventHandler(Timer_Tick), m_flashForm, m_interval);
                 m_flashForm.Activated += new EventHandler(FlashForm_Activated);
             }
 
