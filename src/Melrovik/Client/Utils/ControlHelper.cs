@@ -444,7 +444,7 @@ namespace Melrovik.Client.Utils
             {
                 pvParam = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(RECT)));
                 if (!NativeMethods.SystemParametersInfo(
-                   (uint)UWP.SPI_GETWORKAREA, //系统正要检索或设置的一个系统范围的参数
+                   (uint)SystemParametersAction.SPI_GETWORKAREA, //系统正要检索或设置的一个系统范围的参数
                    0,  //由uiAction参数规定的系统参数相关的数据。如果没有数据被需求，这个参数将置为NULL
                    pvParam, //若成功，设置或获取的信息（根据uiAction规定）将将被送至这个结构
                    0))  //如果设定系统参数，获取或设置标记指定了如何更新用户参数。如果不更新用户参数，这个参数必须置为0
@@ -513,7 +513,7 @@ namespace Melrovik.Client.Utils
             {
                 pvParam = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(RECT)));
                 if (!NativeMethods.SystemParametersInfo(
-                   (uint)UWP.SPI_GETWORKAREA, //系统正要检索或设置的一个系统范围的参数
+                   (uint)SystemParametersAction.SPI_GETWORKAREA, //系统正要检索或设置的一个系统范围的参数
                    0,  //由uiAction参数规定的系统参数相关的数据。如果没有数据被需求，这个参数将置为NULL
                    pvParam, //若成功，设置或获取的信息（根据uiAction规定）将将被送至这个结构
                    0))  //如果设定系统参数，获取或设置标记指定了如何更新用户参数。如果不更新用户参数，这个参数必须置为0

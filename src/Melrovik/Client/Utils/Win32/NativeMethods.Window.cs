@@ -143,7 +143,7 @@ namespace Melrovik.Client.Utils.Win32
         /// </summary>
         public static bool SystemParametersInfo(uint uiAction, int uiParam, IntPtr pvParam, int fWinIni)
         {
-            if (uiAction != (uint)UWP.SPI_GETWORKAREA)
+            if (uiAction != (uint)SystemParametersAction.SPI_GETWORKAREA)
             {
                 return false;
             }
@@ -205,7 +205,7 @@ namespace Melrovik.Client.Utils.Win32
         }
     }
 
-    public enum UWP : uint
+    public enum SystemParametersAction : uint
     {
         SPI_GETWORKAREA = 0x0030
     }
