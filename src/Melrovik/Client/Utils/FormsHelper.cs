@@ -17,7 +17,6 @@ namespace Melrovik.Client.Utils
         public static Keys BuildKeys(string keys)
         {
             Keys _result = Keys.None;
-            List<Keys> list = new List<Keys>();
 
             foreach (string skey in keys.Split('+'))
             {
