@@ -33,17 +33,17 @@ namespace Melrovik.Client.Utils
         /// <returns></returns>
         public static string Encrypt(string original, string key)
         {
-            using (Aes p = Aes.Create())
+            using (Aes aes = Aes.Create())
             using (Rfc2898DeriveBytes kdf = new Rfc2898DeriveBytes(key, 16, 10000, HashAlgorithmName.SHA256))
             {
                 byte[] data = Encoding.UTF8.GetBytes(original);
-                p.Key = kdf.GetBytes(32);
-                p.Mode = CipherMode.CBC;
+                aes.Key = kdf.GetBytes(32);
+                aes.Mode = CipherMode.CBC;
 
-                using (ICryptoTransform t = p.CreateEncryptor())
+                using (ICryptoTransform transform = aes.CreateEncryptor())
                 {
-                    byte[] crypt = t.TransformFinalBlock(data, 0, data.Length);
-                    return Convert.ToBase64String(kdf.Salt.Concat(p.IV).Concat(crypt).ToArray());
+                    byte[] crypt = transform.TransformFinalBlock(data, 0, data.Length);
+                    return Convert.ToBase64String(kdf.Salt.Concat(aes.IV).Concat(crypt).ToArray());
                 }
             }
         }
@@ -56,17 +56,17 @@ namespace Melrovik.Client.Utils
         /// <returns></returns>
         public static string Decrypt(string encrypted, string key)
         {
-            Aes p = Aes.Create();
+            Aes aes = Aes.Create();
             try
             {
                 byte[] data = Convert.FromBase64String(encrypted);
 
-                p.Mode = CipherMode.CBC;
+                aes.Mode = CipherMode.CBC;
                 using (Rfc2898DeriveBytes kdf = new Rfc2898DeriveBytes(key, data.Take(16).ToArray(), 10000, HashAlgorithmName.SHA256))
-                using (ICryptoTransform t = p.CreateDecryptor(kdf.GetBytes(32), data.Skip(16).Take(16).ToArray()))
+                using (ICryptoTransform transform = aes.CreateDecryptor(kdf.GetBytes(32), data.Skip(16).Take(16).ToArray()))
                 {
-                    byte[] plain = t.TransformFinalBlock(data, 32, data.Length - 32);
-                    p.Clear();
+                    byte[] plain = transform.TransformFinalBlock(data, 32, data.Length - 32);
+                    aes.Clear();
                     return Encoding.UTF8.GetString(plain);
                 }
             }
@@ -76,19 +76,19 @@ namespace Melrovik.Client.Utils
             }
             finally
             {
-                p.Clear();
+                aes.Clear();
             }
         }
 
         /// <summary>
         /// MD5加密
         /// </summary>
-        /// <param name="p">密钥key字符数组</param>
+        /// <param name="key">密钥key字符数组</param>
         /// <returns></returns>
-        private static byte[] HashKey(byte[] p)
+        private static byte[] HashKey(byte[] key)
         {
             MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-            byte[] cipher = md5.ComputeHash(p);
+            byte[] cipher = md5.ComputeHash(key);
             md5.Clear();
             return cipher;
         }
