@@ -114,8 +114,7 @@ namespace Melrovik.Client.Utils
                 md5.Clear();
             }
 
-            string md5Value = BitConverter.ToString(md5Data).Replace("-", "");
-            return md5Value;
+            return BitConverter.ToString(md5Data).Replace("-", "");
         }
     }
 }
