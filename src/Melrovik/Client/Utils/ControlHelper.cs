@@ -526,43 +526,43 @@ namespace Melrovik.Client.Utils
                 int cy = rtWnd.Height;
 
                 //根据定位依据rtParent的大小来调整窗体位置
-                int l = 0, t = 0;
+                int left = 0, top = 0;
                 if (rtParent.Width != 0 || rtParent.Height != 0)
                 {
-                    l = rtParent.Left + (rtParent.Width - cx) / 2;
-                    t = rtParent.Top + (rtParent.Height - cy) / 2;
+                    left = rtParent.Left + (rtParent.Width - cx) / 2;
+                    top = rtParent.Top + (rtParent.Height - cy) / 2;
 
-                    if (l < rtWorkArea.Left)
+                    if (left < rtWorkArea.Left)
                     {
-                        l = rtWorkArea.Left;
+                        left = rtWorkArea.Left;
                     }
-                    else if (l + cx > rtWorkArea.Right)
+                    else if (left + cx > rtWorkArea.Right)
                     {
-                        l = rtWorkArea.Right - cx;
+                        left = rtWorkArea.Right - cx;
                     }
 
-                    if (t < rtWorkArea.Top)
+                    if (top < rtWorkArea.Top)
                     {
-                        t = rtWorkArea.Top;
+                        top = rtWorkArea.Top;
                     }
-                    else if (t + cy > rtWorkArea.Bottom)
+                    else if (top + cy > rtWorkArea.Bottom)
                     {
-                        t = rtWorkArea.Bottom - cy;
+                        top = rtWorkArea.Bottom - cy;
                     }
                 }
                 else
                 {
-                    l = rtWorkArea.Left + (rtWorkArea.Width - cx) / 2;
-                    t = rtWorkArea.Top + (rtWorkArea.Height - cy) / 2;
+                    left = rtWorkArea.Left + (rtWorkArea.Width - cx) / 2;
+                    top = rtWorkArea.Top + (rtWorkArea.Height - cy) / 2;
                 }
 
-                bMoved = (l != rtWnd.Left || t != rtWnd.Top);
+                bMoved = (left != rtWnd.Left || top != rtWnd.Top);
                 if (bMoved)
                 {
-                    rtWnd.Left = l;
-                    rtWnd.Right = l + cx;
-                    rtWnd.Top = t;
-                    rtWnd.Bottom = t + cy;
+                    rtWnd.Left = left;
+                    rtWnd.Right = left + cx;
+                    rtWnd.Top = top;
+                    rtWnd.Bottom = top + cy;
                 }
             }
             catch { }
