@@ -58,13 +58,13 @@ namespace Melrovik.Client.Utils
         {
             try
             {
-                int n = e.KeyChar;
-                if (n > '9' || (NativeMethods.GetKeyState((int)Keys.ShiftKey) & 0x8000) != 0)
+                int code = e.KeyChar;
+                if (code > '9' || (NativeMethods.GetKeyState((int)Keys.ShiftKey) & 0x8000) != 0)
                 {
                     //全角数字转半角
-                    if (n >= '\xFF10' && n <= '\xFF19')
+                    if (code >= '\xFF10' && code <= '\xFF19')
                     {
-                        e.KeyChar = (char)(n - '\xFF10' + '0');
+                        e.KeyChar = (char)(code - '\xFF10' + '0');
                     }
                     else
                     {
