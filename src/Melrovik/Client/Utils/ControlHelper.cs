@@ -146,8 +146,7 @@ namespace Melrovik.Client.Utils
         public static bool IsPasswordChar(char ch)
         {
             // 33 through 126
-            int n = ch;
-            return n >= 33 && n < 127;
+            return ch >= 33 && ch < 127;
         }
         public static bool IsValidPassword(string pass)
         {
