@@ -874,14 +874,14 @@ namespace Melrovik.Client.Utils
                     try
                     {
                         //获取粘贴板上的内容 
-                        object ob = Clipboard.GetDataObject().GetData(DataFormats.Text);
-                        if (ob == null)
+                        object clipboardData = Clipboard.GetDataObject().GetData(DataFormats.Text);
+                        if (clipboardData == null)
                         {
                             //如果格式转化有误则不做任何操作
                             return true;
                         }
                         //将object类型的值赋给string 
-                        string str = ob.ToString();
+                        string str = clipboardData.ToString();
 
                         //限制粘贴长度
                         if (str.Length > byteCountLimited)
