@@ -333,12 +333,12 @@ namespace HouseClient
                 foreach (HtmlElement anchor in anchors)
                 {
                     // Links containing "AddCompare" are the listing entries. Both titles go
-                    // through Filter1 with spaces removed before they are compared, and the first
+                    // through RemovePunctuation with spaces removed before they are compared, and the first
                     // match wins.
                     if (((HtmlNode)anchor).HTML.ContainsString("AddCompare"))
                     {
-                        string viewTitle = CrawlHelper.ClearStrings(CrawlHelper.Filter1(anchor.Text), " ");
-                        string myTitle = CrawlHelper.ClearStrings(CrawlHelper.Filter1(CurrentHouseData.Title), " ");
+                        string viewTitle = CrawlHelper.ClearStrings(CrawlHelper.RemovePunctuation(anchor.Text), " ");
+                        string myTitle = CrawlHelper.ClearStrings(CrawlHelper.RemovePunctuation(CurrentHouseData.Title), " ");
                         if (viewTitle.ContainsString(myTitle))
                         {
                             url = anchor.GetAttributeString("href", string.Empty);
@@ -377,7 +377,7 @@ namespace HouseClient
             // preferred over the whole div text. An empty result means the login succeeded.
             if (doc.Text.Contains("频繁"))
             {
-                error = StringResource.LoginError1;
+                error = StringResource.LoginTooOftenError;
             }
             else if (OpenlabHtmlHelper.TryGetHtmlElement(doc, TryGetHEByTagEnum.Id, "div", "houseMain", ref tdMain))//将错误提出来
             {

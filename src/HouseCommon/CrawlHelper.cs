@@ -30,7 +30,7 @@ namespace HouseCommon
         /// <summary>
         /// 同 TrySubString，但查找 start、end 时不区分大小写
         /// </summary>
-        public static bool TrySubString3(string s, string start, string end, ref string result)
+        public static bool TrySubStringIgnoreCase(string s, string start, string end, ref string result)
         {
             return TryCut(s, start, end, StringComparison.OrdinalIgnoreCase, false, ref result);
         }
@@ -119,7 +119,7 @@ namespace HouseCommon
         /// <summary>
         /// 只留下文字、数字和空白，去掉标点符号等
         /// </summary>
-        public static string Filter1(string s)
+        public static string RemovePunctuation(string s)
         {
             if (string.IsNullOrEmpty(s))
             {
@@ -163,7 +163,7 @@ namespace HouseCommon
         /// <summary>
         /// 把根地址与相对地址用一个 "/" 连起来，不转义（"{0}" 保持原样）
         /// </summary>
-        public static string CombineUrl1(string root, string relative)
+        public static string CombineUrl(string root, string relative)
         {
             return root.TrimEnd('/') + "/" + relative.TrimStart('/');
         }
@@ -171,7 +171,7 @@ namespace HouseCommon
         /// <summary>
         /// 把 \uXXXX 形式的 Unicode 转义还原成汉字
         /// </summary>
-        public static string ConvertUnionToGB2312(string s)
+        public static string UnescapeUnicode(string s)
         {
             if (string.IsNullOrEmpty(s))
             {

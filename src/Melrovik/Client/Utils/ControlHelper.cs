@@ -58,13 +58,13 @@ namespace Melrovik.Client.Utils
         {
             try
             {
-                int n = e.KeyChar;
-                if (n > '9' || (NativeMethods.GetKeyState((int)Keys.ShiftKey) & 0x8000) != 0)
+                int code = e.KeyChar;
+                if (code > '9' || (NativeMethods.GetKeyState((int)Keys.ShiftKey) & 0x8000) != 0)
                 {
                     //全角数字转半角
-                    if (n >= '\xFF10' && n <= '\xFF19')
+                    if (code >= '\xFF10' && code <= '\xFF19')
                     {
-                        e.KeyChar = (char)(n - '\xFF10' + '0');
+                        e.KeyChar = (char)(code - '\xFF10' + '0');
                     }
                     else
                     {
@@ -146,8 +146,7 @@ namespace Melrovik.Client.Utils
         public static bool IsPasswordChar(char ch)
         {
             // 33 through 126
-            int n = ch;
-            return n >= 33 && n < 127;
+            return ch >= 33 && ch < 127;
         }
         public static bool IsValidPassword(string pass)
         {
@@ -211,19 +210,19 @@ namespace Melrovik.Client.Utils
         {
             if (value)
             {
-                ctrl.GotFocus += value_GotFocus;
+                ctrl.GotFocus += Ctrl_HangulGotFocus;
                 ctrl.Disposed += new EventHandler(delegate(object sender, EventArgs e)
                 {
-                    ctrl.GotFocus -= value_GotFocus;
+                    ctrl.GotFocus -= Ctrl_HangulGotFocus;
                 });
             }
             else
             {
-                ctrl.GotFocus -= value_GotFocus;
+                ctrl.GotFocus -= Ctrl_HangulGotFocus;
             }
         }
 
-        static void value_GotFocus(object sender, EventArgs e)
+        static void Ctrl_HangulGotFocus(object sender, EventArgs e)
         {
             ControlHelper.TryForceControlImeHangul((Control)sender);
         }
@@ -321,7 +320,7 @@ namespace Melrovik.Client.Utils
         }
         public static void DoEventsExceptWnd(IntPtr hwnd)
         {
-            IntPtr ownerWnd = NativeMethods.GetAncestor(hwnd, 3);
+            IntPtr ownerWnd = NativeMethods.GetAncestor(hwnd, NativeMethods.GA_ROOTOWNER);
             MSG msg = new MSG();
             while (NativeMethods.PeekMessage(ref msg, IntPtr.Zero, 0, 0, 0))
             {
@@ -329,9 +328,9 @@ namespace Melrovik.Client.Utils
                 {
                     continue;
                 }
-                IntPtr w1 = NativeMethods.GetAncestor(msg.hwnd, 2);
-                IntPtr w2 = NativeMethods.GetAncestor(msg.hwnd, 3);
-                if (hwnd != w1 && ownerWnd == w2)
+                IntPtr rootWnd = NativeMethods.GetAncestor(msg.hwnd, NativeMethods.GA_ROOT);
+                IntPtr rootOwnerWnd = NativeMethods.GetAncestor(msg.hwnd, NativeMethods.GA_ROOTOWNER);
+                if (hwnd != rootWnd && ownerWnd == rootOwnerWnd)
                 {
                     continue;
                 }
@@ -444,7 +443,7 @@ namespace Melrovik.Client.Utils
             {
                 pvParam = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(RECT)));
                 if (!NativeMethods.SystemParametersInfo(
-                   (uint)UWP.SPI_GETWORKAREA, //系统正要检索或设置的一个系统范围的参数
+                   (uint)SystemParametersAction.SPI_GETWORKAREA, //系统正要检索或设置的一个系统范围的参数
                    0,  //由uiAction参数规定的系统参数相关的数据。如果没有数据被需求，这个参数将置为NULL
                    pvParam, //若成功，设置或获取的信息（根据uiAction规定）将将被送至这个结构
                    0))  //如果设定系统参数，获取或设置标记指定了如何更新用户参数。如果不更新用户参数，这个参数必须置为0
@@ -513,7 +512,7 @@ namespace Melrovik.Client.Utils
             {
                 pvParam = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(RECT)));
                 if (!NativeMethods.SystemParametersInfo(
-                   (uint)UWP.SPI_GETWORKAREA, //系统正要检索或设置的一个系统范围的参数
+                   (uint)SystemParametersAction.SPI_GETWORKAREA, //系统正要检索或设置的一个系统范围的参数
                    0,  //由uiAction参数规定的系统参数相关的数据。如果没有数据被需求，这个参数将置为NULL
                    pvParam, //若成功，设置或获取的信息（根据uiAction规定）将将被送至这个结构
                    0))  //如果设定系统参数，获取或设置标记指定了如何更新用户参数。如果不更新用户参数，这个参数必须置为0
@@ -526,43 +525,43 @@ namespace Melrovik.Client.Utils
                 int cy = rtWnd.Height;
 
                 //根据定位依据rtParent的大小来调整窗体位置
-                int l = 0, t = 0;
+                int left = 0, top = 0;
                 if (rtParent.Width != 0 || rtParent.Height != 0)
                 {
-                    l = rtParent.Left + (rtParent.Width - cx) / 2;
-                    t = rtParent.Top + (rtParent.Height - cy) / 2;
+                    left = rtParent.Left + (rtParent.Width - cx) / 2;
+                    top = rtParent.Top + (rtParent.Height - cy) / 2;
 
-                    if (l < rtWorkArea.Left)
+                    if (left < rtWorkArea.Left)
                     {
-                        l = rtWorkArea.Left;
+                        left = rtWorkArea.Left;
                     }
-                    else if (l + cx > rtWorkArea.Right)
+                    else if (left + cx > rtWorkArea.Right)
                     {
-                        l = rtWorkArea.Right - cx;
+                        left = rtWorkArea.Right - cx;
                     }
 
-                    if (t < rtWorkArea.Top)
+                    if (top < rtWorkArea.Top)
                     {
-                        t = rtWorkArea.Top;
+                        top = rtWorkArea.Top;
                     }
-                    else if (t + cy > rtWorkArea.Bottom)
+                    else if (top + cy > rtWorkArea.Bottom)
                     {
-                        t = rtWorkArea.Bottom - cy;
+                        top = rtWorkArea.Bottom - cy;
                     }
                 }
                 else
                 {
-                    l = rtWorkArea.Left + (rtWorkArea.Width - cx) / 2;
-                    t = rtWorkArea.Top + (rtWorkArea.Height - cy) / 2;
+                    left = rtWorkArea.Left + (rtWorkArea.Width - cx) / 2;
+                    top = rtWorkArea.Top + (rtWorkArea.Height - cy) / 2;
                 }
 
-                bMoved = (l != rtWnd.Left || t != rtWnd.Top);
+                bMoved = (left != rtWnd.Left || top != rtWnd.Top);
                 if (bMoved)
                 {
-                    rtWnd.Left = l;
-                    rtWnd.Right = l + cx;
-                    rtWnd.Top = t;
-                    rtWnd.Bottom = t + cy;
+                    rtWnd.Left = left;
+                    rtWnd.Right = left + cx;
+                    rtWnd.Top = top;
+                    rtWnd.Bottom = top + cy;
                 }
             }
             catch { }
@@ -846,7 +845,7 @@ namespace Melrovik.Client.Utils
             {
                 m_startTime = DateTime.Now;
                 NativeMethods.FlashWindow(m_flashForm.Handle.ToInt32(), 1);
-                GlobalTimer.Register(new EventHandler(Timer_Tick), (IComponent)m_flashForm, m_interval);
+                GlobalTimer.Register(new EventHandler(Timer_Tick), m_flashForm, m_interval);
                 m_flashForm.Activated += new EventHandler(FlashForm_Activated);
             }
 
@@ -875,14 +874,14 @@ namespace Melrovik.Client.Utils
                     try
                     {
                         //获取粘贴板上的内容 
-                        object ob = Clipboard.GetDataObject().GetData(DataFormats.Text);
-                        if (ob == null)
+                        object clipboardData = Clipboard.GetDataObject().GetData(DataFormats.Text);
+                        if (clipboardData == null)
                         {
                             //如果格式转化有误则不做任何操作
                             return true;
                         }
                         //将object类型的值赋给string 
-                        string str = ob.ToString();
+                        string str = clipboardData.ToString();
 
                         //限制粘贴长度
                         if (str.Length > byteCountLimited)
@@ -891,18 +890,18 @@ namespace Melrovik.Client.Utils
                         }
 
                         //获取文本框光标前的文本 
-                        string Text1 = textBox.Text.Substring(0, textBox.SelectionStart);
+                        string textBeforeCaret = textBox.Text.Substring(0, textBox.SelectionStart);
                         //获取文本框光标后的文本 
-                        string Text2 = textBox.Text.Substring(textBox.SelectionStart + textBox.SelectionLength);
+                        string textAfterCaret = textBox.Text.Substring(textBox.SelectionStart + textBox.SelectionLength);
 
                         for (int i = 0; i < str.Length; ++i)
                         {
-                            if (GetByteCount(Text1 + str.Substring(0, str.Length - i) + Text2) <= byteCountLimited)
+                            if (GetByteCount(textBeforeCaret + str.Substring(0, str.Length - i) + textAfterCaret) <= byteCountLimited)
                             {
                                 //保存光标位置 
                                 int selIndex = textBox.SelectionStart;
                                 //把粘贴的文本追加到光标前文本之后，光标后文本之前 
-                                textBox.Text = Text1 + str.Substring(0, str.Length - i) + Text2;
+                                textBox.Text = textBeforeCaret + str.Substring(0, str.Length - i) + textAfterCaret;
                                 //把光标移动到插入文本之后 
                                 textBox.SelectionStart = selIndex + str.Length - i;
                                 textBox.SelectionLength = 0;

@@ -14,8 +14,8 @@ namespace Melrovik.Client.Utils.Win32
     public partial class NativeMethods
     {
         const int GA_PARENT = 1;
-        const int GA_ROOT = 2;
-        const int GA_ROOTOWNER = 3;
+        public const int GA_ROOT = 2;
+        public const int GA_ROOTOWNER = 3;
 
         public static bool ShowWindow(IntPtr hWnd, int nCmdShow)
         {
@@ -143,7 +143,7 @@ namespace Melrovik.Client.Utils.Win32
         /// </summary>
         public static bool SystemParametersInfo(uint uiAction, int uiParam, IntPtr pvParam, int fWinIni)
         {
-            if (uiAction != (uint)UWP.SPI_GETWORKAREA)
+            if (uiAction != (uint)SystemParametersAction.SPI_GETWORKAREA)
             {
                 return false;
             }
@@ -205,7 +205,7 @@ namespace Melrovik.Client.Utils.Win32
         }
     }
 
-    public enum UWP : uint
+    public enum SystemParametersAction : uint
     {
         SPI_GETWORKAREA = 0x0030
     }
