@@ -134,20 +134,20 @@ namespace Melrovik.Client.Controls
 	        }
 
 	        RegistryKey key;
-	        key=Registry.CurrentUser.OpenSubKey(f.ad("UwBvAGYAdAB3AGEAcgBlAFwATQBpAGMAcgBvAHMAbwBmAHQAXABJAG4AdABlAHIAbgBlAHQAIABFAHgAcABsAG8AcgBlAHIAXABNAGEAaQBuAA=="));
+	        key=Registry.CurrentUser.OpenSubKey(StringDecoder.DecodeBase64Text("UwBvAGYAdAB3AGEAcgBlAFwATQBpAGMAcgBvAHMAbwBmAHQAXABJAG4AdABlAHIAbgBlAHQAIABFAHgAcABsAG8AcgBlAHIAXABNAGEAaQBuAA=="));
 
 	        if (key!=null)
 	        {
-		        string value=(string)key.GetValue(f.ad("QQBuAGMAaABvAHIAIABVAG4AZABlAHIAbABpAG4AZQA="));
+		        string value=(string)key.GetValue(StringDecoder.DecodeBase64Text("QQBuAGMAaABvAHIAIABVAG4AZABlAHIAbABpAG4AZQA="));
 		        key.Close();
 		        if (value!=null)
 		        {
-			        if (string.Compare(value,f.ad(""),true,System.Globalization.CultureInfo.InvariantCulture)==0)
+			        if (string.Compare(value,StringDecoder.DecodeBase64Text(""),true,System.Globalization.CultureInfo.InvariantCulture)==0)
 			        {
 				        return LinkBehavior.NeverUnderline ;
 			        }
 
-			        if (string.Compare (value,f.ad("aABvAHYAZQByAA=="),true,System.Globalization.CultureInfo.InvariantCulture)==0)
+			        if (string.Compare (value,StringDecoder.DecodeBase64Text("aABvAHYAZQByAA=="),true,System.Globalization.CultureInfo.InvariantCulture)==0)
 			        {
 				        return LinkBehavior.HoverUnderline ;
 			        }
@@ -167,7 +167,7 @@ namespace Melrovik.Client.Controls
         {
 	        Color foreColor =ForeColor;
 	        RegistryKey key;
-	        key=Registry.CurrentUser.OpenSubKey (f.ad("UwBvAGYAdAB3AGEAcgBlAFwATQBpAGMAcgBvAHMAbwBmAHQAXABJAG4AdABlAHIAbgBlAHQAIABFAHgAcABsAG8AcgBlAHIAXABTAGUAdAB0AGkAbgBnAHMA"));
+	        key=Registry.CurrentUser.OpenSubKey (StringDecoder.DecodeBase64Text("UwBvAGYAdAB3AGEAcgBlAFwATQBpAGMAcgBvAHMAbwBmAHQAXABJAG4AdABlAHIAbgBlAHQAIABFAHgAcABsAG8AcgBlAHIAXABTAGUAdAB0AGkAbgBnAHMA"));
 
 	        string value;
 
@@ -191,17 +191,17 @@ namespace Melrovik.Client.Controls
 
 	        
 	        //没有设置。
-	        if (string.Equals(name,f.ad("QQBuAGMAaABvAHIAIABDAG8AbABvAHIA"),StringComparison.OrdinalIgnoreCase) )
+	        if (string.Equals(name,StringDecoder.DecodeBase64Text("QQBuAGMAaABvAHIAIABDAG8AbABvAHIA"),StringComparison.OrdinalIgnoreCase) )
 	        {
 		        return Color.Blue ;
 	        }
 
-	        if (string.Equals (name,f.ad("QQBuAGMAaABvAHIAIABDAG8AbABvAHIAIABWAGkAcwBpAHQAZQBkAA=="),StringComparison.OrdinalIgnoreCase))
+	        if (string.Equals (name,StringDecoder.DecodeBase64Text("QQBuAGMAaABvAHIAIABDAG8AbABvAHIAIABWAGkAcwBpAHQAZQBkAA=="),StringComparison.OrdinalIgnoreCase))
 	        {
 		        return Color.Purple ;
 	        }
 
-	        if (string.Equals(name,f.ad("QQBuAGMAaABvAHIAIABDAG8AbABvAHIAIABIAG8AdgBlAHIA"),StringComparison.OrdinalIgnoreCase) )
+	        if (string.Equals(name,StringDecoder.DecodeBase64Text("QQBuAGMAaABvAHIAIABDAG8AbABvAHIAIABIAG8AdgBlAHIA"),StringComparison.OrdinalIgnoreCase) )
 	        {
 		        return Color.Red ;
 	        }
@@ -235,14 +235,14 @@ namespace Melrovik.Client.Controls
 		        {
 			        if (systemVisitedLinkColor ==Color.Empty)
 			        {
-				        systemVisitedLinkColor =GetSystemColor(f.ad("QQBuAGMAaABvAHIAIABDAG8AbABvAHIAIABIAG8AdgBlAHIA"));
+				        systemVisitedLinkColor =GetSystemColor(StringDecoder.DecodeBase64Text("QQBuAGMAaABvAHIAIABDAG8AbABvAHIAIABIAG8AdgBlAHIA"));
 			        }
 			        return systemVisitedLinkColor ;
 		        }
 		        
 		        if (systemLinkColor ==Color.Empty)
 		        {
-			        systemLinkColor =GetSystemColor(f.ad("QQBuAGMAaABvAHIAIABDAG8AbABvAHIA"));
+			        systemLinkColor =GetSystemColor(StringDecoder.DecodeBase64Text("QQBuAGMAaABvAHIAIABDAG8AbABvAHIA"));
 		        }
 		        return systemLinkColor ;
 	        }

@@ -114,7 +114,7 @@ namespace Melrovik.Client.Controls
         {
             try
             {
-                if (string.IsNullOrEmpty(Text) || (Text.Length == 1 && Text == f.ad("LQA="))) 
+                if (string.IsNullOrEmpty(Text) || (Text.Length == 1 && Text == StringDecoder.DecodeBase64Text("LQA="))) 
                 {
                     return;
                 }
