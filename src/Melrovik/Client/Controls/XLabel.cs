@@ -47,7 +47,7 @@ namespace Melrovik.Client.Controls
     /// 可以添加超级链接的Label 
     /// </summary>
     [DefaultEvent("LinkClicked")]
-    public partial class XLinkLabel : XLabel1
+    public partial class XLinkLabel : XVisitedLabel
     {
         #region event
         private LinkLabelLinkClickedEventHandler LinkClickedEvent;

@@ -6,7 +6,7 @@ namespace Melrovik.Client.Controls
     /// XLabel whose painting goes through OnPaintControl and which remembers whether it was clicked
     /// (visited).
     /// </summary>
-    public class XLabel1 : XLabel
+    public class XVisitedLabel : XLabel
     {
         private bool isVisited;
 
