@@ -10,7 +10,7 @@ class StringDecoder
         return result;
     }
 
-    // the name NickNameStyle (004) calls
+    // the name NickNameStyle calls
     internal static string Decode(string text)
     {
         return DecodeBase64Text(text);
