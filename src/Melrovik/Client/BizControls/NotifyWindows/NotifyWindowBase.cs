@@ -54,7 +54,7 @@ namespace Melrovik.Client.BizControls.NotifyWindows
 
         #region properties
 
-        public PopupStates TaskbarState
+        public PopupStates PopupState
         {
             get { return popupState; }
         }
