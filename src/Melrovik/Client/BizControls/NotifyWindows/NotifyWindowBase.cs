@@ -117,12 +117,12 @@ namespace Melrovik.Client.BizControls.NotifyWindows
 			workAreaRectangle = Screen.GetWorkingArea(workAreaRectangle);
 
 			visibleEvents = timeToStay;
-			int temp;
+			int steps;
 			if (timeToShow > 10)
 			{
-				temp = Math.Min(timeToShow / 10, RealHeight);
-				showEvents = timeToShow / temp;
-				incrementShow = RealHeight / temp;
+				steps = Math.Min(timeToShow / 10, RealHeight);
+				showEvents = timeToShow / steps;
+				incrementShow = RealHeight / steps;
 			}
 			else
 			{
@@ -132,10 +132,10 @@ namespace Melrovik.Client.BizControls.NotifyWindows
 
 			if (timeToHide > 10)
 			{
-				temp = Math.Min(timeToHide / 10, RealHeight);
+				steps = Math.Min(timeToHide / 10, RealHeight);
 
-				hideEvents = timeToHide / temp;
-				incrementHide = RealHeight / temp;
+				hideEvents = timeToHide / steps;
+				incrementHide = RealHeight / steps;
 			}
 			else
 			{
