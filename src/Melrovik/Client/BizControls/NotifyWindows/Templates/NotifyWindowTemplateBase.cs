@@ -62,11 +62,11 @@ namespace Melrovik.Client.BizControls.NotifyWindows.Templates
             Bitmap closeImage = Style.CloseImage;
             closeImage.MakeTransparent(Style.TransparentColor);
             Rectangle closeButtonRect = new Rectangle(
-                (int)(content.BackgroundImage.Width - Style.Right 
-                    - closeImage.Width / 3),
-                (int)(Style.Bottom),
-                (int)(closeImage.Width / 3),
-                (int)(closeImage.Height));
+                content.BackgroundImage.Width - Style.Right 
+                    - closeImage.Width / 3,
+                Style.Bottom,
+                closeImage.Width / 3,
+                closeImage.Height);
             
             closeButton = new NotifyWindowImageButton(closeImage, closeButtonRect);
             closeButton.Click += new NotifyWindowEventHandler(closeButton_Click);
