@@ -28,7 +28,6 @@ namespace Melrovik.Client.BizControls.NotifyWindows.Templates
 
         void Style_StyleChanged(object sender, EventArgs e)
         {
-            int oldWidth = this.Width;
             int oldHeight = this.Height;
 
             InitContent();
