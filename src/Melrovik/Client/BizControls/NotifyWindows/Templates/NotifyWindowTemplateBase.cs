@@ -17,7 +17,7 @@ namespace Melrovik.Client.BizControls.NotifyWindows.Templates
         }
 
         NotifyWindowContent content;
-        NotifyWindowImage checkLabel;
+        NotifyWindowImage captionLabel;
         NotifyWindowImageButton closeButton;
 
         public NotifyWindowTemplateBase()
@@ -55,8 +55,8 @@ namespace Melrovik.Client.BizControls.NotifyWindows.Templates
             captionImage = Style.CaptionImage;
             Rectangle labelRect = new Rectangle(Style.CaptionX, Style.CaptionY,
                 captionImage.Width, captionImage.Height);
-            checkLabel = new NotifyWindowImage(labelRect, captionImage);
-            content.Elements.Add(checkLabel);
+            captionLabel = new NotifyWindowImage(labelRect, captionImage);
+            content.Elements.Add(captionLabel);
 
             Bitmap closeImage = Style.CloseImage;
             closeImage.MakeTransparent(Style.TransparentColor);
