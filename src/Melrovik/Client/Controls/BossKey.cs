@@ -5,8 +5,8 @@ namespace Melrovik.Client.Controls
 {
     public struct BT
     {
-        public const int LeftMargin = (int)(7 * 96 / 96);
-        public const int TextMargin = (int)(7 * 96 / 96);
+        public const int LeftMargin = 7 * 96 / 96;
+        public const int TextMargin = 7 * 96 / 96;
     }
     public static class BossKey
     {
