@@ -69,7 +69,7 @@ namespace Melrovik.Client.XControls
                             {
                                 using (Pen blackNetPen = new Pen(broWhite))
                                 {
-                                    using (Font FondNormal = new Font("", (float)9))
+                                    using (Font FondNormal = new Font("", 9f))
                                     {
                                         int iX = xTab.ClientRectangle.X;                                            //标签背景x坐标
                                         int iY = xTab.ClientRectangle.Y;                                            //标签背景y坐标
