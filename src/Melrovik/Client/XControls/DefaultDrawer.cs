@@ -203,8 +203,7 @@ namespace Melrovik.Client.XControls
             int iImageWidth = 0;
             int iImageHeight = 0;
             int x =0, y=0;
-            TabAlignment t=xTab.Alignment;
-            switch (t)
+            switch (xTab.Alignment)
             {
                 case TabAlignment.Top:
                     img = xTab.ScrollImageButton;
