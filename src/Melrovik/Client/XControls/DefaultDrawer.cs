@@ -20,9 +20,9 @@ namespace Melrovik.Client.XControls
                 //未画页签
                 using (System.Drawing.SolidBrush solidBrushBorder = new SolidBrush(xTab.BorderColor))
                 {
-                    using (Pen blackNetPen = new Pen(solidBrushBorder, xTab.BorderWidth))
+                    using (Pen borderPen = new Pen(solidBrushBorder, xTab.BorderWidth))
                     {
-                        g.DrawRectangle(blackNetPen, xTab.ClientRectangle.X, xTab.ClientRectangle.Y, xTab.ClientRectangle.Width - 2 * xTab.BorderWidth, xTab.ClientRectangle.Height - xTab.BorderWidth);
+                        g.DrawRectangle(borderPen, xTab.ClientRectangle.X, xTab.ClientRectangle.Y, xTab.ClientRectangle.Width - 2 * xTab.BorderWidth, xTab.ClientRectangle.Height - xTab.BorderWidth);
                     }
                 }
             }
@@ -38,9 +38,9 @@ namespace Melrovik.Client.XControls
 
                 using (System.Drawing.SolidBrush solidBrushBorder= new SolidBrush(xTab.BorderColor))
                 {
-                    using (Pen blackNetPen = new Pen(solidBrushBorder, xTab.BorderWidth))
+                    using (Pen borderPen = new Pen(solidBrushBorder, xTab.BorderWidth))
                     {
-                        g.DrawLines(blackNetPen, new Point[]
+                        g.DrawLines(borderPen, new Point[]
 						{
 							new Point(rectangleSelected.X + xTab.CurrentOffSet, rectangleSelected.Y + iTabHeight),
 							new Point(iX, iY + iTabHeight),
@@ -59,7 +59,7 @@ namespace Melrovik.Client.XControls
             //画标签
             if (xTab.TabRectangle != Rectangle.Empty)
             {
-                using (Brush broWhite = new SolidBrush(xTab.BorderColor))
+                using (Brush broBorder = new SolidBrush(xTab.BorderColor))
                 {
                     using (Brush broSelect = new SolidBrush(xTab.SelectedTabBackColor))
                     {
@@ -67,7 +67,7 @@ namespace Melrovik.Client.XControls
                         {
                             using (Brush broBlack = new SolidBrush(Color.Black))
                             {
-                                using (Pen blackNetPen = new Pen(broWhite))
+                                using (Pen borderPen = new Pen(broBorder))
                                 {
                                     using (Font FondNormal = new Font("", 9f))
                                     {
@@ -163,7 +163,7 @@ namespace Melrovik.Client.XControls
                                             {
                                                 //取得标签的位置
                                                 rectangleSelectPage = tabPageTemp.TabRectangle;
-                                                g.DrawLine(blackNetPen, new Point(rectangleSelectPage.X + rectangleSelectPage.Width + iCurrentOffSet, iTabY), new Point(rectangleSelectPage.X + rectangleSelectPage.Width + iCurrentOffSet, iTabY + xTab.TabHeight));
+                                                g.DrawLine(borderPen, new Point(rectangleSelectPage.X + rectangleSelectPage.Width + iCurrentOffSet, iTabY), new Point(rectangleSelectPage.X + rectangleSelectPage.Width + iCurrentOffSet, iTabY + xTab.TabHeight));
                                             }
                                         }
 
@@ -172,7 +172,7 @@ namespace Melrovik.Client.XControls
                                         tabPageTemp = xTab.TabPages[xTab.SelectedIndex];
                                         rectangleSelectPage = tabPageTemp.TabRectangle;
 
-                                        g.DrawLines(blackNetPen, new Point[] { new Point(rectangleSelectPage.X + iCurrentOffSet, rectangleSelectPage.Y + iTabHeight), new Point(rectangleSelectPage.X + iCurrentOffSet, rectangleSelectPage.Y), new Point(rectangleSelectPage.X + rectangleSelectPage.Width + iCurrentOffSet, rectangleSelectPage.Y) });
+                                        g.DrawLines(borderPen, new Point[] { new Point(rectangleSelectPage.X + iCurrentOffSet, rectangleSelectPage.Y + iTabHeight), new Point(rectangleSelectPage.X + iCurrentOffSet, rectangleSelectPage.Y), new Point(rectangleSelectPage.X + rectangleSelectPage.Width + iCurrentOffSet, rectangleSelectPage.Y) });
                                     }
                                 }
                             }
@@ -227,11 +227,11 @@ namespace Melrovik.Client.XControls
             
             if (xTab.MouseInRectA)
             {
-                using (SolidBrush brushBlackNet = new SolidBrush(xTab.BorderColor))
+                using (SolidBrush borderBrush = new SolidBrush(xTab.BorderColor))
                 {
-                    using (Pen penBlackNet = new Pen(brushBlackNet))
+                    using (Pen borderPen = new Pen(borderBrush))
                     {
-                        g.DrawRectangle(penBlackNet, x, y,
+                        g.DrawRectangle(borderPen, x, y,
                              xTab.ScrollRectA.Width -xTab.BorderWidth,
                               xTab.ScrollRectB.Height -xTab.BorderWidth);
                             
@@ -240,11 +240,11 @@ namespace Melrovik.Client.XControls
             }
             if (xTab.MouseInRectB)
             {
-                using (SolidBrush brushBlackNet = new SolidBrush(xTab.BorderColor))
+                using (SolidBrush borderBrush = new SolidBrush(xTab.BorderColor))
                 {
-                    using (Pen penBlackNet = new Pen(brushBlackNet))
+                    using (Pen borderPen = new Pen(borderBrush))
                     {
-                        g.DrawRectangle(penBlackNet, xTab.ScrollRectB.X, xTab.ScrollRectB.Y,
+                        g.DrawRectangle(borderPen, xTab.ScrollRectB.X, xTab.ScrollRectB.Y,
                              xTab.ScrollRectA.Width -xTab.BorderWidth * 2,
                               xTab.ScrollRectB.Height -xTab.BorderWidth);                       
                     }

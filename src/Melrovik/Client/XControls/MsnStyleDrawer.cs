@@ -380,11 +380,11 @@ namespace Melrovik.Client.XControls
 
             if (xTab.MouseInRectA)
             {
-                using (SolidBrush brushBlackNet = new SolidBrush(xTab.BorderColor))
+                using (SolidBrush borderBrush = new SolidBrush(xTab.BorderColor))
                 {
-                    using (Pen penBlackNet = new Pen(brushBlackNet))
+                    using (Pen borderPen = new Pen(borderBrush))
                     {
-                        g.DrawRectangle(penBlackNet, x, y,
+                        g.DrawRectangle(borderPen, x, y,
                              xTab.ScrollRectA.Width - borderWidth,
                               xTab.ScrollRectB.Height - borderWidth);
                             
@@ -393,11 +393,11 @@ namespace Melrovik.Client.XControls
             }
             if (xTab.MouseInRectB)
             {
-                using (SolidBrush brushBlackNet = new SolidBrush(xTab.BorderColor))
+                using (SolidBrush borderBrush = new SolidBrush(xTab.BorderColor))
                 {
-                    using (Pen penBlackNet = new Pen(brushBlackNet))
+                    using (Pen borderPen = new Pen(borderBrush))
                     {
-                        g.DrawRectangle(penBlackNet, x, xTab.ScrollRectB.Y,
+                        g.DrawRectangle(borderPen, x, xTab.ScrollRectB.Y,
                              xTab.ScrollRectB.Width - borderWidth,
                               xTab.ScrollRectB.Height - borderWidth * 2);
                           
