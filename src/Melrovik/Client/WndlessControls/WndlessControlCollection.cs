@@ -144,7 +144,7 @@ namespace Melrovik.Client.WndlessControls
         }
         public IEnumerator<WndlessControl> GetEnumerator()
         {
-            return (IEnumerator<WndlessControl>)list.GetEnumerator();
+            return list.GetEnumerator();
         }
         IEnumerator IEnumerable.GetEnumerator()
         {
