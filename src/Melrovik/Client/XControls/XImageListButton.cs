@@ -42,7 +42,7 @@ namespace Melrovik.Client.XControls
         /// DrawArea sets this on every paint, so hit testing and showArea follow whatever the last
         /// paint found.
         /// </summary>
-        private Boolean _isArray = false;//标识图片是否越界
+        private Boolean _arrowsShown = false;//标识图片是否越界
         private EventHandler _selectedChanged;
         private IContainer components;
 
@@ -317,7 +317,7 @@ namespace Melrovik.Client.XControls
         /// <returns></returns>
         private Rectangle showArea()
         {
-            if (_isArray)
+            if (_arrowsShown)
                 return new Rectangle(WidthArraw, 0, Size.Width - WidthArraw * 2 - splitWidth / 2, Size.Height);
             return new Rectangle(0, 0, Size.Width, Size.Height);
         }
@@ -382,7 +382,7 @@ namespace Melrovik.Client.XControls
         //鼠标移动变化处理方法
         private void deal_pointer(Point ptClick)
         {
-            if (_isArray)//超边界时生成按钮
+            if (_arrowsShown)//超边界时生成按钮
             {
                 //左边按钮区域
                 Rectangle rect = new Rectangle(0, 0, WidthArraw, this.Height);
@@ -427,7 +427,7 @@ namespace Melrovik.Client.XControls
         {
             Rectangle rect;
             bool _isClicked = false;
-            if (_isArray)//超边界时生成按钮
+            if (_arrowsShown)//超边界时生成按钮
             {
                 rect = new Rectangle(0, 0, WidthArraw, this.Size.Height);
                 //左边按钮区域
@@ -535,10 +535,10 @@ namespace Melrovik.Client.XControls
                     drawLeftArrow(g, Color.Transparent);
                     drawRightArrow(g, Color.Transparent);
                 }
-                _isArray = true;
+                _arrowsShown = true;
             }
             else
-                _isArray = false;
+                _arrowsShown = false;
         }
 
         //绘制左边的箭头
@@ -584,7 +584,7 @@ namespace Melrovik.Client.XControls
             //设置显示图标的区域
             g.SetClip(showArea());
             int xx = _allmargin;
-            if (_isArray)
+            if (_arrowsShown)
                 xx += WidthArraw;
             else
             {
