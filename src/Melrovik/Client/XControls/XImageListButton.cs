@@ -27,7 +27,7 @@ namespace Melrovik.Client.XControls
         private readonly ImageCollection _images;
         private Size _imageSize;
         private Boolean _isMouseDown;
-        private Boolean _isMove;
+        private Boolean _isOverArrow;
         /// <summary>
         /// SelectedIndex is -1 when nothing is selected; drawPics and the setter check for -1
         /// before using it as a position.
@@ -388,9 +388,9 @@ namespace Melrovik.Client.XControls
                 Rectangle rect = new Rectangle(0, 0, WidthArraw, this.Height);
                 if (rect.Contains(ptClick))
                 {
-                    // _isMove marks that the pointer is over an arrow, so DrawArea paints the
+                    // _isOverArrow marks that the pointer is over an arrow, so DrawArea paints the
                     // arrows in the hover colour.
-                    _isMove = true;
+                    _isOverArrow = true;
                     Invalidate(rect);
                     return;
                 }
@@ -398,16 +398,16 @@ namespace Melrovik.Client.XControls
                 rect = new Rectangle(this.Width - WidthArraw, 0, WidthArraw, this.Height);
                 if (rect.Contains(ptClick))
                 {
-                    _isMove = true;
+                    _isOverArrow = true;
                     Invalidate(rect);
                     return;
                 }
             }
             // This repaints fully only once, when the pointer leaves an arrow, rather than on
             // every move.
-            if (_isMove)
+            if (_isOverArrow)
             {
-                _isMove = false;
+                _isOverArrow = false;
                 this.Refresh();
             }
         }
@@ -525,7 +525,7 @@ namespace Melrovik.Client.XControls
                     drawLeftArrow(g, Color.FromArgb(168, 181, 192));
                     drawRightArrow(g, Color.FromArgb(168, 181, 192));
                 }
-                else if (_isMove)//移动时
+                else if (_isOverArrow)//移动时
                 {
                     drawLeftArrow(g, Color.FromArgb(224, 231, 237));
                     drawRightArrow(g, Color.FromArgb(224, 231, 237));
