@@ -446,13 +446,13 @@ namespace Melrovik.Client.XControls
             }
             if (!_isClicked)
             {
-                int xx = ptClick.X - showArea().Left - _allmargin;
+                int stripX = ptClick.X - showArea().Left - _allmargin;
                 // Adding half the spacing makes a click in the gap count toward the slot it
                 // belongs to. Integer division then picks the slot; for example, x = 124 with
                 // 50-pixel slots gives (124 + 2) / 50 = 2.
-                int index = (xx + splitWidth / 2) / (ImageSize.Width + WidthArraw - 6 + splitWidth);
+                int index = (stripX + splitWidth / 2) / (ImageSize.Width + WidthArraw - 6 + splitWidth);
                 // Clicks past the last item or before the first one are ignored.
-                if (xx + splitWidth / 2 < 0 || index >= Items.Count)
+                if (stripX + splitWidth / 2 < 0 || index >= Items.Count)
                     return;
                 //选择发生变化时发出这个事件
                 if (index != _selectedIndex)
@@ -474,8 +474,8 @@ namespace Melrovik.Client.XControls
         //向右移动
         private void moveRight()
         {
-            int xx = ImageSize.Width + WidthArraw - 6 + splitWidth;
-            int allWidth = xx * Items.Count;
+            int slotWidth = ImageSize.Width + WidthArraw - 6 + splitWidth;
+            int allWidth = slotWidth * Items.Count;
             int controlWidth = showArea().Width;
             _allmargin -= ImageSize.Width + WidthArraw - 6 + splitWidth;
             // The offset is clamped so the last slot ends at the right edge of the visible area
@@ -510,8 +510,8 @@ namespace Melrovik.Client.XControls
         //超过边界时绘制两边的箭头
         private void DrawArea(Graphics g)
         {
-            int xx = ImageSize.Width + WidthArraw - 6 + splitWidth;
-            int allWidth = xx * Items.Count;
+            int slotWidth = ImageSize.Width + WidthArraw - 6 + splitWidth;
+            int allWidth = slotWidth * Items.Count;
             int controlWidth = this.Size.Width;
             // The arrows appear only when all slots together are wider than the whole control.
             // This test uses the full width, while scrolling uses the narrower showArea.
@@ -583,15 +583,15 @@ namespace Melrovik.Client.XControls
         {
             //设置显示图标的区域
             g.SetClip(showArea());
-            int xx = _allmargin;
+            int startX = _allmargin;
             if (_arrowsShown)
-                xx += WidthArraw;
+                startX += WidthArraw;
             else
             {
                 // When everything fits, the offset is recalculated on every paint to centre the
                 // items, so any earlier scroll offset is discarded.
                 _allmargin = (Size.Width - (ImageSize.Width + WidthArraw - 6 + splitWidth) * Items.Count) / 2;
-                xx = _allmargin;
+                startX = _allmargin;
             }
             StringFormat sf = new StringFormat();
             try
@@ -602,7 +602,7 @@ namespace Melrovik.Client.XControls
                 {
                     // The extra term adds half the spacing to each slot's start, centring the item
                     // inside its slot.
-                    int x = xx + (ImageSize.Width + WidthArraw - 6 + splitWidth) * i + (splitWidth + WidthArraw - 6) / 2 - (WidthArraw - 6) / 2;//每个图片绘制的偏移量
+                    int x = startX + (ImageSize.Width + WidthArraw - 6 + splitWidth) * i + (splitWidth + WidthArraw - 6) / 2 - (WidthArraw - 6) / 2;//每个图片绘制的偏移量
                     int y = WidthArraw / 10;
                     int width = ImageSize.Width + WidthArraw - 6;//图片的宽
                     int height = ImageSize.Height + WidthArraw - 6;//图片高度
