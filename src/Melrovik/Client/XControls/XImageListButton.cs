@@ -557,7 +557,7 @@ namespace Melrovik.Client.XControls
                 g.FillPie(b, 2, Height - WidthArraw + 3, WidthArraw - 6, WidthArraw - 6, 0, 180);
             }
             if (leftArrowImage != null)
-                g.DrawImage(leftArrowImage, (20 - leftArrowImage.Width) / 2, (Height - leftArrowImage.Height) / 2, leftArrowImage.Width, leftArrowImage.Height);
+                g.DrawImage(leftArrowImage, (WidthArraw - leftArrowImage.Width) / 2, (Height - leftArrowImage.Height) / 2, leftArrowImage.Width, leftArrowImage.Height);
         }
 
         //绘制右边的箭头
