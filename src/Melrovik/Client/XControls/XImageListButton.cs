@@ -617,8 +617,8 @@ namespace Melrovik.Client.XControls
                     #region 图标文字处理
                     if (!string.IsNullOrEmpty(Items[i].Key))
                     {
-                        var z = new Rectangle(x, y + height + 2, width, this.Size.Height - this.ImageSize.Height - WidthArraw);
-                        g.DrawString(Items[i].Key, this.Font, Brushes.Black, z, sf);
+                        var captionRect = new Rectangle(x, y + height + 2, width, this.Size.Height - this.ImageSize.Height - WidthArraw);
+                        g.DrawString(Items[i].Key, this.Font, Brushes.Black, captionRect, sf);
                     }
                     #endregion
 
