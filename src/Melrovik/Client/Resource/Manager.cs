@@ -38,8 +38,7 @@ namespace Melrovik.Client.Resource
             try
             {
                 string path = prefix + StringDecoder.DecodeBase64Text("LgA=") + fileName;
-                Stream stream = executingAssembly.GetManifestResourceStream(path);
-                return stream;
+                return executingAssembly.GetManifestResourceStream(path);
             }
             catch
             {
@@ -88,8 +87,7 @@ namespace Melrovik.Client.Resource
         {
             try
             {
-                Cursor cursor = new Cursor(GetResourceStream(cursorName));
-                return cursor;
+                return new Cursor(GetResourceStream(cursorName));
             }
             catch
             {
@@ -105,8 +103,7 @@ namespace Melrovik.Client.Resource
         {
             try
             {
-                Icon icon = new Icon(GetResourceStream(fileName));
-                return icon;
+                return new Icon(GetResourceStream(fileName));
             }
             catch
             {
