@@ -27,7 +27,7 @@ namespace Melrovik.Client.XControls
         private readonly ImageCollection _images;
         private Size _imageSize;
         private Boolean _isMouseDown;
-        private Boolean _isMove;
+        private Boolean _isOverArrow;
         /// <summary>
         /// SelectedIndex is -1 when nothing is selected; drawPics and the setter check for -1
         /// before using it as a position.
@@ -42,7 +42,7 @@ namespace Melrovik.Client.XControls
         /// DrawArea sets this on every paint, so hit testing and showArea follow whatever the last
         /// paint found.
         /// </summary>
-        private Boolean _isArray = false;//标识图片是否越界
+        private Boolean _arrowsShown = false;//标识图片是否越界
         private EventHandler _selectedChanged;
         private IContainer components;
 
@@ -317,7 +317,7 @@ namespace Melrovik.Client.XControls
         /// <returns></returns>
         private Rectangle showArea()
         {
-            if (_isArray)
+            if (_arrowsShown)
                 return new Rectangle(WidthArraw, 0, Size.Width - WidthArraw * 2 - splitWidth / 2, Size.Height);
             return new Rectangle(0, 0, Size.Width, Size.Height);
         }
@@ -382,15 +382,15 @@ namespace Melrovik.Client.XControls
         //鼠标移动变化处理方法
         private void deal_pointer(Point ptClick)
         {
-            if (_isArray)//超边界时生成按钮
+            if (_arrowsShown)//超边界时生成按钮
             {
                 //左边按钮区域
                 Rectangle rect = new Rectangle(0, 0, WidthArraw, this.Height);
                 if (rect.Contains(ptClick))
                 {
-                    // _isMove marks that the pointer is over an arrow, so DrawArea paints the
+                    // _isOverArrow marks that the pointer is over an arrow, so DrawArea paints the
                     // arrows in the hover colour.
-                    _isMove = true;
+                    _isOverArrow = true;
                     Invalidate(rect);
                     return;
                 }
@@ -398,16 +398,16 @@ namespace Melrovik.Client.XControls
                 rect = new Rectangle(this.Width - WidthArraw, 0, WidthArraw, this.Height);
                 if (rect.Contains(ptClick))
                 {
-                    _isMove = true;
+                    _isOverArrow = true;
                     Invalidate(rect);
                     return;
                 }
             }
             // This repaints fully only once, when the pointer leaves an arrow, rather than on
             // every move.
-            if (_isMove)
+            if (_isOverArrow)
             {
-                _isMove = false;
+                _isOverArrow = false;
                 this.Refresh();
             }
         }
@@ -427,7 +427,7 @@ namespace Melrovik.Client.XControls
         {
             Rectangle rect;
             bool _isClicked = false;
-            if (_isArray)//超边界时生成按钮
+            if (_arrowsShown)//超边界时生成按钮
             {
                 rect = new Rectangle(0, 0, WidthArraw, this.Size.Height);
                 //左边按钮区域
@@ -446,13 +446,13 @@ namespace Melrovik.Client.XControls
             }
             if (!_isClicked)
             {
-                int xx = ptClick.X - showArea().Left - _allmargin;
+                int stripX = ptClick.X - showArea().Left - _allmargin;
                 // Adding half the spacing makes a click in the gap count toward the slot it
                 // belongs to. Integer division then picks the slot; for example, x = 124 with
                 // 50-pixel slots gives (124 + 2) / 50 = 2.
-                int index = (xx + splitWidth / 2) / (ImageSize.Width + WidthArraw - 6 + splitWidth);
+                int index = (stripX + splitWidth / 2) / (ImageSize.Width + WidthArraw - 6 + splitWidth);
                 // Clicks past the last item or before the first one are ignored.
-                if (xx + splitWidth / 2 < 0 || index >= Items.Count)
+                if (stripX + splitWidth / 2 < 0 || index >= Items.Count)
                     return;
                 //选择发生变化时发出这个事件
                 if (index != _selectedIndex)
@@ -474,8 +474,8 @@ namespace Melrovik.Client.XControls
         //向右移动
         private void moveRight()
         {
-            int xx = ImageSize.Width + WidthArraw - 6 + splitWidth;
-            int allWidth = xx * Items.Count;
+            int slotWidth = ImageSize.Width + WidthArraw - 6 + splitWidth;
+            int allWidth = slotWidth * Items.Count;
             int controlWidth = showArea().Width;
             _allmargin -= ImageSize.Width + WidthArraw - 6 + splitWidth;
             // The offset is clamped so the last slot ends at the right edge of the visible area
@@ -510,8 +510,8 @@ namespace Melrovik.Client.XControls
         //超过边界时绘制两边的箭头
         private void DrawArea(Graphics g)
         {
-            int xx = ImageSize.Width + WidthArraw - 6 + splitWidth;
-            int allWidth = xx * Items.Count;
+            int slotWidth = ImageSize.Width + WidthArraw - 6 + splitWidth;
+            int allWidth = slotWidth * Items.Count;
             int controlWidth = this.Size.Width;
             // The arrows appear only when all slots together are wider than the whole control.
             // This test uses the full width, while scrolling uses the narrower showArea.
@@ -525,7 +525,7 @@ namespace Melrovik.Client.XControls
                     drawLeftArrow(g, Color.FromArgb(168, 181, 192));
                     drawRightArrow(g, Color.FromArgb(168, 181, 192));
                 }
-                else if (_isMove)//移动时
+                else if (_isOverArrow)//移动时
                 {
                     drawLeftArrow(g, Color.FromArgb(224, 231, 237));
                     drawRightArrow(g, Color.FromArgb(224, 231, 237));
@@ -535,10 +535,10 @@ namespace Melrovik.Client.XControls
                     drawLeftArrow(g, Color.Transparent);
                     drawRightArrow(g, Color.Transparent);
                 }
-                _isArray = true;
+                _arrowsShown = true;
             }
             else
-                _isArray = false;
+                _arrowsShown = false;
         }
 
         //绘制左边的箭头
@@ -557,7 +557,7 @@ namespace Melrovik.Client.XControls
                 g.FillPie(b, 2, Height - WidthArraw + 3, WidthArraw - 6, WidthArraw - 6, 0, 180);
             }
             if (leftArrowImage != null)
-                g.DrawImage(leftArrowImage, (20 - leftArrowImage.Width) / 2, (Height - leftArrowImage.Height) / 2, leftArrowImage.Width, leftArrowImage.Height);
+                g.DrawImage(leftArrowImage, (WidthArraw - leftArrowImage.Width) / 2, (Height - leftArrowImage.Height) / 2, leftArrowImage.Width, leftArrowImage.Height);
         }
 
         //绘制右边的箭头
@@ -583,15 +583,15 @@ namespace Melrovik.Client.XControls
         {
             //设置显示图标的区域
             g.SetClip(showArea());
-            int xx = _allmargin;
-            if (_isArray)
-                xx += WidthArraw;
+            int startX = _allmargin;
+            if (_arrowsShown)
+                startX += WidthArraw;
             else
             {
                 // When everything fits, the offset is recalculated on every paint to centre the
                 // items, so any earlier scroll offset is discarded.
                 _allmargin = (Size.Width - (ImageSize.Width + WidthArraw - 6 + splitWidth) * Items.Count) / 2;
-                xx = _allmargin;
+                startX = _allmargin;
             }
             StringFormat sf = new StringFormat();
             try
@@ -602,7 +602,7 @@ namespace Melrovik.Client.XControls
                 {
                     // The extra term adds half the spacing to each slot's start, centring the item
                     // inside its slot.
-                    int x = xx + (ImageSize.Width + WidthArraw - 6 + splitWidth) * i + (splitWidth + WidthArraw - 6) / 2 - (WidthArraw - 6) / 2;//每个图片绘制的偏移量
+                    int x = startX + (ImageSize.Width + WidthArraw - 6 + splitWidth) * i + (splitWidth + WidthArraw - 6) / 2 - (WidthArraw - 6) / 2;//每个图片绘制的偏移量
                     int y = WidthArraw / 10;
                     int width = ImageSize.Width + WidthArraw - 6;//图片的宽
                     int height = ImageSize.Height + WidthArraw - 6;//图片高度
@@ -617,8 +617,8 @@ namespace Melrovik.Client.XControls
                     #region 图标文字处理
                     if (!string.IsNullOrEmpty(Items[i].Key))
                     {
-                        var z = new Rectangle(x, y + height + 2, width, this.Size.Height - this.ImageSize.Height - WidthArraw);
-                        g.DrawString(Items[i].Key, this.Font, Brushes.Black, z, sf);
+                        var captionRect = new Rectangle(x, y + height + 2, width, this.Size.Height - this.ImageSize.Height - WidthArraw);
+                        g.DrawString(Items[i].Key, this.Font, Brushes.Black, captionRect, sf);
                     }
                     #endregion
 

@@ -17,7 +17,7 @@ namespace Melrovik.Client.BizControls.NotifyWindows.Templates
         }
 
         NotifyWindowContent content;
-        NotifyWindowImage checkLabel;
+        NotifyWindowImage captionLabel;
         NotifyWindowImageButton closeButton;
 
         public NotifyWindowTemplateBase()
@@ -28,7 +28,6 @@ namespace Melrovik.Client.BizControls.NotifyWindows.Templates
 
         void Style_StyleChanged(object sender, EventArgs e)
         {
-            int oldWidth = this.Width;
             int oldHeight = this.Height;
 
             InitContent();
@@ -56,17 +55,17 @@ namespace Melrovik.Client.BizControls.NotifyWindows.Templates
             captionImage = Style.CaptionImage;
             Rectangle labelRect = new Rectangle(Style.CaptionX, Style.CaptionY,
                 captionImage.Width, captionImage.Height);
-            checkLabel = new NotifyWindowImage(labelRect, captionImage);
-            content.Elements.Add(checkLabel);
+            captionLabel = new NotifyWindowImage(labelRect, captionImage);
+            content.Elements.Add(captionLabel);
 
             Bitmap closeImage = Style.CloseImage;
             closeImage.MakeTransparent(Style.TransparentColor);
             Rectangle closeButtonRect = new Rectangle(
-                (int)(content.BackgroundImage.Width - Style.Right 
-                    - closeImage.Width / 3),
-                (int)(Style.Bottom),
-                (int)(closeImage.Width / 3),
-                (int)(closeImage.Height));
+                content.BackgroundImage.Width - Style.Right 
+                    - closeImage.Width / 3,
+                Style.Bottom,
+                closeImage.Width / 3,
+                closeImage.Height);
             
             closeButton = new NotifyWindowImageButton(closeImage, closeButtonRect);
             closeButton.Click += new NotifyWindowEventHandler(closeButton_Click);
