@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
-using Google.ProtoBuf;
+using ProtoBuf;
 
 namespace HouseClient
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
-using Google.ProtoBuf;
+using ProtoBuf;
 
 namespace HouseClient
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Google.ProtoBuf;
+using ProtoBuf;
 
 namespace HouseClient
 {

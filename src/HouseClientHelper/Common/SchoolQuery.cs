@@ -12,7 +12,7 @@ using HouseClient;
 using HouseClientHelper.SafetyController;
 using ZalvavanHouse.CrawlerManager;
 using GangjiCrawler;
-using Google.ProtoBuf;
+using ProtoBuf;
 
 namespace HouseClientHelper.Common
 {

@@ -8,7 +8,7 @@ using HouseCommon.Json;
 using CrawlerManager;
 
 
-using Google.ProtoBuf;
+using ProtoBuf;
 
 namespace HouseClientHelper.Common
 {
