@@ -42,9 +42,9 @@ namespace HouseClient.CouldAres
 
         public static string GetServerId()
         {
-            string[] strArray = ConfigurationManager.AppSettings["ServerIds"].Split(new char[] { ',' });
-            int index = _ran.Next(strArray.Length);
-            return strArray[index];
+            string[] ids = ConfigurationManager.AppSettings["ServerIds"].Split(new char[] { ',' });
+            int index = _ran.Next(ids.Length);
+            return ids[index];
         }
 
         public static void Start()
@@ -68,8 +68,8 @@ namespace HouseClient.CouldAres
                 return HouseGlobal.MainServerIps[0];
             }
             int length = HouseGlobal.MainServerIps.Length;
-            int num2 = _ran.Next(length);
-            return HouseGlobal.MainServerIps[num2];
+            int index = _ran.Next(length);
+            return HouseGlobal.MainServerIps[index];
         }
 
         private static string GetHouseImageCrc(HouseImage img, out byte[] buffer)
@@ -80,8 +80,7 @@ namespace HouseClient.CouldAres
                 path = img.LocalImage;
             }
             buffer = File.ReadAllBytes(path);
-            string str2 = MD5Helper.Encode(buffer);
-            return str2;
+            return MD5Helper.Encode(buffer);
         }
 
         private static string GetGloblaImage(string md5, string createDate)
@@ -156,15 +155,15 @@ namespace HouseClient.CouldAres
         {
             byte[] buffer;
             string houseImageCrc = GetHouseImageCrc(img, out buffer);
-            string str2 = null;
+            string host = null;
             if ((img.ServerId > 0) && (img.ServerId < NewServerId))
             {
-                str2 = HouseGlobal.ServerIps[img.ServerId - 1];
+                host = HouseGlobal.ServerIps[img.ServerId - 1];
             }
             else
             {
                 img.IsNewPic = true;
-                str2 = HouseGlobal.ServerIps[HouseGlobal.CurrentUser.ServerId - 1];
+                host = HouseGlobal.ServerIps[HouseGlobal.CurrentUser.ServerId - 1];
             }
             string url = GetRequestUrl("/Handler/UpImageModule.ashx?a=1&v=2");
             HousePostWebPage page = new HousePostWebPage();
@@ -182,7 +181,7 @@ namespace HouseClient.CouldAres
             page.SetValue("NewPic", img.IsNewPic ? "1" : "0");
             page.SetValue("HouseId", data.DbId.ToString());
             string result = string.Empty;
-            _postHelper.UploadImages(str2 + url, null, page, null, ref result);
+            _postHelper.UploadImages(host + url, null, page, null, ref result);
             if (result == "1")
             {
                 HouseDbHelper.SaveImageCrc(houseImageCrc, img.ServerId, img.CreateDate);
@@ -241,13 +240,11 @@ namespace HouseClient.CouldAres
 
         public static string GetServerIp()
         {
-            int num = 0;
-            string str = string.Empty;
+            int serverId = 0;
             if (CityManager.IsServer)
             {
-                num = int.Parse(GetServerId());
-                string[] strArray = HouseGlobal.ServerIps;
-                return strArray[num - 1];
+                serverId = int.Parse(GetServerId());
+                return HouseGlobal.ServerIps[serverId - 1];
             }
             return HouseGlobal.ServerIps[HouseGlobal.CurrentUser.ServerId - 1];
         }
@@ -788,19 +785,19 @@ namespace HouseClient.CouldAres
                 UserId = HouseGlobal.CurrentUser.UserId,
                 HouseId = img.HouseId
             };
-            string str2 = null;
+            string host = null;
             if ((img.ServerId > 0) && (img.ServerId < NewServerId))
             {
-                str2 = HouseGlobal.ServerIps[img.ServerId - 1];
+                host = HouseGlobal.ServerIps[img.ServerId - 1];
             }
             else
             {
-                str2 = HouseGlobal.ServerIps[HouseGlobal.CurrentUser.ServerId - 1];
+                host = HouseGlobal.ServerIps[HouseGlobal.CurrentUser.ServerId - 1];
             }
-            UploadImageArgs args2 = ProtobufHttpHelper.Post<UploadImageArgs, UploadImageArgs>(str2 + url, args);
-            if (args2 != null)
+            UploadImageArgs reply = ProtobufHttpHelper.Post<UploadImageArgs, UploadImageArgs>(host + url, args);
+            if (reply != null)
             {
-                return args2.Buffer;
+                return reply.Buffer;
             }
             return null;
         }
