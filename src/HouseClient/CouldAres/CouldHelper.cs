@@ -255,33 +255,33 @@ namespace HouseClient.CouldAres
             HouseSaveResponse response4;
             string str;
             data.UpdateTime = HouseGlobal.SrvDateTime;
-            HouseData data2 = data.Clone(false);
-            data2.DbId = data.DbId;
+            HouseData copy = data.Clone(false);
+            copy.DbId = data.DbId;
             if (data.DbId == 0)
             {
-                data2.CreateTime = HouseGlobal.SrvDateTime;
+                copy.CreateTime = HouseGlobal.SrvDateTime;
             }
-            if (string.IsNullOrEmpty(data2.TempCustomerName))
+            if (string.IsNullOrEmpty(copy.TempCustomerName))
             {
-                data2.TempCustomerName = data2.CustomerData.Customer;
+                copy.TempCustomerName = copy.CustomerData.Customer;
             }
-            if (string.IsNullOrEmpty(data2.TempCustomerTel))
+            if (string.IsNullOrEmpty(copy.TempCustomerTel))
             {
-                data2.TempCustomerTel = data2.CustomerData.CustomerTel;
-                if (string.IsNullOrEmpty(data2.TempCustomerTel))
+                copy.TempCustomerTel = copy.CustomerData.CustomerTel;
+                if (string.IsNullOrEmpty(copy.TempCustomerTel))
                 {
-                    data2.TempCustomerTel = data2.CustomerData.CustomerTelImgUrl;
+                    copy.TempCustomerTel = copy.CustomerData.CustomerTelImgUrl;
                 }
             }
-            data2.isMorePic = false;
-            data2.isMorePic = data2.IsMorePic;
-            data2.RegDate = HouseGlobal.CurrentUser.RegisterTime.ToString("yyMMdd");
-            data2.HouseSaveImages = new List<HouseImage>();
+            copy.isMorePic = false;
+            copy.isMorePic = copy.IsMorePic;
+            copy.RegDate = HouseGlobal.CurrentUser.RegisterTime.ToString("yyMMdd");
+            copy.HouseSaveImages = new List<HouseImage>();
             List<HouseImage> list = new List<HouseImage>();
-            List<HouseImage> list2 = new List<HouseImage>();
-            List<HouseImage> list3 = new List<HouseImage>();
-            List<HouseImage> list4 = new List<HouseImage>();
-            foreach (HouseImage image in data2.AllImagesWithoutDefault)
+            List<HouseImage> roomImages = new List<HouseImage>();
+            List<HouseImage> houseTypeImages = new List<HouseImage>();
+            List<HouseImage> areaImages = new List<HouseImage>();
+            foreach (HouseImage image in copy.AllImagesWithoutDefault)
             {
                 HouseImage item = image;
                 if (File.Exists(item.LocalImage))
@@ -300,9 +300,9 @@ namespace HouseClient.CouldAres
                                 Directory.CreateDirectory(str);
                             }
                             string path = Path.Combine(str, Guid.NewGuid().ToString("N"));
-                            System.Drawing.Image image3 = ImageDeal.ScaleCutEx(imageFromFile, width, height);
-                            ImageDeal.SaveQuality(image3, path, 80L);
-                            image3.Dispose();
+                            System.Drawing.Image scaled = ImageDeal.ScaleCutEx(imageFromFile, width, height);
+                            ImageDeal.SaveQuality(scaled, path, 80L);
+                            scaled.Dispose();
                             item.LocalImage = path;
                         }
                         imageFromFile.Dispose();
@@ -311,40 +311,40 @@ namespace HouseClient.CouldAres
                     switch (item.ImageType)
                     {
                         case HouseImageEnum.RoomImage:
-                            list2.Add(item);
+                            roomImages.Add(item);
                             break;
 
                         case HouseImageEnum.CommonImage:
-                            list4.Add(item);
+                            areaImages.Add(item);
                             break;
 
                         case HouseImageEnum.HouseTypeImage:
-                            list3.Add(item);
+                            houseTypeImages.Add(item);
                             break;
                     }
                 }
             }
-            if (list2.Count > 10)
+            if (roomImages.Count > 10)
             {
-                list2 = list2.GetRange(0, 10);
+                roomImages = roomImages.GetRange(0, 10);
             }
-            if (list4.Count > 8)
+            if (areaImages.Count > 8)
             {
-                list4 = list4.GetRange(0, 8);
+                areaImages = areaImages.GetRange(0, 8);
             }
-            if (list3.Count > 3)
+            if (houseTypeImages.Count > 3)
             {
-                list3 = list3.GetRange(0, 3);
+                houseTypeImages = houseTypeImages.GetRange(0, 3);
             }
-            data2.HouseSaveImages.AddRange(list2);
-            data2.HouseSaveImages.AddRange(list3);
-            data2.HouseSaveImages.AddRange(list4);
-            data2.Images = list2;
-            data2.HouseTypeImages = list3;
-            data2.AreaImages = list4;
-            List<string> list5 = new List<string>();
-            Dictionary<string, string> dictionary = new Dictionary<string, string>();
-            foreach (HouseImage image4 in data2.HouseSaveImages)
+            copy.HouseSaveImages.AddRange(roomImages);
+            copy.HouseSaveImages.AddRange(houseTypeImages);
+            copy.HouseSaveImages.AddRange(areaImages);
+            copy.Images = roomImages;
+            copy.HouseTypeImages = houseTypeImages;
+            copy.AreaImages = areaImages;
+            List<string> storedMd5s = new List<string>();
+            Dictionary<string, string> localFiles = new Dictionary<string, string>();
+            foreach (HouseImage image4 in copy.HouseSaveImages)
             {
                 HouseImage image5 = image4;
                 if (string.IsNullOrEmpty(image5.Md5))
@@ -352,14 +352,14 @@ namespace HouseClient.CouldAres
                     image5.Md5 = MD5Helper.EncodeFile(image5.LocalImage);
                 }
                 image5.UserId = HouseGlobal.CurrentUser.UserId;
-                dictionary[image5.Md5] = image5.LocalImage;
-                if (data2.CreateTime >= HouseImageSplitTime)
+                localFiles[image5.Md5] = image5.LocalImage;
+                if (copy.CreateTime >= HouseImageSplitTime)
                 {
                     image5.CreateDate = HouseGlobal.CurrentUser.RegisterTime.ToString("yyMMdd");
                     image5.IsNewPic = true;
                     if (image5.Id == 0)
                     {
-                        if (data2.CreateTime >= OssHouseImageSplitTime)
+                        if (copy.CreateTime >= OssHouseImageSplitTime)
                         {
                             image5.ServerId = NewServerId;
                         }
@@ -385,45 +385,45 @@ namespace HouseClient.CouldAres
                 }
                 else
                 {
-                    list5.Add(image5.Md5);
+                    storedMd5s.Add(image5.Md5);
                 }
             }
-            Dictionary<string, HouseAllImageRsp> dictionary2 = new Dictionary<string, HouseAllImageRsp>();
-            if ((list.Count > 0) && (data2.CreateTime < HouseImageSplitTime))
+            Dictionary<string, HouseAllImageRsp> cloudImages = new Dictionary<string, HouseAllImageRsp>();
+            if ((list.Count > 0) && (copy.CreateTime < HouseImageSplitTime))
             {
-                string str2 = GetMainHost() + GetRequestUrl("/Handler/GetHouseAllImagesHandler.ashx?a=1");
-                List<HouseAllImageRsp> list6 = ProtobufHttpHelper.Post<List<HouseImage>, List<HouseAllImageRsp>>(str2, list);
-                if (list6 != null)
+                string lookupUrl = GetMainHost() + GetRequestUrl("/Handler/GetHouseAllImagesHandler.ashx?a=1");
+                List<HouseAllImageRsp> cloudImageList = ProtobufHttpHelper.Post<List<HouseImage>, List<HouseAllImageRsp>>(lookupUrl, list);
+                if (cloudImageList != null)
                 {
-                    foreach (HouseAllImageRsp rsp2 in list6)
+                    foreach (HouseAllImageRsp rsp2 in cloudImageList)
                     {
                         HouseAllImageRsp rsp = rsp2;
-                        dictionary2[rsp.Crc] = rsp;
+                        cloudImages[rsp.Crc] = rsp;
                     }
                 }
             }
-            foreach (HouseImage image6 in data2.HouseSaveImages)
+            foreach (HouseImage image6 in copy.HouseSaveImages)
             {
                 HouseImage image7 = image6;
-                HouseAllImageRsp rsp3 = null;
-                if (dictionary2.TryGetValue(image7.Md5, out rsp3))
+                HouseAllImageRsp rsp = null;
+                if (cloudImages.TryGetValue(image7.Md5, out rsp))
                 {
-                    image7.ServerId = rsp3.ServerId;
-                    image7.CreateDate = rsp3.CreateDate;
+                    image7.ServerId = rsp.ServerId;
+                    image7.CreateDate = rsp.CreateDate;
                 }
             }
-            data2.UserId = HouseGlobal.CurrentUser.UserId;
-            string str3 = GetRequestUrl("/Handler/UpdateHouseHandler.ashx") + "&maxcount=" + HouseGlobal.MaxHouseCount.ToString() + "&maxcountsec=" + HouseGlobal.MaxHouseCountSec.ToString();
-            string str4 = GetServerIp() + "/Handler/UpdateHouseHandler.ashx";
-            LogManager.Error("InnerSaveHouseData：" + str4);
-            HouseSaveResponse response2 = response = ProtobufHttpHelper.Post<HouseData, HouseSaveResponse>(GetServerIp() + str3, data2, 0x2d);
-            Dictionary<int, HouseImage> dictionary3 = new Dictionary<int, HouseImage>();
+            copy.UserId = HouseGlobal.CurrentUser.UserId;
+            string url = GetRequestUrl("/Handler/UpdateHouseHandler.ashx") + "&maxcount=" + HouseGlobal.MaxHouseCount.ToString() + "&maxcountsec=" + HouseGlobal.MaxHouseCountSec.ToString();
+            string handlerUrl = GetServerIp() + "/Handler/UpdateHouseHandler.ashx";
+            LogManager.Error("InnerSaveHouseData：" + handlerUrl);
+            HouseSaveResponse response2 = response = ProtobufHttpHelper.Post<HouseData, HouseSaveResponse>(GetServerIp() + url, copy, 0x2d);
+            Dictionary<int, HouseImage> imagesById = new Dictionary<int, HouseImage>();
             if (response2 != null)
             {
                 if (response2.Id > 0)
                 {
                     data.DbId = response2.Id;
-                    data2.DbId = response2.Id;
+                    copy.DbId = response2.Id;
                     str = Path.Combine(DBKey.Default.ImagePath, response2.Id.ToString());
                     if (!Directory.Exists(str))
                     {
@@ -432,25 +432,25 @@ namespace HouseClient.CouldAres
                     HouseDbHelper.DeleteHouseImages(DBKey.Default, response2.Id);
                     if ((response2.Images != null) && (response2.Images.Count > 0))
                     {
-                        List<HouseImage> list7 = new List<HouseImage>();
+                        List<HouseImage> uploaded = new List<HouseImage>();
                         foreach (HouseImage image8 in response2.Images)
                         {
                             HouseImage image9 = image8;
-                            image9.LocalImage = dictionary[image9.Md5];
-                            dictionary3[image9.Id] = image9;
-                            HouseAllImageRsp rsp4 = null;
+                            image9.LocalImage = localFiles[image9.Md5];
+                            imagesById[image9.Id] = image9;
+                            HouseAllImageRsp rsp = null;
                             // New pictures (IsNewPic) are uploaded too: UploadImage sends them to the user's server with NewPic=1.
-                            if ((dictionary2.TryGetValue(image9.Md5, out rsp4) && (rsp4.Number > 0)) || list5.Contains(image9.Md5))
+                            if ((cloudImages.TryGetValue(image9.Md5, out rsp) && (rsp.Number > 0)) || storedMd5s.Contains(image9.Md5))
                             {
                                 continue;
                             }
                             if (UploadImage(image9, data))
                             {
-                                list7.Add(image9);
+                                uploaded.Add(image9);
                             }
                         }
                     }
-                    HouseDbHelper.SaveHouseData(DBKey.Default, data2, false, false, false, false);
+                    HouseDbHelper.SaveHouseData(DBKey.Default, copy, false, false, false, false);
                     if (response2.Images != null)
                     {
                         foreach (HouseImage image10 in response2.Images)
@@ -461,24 +461,24 @@ namespace HouseClient.CouldAres
                             {
                                 try
                                 {
-                                    foreach (HouseImage image12 in response2.Images)
+                                    foreach (HouseImage other in response2.Images)
                                     {
-                                        if ((image11.Id != image12.Id) && (sourceFileName == image12.LocalImage))
+                                        if ((image11.Id != other.Id) && (sourceFileName == other.LocalImage))
                                         {
                                             if (File.Exists(sourceFileName))
                                             {
-                                                string str9 = Path.Combine(str, image12.HouseLocalName);
-                                                if ((File.Exists(str9) && File.Exists(image12.LocalImage)) || !IsInsideFolder(str, str9))
+                                                string otherFile = Path.Combine(str, other.HouseLocalName);
+                                                if ((File.Exists(otherFile) && File.Exists(other.LocalImage)) || !IsInsideFolder(str, otherFile))
                                                 {
-                                                    string str10 = Path.Combine(CityManager.CurrentPath, "temp");
-                                                    string str11 = Path.Combine(str10, Guid.NewGuid().ToString("N") + ".jpg");
-                                                    File.Copy(image12.LocalImage, str11);
-                                                    image12.LocalImage = str11;
+                                                    string tempFolder = Path.Combine(CityManager.CurrentPath, "temp");
+                                                    string tempFile = Path.Combine(tempFolder, Guid.NewGuid().ToString("N") + ".jpg");
+                                                    File.Copy(other.LocalImage, tempFile);
+                                                    other.LocalImage = tempFile;
                                                 }
                                                 else
                                                 {
-                                                    File.Copy(image12.LocalImage, str9);
-                                                    image12.LocalImage = str9;
+                                                    File.Copy(other.LocalImage, otherFile);
+                                                    other.LocalImage = otherFile;
                                                 }
                                             }
                                             break;
