@@ -690,15 +690,15 @@ namespace HouseClient.CouldAres
                 HouseDbHelper.DeleteHouseImages(DBKey.Default, id);
                 if (response.Data.HouseSaveImages != null)
                 {
-                    string str2 = GetServerIp();
+                    string serverIp = GetServerIp();
                     foreach (HouseImage image in response.Data.HouseSaveImages)
                     {
-                        string str3;
+                        string crc;
                         byte[] buffer;
-                        string str5;
-                        string str7;
-                        bool flag;
-                        string str8;
+                        string ossPath;
+                        string ossUrl;
+                        bool downloaded;
+                        string contentType;
                         string sourceFileName = Path.Combine(path, image.HouseLocalName);
                         if (!IsInsideFolder(path, sourceFileName))
                         {
@@ -708,8 +708,8 @@ namespace HouseClient.CouldAres
                         HouseDbHelper.InsertImagesToDb(response.Data, image, DBKey.Default);
                         if (File.Exists(sourceFileName))
                         {
-                            str3 = GetHouseImageCrc(image, out buffer);
-                            if (str3 == image.Md5)
+                            crc = GetHouseImageCrc(image, out buffer);
+                            if (crc == image.Md5)
                             {
                                 continue;
                             }
@@ -727,13 +727,13 @@ namespace HouseClient.CouldAres
                         {
                             if (image.ServerId == NewServerId)
                             {
-                                str5 = Path.Combine(image.CreateDate.Substring(0, 4), image.CreateDate.Substring(4));
-                                str5 = Path.Combine(str5, HouseGlobal.CurrentUser.UserId.ToString());
-                                str5 = Path.Combine(str5, image.HouseId.ToString());
-                                str5 = Path.Combine(str5, image.Md5);
-                                str5 = str5.Replace(@"\", "/");
-                                str7 = string.Format(OssImageHost, HouseGlobal.CurrentUser.ServerId) + str5;
-                                flag = _postHelper.UploadData(new Uri(str7), null, null, null, HttpMethod.Get, out buffer, out str8, 3);
+                                ossPath = Path.Combine(image.CreateDate.Substring(0, 4), image.CreateDate.Substring(4));
+                                ossPath = Path.Combine(ossPath, HouseGlobal.CurrentUser.UserId.ToString());
+                                ossPath = Path.Combine(ossPath, image.HouseId.ToString());
+                                ossPath = Path.Combine(ossPath, image.Md5);
+                                ossPath = ossPath.Replace(@"\", "/");
+                                ossUrl = string.Format(OssImageHost, HouseGlobal.CurrentUser.ServerId) + ossPath;
+                                downloaded = _postHelper.UploadData(new Uri(ossUrl), null, null, null, HttpMethod.Get, out buffer, out contentType, 3);
                                 if ((buffer == null) && (response.Data.CreateTime < OssHouseImageSplitTime))
                                 {
                                     buffer = GetHouseImageBuffer(image);
@@ -950,7 +950,7 @@ namespace HouseClient.CouldAres
             return result;
         }
 
-        public static HouseData DownloadHouseDataToMe(int id, int UserId, string txtDownIp)
+        public static HouseData DownloadHouseDataToMe(int id, int UserId, string serverIp)
         {
             GetHouseDataArgs args = new GetHouseDataArgs {
                 HouseId = id,
@@ -958,7 +958,7 @@ namespace HouseClient.CouldAres
             };
             int userId = HouseGlobal.CurrentUser.UserId;
             string url = GetRequestUrl("/Handler/getHouseHandler.ashx?o=get");
-            HouseDataResponse response = ProtobufHttpHelper.Post<GetHouseDataArgs, HouseDataResponse>(txtDownIp + url, args);
+            HouseDataResponse response = ProtobufHttpHelper.Post<GetHouseDataArgs, HouseDataResponse>(serverIp + url, args);
             if (response != null && response.Data != null)
             {
                 response.Data.UserId = userId;
