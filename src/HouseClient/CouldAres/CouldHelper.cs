@@ -136,7 +136,7 @@ namespace HouseClient.CouldAres
             if (list.Count > 0)
             {
                 string url = GetRequestUrl("/Handler/UpdateFreeUserPostCount.ashx");
-                int num = ProtobufHttpHelper.Post<List<HousePostItem>, int>(GetServerIp() + url, list);
+                int count = ProtobufHttpHelper.Post<List<HousePostItem>, int>(GetServerIp() + url, list);
             }
         }
 
@@ -518,8 +518,8 @@ namespace HouseClient.CouldAres
                 try
                 {
                     string url = GetRequestUrl("/Handler/getHouseHandler.ashx?o=us");
-                    int num = ProtobufHttpHelper.Post<HouseStatusArgs, int>(GetServerIp() + url, args);
-                    if (num == 1)
+                    int result = ProtobufHttpHelper.Post<HouseStatusArgs, int>(GetServerIp() + url, args);
+                    if (result == 1)
                     {
                         // The copy kept here takes the status too: the cloud leaves the house's UpdateTime, so DownloadList
                         // goes on taking the copy, and an edit starting from it would save the old status back.
@@ -530,7 +530,7 @@ namespace HouseClient.CouldAres
                             HouseDbHelper.SaveHouseData(DBKey.Default, houseData, false, false, false, false);
                         }
                     }
-                    InvokeControl.Invoke(callback, new object[] { num == 1 });
+                    InvokeControl.Invoke(callback, new object[] { result == 1 });
                 }
                 catch (Exception exception)
                 {
@@ -599,7 +599,7 @@ namespace HouseClient.CouldAres
                         UserId = HouseGlobal.CurrentUser.UserId,
                         RegDate = HouseGlobal.CurrentUser.RegisterTime.ToString("yyMMdd")
                     };
-                    int num = ProtobufHttpHelper.Post<DeleteArgs, int>(GetServerIp() + url, args);
+                    int count = ProtobufHttpHelper.Post<DeleteArgs, int>(GetServerIp() + url, args);
                     InvokeControl.Invoke(callback);
                 }
                 catch (Exception exception)
