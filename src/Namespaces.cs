@@ -1,4 +1,4 @@
-// Namespaces of the maker's other libraries that 009's files import but use nothing from: declared
+// Namespaces of the maker's other libraries that the school classes and UpgradeServerManager import but use nothing from: declared
 // empty so their using directives resolve.
 namespace CrawlerManager { }
 namespace ZalvavanHouse.CrawlMannaer { }

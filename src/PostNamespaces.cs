@@ -1,4 +1,4 @@
-// Namespaces of the maker's other libraries that the site classes (001, 003, 007, 012, 014, 015, 016, 018)
+// Namespaces of the maker's other libraries that the site classes
 // import but use nothing from: declared empty so their using directives resolve.
 namespace HousePostCommon { }
 namespace HDT.PostHelper { }
