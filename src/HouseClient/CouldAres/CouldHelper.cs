@@ -42,9 +42,9 @@ namespace HouseClient.CouldAres
 
         public static string GetServerId()
         {
-            string[] strArray = ConfigurationManager.AppSettings["ServerIds"].Split(new char[] { ',' });
-            int index = _ran.Next(strArray.Length);
-            return strArray[index];
+            string[] ids = ConfigurationManager.AppSettings["ServerIds"].Split(new char[] { ',' });
+            int index = _ran.Next(ids.Length);
+            return ids[index];
         }
 
         public static void Start()
@@ -68,8 +68,8 @@ namespace HouseClient.CouldAres
                 return HouseGlobal.MainServerIps[0];
             }
             int length = HouseGlobal.MainServerIps.Length;
-            int num2 = _ran.Next(length);
-            return HouseGlobal.MainServerIps[num2];
+            int index = _ran.Next(length);
+            return HouseGlobal.MainServerIps[index];
         }
 
         private static string GetHouseImageCrc(HouseImage img, out byte[] buffer)
@@ -80,8 +80,7 @@ namespace HouseClient.CouldAres
                 path = img.LocalImage;
             }
             buffer = File.ReadAllBytes(path);
-            string str2 = MD5Helper.Encode(buffer);
-            return str2;
+            return MD5Helper.Encode(buffer);
         }
 
         private static string GetGloblaImage(string md5, string createDate)
@@ -137,7 +136,7 @@ namespace HouseClient.CouldAres
             if (list.Count > 0)
             {
                 string url = GetRequestUrl("/Handler/UpdateFreeUserPostCount.ashx");
-                int num = ProtobufHttpHelper.Post<List<HousePostItem>, int>(GetServerIp() + url, list);
+                int count = ProtobufHttpHelper.Post<List<HousePostItem>, int>(GetServerIp() + url, list);
             }
         }
 
@@ -156,15 +155,15 @@ namespace HouseClient.CouldAres
         {
             byte[] buffer;
             string houseImageCrc = GetHouseImageCrc(img, out buffer);
-            string str2 = null;
+            string host = null;
             if ((img.ServerId > 0) && (img.ServerId < NewServerId))
             {
-                str2 = HouseGlobal.ServerIps[img.ServerId - 1];
+                host = HouseGlobal.ServerIps[img.ServerId - 1];
             }
             else
             {
                 img.IsNewPic = true;
-                str2 = HouseGlobal.ServerIps[HouseGlobal.CurrentUser.ServerId - 1];
+                host = HouseGlobal.ServerIps[HouseGlobal.CurrentUser.ServerId - 1];
             }
             string url = GetRequestUrl("/Handler/UpImageModule.ashx?a=1&v=2");
             HousePostWebPage page = new HousePostWebPage();
@@ -182,7 +181,7 @@ namespace HouseClient.CouldAres
             page.SetValue("NewPic", img.IsNewPic ? "1" : "0");
             page.SetValue("HouseId", data.DbId.ToString());
             string result = string.Empty;
-            _postHelper.UploadImages(str2 + url, null, page, null, ref result);
+            _postHelper.UploadImages(host + url, null, page, null, ref result);
             if (result == "1")
             {
                 HouseDbHelper.SaveImageCrc(houseImageCrc, img.ServerId, img.CreateDate);
@@ -241,13 +240,11 @@ namespace HouseClient.CouldAres
 
         public static string GetServerIp()
         {
-            int num = 0;
-            string str = string.Empty;
+            int serverId = 0;
             if (CityManager.IsServer)
             {
-                num = int.Parse(GetServerId());
-                string[] strArray = HouseGlobal.ServerIps;
-                return strArray[num - 1];
+                serverId = int.Parse(GetServerId());
+                return HouseGlobal.ServerIps[serverId - 1];
             }
             return HouseGlobal.ServerIps[HouseGlobal.CurrentUser.ServerId - 1];
         }
@@ -258,33 +255,33 @@ namespace HouseClient.CouldAres
             HouseSaveResponse response4;
             string str;
             data.UpdateTime = HouseGlobal.SrvDateTime;
-            HouseData data2 = data.Clone(false);
-            data2.DbId = data.DbId;
+            HouseData copy = data.Clone(false);
+            copy.DbId = data.DbId;
             if (data.DbId == 0)
             {
-                data2.CreateTime = HouseGlobal.SrvDateTime;
+                copy.CreateTime = HouseGlobal.SrvDateTime;
             }
-            if (string.IsNullOrEmpty(data2.TempCustomerName))
+            if (string.IsNullOrEmpty(copy.TempCustomerName))
             {
-                data2.TempCustomerName = data2.CustomerData.Customer;
+                copy.TempCustomerName = copy.CustomerData.Customer;
             }
-            if (string.IsNullOrEmpty(data2.TempCustomerTel))
+            if (string.IsNullOrEmpty(copy.TempCustomerTel))
             {
-                data2.TempCustomerTel = data2.CustomerData.CustomerTel;
-                if (string.IsNullOrEmpty(data2.TempCustomerTel))
+                copy.TempCustomerTel = copy.CustomerData.CustomerTel;
+                if (string.IsNullOrEmpty(copy.TempCustomerTel))
                 {
-                    data2.TempCustomerTel = data2.CustomerData.CustomerTelImgUrl;
+                    copy.TempCustomerTel = copy.CustomerData.CustomerTelImgUrl;
                 }
             }
-            data2.isMorePic = false;
-            data2.isMorePic = data2.IsMorePic;
-            data2.RegDate = HouseGlobal.CurrentUser.RegisterTime.ToString("yyMMdd");
-            data2.HouseSaveImages = new List<HouseImage>();
+            copy.isMorePic = false;
+            copy.isMorePic = copy.IsMorePic;
+            copy.RegDate = HouseGlobal.CurrentUser.RegisterTime.ToString("yyMMdd");
+            copy.HouseSaveImages = new List<HouseImage>();
             List<HouseImage> list = new List<HouseImage>();
-            List<HouseImage> list2 = new List<HouseImage>();
-            List<HouseImage> list3 = new List<HouseImage>();
-            List<HouseImage> list4 = new List<HouseImage>();
-            foreach (HouseImage image in data2.AllImagesWithoutDefault)
+            List<HouseImage> roomImages = new List<HouseImage>();
+            List<HouseImage> houseTypeImages = new List<HouseImage>();
+            List<HouseImage> areaImages = new List<HouseImage>();
+            foreach (HouseImage image in copy.AllImagesWithoutDefault)
             {
                 HouseImage item = image;
                 if (File.Exists(item.LocalImage))
@@ -303,9 +300,9 @@ namespace HouseClient.CouldAres
                                 Directory.CreateDirectory(str);
                             }
                             string path = Path.Combine(str, Guid.NewGuid().ToString("N"));
-                            System.Drawing.Image image3 = ImageDeal.ScaleCutEx(imageFromFile, width, height);
-                            ImageDeal.SaveQuality(image3, path, 80L);
-                            image3.Dispose();
+                            System.Drawing.Image scaled = ImageDeal.ScaleCutEx(imageFromFile, width, height);
+                            ImageDeal.SaveQuality(scaled, path, 80L);
+                            scaled.Dispose();
                             item.LocalImage = path;
                         }
                         imageFromFile.Dispose();
@@ -314,40 +311,40 @@ namespace HouseClient.CouldAres
                     switch (item.ImageType)
                     {
                         case HouseImageEnum.RoomImage:
-                            list2.Add(item);
+                            roomImages.Add(item);
                             break;
 
                         case HouseImageEnum.CommonImage:
-                            list4.Add(item);
+                            areaImages.Add(item);
                             break;
 
                         case HouseImageEnum.HouseTypeImage:
-                            list3.Add(item);
+                            houseTypeImages.Add(item);
                             break;
                     }
                 }
             }
-            if (list2.Count > 10)
+            if (roomImages.Count > 10)
             {
-                list2 = list2.GetRange(0, 10);
+                roomImages = roomImages.GetRange(0, 10);
             }
-            if (list4.Count > 8)
+            if (areaImages.Count > 8)
             {
-                list4 = list4.GetRange(0, 8);
+                areaImages = areaImages.GetRange(0, 8);
             }
-            if (list3.Count > 3)
+            if (houseTypeImages.Count > 3)
             {
-                list3 = list3.GetRange(0, 3);
+                houseTypeImages = houseTypeImages.GetRange(0, 3);
             }
-            data2.HouseSaveImages.AddRange(list2);
-            data2.HouseSaveImages.AddRange(list3);
-            data2.HouseSaveImages.AddRange(list4);
-            data2.Images = list2;
-            data2.HouseTypeImages = list3;
-            data2.AreaImages = list4;
-            List<string> list5 = new List<string>();
-            Dictionary<string, string> dictionary = new Dictionary<string, string>();
-            foreach (HouseImage image4 in data2.HouseSaveImages)
+            copy.HouseSaveImages.AddRange(roomImages);
+            copy.HouseSaveImages.AddRange(houseTypeImages);
+            copy.HouseSaveImages.AddRange(areaImages);
+            copy.Images = roomImages;
+            copy.HouseTypeImages = houseTypeImages;
+            copy.AreaImages = areaImages;
+            List<string> storedMd5s = new List<string>();
+            Dictionary<string, string> localFiles = new Dictionary<string, string>();
+            foreach (HouseImage image4 in copy.HouseSaveImages)
             {
                 HouseImage image5 = image4;
                 if (string.IsNullOrEmpty(image5.Md5))
@@ -355,14 +352,14 @@ namespace HouseClient.CouldAres
                     image5.Md5 = MD5Helper.EncodeFile(image5.LocalImage);
                 }
                 image5.UserId = HouseGlobal.CurrentUser.UserId;
-                dictionary[image5.Md5] = image5.LocalImage;
-                if (data2.CreateTime >= HouseImageSplitTime)
+                localFiles[image5.Md5] = image5.LocalImage;
+                if (copy.CreateTime >= HouseImageSplitTime)
                 {
                     image5.CreateDate = HouseGlobal.CurrentUser.RegisterTime.ToString("yyMMdd");
                     image5.IsNewPic = true;
                     if (image5.Id == 0)
                     {
-                        if (data2.CreateTime >= OssHouseImageSplitTime)
+                        if (copy.CreateTime >= OssHouseImageSplitTime)
                         {
                             image5.ServerId = NewServerId;
                         }
@@ -388,45 +385,45 @@ namespace HouseClient.CouldAres
                 }
                 else
                 {
-                    list5.Add(image5.Md5);
+                    storedMd5s.Add(image5.Md5);
                 }
             }
-            Dictionary<string, HouseAllImageRsp> dictionary2 = new Dictionary<string, HouseAllImageRsp>();
-            if ((list.Count > 0) && (data2.CreateTime < HouseImageSplitTime))
+            Dictionary<string, HouseAllImageRsp> cloudImages = new Dictionary<string, HouseAllImageRsp>();
+            if ((list.Count > 0) && (copy.CreateTime < HouseImageSplitTime))
             {
-                string str2 = GetMainHost() + GetRequestUrl("/Handler/GetHouseAllImagesHandler.ashx?a=1");
-                List<HouseAllImageRsp> list6 = ProtobufHttpHelper.Post<List<HouseImage>, List<HouseAllImageRsp>>(str2, list);
-                if (list6 != null)
+                string lookupUrl = GetMainHost() + GetRequestUrl("/Handler/GetHouseAllImagesHandler.ashx?a=1");
+                List<HouseAllImageRsp> cloudImageList = ProtobufHttpHelper.Post<List<HouseImage>, List<HouseAllImageRsp>>(lookupUrl, list);
+                if (cloudImageList != null)
                 {
-                    foreach (HouseAllImageRsp rsp2 in list6)
+                    foreach (HouseAllImageRsp rsp2 in cloudImageList)
                     {
                         HouseAllImageRsp rsp = rsp2;
-                        dictionary2[rsp.Crc] = rsp;
+                        cloudImages[rsp.Crc] = rsp;
                     }
                 }
             }
-            foreach (HouseImage image6 in data2.HouseSaveImages)
+            foreach (HouseImage image6 in copy.HouseSaveImages)
             {
                 HouseImage image7 = image6;
-                HouseAllImageRsp rsp3 = null;
-                if (dictionary2.TryGetValue(image7.Md5, out rsp3))
+                HouseAllImageRsp rsp = null;
+                if (cloudImages.TryGetValue(image7.Md5, out rsp))
                 {
-                    image7.ServerId = rsp3.ServerId;
-                    image7.CreateDate = rsp3.CreateDate;
+                    image7.ServerId = rsp.ServerId;
+                    image7.CreateDate = rsp.CreateDate;
                 }
             }
-            data2.UserId = HouseGlobal.CurrentUser.UserId;
-            string str3 = GetRequestUrl("/Handler/UpdateHouseHandler.ashx") + "&maxcount=" + HouseGlobal.MaxHouseCount.ToString() + "&maxcountsec=" + HouseGlobal.MaxHouseCountSec.ToString();
-            string str4 = GetServerIp() + "/Handler/UpdateHouseHandler.ashx";
-            LogManager.Error("InnerSaveHouseData：" + str4);
-            HouseSaveResponse response2 = response = ProtobufHttpHelper.Post<HouseData, HouseSaveResponse>(GetServerIp() + str3, data2, 0x2d);
-            Dictionary<int, HouseImage> dictionary3 = new Dictionary<int, HouseImage>();
+            copy.UserId = HouseGlobal.CurrentUser.UserId;
+            string url = GetRequestUrl("/Handler/UpdateHouseHandler.ashx") + "&maxcount=" + HouseGlobal.MaxHouseCount.ToString() + "&maxcountsec=" + HouseGlobal.MaxHouseCountSec.ToString();
+            string handlerUrl = GetServerIp() + "/Handler/UpdateHouseHandler.ashx";
+            LogManager.Error("InnerSaveHouseData：" + handlerUrl);
+            HouseSaveResponse response2 = response = ProtobufHttpHelper.Post<HouseData, HouseSaveResponse>(GetServerIp() + url, copy, 0x2d);
+            Dictionary<int, HouseImage> imagesById = new Dictionary<int, HouseImage>();
             if (response2 != null)
             {
                 if (response2.Id > 0)
                 {
                     data.DbId = response2.Id;
-                    data2.DbId = response2.Id;
+                    copy.DbId = response2.Id;
                     str = Path.Combine(DBKey.Default.ImagePath, response2.Id.ToString());
                     if (!Directory.Exists(str))
                     {
@@ -435,25 +432,25 @@ namespace HouseClient.CouldAres
                     HouseDbHelper.DeleteHouseImages(DBKey.Default, response2.Id);
                     if ((response2.Images != null) && (response2.Images.Count > 0))
                     {
-                        List<HouseImage> list7 = new List<HouseImage>();
+                        List<HouseImage> uploaded = new List<HouseImage>();
                         foreach (HouseImage image8 in response2.Images)
                         {
                             HouseImage image9 = image8;
-                            image9.LocalImage = dictionary[image9.Md5];
-                            dictionary3[image9.Id] = image9;
-                            HouseAllImageRsp rsp4 = null;
+                            image9.LocalImage = localFiles[image9.Md5];
+                            imagesById[image9.Id] = image9;
+                            HouseAllImageRsp rsp = null;
                             // New pictures (IsNewPic) are uploaded too: UploadImage sends them to the user's server with NewPic=1.
-                            if ((dictionary2.TryGetValue(image9.Md5, out rsp4) && (rsp4.Number > 0)) || list5.Contains(image9.Md5))
+                            if ((cloudImages.TryGetValue(image9.Md5, out rsp) && (rsp.Number > 0)) || storedMd5s.Contains(image9.Md5))
                             {
                                 continue;
                             }
                             if (UploadImage(image9, data))
                             {
-                                list7.Add(image9);
+                                uploaded.Add(image9);
                             }
                         }
                     }
-                    HouseDbHelper.SaveHouseData(DBKey.Default, data2, false, false, false, false);
+                    HouseDbHelper.SaveHouseData(DBKey.Default, copy, false, false, false, false);
                     if (response2.Images != null)
                     {
                         foreach (HouseImage image10 in response2.Images)
@@ -464,24 +461,24 @@ namespace HouseClient.CouldAres
                             {
                                 try
                                 {
-                                    foreach (HouseImage image12 in response2.Images)
+                                    foreach (HouseImage other in response2.Images)
                                     {
-                                        if ((image11.Id != image12.Id) && (sourceFileName == image12.LocalImage))
+                                        if ((image11.Id != other.Id) && (sourceFileName == other.LocalImage))
                                         {
                                             if (File.Exists(sourceFileName))
                                             {
-                                                string str9 = Path.Combine(str, image12.HouseLocalName);
-                                                if ((File.Exists(str9) && File.Exists(image12.LocalImage)) || !IsInsideFolder(str, str9))
+                                                string otherFile = Path.Combine(str, other.HouseLocalName);
+                                                if ((File.Exists(otherFile) && File.Exists(other.LocalImage)) || !IsInsideFolder(str, otherFile))
                                                 {
-                                                    string str10 = Path.Combine(CityManager.CurrentPath, "temp");
-                                                    string str11 = Path.Combine(str10, Guid.NewGuid().ToString("N") + ".jpg");
-                                                    File.Copy(image12.LocalImage, str11);
-                                                    image12.LocalImage = str11;
+                                                    string tempFolder = Path.Combine(CityManager.CurrentPath, "temp");
+                                                    string tempFile = Path.Combine(tempFolder, Guid.NewGuid().ToString("N") + ".jpg");
+                                                    File.Copy(other.LocalImage, tempFile);
+                                                    other.LocalImage = tempFile;
                                                 }
                                                 else
                                                 {
-                                                    File.Copy(image12.LocalImage, str9);
-                                                    image12.LocalImage = str9;
+                                                    File.Copy(other.LocalImage, otherFile);
+                                                    other.LocalImage = otherFile;
                                                 }
                                             }
                                             break;
@@ -521,8 +518,8 @@ namespace HouseClient.CouldAres
                 try
                 {
                     string url = GetRequestUrl("/Handler/getHouseHandler.ashx?o=us");
-                    int num = ProtobufHttpHelper.Post<HouseStatusArgs, int>(GetServerIp() + url, args);
-                    if (num == 1)
+                    int result = ProtobufHttpHelper.Post<HouseStatusArgs, int>(GetServerIp() + url, args);
+                    if (result == 1)
                     {
                         // The copy kept here takes the status too: the cloud leaves the house's UpdateTime, so DownloadList
                         // goes on taking the copy, and an edit starting from it would save the old status back.
@@ -533,7 +530,7 @@ namespace HouseClient.CouldAres
                             HouseDbHelper.SaveHouseData(DBKey.Default, houseData, false, false, false, false);
                         }
                     }
-                    InvokeControl.Invoke(callback, new object[] { num == 1 });
+                    InvokeControl.Invoke(callback, new object[] { result == 1 });
                 }
                 catch (Exception exception)
                 {
@@ -602,7 +599,7 @@ namespace HouseClient.CouldAres
                         UserId = HouseGlobal.CurrentUser.UserId,
                         RegDate = HouseGlobal.CurrentUser.RegisterTime.ToString("yyMMdd")
                     };
-                    int num = ProtobufHttpHelper.Post<DeleteArgs, int>(GetServerIp() + url, args);
+                    int count = ProtobufHttpHelper.Post<DeleteArgs, int>(GetServerIp() + url, args);
                     InvokeControl.Invoke(callback);
                 }
                 catch (Exception exception)
@@ -693,15 +690,15 @@ namespace HouseClient.CouldAres
                 HouseDbHelper.DeleteHouseImages(DBKey.Default, id);
                 if (response.Data.HouseSaveImages != null)
                 {
-                    string str2 = GetServerIp();
+                    string serverIp = GetServerIp();
                     foreach (HouseImage image in response.Data.HouseSaveImages)
                     {
-                        string str3;
+                        string crc;
                         byte[] buffer;
-                        string str5;
-                        string str7;
-                        bool flag;
-                        string str8;
+                        string ossPath;
+                        string ossUrl;
+                        bool downloaded;
+                        string contentType;
                         string sourceFileName = Path.Combine(path, image.HouseLocalName);
                         if (!IsInsideFolder(path, sourceFileName))
                         {
@@ -711,8 +708,8 @@ namespace HouseClient.CouldAres
                         HouseDbHelper.InsertImagesToDb(response.Data, image, DBKey.Default);
                         if (File.Exists(sourceFileName))
                         {
-                            str3 = GetHouseImageCrc(image, out buffer);
-                            if (str3 == image.Md5)
+                            crc = GetHouseImageCrc(image, out buffer);
+                            if (crc == image.Md5)
                             {
                                 continue;
                             }
@@ -730,13 +727,13 @@ namespace HouseClient.CouldAres
                         {
                             if (image.ServerId == NewServerId)
                             {
-                                str5 = Path.Combine(image.CreateDate.Substring(0, 4), image.CreateDate.Substring(4));
-                                str5 = Path.Combine(str5, HouseGlobal.CurrentUser.UserId.ToString());
-                                str5 = Path.Combine(str5, image.HouseId.ToString());
-                                str5 = Path.Combine(str5, image.Md5);
-                                str5 = str5.Replace(@"\", "/");
-                                str7 = string.Format(OssImageHost, HouseGlobal.CurrentUser.ServerId) + str5;
-                                flag = _postHelper.UploadData(new Uri(str7), null, null, null, HttpMethod.Get, out buffer, out str8, 3);
+                                ossPath = Path.Combine(image.CreateDate.Substring(0, 4), image.CreateDate.Substring(4));
+                                ossPath = Path.Combine(ossPath, HouseGlobal.CurrentUser.UserId.ToString());
+                                ossPath = Path.Combine(ossPath, image.HouseId.ToString());
+                                ossPath = Path.Combine(ossPath, image.Md5);
+                                ossPath = ossPath.Replace(@"\", "/");
+                                ossUrl = string.Format(OssImageHost, HouseGlobal.CurrentUser.ServerId) + ossPath;
+                                downloaded = _postHelper.UploadData(new Uri(ossUrl), null, null, null, HttpMethod.Get, out buffer, out contentType, 3);
                                 if ((buffer == null) && (response.Data.CreateTime < OssHouseImageSplitTime))
                                 {
                                     buffer = GetHouseImageBuffer(image);
@@ -788,19 +785,19 @@ namespace HouseClient.CouldAres
                 UserId = HouseGlobal.CurrentUser.UserId,
                 HouseId = img.HouseId
             };
-            string str2 = null;
+            string host = null;
             if ((img.ServerId > 0) && (img.ServerId < NewServerId))
             {
-                str2 = HouseGlobal.ServerIps[img.ServerId - 1];
+                host = HouseGlobal.ServerIps[img.ServerId - 1];
             }
             else
             {
-                str2 = HouseGlobal.ServerIps[HouseGlobal.CurrentUser.ServerId - 1];
+                host = HouseGlobal.ServerIps[HouseGlobal.CurrentUser.ServerId - 1];
             }
-            UploadImageArgs args2 = ProtobufHttpHelper.Post<UploadImageArgs, UploadImageArgs>(str2 + url, args);
-            if (args2 != null)
+            UploadImageArgs reply = ProtobufHttpHelper.Post<UploadImageArgs, UploadImageArgs>(host + url, args);
+            if (reply != null)
             {
-                return args2.Buffer;
+                return reply.Buffer;
             }
             return null;
         }
@@ -953,7 +950,7 @@ namespace HouseClient.CouldAres
             return result;
         }
 
-        public static HouseData DownloadHouseDataToMe(int id, int UserId, string txtDownIp)
+        public static HouseData DownloadHouseDataToMe(int id, int UserId, string serverIp)
         {
             GetHouseDataArgs args = new GetHouseDataArgs {
                 HouseId = id,
@@ -961,7 +958,7 @@ namespace HouseClient.CouldAres
             };
             int userId = HouseGlobal.CurrentUser.UserId;
             string url = GetRequestUrl("/Handler/getHouseHandler.ashx?o=get");
-            HouseDataResponse response = ProtobufHttpHelper.Post<GetHouseDataArgs, HouseDataResponse>(txtDownIp + url, args);
+            HouseDataResponse response = ProtobufHttpHelper.Post<GetHouseDataArgs, HouseDataResponse>(serverIp + url, args);
             if (response != null && response.Data != null)
             {
                 response.Data.UserId = userId;
