@@ -9,7 +9,7 @@ namespace Melrovik.Client.Utils.Win32
     /// The calls that ControlHelper and the notify windows make. Where a WinForms call does the same
     /// work it is used, so these also run under Mono; the message pump (PeekMessage, GetMessage,
     /// TranslateMessage, DispatchMessage) and FlashWindow have no managed counterpart and stay user32
-    /// calls (Windows only). The hook and window-long calls are in Win32Interop/NativeMethods.cs.
+    /// calls (Windows only). The hook and window-long calls are in NativeMethods.cs.
     /// </summary>
     public partial class NativeMethods
     {
