@@ -30,7 +30,7 @@ namespace Startup
     {
         static Bootstrapper() { }
         public Bootstrapper() { }
-        private static void Run(string[] n) { }
+        private static void Run(string[] args) { }
     }
 }
 namespace HouseClient.WebInfoExtracter.Website
@@ -45,52 +45,51 @@ namespace HouseClient.WebInfoExtracter.Website
             if (portrait.Width > portrait.Height && portrait.Width > 340) x = -168;
             else if (portrait.Height > 180) y = -79;
         }
-        private void ParsePage(WebBrowser n)
+        private void ParsePage(WebBrowser browser)
         {
-            HtmlDocument o = n.Document;
-            Dictionary<string, bool> p = new Dictionary<string, bool>();
-            HtmlElement h3 = o.GetElementById(StringHelper.DecodeBase64Unicode(""));
-            if (h3 == null) h3 = o.GetElementsByTagName(StringHelper.DecodeBase64Unicode("aAAxAA==")) [0];
+            HtmlDocument document = browser.Document;
+            Dictionary<string, bool> handled = new Dictionary<string, bool>();
+            HtmlElement h3 = document.GetElementById(StringHelper.DecodeBase64Unicode(""));
+            if (h3 == null) h3 = document.GetElementsByTagName(StringHelper.DecodeBase64Unicode("aAAxAA==")) [0];
             this.Title = h3.InnerText.Trim();
-            foreach (HtmlElement div in o.GetElementsByTagName(StringHelper.DecodeBase64Unicode("ZABpAHYA")))
+            foreach (HtmlElement div in document.GetElementsByTagName(StringHelper.DecodeBase64Unicode("ZABpAHYA")))
             {
-                string c = div.GetAttribute(StringHelper.DecodeBase64Unicode("YwBsAGEAcwBzAE4AYQBtAGUA"));
+                string divAttribute = div.GetAttribute(StringHelper.DecodeBase64Unicode("YwBsAGEAcwBzAE4AYQBtAGUA"));
                 bool result = false;
-                if (CrawlHelper.EqualsString(c, StringHelper.DecodeBase64Unicode("aQBuAGYAbwA=")) && !p.TryGetValue(c, out result))
+                if (CrawlHelper.EqualsString(divAttribute, StringHelper.DecodeBase64Unicode("aQBuAGYAbwA=")) && !handled.TryGetValue(divAttribute, out result))
                 {
-                    p [c] = true;
+                    handled [divAttribute] = true;
                     foreach (HtmlElement tr in div.GetElementsByTagName(StringHelper.DecodeBase64Unicode("dAByAA==")))
                     {
                         if (!string.IsNullOrEmpty(tr.InnerText))
                         {
-                            string trim = tr.InnerText.Trim().Replace(StringHelper.DecodeBase64Unicode("IAA="), "").Replace(StringHelper.DecodeBase64Unicode("oAA="), "");
-                            string title = InheSpiderForBrowser.GetTitle(trim);
-                            string info = InheSpiderForBrowser.GetInfo(trim);
-                            string key1 = title;
-                            if (key1 != null)
+                            string rowText = tr.InnerText.Trim().Replace(StringHelper.DecodeBase64Unicode("IAA="), "").Replace(StringHelper.DecodeBase64Unicode("oAA="), "");
+                            string title = InheSpiderForBrowser.GetTitle(rowText);
+                            string info = InheSpiderForBrowser.GetInfo(rowText);
+                            if (title != null)
                             {
-                                int num;
+                                int fieldIndex;
                                 if (FieldIndexes.Index == null)
                                 {
-                                    var Adict = new Dictionary<string , int>(13);
-                                    Adict.Add(StringHelper.DecodeBase64Unicode(""), 0);
-                                    Adict.Add(StringHelper.DecodeBase64Unicode(""), 1);
-                                    Adict.Add(StringHelper.DecodeBase64Unicode("xYjuTw=="), 2);
-                                    Adict.Add(StringHelper.DecodeBase64Unicode("YpfveQ=="), 3);
-                                    Adict.Add(StringHelper.DecodeBase64Unicode("fGlCXA=="), 4);
-                                    Adict.Add(StringHelper.DecodeBase64Unicode("D1w6Uw=="), 5);
-                                    Adict.Add(StringHelper.DecodeBase64Unicode("fGnYdg=="), 6);
-                                    Adict.Add(StringHelper.DecodeBase64Unicode(""), 7);
-                                    Adict.Add(StringHelper.DecodeBase64Unicode("P2KEnw=="), 8);
-                                    Adict.Add(StringHelper.DecodeBase64Unicode(""), 9);
-                                    Adict.Add(StringHelper.DecodeBase64Unicode(""), 10);
-                                    Adict.Add(StringHelper.DecodeBase64Unicode(""), 11);
-                                    Adict.Add(StringHelper.DecodeBase64Unicode(""), 12);
-                                    FieldIndexes.Index = Adict;
+                                    var indexes = new Dictionary<string , int>(13);
+                                    indexes.Add(StringHelper.DecodeBase64Unicode(""), 0);
+                                    indexes.Add(StringHelper.DecodeBase64Unicode(""), 1);
+                                    indexes.Add(StringHelper.DecodeBase64Unicode("xYjuTw=="), 2);
+                                    indexes.Add(StringHelper.DecodeBase64Unicode("YpfveQ=="), 3);
+                                    indexes.Add(StringHelper.DecodeBase64Unicode("fGlCXA=="), 4);
+                                    indexes.Add(StringHelper.DecodeBase64Unicode("D1w6Uw=="), 5);
+                                    indexes.Add(StringHelper.DecodeBase64Unicode("fGnYdg=="), 6);
+                                    indexes.Add(StringHelper.DecodeBase64Unicode(""), 7);
+                                    indexes.Add(StringHelper.DecodeBase64Unicode("P2KEnw=="), 8);
+                                    indexes.Add(StringHelper.DecodeBase64Unicode(""), 9);
+                                    indexes.Add(StringHelper.DecodeBase64Unicode(""), 10);
+                                    indexes.Add(StringHelper.DecodeBase64Unicode(""), 11);
+                                    indexes.Add(StringHelper.DecodeBase64Unicode(""), 12);
+                                    FieldIndexes.Index = indexes;
                                 }
-                                if (FieldIndexes.Index.TryGetValue(key1, out num))
+                                if (FieldIndexes.Index.TryGetValue(title, out fieldIndex))
                                 {
-                                    switch (num)
+                                    switch (fieldIndex)
                                     {
                                         case 0:
                                             Price = GetPrice(info);
@@ -124,8 +123,8 @@ namespace HouseClient.WebInfoExtracter.Website
                                             HouseFloor = HouseClient.HouseFloor.Create1(info);
                                             continue;
                                         case 5:
-                                            string Bstr = null;
-                                            if (CrawlHelper.TrySubString(trim , StringHelper.DecodeBase64Unicode("Gv8="), StringHelper.DecodeBase64Unicode("KAA="), ref Bstr)) AreaName = Bstr.Trim();
+                                            string areaName = null;
+                                            if (CrawlHelper.TrySubString(rowText , StringHelper.DecodeBase64Unicode("Gv8="), StringHelper.DecodeBase64Unicode("KAA="), ref areaName)) AreaName = areaName.Trim();
                                             continue;
                                         case 6:
                                             AreaName = info;
@@ -133,26 +132,23 @@ namespace HouseClient.WebInfoExtracter.Website
                                         case 7:
                                             if (info.IndexOf(StringHelper.DecodeBase64Unicode("")) > 0)
                                             {
-                                                string str = info.Substring(0, info.IndexOf(StringHelper.DecodeBase64Unicode(""))).Trim();
+                                                string type = info.Substring(0, info.IndexOf(StringHelper.DecodeBase64Unicode(""))).Trim();
                                                 if (SubType == HouseDataSubType.Office)
                                                 {
-                                                    if (str.Contains(StringHelper.DecodeBase64Unicode("IAA=")))
+                                                    if (type.Contains(StringHelper.DecodeBase64Unicode("IAA=")))
                                                     {
-                                                        string str1 = str;
-                                                        char[] charArray = new char[1];
-                                                        charArray[0] = ' ';
-                                                        string[] ta = str1.Split(charArray);
-                                                        OfficeData.PropertyGrade = ta[0];
-                                                        OfficeData.Type = ta[1];
+                                                        string[] gradeAndType = type.Split(' ');
+                                                        OfficeData.PropertyGrade = gradeAndType[0];
+                                                        OfficeData.Type = gradeAndType[1];
                                                     }
-                                                    else OfficeData.Type = str;
+                                                    else OfficeData.Type = type;
                                                 }
-                                                else ShopData.Type = str;
+                                                else ShopData.Type = type;
                                                 PropFee = GetPrice(InheSpiderForBrowser.GetInfo(info));
                                             }
                                             continue;
                                         case 8:
-                                            HouseAge = GetHouseYear(trim);
+                                            HouseAge = GetHouseYear(rowText);
                                             HouseOri = InheSpiderForBrowser.GetInfo(info);
                                             continue;
                                         case 9:
@@ -163,29 +159,29 @@ namespace HouseClient.WebInfoExtracter.Website
                                             PropCompany = info;
                                             continue;
                                         case 11:
-                                            HtmlElementCollection i = tr.GetElementsByTagName(StringHelper.DecodeBase64Unicode("YQA="));
-                                            if (i.Count > 0)
+                                            HtmlElementCollection districtElements = tr.GetElementsByTagName(StringHelper.DecodeBase64Unicode("YQA="));
+                                            if (districtElements.Count > 0)
                                             {
-                                                Wymc = i[0].InnerText;
-                                                if (i.Count > 1) CommName = i[1].InnerText;
+                                                Wymc = districtElements[0].InnerText;
+                                                if (districtElements.Count > 1) CommName = districtElements[1].InnerText;
                                             }
                                             continue;
                                         case 12:
                                             if (info.Contains(StringHelper.DecodeBase64Unicode("WwA="))&&info.Contains(StringHelper.DecodeBase64Unicode("XQA=")))
                                             {
-                                                string str2 = null;
-                                                if (CrawlHelper.TrySubString(info , StringHelper.DecodeBase64Unicode("WwA="), StringHelper.DecodeBase64Unicode("XQA="), ref str2))
+                                                string enclosed = null;
+                                                if (CrawlHelper.TrySubString(info , StringHelper.DecodeBase64Unicode("WwA="), StringHelper.DecodeBase64Unicode("XQA="), ref enclosed))
                                                 {
-                                                    string[] splitted = str2.Trim().Split(' ');
+                                                    string[] splitted = enclosed.Trim().Split(' ');
                                                     if (splitted.Length > 1) CommName = splitted[1];
                                                 }
-                                                int ax = info.IndexOf(StringHelper.DecodeBase64Unicode("XQA="));
-                                                Address = info.Substring(ax + 1).Trim();
+                                                int enclosedEnd = info.IndexOf(StringHelper.DecodeBase64Unicode("XQA="));
+                                                Address = info.Substring(enclosedEnd + 1).Trim();
                                             }
                                             else
                                             {
-                                                string str3 = null;
-                                                if (CrawlHelper.TrySubString(trim , StringHelper.DecodeBase64Unicode("Gv8="), StringHelper.DecodeBase64Unicode("KAA="), ref str3)) Address = str3.Trim();
+                                                string address = null;
+                                                if (CrawlHelper.TrySubString(rowText , StringHelper.DecodeBase64Unicode("Gv8="), StringHelper.DecodeBase64Unicode("KAA="), ref address)) Address = address.Trim();
                                             }
                                             continue;
                                         default:
@@ -196,28 +192,28 @@ namespace HouseClient.WebInfoExtracter.Website
                         }
                     }
                 }
-                else if (CrawlHelper.EqualsString(c, StringHelper.DecodeBase64Unicode("YQBfAGMAdQByAHIAZQBuAHQA")) && !p.TryGetValue(c, out result))
+                else if (CrawlHelper.EqualsString(divAttribute, StringHelper.DecodeBase64Unicode("YQBfAGMAdQByAHIAZQBuAHQA")) && !handled.TryGetValue(divAttribute, out result))
                 {
-                    HtmlElementCollection elementsByTagName2 = div.GetElementsByTagName(StringHelper.DecodeBase64Unicode("YQA="));
-                    if (elementsByTagName2.Count > 1)
+                    HtmlElementCollection pathElements = div.GetElementsByTagName(StringHelper.DecodeBase64Unicode("YQA="));
+                    if (pathElements.Count > 1)
                     {
-                        if (elementsByTagName2[1].InnerText.Contains(StringHelper.DecodeBase64Unicode("mVFXW3xp"))) this.SubType = HouseDataSubType.Office;
-                        else if (elementsByTagName2[1].InnerText.Contains(StringHelper.DecodeBase64Unicode("")))
+                        if (pathElements[1].InnerText.Contains(StringHelper.DecodeBase64Unicode("mVFXW3xp"))) this.SubType = HouseDataSubType.Office;
+                        else if (pathElements[1].InnerText.Contains(StringHelper.DecodeBase64Unicode("")))
                             this.SubType = HouseDataSubType.Shop;
                     }
-                    if (elementsByTagName2.Count > 2) Wymc = elementsByTagName2 [2].InnerText;
-                    if (elementsByTagName2.Count > 3) CommName = elementsByTagName2 [3].InnerText;
+                    if (pathElements.Count > 2) Wymc = pathElements [2].InnerText;
+                    if (pathElements.Count > 3) CommName = pathElements [3].InnerText;
                 }
                 else
                 {
-                    if (CrawlHelper.EqualsString(c, StringHelper.DecodeBase64Unicode("RgBhAG4AZwB5AHUAYQBuAEMAbwBuAA==")) && !p.TryGetValue(c, out result))
+                    if (CrawlHelper.EqualsString(divAttribute, StringHelper.DecodeBase64Unicode("RgBhAG4AZwB5AHUAYQBuAEMAbwBuAA==")) && !handled.TryGetValue(divAttribute, out result))
                     {
-                        p [c] = true;
+                        handled [divAttribute] = true;
                         Content = div.InnerHtml;
                     }
-                    else if (CrawlHelper.EqualsString(c, StringHelper.DecodeBase64Unicode("SQBtAGcAMQA=")) && !p.TryGetValue(c, out result))
+                    else if (CrawlHelper.EqualsString(divAttribute, StringHelper.DecodeBase64Unicode("SQBtAGcAMQA=")) && !handled.TryGetValue(divAttribute, out result))
                     {
-                        p [c] = true;
+                        handled [divAttribute] = true;
                         foreach (HtmlElement img in div.GetElementsByTagName(StringHelper.DecodeBase64Unicode("")))
                             base.AddPicture(img);
                     }
