@@ -18,7 +18,7 @@ namespace HouseClient
                 return string.Format("http://{0}.cylafen.com/member/login.aspx", _cityCode);
             }
         }
-        private string _area1Url
+        private string _districtPageUrl
         {
             get
             {
@@ -27,7 +27,7 @@ namespace HouseClient
                     : "http://post.cylafen.com/post/selectdistrict.aspx?city=" + _cityCode + "&c=101100&b=1&s=5";
             }
         }
-        private string _area2Url = string.Empty;
+        private string _businessAreaPageUrl = string.Empty;
         private string _formUrl = string.Empty;
         private string _imageCodeUrl
         {
@@ -53,7 +53,7 @@ namespace HouseClient
 
         private void InitPost()
         {
-            _area2Url = string.Empty;
+            _businessAreaPageUrl = string.Empty;
             _formUrl = string.Empty;
             _formHtml = string.Empty;
             InitImage();
@@ -103,7 +103,7 @@ namespace HouseClient
         {
             InitPost();
             string error = string.Empty;
-            if (TryLoadArea2Url())
+            if (TryLoadBusinessAreaPageUrl())
             {
                 if (TryLoadFormUrl())
                 {
@@ -147,9 +147,9 @@ namespace HouseClient
             return !string.IsNullOrEmpty(_cityCode);
         }
 
-        private bool TryLoadArea2Url()
+        private bool TryLoadBusinessAreaPageUrl()
         {
-            string html = PostHelper.DownloadString(_area1Url);
+            string html = PostHelper.DownloadString(_districtPageUrl);
             HtmlDocument doc = HtmlDocument.Create(html);
             var divParent = doc.GetElementById("lbchengqu");
             if (divParent != null)
@@ -161,27 +161,27 @@ namespace HouseClient
                     {
                         if (CrawlHelper.ContainsString(CurrentHouseData.Wymc, a.Text))
                         {
-                            _area2Url = a.GetAttributeString("href", string.Empty);
+                            _businessAreaPageUrl = a.GetAttributeString("href", string.Empty);
                             break;
                         }
                     }
                 }
             }
-            if (string.IsNullOrEmpty(_area2Url))
+            if (string.IsNullOrEmpty(_businessAreaPageUrl))
             {
                 divParent = doc.GetElementById("btnLast");
-                CrawlHelper.TrySubString(divParent.GetAttributeString("onclick", string.Empty), "'", "'", ref _area2Url);
+                CrawlHelper.TrySubString(divParent.GetAttributeString("onclick", string.Empty), "'", "'", ref _businessAreaPageUrl);
             }
-            if (!string.IsNullOrEmpty(_area2Url))
+            if (!string.IsNullOrEmpty(_businessAreaPageUrl))
             {
-                _area2Url = "http://post.cylafen.com/post/" + _area2Url;
+                _businessAreaPageUrl = "http://post.cylafen.com/post/" + _businessAreaPageUrl;
             }
-            return !string.IsNullOrEmpty(_area2Url);
+            return !string.IsNullOrEmpty(_businessAreaPageUrl);
         }
 
         private bool TryLoadFormUrl()
         {
-            string html = PostHelper.DownloadString(_area2Url);
+            string html = PostHelper.DownloadString(_businessAreaPageUrl);
             HtmlDocument doc = HtmlDocument.Create(html);
             var divParent = doc.GetElementById("lbshangquan");
             if (divParent != null)
