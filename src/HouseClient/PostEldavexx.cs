@@ -274,13 +274,13 @@ namespace HouseClient
                 #region 提交房源基本信息
                 var page1Form = HousePostWebPage.Create(HousePostWebPage.GetFormHtmlByIndex(formHtml, 2), "table", CurrentHouseData.DataType);
 
-                var mb_ctrl = page1Form.GetFieldByName("mobile");
-                mb_ctrl.FieldValue = MobileNo;
+                var mobileField = page1Form.GetFieldByName("mobile");
+                mobileField.FieldValue = MobileNo;
 
-                var lm_ctrl = page1Form.GetFieldByName("linkman");
-                if (string.IsNullOrEmpty(lm_ctrl.FieldValue))
+                var linkmanField = page1Form.GetFieldByName("linkman");
+                if (string.IsNullOrEmpty(linkmanField.FieldValue))
                 {
-                    lm_ctrl.FieldValue = HouseGlobal.CurrentUser.DisplayName;
+                    linkmanField.FieldValue = HouseGlobal.CurrentUser.DisplayName;
                 }
 
                 page1Form.AppendLabel(new TextLabel() { FindText = "标    题", Value = CurrentHouseData.Title, MinLength =6, MaxLength=25, HDTFlags = HDTFlags.Common | HDTFlags.S});
@@ -327,11 +327,11 @@ namespace HouseClient
                 page2Form.AppendLabel(new CheckboxLabel() { FindText = "房屋配套", Value = string.Empty, SetValueHanlder = ele => page2Form.SelectedCheckboxByNextText(ele, CurrentHouseData.RentData.HouseHave), SelectBy = CheckboxLabel.Select.Text, HDTFlags = HDTFlags.R });
 
 
-                var cb = page2Form.GetFieldByName("houseStyle");
-                if (cb != null)
+                var houseStyleField = page2Form.GetFieldByName("houseStyle");
+                if (houseStyleField != null)
                 {
                     List<string> list = new List<string>(new String[] { "晚年居所", "投资佳园", "四世同堂" });
-                    page2Form.SelectedCheckboxByValues(cb.Ele, list);
+                    page2Form.SelectedCheckboxByValues(houseStyleField.Ele, list);
                 }
 
                 page2Form.SetValue("FCKeditor_Basic", CurrentHouseData.Content);
@@ -453,13 +453,13 @@ namespace HouseClient
                     fileds.Add("wmark", "eldavex");
                     string result = UploadImage(houseImg, fileds, null, _uploadImageUrl, _uploadImageUrl, "disfile", "image/pjpeg");
 
-                    string js=string.Empty;
-                    if(CrawlHelper.TrySubString(result,"hxText.value='","'",ref js)){
+                    string imagePath=string.Empty;
+                    if(CrawlHelper.TrySubString(result,"hxText.value='","'",ref imagePath)){
                         if (string.IsNullOrEmpty(_hxText))
                         {
-                            _hxText = js;
+                            _hxText = imagePath;
                         }
-                        _ImageDic.Add(string.Format("http://" + domain + "{0}",js),houseImg.Title);
+                        _ImageDic.Add(string.Format("http://" + domain + "{0}",imagePath),houseImg.Title);
 
                         return true;
                     }
