@@ -215,31 +215,31 @@ namespace HouseClient
                     InputImageCodeCallbackHandler = null;
                 }
                 string resultUrl = null;
-                string randValue = null;
+                string listingKey = null;
                 // The text between `data": "` and the next `",` is taken as the listing key, and
                 // it becomes the remote key even if no matching link is found. For example, a
                 // reply containing `"data": "ab12",` yields ab12.
-                if (CrawlHelper.TrySubString(html, "data\": \"", "\",", ref randValue))
+                if (CrawlHelper.TrySubString(html, "data\": \"", "\",", ref listingKey))
                 {
                     // The user's house list is downloaded, and the first link whose href contains
                     // the key becomes the listing URL.
                     html = PostHelper.DownloadString("http://sell.masff.com/user/MyHouse.aspx", CurUrl);
                     HtmlDocument hDoc = HtmlDocument.Create(html);
-                    string temp;
+                    string href;
                     foreach (HtmlElement element in hDoc.GetElementsByTagName("a"))
                     {
-                        temp = element.GetAttributeString("href", string.Empty);
-                        if (temp.Contains(randValue))
+                        href = element.GetAttributeString("href", string.Empty);
+                        if (href.Contains(listingKey))
                         {
                             // A query-only href such as "?id=5" is appended to PostHelper.Url; any
                             // other href is resolved against CurUrl.
-                            if (temp.StartsWith("?"))
+                            if (href.StartsWith("?"))
                             {
-                                resultUrl = PostHelper.Url + temp;
+                                resultUrl = PostHelper.Url + href;
                             }
                             else
                             {
-                                resultUrl = GetContextUrl(CurUrl, temp);
+                                resultUrl = GetContextUrl(CurUrl, href);
                             }
                             break;
                         }
@@ -248,7 +248,7 @@ namespace HouseClient
                 // Blocks the calling thread for 30 seconds before the item is reported finished.
                 Thread.Sleep(30000);
                 // Success is reported even when no link was found, with resultUrl left null.
-                ItemPostStop(HousePostStatus.Create(true, resultUrl, randValue));
+                ItemPostStop(HousePostStatus.Create(true, resultUrl, listingKey));
             }
             else if (html.Contains("验证码") && InputImageCodeCallbackHandler != null)
             {
@@ -484,10 +484,10 @@ namespace HouseClient
                     }
                     // The check2 checkbox is ticked when the form has one; a form without it is
                     // submitted as is.
-                    TextField tmpControl = curPage.GetFieldByName("check2");
-                    if (tmpControl != null)
+                    TextField check2Field = curPage.GetFieldByName("check2");
+                    if (check2Field != null)
                     {
-                        tmpControl.Checked = true;
+                        check2Field.Checked = true;
                     }
                     // Photos are uploaded before submitting because UploadImages writes the
                     // returned paths into the filelist field of curPage.
