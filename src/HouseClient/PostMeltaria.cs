@@ -247,10 +247,10 @@ namespace HouseClient
                             // A query-only href replaces CurUrl's query; for example CurUrl
                             // "/a/b.php?x=1" with href "?y=2" gives "/a/b.php?y=2", and a CurUrl
                             // without "?" simply gets the href appended.
-                            int w = CurUrl.IndexOf('?');
-                            if (w > 0)
+                            int queryStart = CurUrl.IndexOf('?');
+                            if (queryStart > 0)
                             {
-                                url = CurUrl.Substring(0, w) + url;
+                                url = CurUrl.Substring(0, queryStart) + url;
                             }
                             else
                             {
@@ -273,7 +273,7 @@ namespace HouseClient
             // listing.
             tryPostCount = 0;
             InitPost();
-            bool firstSectData = false;
+            bool cityOnFirstPage = false;
             // The category page becomes CurUrl, the base for resolving location links and the
             // referer for the following downloads.
             base.CurUrl = CurPostUrl;
@@ -282,10 +282,10 @@ namespace HouseClient
             // fallback to an arbitrary link.
             string url = GetSelectNextUrl(body, HouseGlobal.CurrentUser.City, "geo=", false, null);
 
-            // firstSectData only records whether the city was found without going through its
+            // cityOnFirstPage only records whether the city was found without going through its
             // province.
-            firstSectData = !string.IsNullOrEmpty(url);
-            if (!firstSectData)
+            cityOnFirstPage = !string.IsNullOrEmpty(url);
+            if (!cityOnFirstPage)
             {
                 // If the city is not listed, its province from AreaConfig is tried. The city is
                 // then searched for on the province page.
@@ -584,19 +584,19 @@ namespace HouseClient
                         var subList = item.GetElementsByTagName("input");
                         // Only the captcha field's name is remembered here; SubmitForm writes the
                         // code into it once the user has typed it.
-                        TextField f = curPage.GetFieldByHtmlElement(subList[0]);
-                        imgInputName = f.FieldName;
+                        TextField captchaField = curPage.GetFieldByHtmlElement(subList[0]);
+                        imgInputName = captchaField.FieldName;
                     }
                 }
 
             }
             // The phone field is always set from MobileNo, whatever rows the form has.
             curPage.GetFieldByName("phone").FieldValue = MobileNo;
-            var tfs = curPage.GetFieldByName("extvalues[SUBWAYSTATIONA]");
+            var subwayField = curPage.GetFieldByName("extvalues[SUBWAYSTATIONA]");
             // <input type="radio" name="extvalues[SUBWAYSTATIONA]" value="1" checked="checked"/>无 
-            if (tfs != null && string.IsNullOrEmpty(tfs.FieldValue))
+            if (subwayField != null && string.IsNullOrEmpty(subwayField.FieldValue))
             {
-                tfs.FieldValue = "1";
+                subwayField.FieldValue = "1";
             }
             // At most eight photos are attached; for example, of 11 images only the first 8 are
             // sent, each as an imagefile[] part with type image/pjpeg.
@@ -798,12 +798,12 @@ namespace HouseClient
                         InputImageCodeCallbackHandler(true, string.Empty);
                         InputImageCodeCallbackHandler = null;
                     }
-                    string deleteUrl = string.Empty;
-                    if (TryGetViewHouseUrl(resultContent, out deleteUrl))
+                    string viewUrl = string.Empty;
+                    if (TryGetViewHouseUrl(resultContent, out viewUrl))
                     {
                         // The matched view link is stored as the item's result through
                         // HousePostStatus.
-                        ItemPostStop(HousePostStatus.Create(true, deleteUrl));
+                        ItemPostStop(HousePostStatus.Create(true, viewUrl));
                     }
                     else
                     {
@@ -915,7 +915,7 @@ namespace HouseClient
         {
             // The delete URL is requested with CurDataRefId, its response is not inspected, and
             // the item is always reported as successfully stopped.
-            string contentText = PostHelper.DownloadString(string.Format(_deleteUrl, CurDataRefId));
+            PostHelper.DownloadString(string.Format(_deleteUrl, CurDataRefId));
             ItemPostStop(new HousePostStatus(true, string.Empty));
         }
     }
