@@ -266,10 +266,10 @@ namespace HouseClient
                     HtmlDocument hDoc = HtmlDocument.Create(html);
                     foreach (HtmlElement element in hDoc.GetElementsByTagName("a"))
                     {
-                        string temp = element.GetAttributeString("href", string.Empty);
-                        if (temp.Contains("AdShow.aspx?"))
+                        string href = element.GetAttributeString("href", string.Empty);
+                        if (href.Contains("AdShow.aspx?"))
                         {
-                            url = GetContextUrl(resultUrl, temp);
+                            url = GetContextUrl(resultUrl, href);
                             remoteKey = HouseHelper.Instance.GetUrlParamByName(url, "ID");
                             break;
                         }
