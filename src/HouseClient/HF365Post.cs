@@ -57,11 +57,11 @@ namespace HouseClient
                     string areaUrl =  ele.GetAttributeString("href", string.Empty);
                     if (!string.IsNullOrEmpty(areaUrl))
                     {
-                         string szTemp = null;
+                         string areaInfo = null;
                                             
-                        if (CrawlHelper.TrySubString(areaUrl, "Xzlp('", "')", ref szTemp))
+                        if (CrawlHelper.TrySubString(areaUrl, "Xzlp('", "')", ref areaInfo))
                         {
-                            string[] arr = szTemp.Split('|');
+                            string[] arr = areaInfo.Split('|');
                             if (arr.Length == 4)
                             {
                                 if (CrawlHelper.EqualsString(arr[0], CurrentHouseData.AreaName))
@@ -151,24 +151,24 @@ namespace HouseClient
         /// </summary>
         private void GetCookie()
         {
-            CookieCollection cc = PostHelper.GetCookiesFromReponseHeadEx(PostHelper.BrowseModel.Response.Headers["Set-Cookie"], PostHelper.BrowseModel.Response.ResponseUri.Host);
-            foreach (Cookie c in cc)
+            CookieCollection cookies = PostHelper.GetCookiesFromReponseHeadEx(PostHelper.BrowseModel.Response.Headers["Set-Cookie"], PostHelper.BrowseModel.Response.ResponseUri.Host);
+            foreach (Cookie cookie in cookies)
             {
-                Cookie c2 = PostHelper.FindCookie(loginUrl,  c.Name);
-                if (c2 == null)
+                Cookie storedCookie = PostHelper.FindCookie(loginUrl,  cookie.Name);
+                if (storedCookie == null)
                 {
-                    if (c.Value == "deleted") continue;
-                    PostHelper.SetCookie(new Cookie(c.Name, c.Value,"/", ".365hf.com"));
+                    if (cookie.Value == "deleted") continue;
+                    PostHelper.SetCookie(new Cookie(cookie.Name, cookie.Value,"/", ".365hf.com"));
                 }
                 else
                 {
-                    if (c.Value == "deleted")
+                    if (cookie.Value == "deleted")
                     {
-                        c2.Expired = true;
+                        storedCookie.Expired = true;
                     }
                     else
                     {
-                        c2.Value = c.Value;
+                        storedCookie.Value = cookie.Value;
                     }
                 }
             }
@@ -205,8 +205,8 @@ namespace HouseClient
                 }
                 else
                 {
-                    Hashtable ht = JSON.JsonDecode(body) as Hashtable;
-                    string erro = ht == null || ht["error"] == null ? StringResource.LoginErrorUser : ht["error"].ToString();
+                    Hashtable reply = JSON.JsonDecode(body) as Hashtable;
+                    string erro = reply == null || reply["error"] == null ? StringResource.LoginErrorUser : reply["error"].ToString();
                     if (erro.Contains("验证码") && InputImageCodeCallbackHandler != null)
                     {
                         InputImageCodeCallbackHandler(false, erro);
@@ -282,18 +282,18 @@ namespace HouseClient
 
             if (!string.IsNullOrEmpty(body))
             {
-                string szTemp = string.Empty;
+                string redirectUrl = string.Empty;
                 // The same two-hop script redirect handling as in LoginProc, with cookies copied
                 // after each hop.
-                if (CrawlHelper.TrySubString(body, "self.location=\"", "\"", ref szTemp))
+                if (CrawlHelper.TrySubString(body, "self.location=\"", "\"", ref redirectUrl))
                 {
-                    szTemp = GetContextUrl(CurUrl, szTemp);
-                    body = PostHelper.DownloadString(szTemp);
+                    redirectUrl = GetContextUrl(CurUrl, redirectUrl);
+                    body = PostHelper.DownloadString(redirectUrl);
                     GetCookie();
-                    if (CrawlHelper.TrySubString(body, "self.location=\"", "\"", ref szTemp))
+                    if (CrawlHelper.TrySubString(body, "self.location=\"", "\"", ref redirectUrl))
                     {
-                        szTemp = GetContextUrl(CurUrl, szTemp);
-                        body = PostHelper.DownloadString(szTemp);
+                        redirectUrl = GetContextUrl(CurUrl, redirectUrl);
+                        body = PostHelper.DownloadString(redirectUrl);
                         GetCookie();
                     }
                 }
@@ -314,8 +314,8 @@ namespace HouseClient
                     if (_dictArea == null)
                     {
                         _dictArea = new Dictionary<string, Dictionary<string, string>>();
-                        TextField tf = curPage.GetFieldByName("DiQuanDrop");
-                        foreach (var ele in tf.Ele.GetElementsByTagName("option"))
+                        TextField districtField = curPage.GetFieldByName("DiQuanDrop");
+                        foreach (var ele in districtField.Ele.GetElementsByTagName("option"))
                         {
                             string id = ele.GetAttributeString("id", string.Empty);
                             if (string.IsNullOrEmpty(id))
@@ -359,14 +359,14 @@ namespace HouseClient
                     if (string.IsNullOrEmpty(body))
                     {
                         System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex("<br>|<p>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                        string myNewTitle = reg.Replace(CurrentHouseData.Content, "\r\n");
+                        string plainContent = reg.Replace(CurrentHouseData.Content, "\r\n");
 
                         System.Text.RegularExpressions.Regex reg2 = new System.Text.RegularExpressions.Regex("</p>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                        myNewTitle = reg2.Replace(myNewTitle, string.Empty);
+                        plainContent = reg2.Replace(plainContent, string.Empty);
 
-                        myNewTitle = HouseHelper.Instance.GetInnerText(myNewTitle).Trim();
+                        plainContent = HouseHelper.Instance.GetInnerText(plainContent).Trim();
 
-                        curPage.SetValue("ContentInfo", myNewTitle);
+                        curPage.SetValue("ContentInfo", plainContent);
 
                         System.Threading.Thread.Sleep(10000);
 
@@ -375,15 +375,15 @@ namespace HouseClient
 
                     // If the reply is a script redirect, up to two hops are followed for their
                     // cookies, and then the same form is posted again.
-                    if (CrawlHelper.TrySubString(body, "self.location=\"", "\"", ref szTemp))
+                    if (CrawlHelper.TrySubString(body, "self.location=\"", "\"", ref redirectUrl))
                     {
-                        szTemp = GetContextUrl(CurUrl, szTemp);
-                        body = PostHelper.DownloadString(szTemp);
+                        redirectUrl = GetContextUrl(CurUrl, redirectUrl);
+                        body = PostHelper.DownloadString(redirectUrl);
                         GetCookie();
-                        if (CrawlHelper.TrySubString(body, "self.location=\"", "\"", ref szTemp))
+                        if (CrawlHelper.TrySubString(body, "self.location=\"", "\"", ref redirectUrl))
                         {
-                            szTemp = GetContextUrl(CurUrl, szTemp);
-                            body = PostHelper.DownloadString(szTemp);
+                            redirectUrl = GetContextUrl(CurUrl, redirectUrl);
+                            body = PostHelper.DownloadString(redirectUrl);
                             GetCookie();
                         }
                         PostHelper.PostForm(postUrl, postUrl, curPage, null, ref body);
@@ -490,28 +490,28 @@ namespace HouseClient
         /// </summary>
         private void UploadImages()
         {
-            List<HouseImage> myList = CurrentHouseData.AllImages;
-            if (myList.Count > 5)
+            List<HouseImage> images = CurrentHouseData.AllImages;
+            if (images.Count > 5)
             {
-                myList = myList.GetRange(0, 5);
+                images = images.GetRange(0, 5);
             }
-            if (myList.Count > 0)
+            if (images.Count > 0)
             {
                 string upUrl = GetContextUrl(CurUrl, "/User/modal_UpLoadTempImage.aspx?water=false");
-                Dictionary<string, string> headers = new Dictionary<string, string>();
+                Dictionary<string, string> formFields = new Dictionary<string, string>();
                
-                headers["Upload"] = "Submit Query";
-                foreach (HouseImage img in myList)
+                formFields["Upload"] = "Submit Query";
+                foreach (HouseImage img in images)
                 {
-                    headers["Filename"] =  Path.GetFileName( img.LocalImage);
-                    string body = UploadImage(img, headers, null, upUrl, CurUrl, "Filedata", "application/octet-stream");
+                    formFields["Filename"] =  Path.GetFileName( img.LocalImage);
+                    string body = UploadImage(img, formFields, null, upUrl, CurUrl, "Filedata", "application/octet-stream");
                     if (!string.IsNullOrEmpty(body))
                     {
-                        string szTemp = null;
-                        CrawlHelper.TrySubString(body, "\"path\":\"", "\"}", ref szTemp);
-                        if (!string.IsNullOrEmpty(szTemp))
+                        string photoPath = null;
+                        CrawlHelper.TrySubString(body, "\"path\":\"", "\"}", ref photoPath);
+                        if (!string.IsNullOrEmpty(photoPath))
                         {
-                            curPage.AddField(new TextField("hddNewPhotoName", szTemp));
+                            curPage.AddField(new TextField("hddNewPhotoName", photoPath));
                         }
                     }
                 }
@@ -704,8 +704,7 @@ namespace HouseClient
             fenzi = months * month_rate * power((1 + month_rate), months);
             fenmu = power((1 + month_rate), months) - 1;
 
-            double result = fenzi / fenmu;
-            return result;
+            return fenzi / fenmu;
         }
 
 
