@@ -64,12 +64,12 @@ namespace HouseClient
 				this.PostHelper.PostForm(url, CurUrl, curPage, null, ref htmlText);
 				if (!string.IsNullOrEmpty(htmlText))
 				{
-                    string tmp = null;
+                    string redirectUrl = null;
                     // Success is recognised only by a script redirect in the reply; the redirect
                     // target is requested before the member paths are resolved.
-                    if (CrawlHelper.TrySubString(htmlText, "document.location=\"", "\"", ref tmp))
+                    if (CrawlHelper.TrySubString(htmlText, "document.location=\"", "\"", ref redirectUrl))
 					{
-						this.PostHelper.DownloadString(tmp, CurUrl);
+						this.PostHelper.DownloadString(redirectUrl, CurUrl);
 						sellUrl = GetContextUrl(CurUrl, sellUrl);
 						rentUrl = GetContextUrl(CurUrl, rentUrl);
 						LoginCallback(true, string.Empty);
@@ -208,8 +208,8 @@ namespace HouseClient
 									List<HtmlElement> eles = tr.GetElementsByTagName("input");
 									// This row always gets the same single fixed checkbox label,
 									// whatever the listing data holds.
-									List<string> muShow = new List<string>(new string[] { "交通便利" });
-									curPage.SelectedCheckboxByParentText(eles[0], muShow);
+									List<string> features = new List<string>(new string[] { "交通便利" });
+									curPage.SelectedCheckboxByParentText(eles[0], features);
 								}
 								else if (tdcontext.Contains("房源配套："))
 								{
@@ -236,17 +236,17 @@ namespace HouseClient
 							}
 							string uploadUrl = this.CurrentHouseData.DataType == HouseDataType.Sell ? "/upload_new.php?to=house|sell" : "/upload_new.php?to=house|rent";
 							uploadUrl = GetContextUrl(CurUrl, uploadUrl);
-							Dictionary<string, string> dic = new Dictionary<string, string>();
-                            dic["User-Agent"] = "Shockwave Flash";
+							Dictionary<string, string> headers = new Dictionary<string, string>();
+                            headers["User-Agent"] = "Shockwave Flash";
 							foreach (HouseImage img in previews)
 							{
-								Dictionary<string, string> others = new Dictionary<string, string>();
-								others["Filename"] = Path.GetFileName(img.LocalImage);
+								Dictionary<string, string> formFields = new Dictionary<string, string>();
+								formFields["Filename"] = Path.GetFileName(img.LocalImage);
 								// Ticks followed by a random three-digit number, for example ticks
 								// 500 and 123 give "500123".
-								others["filename"] = DateTime.Now.Ticks.ToString() + _ran.Next(100, 999).ToString();
-								others["Upload"] = "Submit Query";
-								string previewUrl = base.UploadImage(img, others, dic, uploadUrl, CurUrl, "Filedata", "application/octet-stream");
+								formFields["filename"] = DateTime.Now.Ticks.ToString() + _ran.Next(100, 999).ToString();
+								formFields["Upload"] = "Submit Query";
+								string previewUrl = base.UploadImage(img, formFields, headers, uploadUrl, CurUrl, "Filedata", "application/octet-stream");
 								if (!string.IsNullOrEmpty(previewUrl))
 								{
 									try
@@ -262,10 +262,10 @@ namespace HouseClient
 										// "house/b/1_thumb.jpg". The three array fields are added
 										// together so their entries stay aligned per image.
 										int index = previewUrl.LastIndexOf(".");
-										string coverUrl = previewUrl.Substring(0, index);
+										string pathWithoutExtension = previewUrl.Substring(0, index);
 										curPage.AddField(new TextField("house_picture_url[]", previewUrl));
 										curPage.AddField(new TextField("house_picture_desc[]", img.Title));
-										curPage.AddField(new TextField("house_picture_thumb[]", coverUrl + "_thumb" + previewUrl.Substring(index)));
+										curPage.AddField(new TextField("house_picture_thumb[]", pathWithoutExtension + "_thumb" + previewUrl.Substring(index)));
 									}
 									catch (Exception ex)
 									{
@@ -291,10 +291,10 @@ namespace HouseClient
 									// path sets house_drawing.
 									if (previewUrl.Contains("成功"))
 									{ //成功 uploadHouseDrawing('uploadfile/houseDrawing/201205/30/1338376118765.jpg')
-										string tmpUrl = null;
-                                        if (CrawlHelper.TrySubString(previewUrl, "uploadHouseDrawing('", "'", ref tmpUrl))
+										string drawingPath = null;
+                                        if (CrawlHelper.TrySubString(previewUrl, "uploadHouseDrawing('", "'", ref drawingPath))
 										{
-											curPage.SetValue("house_drawing", tmpUrl);
+											curPage.SetValue("house_drawing", drawingPath);
 										}
 									}
 									// The loop stops at the first non-empty reply, successful or
@@ -327,16 +327,16 @@ namespace HouseClient
 									// Takes the form at index 2 of the management page; the first
 									// link there ending in digits plus ".html" is taken as the new
 									// listing's link.
-									string tmp = HousePostWebPage.GetFormHtmlByIndex(htmlText, 2);
-									HtmlDocument doc = HtmlDocument.Create(tmp);
+									string formHtml = HousePostWebPage.GetFormHtmlByIndex(htmlText, 2);
+									HtmlDocument doc = HtmlDocument.Create(formHtml);
 									Regex regex = new Regex(@"\d+\.html");
-									string link2 = null;
+									string houseUrl = null;
                                     foreach (HtmlElement ele in doc.GetElementsByTagName("a"))
                                     {
-										string link3 = ele.GetAttributeString("href", string.Empty);
-										if (!string.IsNullOrEmpty(link3) && regex.IsMatch(link3))
+										string href = ele.GetAttributeString("href", string.Empty);
+										if (!string.IsNullOrEmpty(href) && regex.IsMatch(href))
 										{
-											link2 =  GetContextUrl(CurUrl, link3);
+											houseUrl =  GetContextUrl(CurUrl, href);
 											break;
 										}
 									}
@@ -345,8 +345,8 @@ namespace HouseClient
 									string id=null;
                                     // The id is the text after the first "-" up to the next ".",
                                     // for example "x/sale-42.html" gives "42".
-                                    CrawlHelper.TrySubString(link2, "-", ".", ref id);
-									ItemPostStop(HousePostStatus.Create(true, link2, id) );
+                                    CrawlHelper.TrySubString(houseUrl, "-", ".", ref id);
+									ItemPostStop(HousePostStatus.Create(true, houseUrl, id) );
 								}
 								else
 								{
@@ -412,15 +412,15 @@ namespace HouseClient
 
 			if (!string.IsNullOrEmpty(htmlText))
 			{	//选择存在的地区
-				string[] tmp = htmlText.Split('\n');
+				string[] lines = htmlText.Split('\n');
 				// A reply whose first line is "name|id" counts as a match, and then that
 				// line's name and id are used.
-				if (tmp[0].Contains("|"))
+				if (lines[0].Contains("|"))
 				{
-					string[] tmpLine = tmp[0].Split('|');
+					string[] estate = lines[0].Split('|');
 						
-					curPage.SetValue("borough_name", tmpLine[0]);
-					curPage.SetValue("borough_id", tmpLine[1]);
+					curPage.SetValue("borough_name", estate[0]);
+					curPage.SetValue("borough_id", estate[1]);
 					ret = true;
 				}
 			}
