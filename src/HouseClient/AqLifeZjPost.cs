@@ -45,20 +45,20 @@ namespace HouseClient
         {
             string html = "";
             using TcpClient client = new TcpClient();
-            Uri uu = new Uri(URL);
+            Uri uri = new Uri(URL);
             // With the HttpProxy setting the request goes to that proxy, asking for the absolute address.
             Uri proxy = string.IsNullOrEmpty(HttpClient.ProxyUrl) ? null : new Uri(HttpClient.ProxyUrl);
-            client.Connect(proxy == null ? uu.Host : proxy.Host, proxy == null ? uu.Port : proxy.Port);
-            StringBuilder rebuid = new StringBuilder();
-            rebuid.AppendFormat("{0} {1} HTTP/1.1\r\n", "GET", proxy == null ? uu.PathAndQuery : uu.AbsoluteUri);
-            rebuid.AppendFormat("Connection:close\r\n");
-            rebuid.AppendFormat("Host:{0}\r\n", uu.Host);
-            rebuid.AppendFormat("Accept:*/*\r\n");
-            rebuid.AppendFormat("Accept-Language:zh-cn\r\n");
-            rebuid.AppendFormat("User-Agent:Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; SV1; .NET CLR 1.1.4322; .NET CLR 2.0.50727)\r\n\r\n");
+            client.Connect(proxy == null ? uri.Host : proxy.Host, proxy == null ? uri.Port : proxy.Port);
+            StringBuilder request = new StringBuilder();
+            request.AppendFormat("{0} {1} HTTP/1.1\r\n", "GET", proxy == null ? uri.PathAndQuery : uri.AbsoluteUri);
+            request.AppendFormat("Connection:close\r\n");
+            request.AppendFormat("Host:{0}\r\n", uri.Host);
+            request.AppendFormat("Accept:*/*\r\n");
+            request.AppendFormat("Accept-Language:zh-cn\r\n");
+            request.AppendFormat("User-Agent:Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; SV1; .NET CLR 1.1.4322; .NET CLR 2.0.50727)\r\n\r\n");
             // The request is encoded with PostHelper's page encoding, but the reply is decoded
             // with the machine default encoding.
-            byte[] WriteBuffer = PostHelper.HtmEncoding.GetBytes(rebuid.ToString());
+            byte[] WriteBuffer = PostHelper.HtmEncoding.GetBytes(request.ToString());
             client.Client.Send(WriteBuffer);
 
 
@@ -75,11 +75,11 @@ namespace HouseClient
             // Redirects are turned off only around the raw header fetch and are restored before
             // the normal login page download.
             PostHelper.BrowseModel.Redirect = false;
-            string loginLink = GetHTMLTCP( loginUrl);
+            string rawResponse = GetHTMLTCP( loginUrl);
             string ccfw = null;
             // If no CCFW value appears in the raw response, no cookie is set and login goes on
             // without it.
-            if (CrawlHelper.TrySubString(loginLink, "CCFW=", ";", ref ccfw))
+            if (CrawlHelper.TrySubString(rawResponse, "CCFW=", ";", ref ccfw))
             {
                 PostHelper.SetCookie(new Cookie("CCFW", ccfw.Trim(), "/", ".aqlife.com"));
             }
@@ -234,20 +234,20 @@ namespace HouseClient
 
         private void GetCookie(WebResponse res)
         {
-            CookieCollection cks = PostHelper.GetCookiesFromReponseHead(
+            CookieCollection cookies = PostHelper.GetCookiesFromReponseHead(
                     res.Headers["Set-Cookie"], PostHelper.BrowseModel.Response.ResponseUri.Host);
-            Cookie pck = null;
-            foreach (Cookie item in cks)
+            Cookie storedCookie = null;
+            foreach (Cookie item in cookies)
             {
-                pck = PostHelper.FindCookie(loginUrl, item.Name);
-                if (pck == null)
+                storedCookie = PostHelper.FindCookie(loginUrl, item.Name);
+                if (storedCookie == null)
                 {
                     PostHelper.SetCookie(
                         new Cookie(item.Name, item.Value, "/", ".aqlife.net"));
                 }
                 else
                 {
-                    pck.Value = item.Value;
+                    storedCookie.Value = item.Value;
                 }
             }
         }
@@ -338,12 +338,12 @@ namespace HouseClient
         }
 
         /// <summary>
-        /// Returns the first sibling after tr whose tag name contains "dd", skipping text nodes.
+        /// Returns the first sibling after dt whose tag name contains "dd", skipping text nodes.
         /// Returns null if there is none.
         /// </summary>
-        private HtmlElement GetNextNode(HtmlElement tr)
+        private HtmlElement GetNextNode(HtmlElement dt)
         {
-            for (HtmlNode node = tr.Next; node != null; node = node.Next)
+            for (HtmlNode node = dt.Next; node != null; node = node.Next)
             {
                 if (node.IsText())
                     continue;
@@ -387,10 +387,10 @@ namespace HouseClient
                     // Fields are found by the text of each dt label. Labels are matched with
                     // Contains, and the first matching branch wins, so a broader word placed
                     // earlier would take a label meant for a later branch.
-                    foreach (HtmlElement tr in nodes)
+                    foreach (HtmlElement dt in nodes)
                     {
-                        label = tr.Text;
-                        HtmlElement nextEle = GetNextNode(tr);
+                        label = dt.Text;
+                        HtmlElement nextEle = GetNextNode(dt);
                         if (label.Contains("主题"))
                         {
                             nextEles = nextEle.GetElementsByTagName("input");
@@ -526,14 +526,12 @@ namespace HouseClient
                         else if (label.Contains("楼型"))
                         {
                             nextEles = nextEle.GetElementsByTagName("select");
-                            string text = "1";
-                            curPage.SetFieldValue(nextEles[0], text);
+                            curPage.SetFieldValue(nextEles[0], "1");
                         }
                         else if (label.Contains("最短租期"))
                         {
                             nextEles = nextEle.GetElementsByTagName("select");
-                            string text = "1";
-                            curPage.SetFieldValue(nextEles[0], text);
+                            curPage.SetFieldValue(nextEles[0], "1");
                         }
                         else if (label.Contains("付款要求"))
                         {
@@ -588,8 +586,7 @@ namespace HouseClient
                         else if (label.Contains("房屋产权"))
                         {
                             nextEles = nextEle.GetElementsByTagName("select");
-                            string text = "1";
-                            curPage.SetFieldValue(nextEles[0], text);
+                            curPage.SetFieldValue(nextEles[0], "1");
                         }
                     }
                     // br and p tags become line breaks and closing p tags are dropped before the
@@ -667,38 +664,38 @@ namespace HouseClient
             PostHelper.UploadImages(url, CurUrl, curPage, null, ref body);
             if (!string.IsNullOrEmpty(body))
             {
-                string msg = null, postid = null;
+                string houseUrl = null, postid = null;
                 // Any of three markers counts as success. The listing address comes from the first
                 // location.href or href link in the reply.
                 if (body.Contains("发布成功") || body.Contains("需要审核") || CrawlHelper.ContainsString(body, "mod=view&tid="))
                 {
                     if (CrawlHelper.ContainsString(body, "mod=view&tid="))
                     {
-                        if (CrawlHelper.TrySubString(body, ".location.href ='", "'", ref msg))
+                        if (CrawlHelper.TrySubString(body, ".location.href ='", "'", ref houseUrl))
                         {
-                            postid = HouseHelper.Instance.GetUrlParamByName(msg, "tid");
-                            msg = GetContextUrl(CurUrl, msg);
+                            postid = HouseHelper.Instance.GetUrlParamByName(houseUrl, "tid");
+                            houseUrl = GetContextUrl(CurUrl, houseUrl);
                         }
                     }
                     else
                     {
-                        CrawlHelper.TrySubString(body, "href ='", "'", ref msg);
-                        msg = GetContextUrl(CurUrl, msg);
+                        CrawlHelper.TrySubString(body, "href ='", "'", ref houseUrl);
+                        houseUrl = GetContextUrl(CurUrl, houseUrl);
                     }
 
                     // If no tid was found, the id falls back to the text between the first two
                     // hyphens of the address. For example, "thread-123-1-1.html" gives "123".
                     if (string.IsNullOrEmpty(postid))
                     {
-                        CrawlHelper.TrySubString(msg, "-", "-", ref postid);
+                        CrawlHelper.TrySubString(houseUrl, "-", "-", ref postid);
                     }
-                    this.ItemPostStop(HousePostStatus.Create(true, msg, postid));
+                    this.ItemPostStop(HousePostStatus.Create(true, houseUrl, postid));
                 }
                 else if (PostHelper.Url.Contains("mod=viewthread") && PostHelper.Url.Contains("&tid="))
                 {
-                    msg = PostHelper.Url;
+                    houseUrl = PostHelper.Url;
                     postid = HouseHelper.Instance.GetUrlParamByName(PostHelper.Url, "tid");
-                    this.ItemPostStop(HousePostStatus.Create(true, msg, postid));
+                    this.ItemPostStop(HousePostStatus.Create(true, houseUrl, postid));
                 }
                 else
                 {
@@ -736,20 +733,18 @@ namespace HouseClient
                 {
                     HtmlDocument hDoc = HtmlDocument.Create(body);
                     List<HtmlElement> lst = hDoc.GetElementsByTagName("div");
-                    HtmlElement backDiv;
                     foreach (HtmlElement item in lst)
                     {
-                        backDiv = item;
-                        if (backDiv.CssClass == "alert_error" || backDiv.CssClass == "alert_info")
+                        if (item.CssClass == "alert_error" || item.CssClass == "alert_info")
                         {
-                            List<HtmlElement> prs = backDiv.GetElementsByTagName("p");
-                            if (prs.Count > 0)
+                            List<HtmlElement> paragraphs = item.GetElementsByTagName("p");
+                            if (paragraphs.Count > 0)
                             {
-                                message = prs[0].Text;
+                                message = paragraphs[0].Text;
                             }
                             else
                             {
-                                message = backDiv.Text.Trim();
+                                message = item.Text.Trim();
                             }
 
                             break;
@@ -760,10 +755,9 @@ namespace HouseClient
                         lst = hDoc.GetElementsByTagName("table");
                         foreach (HtmlElement item in lst)
                         {
-                            backDiv = item;
-                            if (backDiv.CssClass == "tabmain")
+                            if (item.CssClass == "tabmain")
                             {
-                                message = backDiv.Text.Replace("提示信息", "").Trim();
+                                message = item.Text.Replace("提示信息", "").Trim();
                                 break;
                             }
                         }
