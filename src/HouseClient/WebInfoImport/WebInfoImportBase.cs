@@ -171,5 +171,5 @@ namespace HouseClient.WebInfoImport.Rent
     }
 }
 
-// MainForm.6.cs imports this namespace (using WebInfoImport;) and uses nothing from it.
+// MainForm.GridRows.cs imports this namespace (using WebInfoImport;) and uses nothing from it.
 namespace WebInfoImport { }
