@@ -931,17 +931,17 @@ namespace HouseClient
             this.ShowTip("正在发布，请等待...");
         }
 
-        private ClientLoginForm ad;
+        private ClientLoginForm loginForm;
 
         public ClientLoginForm LoginForm
         {
             get
             {
-                return this.ad;
+                return this.loginForm;
             }
             set
             {
-                this.ad = value;
+                this.loginForm = value;
             }
         }
     }

@@ -164,6 +164,6 @@ namespace HouseClient
         private System.Drawing.Image imgEdit = null;
         private System.Drawing.Image imgDelete = null;
         private System.Drawing.Image imgSpacer = null;
-        private int bb;
+        private int selectSiteId;
     }
 }

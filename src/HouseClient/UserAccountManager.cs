@@ -19,8 +19,8 @@ public partial class UserAccountManager : BaseForm
 
     public int SelectSiteId
     {
-        get { return this.bb; }
-        set { this.bb = value; }
+        get { return this.selectSiteId; }
+        set { this.selectSiteId = value; }
     }
 
     private void UserAccountManager_Load(object sender, EventArgs e)
