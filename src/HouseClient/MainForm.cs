@@ -283,7 +283,7 @@ namespace HouseClient
             // The list view shows the 32-pixel images and the tabs show the 16-pixel ones.
             mainListView.LargeImageList = _bigImageList;
             mainTab.ImageList = _smallImageList;
-            int imgHash = 0;
+            int imageIndex = 0;
             XmlDocument doc = ResourceManager.GetXmlDocument("Toolbar.xml");
             if (doc != null && doc.DocumentElement != null)
             {
@@ -297,8 +297,8 @@ namespace HouseClient
                     // in document order, so the third toolbar node gets index 2. If two nodes
                     // share an image key, both images are added but the key keeps the index of the
                     // later one.
-                    _dictImageIndex[node.Attributes[BigImageAttribute].Value] = imgHash;
-                    imgHash++;
+                    _dictImageIndex[node.Attributes[BigImageAttribute].Value] = imageIndex;
+                    imageIndex++;
 
                     ToolStripItem item = new ToolStripButton(node.Attributes["text"].Value, img);
                     toolStrip.Items.Add(item);
@@ -423,9 +423,9 @@ namespace HouseClient
         /// Builds the drop-down items for every child node and recurses to any depth, so the menu
         /// mirrors the XML tree.
         /// </summary>
-        private void CreateSubMenu(XmlNode fNode, ToolStripMenuItem fItem)
+        private void CreateSubMenu(XmlNode parentNode, ToolStripMenuItem parentItem)
         {
-            foreach (XmlNode node in fNode.ChildNodes)
+            foreach (XmlNode node in parentNode.ChildNodes)
             {
                 if (node.Attributes["text"] != null)
                 {
@@ -439,14 +439,14 @@ namespace HouseClient
                         {
                             if (HouseGlobal.CurrentUser.UserName == "sample_user")
                             {
-                                ToolStripMenuItem item1 = CreateToolStripMenuItem(node);
-                                fItem.DropDownItems.Add(item1);
-                                item1.Click += item_Click;
+                                ToolStripMenuItem rentedItem = CreateToolStripMenuItem(node);
+                                parentItem.DropDownItems.Add(rentedItem);
+                                rentedItem.Click += item_Click;
                                 if (!string.IsNullOrEmpty(node.Attributes[BigImageAttribute].Value))
                                 {
-                                    item1.Image = ResourceManager.GetImage(node.Attributes[BigImageAttribute].Value);
+                                    rentedItem.Image = ResourceManager.GetImage(node.Attributes[BigImageAttribute].Value);
                                 }
-                                CreateSubMenu(node, item1);
+                                CreateSubMenu(node, rentedItem);
                             }
                             continue; 
                         }
@@ -458,7 +458,7 @@ namespace HouseClient
                         continue;
                     }
                     ToolStripMenuItem item = CreateToolStripMenuItem(node);
-                    fItem.DropDownItems.Add(item);
+                    parentItem.DropDownItems.Add(item);
                     item.Click += item_Click;
                     // A child node with "text" must also have an "image" attribute, even an empty
                     // one, because its Value is read without a null check. Top-level items built
@@ -475,7 +475,7 @@ namespace HouseClient
                     // "name" attribute.
                     ToolStripSeparator separator = new ToolStripSeparator();
                     separator.Name = node.Attributes["name"].Value;
-                    fItem.DropDownItems.Add(separator);
+                    parentItem.DropDownItems.Add(separator);
                 }
             }
         }
