@@ -420,24 +420,22 @@ namespace HouseClient
                         settingFrom.ShowDialog();
                         if (settingFrom.IsSave)
                         {
-                            Dictionary<int, List<int>> result = settingFrom.Result;
-                            SetRefreshTimes(result);
+                            SetRefreshTimes(settingFrom.Result);
                         }
                         return;
                     }
 
                 case "WaterSetting":
-                    using (WaterForm capSettingFrom = new WaterForm())
+                    using (WaterForm waterForm = new WaterForm())
                     {
-                        capSettingFrom.Icon = this.Icon;
-                        capSettingFrom.ShowDialog();
+                        waterForm.Icon = this.Icon;
+                        waterForm.ShowDialog();
                     }
                     return;
 
                 case "OpenLogDialog":
                     {
-                        string path = Path.Combine(CityManager.UserPath, "log");
-                        this.ProcessStart(path);
+                        this.ProcessStart(Path.Combine(CityManager.UserPath, "log"));
                         return;
                     }
                 case "OpenLogDialog1":
@@ -455,14 +453,12 @@ namespace HouseClient
                     }
                 case "OpenLogDialog3":
                     {
-                        string userPath = CityManager.UserPath;
-                        this.ProcessStart(userPath);
+                        this.ProcessStart(CityManager.UserPath);
                         return;
                     }
                 case "OpenLogDialog4":
                     {
-                        string userLogPath = Path.Combine(CityManager.UserPath, "log");
-                        this.ProcessStart(userLogPath);
+                        this.ProcessStart(Path.Combine(CityManager.UserPath, "log"));
                         return;
                     }
                 case "CheckUpgrade":
@@ -490,10 +486,10 @@ namespace HouseClient
                             baseForm.Icon = this.Icon;
                             // The form's pnlMain panel is moved into the tab. If it is missing,
                             // the tab stays empty.
-                            Control[] array = baseForm.Controls.Find("pnlMain", false);
-                            if (array.Length > 0)
+                            Control[] mainPanels = baseForm.Controls.Find("pnlMain", false);
+                            if (mainPanels.Length > 0)
                             {
-                                loginPage.Controls.Add(array[0]);
+                                loginPage.Controls.Add(mainPanels[0]);
                             }
                             loginPage.Tag = autoLoginForm;
                             this.mainTab.TabPages.Add(loginPage);
@@ -643,9 +639,9 @@ namespace HouseClient
                                 listForm.StartChangeBgColor(listForm.label2, HouseHelper.GetColor(0xffe396));
                                 HouseListStatusObject statusObject = new HouseListStatusObject(listForm, selectForm.CurrentItem);
                                 listPage.Tag = statusObject;
-                                // Delegate.Combine appends this handler to any handler already
+                                // This handler is appended to any handler already
                                 // set.
-                                listForm.ShowHouseViewDetailHandler = (ShowHouseViewDetail)Delegate.Combine(listForm.ShowHouseViewDetailHandler, new ShowHouseViewDetail(this.house_ShowHouseViewDetailHandler));
+                                listForm.ShowHouseViewDetailHandler += this.house_ShowHouseViewDetailHandler;
                             }
                             else
                             {
@@ -767,8 +763,7 @@ namespace HouseClient
 
                 case "About":
                     {
-                        Form aboutForm = null;
-                        aboutForm = new AboutForm();
+                        Form aboutForm = new AboutForm();
                         aboutForm.Icon = this.Icon;
                         aboutForm.ShowDialog();
                         return;
