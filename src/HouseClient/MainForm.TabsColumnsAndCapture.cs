@@ -60,18 +60,18 @@ namespace HouseClient
 
                 if (toRemovePage.Tag is HouseListStatusObject)
                 {
-                    var lvFrm = (toRemovePage.Tag as HouseListStatusObject);
-                    lvFrm.CurrentForm.StopChangeBgColor();
+                    var statusObject = (toRemovePage.Tag as HouseListStatusObject);
+                    statusObject.CurrentForm.StopChangeBgColor();
 
-                    lvFrm.CurrentForm.Browser.Dispose();
+                    statusObject.CurrentForm.Browser.Dispose();
                 }
                 else if (toRemovePage.Tag is HouseViewForm)
                 {
-                    var lvFrm = (toRemovePage.Tag as HouseViewForm);
+                    var viewForm = (toRemovePage.Tag as HouseViewForm);
 
-                    lvFrm.StopChangeBgColor();
+                    viewForm.StopChangeBgColor();
 
-                    lvFrm.Browser.Dispose();
+                    viewForm.Browser.Dispose();
                 }
                 else if (toRemovePage.Tag is PersonalHouseListForm)
                 {
@@ -277,9 +277,9 @@ namespace HouseClient
             if (viewForm == null) return;
             var browser = viewForm.Browser;
             var tagObj = viewForm.Tag as HouseListStatusObject;
-            // WebBrowserReadyState 3 is Interactive and 4 is Complete, so extraction needs at
+            // Extraction needs the page Interactive or Complete, that is at
             // least Interactive.
-            if (browser.Url == null || (int)browser.ReadyState < 3)
+            if (browser.Url == null || browser.ReadyState < WebBrowserReadyState.Interactive)
             {
                 ShowTip("页面还没有加载完成，请稍后再试");
                 return;
