@@ -19,7 +19,7 @@ namespace HouseClient
     public partial class MainForm : Form
     {
         #region 按钮事件
-        private void shareHouseNotifyForm(object sender, EventArgs e)
+        private void ShareHouseNotifyClicked(object sender, EventArgs e)
         {
             ViewShareHouse();
         }

@@ -865,8 +865,8 @@ namespace HouseClient
                 string msg = count == 0 ? "有新房源,点击查看." : string.Format("有 {0} 条新的房源信息，请点击查看。", count);
 
                 personalHouseNotifyForm = new NotifyWindow("提醒", msg);
-                personalHouseNotifyForm.TextClicked += new EventHandler(HouseNotifyForm);
-                personalHouseNotifyForm.TitleClicked += new EventHandler(HouseNotifyForm);
+                personalHouseNotifyForm.TextClicked += new EventHandler(PersonalHouseNotifyClicked);
+                personalHouseNotifyForm.TitleClicked += new EventHandler(PersonalHouseNotifyClicked);
                 personalHouseNotifyForm.SetCloseButton(btnDelete.Image);
                 personalHouseNotifyForm.SetBackgroudImage(ResourceManager.GetImage("Images.NotifyBg.png"));
                 personalHouseNotifyForm.Notify(this);
@@ -883,7 +883,7 @@ namespace HouseClient
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void HouseNotifyForm(object sender, EventArgs e)
+        private void PersonalHouseNotifyClicked(object sender, EventArgs e)
         {
             ShowPersonalHouseListForm();
         }
@@ -945,8 +945,8 @@ namespace HouseClient
                         string msg = String.Format("{0}\r\n客户:{1}[{2}]\r\n房源:{3}\r\n", w.TimeRemindPointDes, w.CustomerName,HouseDataExtend.ToDisplayString(w.TradeType), w.HouseName);
                         workerRemindNotifyForm = new NotifyWindow("工作提醒",msg);
                         workerRemindNotifyForm.Tag = w;
-                        workerRemindNotifyForm.TextClicked += new EventHandler(WorkerRemindNotifyForm);
-                        workerRemindNotifyForm.TitleClicked += new EventHandler(WorkerRemindNotifyForm);
+                        workerRemindNotifyForm.TextClicked += new EventHandler(WorkerRemindNotifyClicked);
+                        workerRemindNotifyForm.TitleClicked += new EventHandler(WorkerRemindNotifyClicked);
                         workerRemindNotifyForm.SetCloseButton(btnDelete.Image);
                         workerRemindNotifyForm.SetBackgroudImage(ResourceManager.GetImage("Images.NotifyBg.png"));
                         workerRemindNotifyForm.Notify(this);
@@ -966,7 +966,7 @@ namespace HouseClient
         /// <summary>
         /// 点击工作提醒窗口：打开工作提醒标签页
         /// </summary>
-        private void WorkerRemindNotifyForm(object sender, EventArgs e)
+        private void WorkerRemindNotifyClicked(object sender, EventArgs e)
         {
             ShowWorderRemindForm();
         }
@@ -1176,8 +1176,8 @@ namespace HouseClient
             {
                 var msg = _ShareMesage + "，请点击共享房源请查看。";
                 shareHouseDataNotifyForm = new NotifyWindow("共享房源提醒", msg);
-                shareHouseDataNotifyForm.TextClicked += new EventHandler(shareHouseNotifyForm);
-                shareHouseDataNotifyForm.TitleClicked += new EventHandler(shareHouseNotifyForm);
+                shareHouseDataNotifyForm.TextClicked += new EventHandler(ShareHouseNotifyClicked);
+                shareHouseDataNotifyForm.TitleClicked += new EventHandler(ShareHouseNotifyClicked);
                 shareHouseDataNotifyForm.SetCloseButton(btnDelete.Image);
                 shareHouseDataNotifyForm.SetBackgroudImage(ResourceManager.GetImage("Images.NotifyBg.png"));
                 shareHouseDataNotifyForm.Notify(this);
