@@ -393,8 +393,7 @@ namespace HouseClient
 
         public SuperUploadImage CreateSuperUploadImage(HouseImage img, string url, string picName, string contentType, string referer,string formId)
         {
-            SuperUploadImage si = new SuperUploadImage(img, url, picName, contentType, referer, formId);
-            return si;
+            return new SuperUploadImage(img, url, picName, contentType, referer, formId);
         }
 
         /// <summary>
@@ -607,12 +606,12 @@ namespace HouseClient
         {
             string tabString = "同城合作";
             bool tabPageIsCreate = false;
-            foreach (TabPage z in mainTab.TabPages)
+            foreach (TabPage page in mainTab.TabPages)
             {
-                if (z.Text == tabString)
+                if (page.Text == tabString)
                 {
                     tabPageIsCreate = true;
-                    mainTab.SelectedTab = z;
+                    mainTab.SelectedTab = page;
                     break;
                 }
             }
@@ -1100,12 +1099,12 @@ namespace HouseClient
         private void RentedHouseManager(string url)
         {
             bool tabPageIsCreate = false;
-            foreach (TabPage z in mainTab.TabPages)
+            foreach (TabPage page in mainTab.TabPages)
             {
-                if (z.Text == "已出租房源")
+                if (page.Text == "已出租房源")
                 {
                     tabPageIsCreate = true;
-                    this.mainTab.SelectedTab = z;
+                    this.mainTab.SelectedTab = page;
                     break;
                 }
             }
@@ -1134,12 +1133,12 @@ namespace HouseClient
         private void ViewShareHouse()
         {
             bool tabPageIsCreate = false;
-            foreach (TabPage z in mainTab.TabPages)
+            foreach (TabPage page in mainTab.TabPages)
             {
-                if (z.Text == "查看共享房源")
+                if (page.Text == "查看共享房源")
                 {
                     tabPageIsCreate = true;
-                    this.mainTab.SelectedTab = z;
+                    this.mainTab.SelectedTab = page;
                     break;
                 }
             }
