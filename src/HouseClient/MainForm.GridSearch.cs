@@ -26,7 +26,6 @@ namespace HouseClient
 
         private void DoRentedHouseRemind(string text, string url)
         {
-            MethodInvoker dlgMethod = null;
             // BeginInvoke needs the window handle, so this waits until the form has one before
             // posting the reminder.
             while (!this.IsHandleCreated)
@@ -35,12 +34,12 @@ namespace HouseClient
             }
             try
             {
-                Instance.BeginInvoke(dlgMethod = delegate
+                Instance.BeginInvoke(new MethodInvoker(delegate
                     {
                         ModalFormEvent.FormSateChange();
-                        Notify wx = new Notify();
-                        wx.Show("提醒", text, HouseCommon.HouseHelper.GetExecuteDir() + @"\" + ResourceManager.SoundFileName);
-                        wx.TitleClicked += (o, e) =>
+                        Notify notify = new Notify();
+                        notify.Show("提醒", text, HouseCommon.HouseHelper.GetExecuteDir() + @"\" + ResourceManager.SoundFileName);
+                        notify.TitleClicked += (o, e) =>
                         {
                             ModalFormEvent.FormSateChange();
                             if (!String.IsNullOrEmpty(url))
@@ -48,7 +47,7 @@ namespace HouseClient
                                 System.Diagnostics.Process.Start(url);
                             }
                         };
-                        wx.TextClicked += (o, e) =>
+                        notify.TextClicked += (o, e) =>
                         {
                             ModalFormEvent.FormSateChange();
                             if (!String.IsNullOrEmpty(url))
@@ -56,7 +55,7 @@ namespace HouseClient
                                 System.Diagnostics.Process.Start(url);
                             }
                         };
-                    });
+                    }));
                 // Holds the calling thread for 10 seconds after posting. Successive reminders from
                 // the same caller therefore appear at least that far apart.
                 Thread.Sleep(10000);
@@ -405,7 +404,7 @@ namespace HouseClient
                 TextBox txtCustomerName = null;
                 TextBox txtCustomerMobile = null;
 
-                Int32 subType = 0, isPost = 0;
+                Int32 subType = 0, postedFilter = 0;
                 Pager pager = null;
                 Int32 pageIndex = 0;
                 List<Int32> selHouseList = null;
@@ -431,7 +430,7 @@ namespace HouseClient
 
                     subType = cbSellHouseType.SelectedIndex;
                     searchStatus = cbSellStatus.Text;
-                    isPost = cbSellIsPost.SelectedIndex;
+                    postedFilter = cbSellIsPost.SelectedIndex;
                     txtStartFloorSize = txtSellFloor;
                     txtEndFloorSize = txtSellFloorCount;
                     txtCustomerName = txtSellName;
@@ -456,7 +455,7 @@ namespace HouseClient
 
                     subType = cbHouseRentType.SelectedIndex;
                     searchStatus = cbRentStatus.Text;
-                    isPost = cbRentIsPost.SelectedIndex;
+                    postedFilter = cbRentIsPost.SelectedIndex;
                     txtStartFloorSize = txtRentFloor;
                     txtEndFloorSize = txtRentFloorCount;
                     txtCustomerName = txtRentName;
@@ -571,9 +570,9 @@ namespace HouseClient
                 }
                 // Index 0 means any, 1 means only posted listings, and any higher index means only
                 // unposted ones.
-                if (isPost > 0)
+                if (postedFilter > 0)
                 {
-                    if (isPost == 1)
+                    if (postedFilter == 1)
                     {
                         strWhere.Append(" AND HasPosted=1");
                     }
@@ -719,10 +718,10 @@ namespace HouseClient
                 // Indexes 1 and 0 use fixed names, and their name column is headed as a community.
                 if (selSender.SelectedIndex > 1)
                 {
-                    HouseData d = new HouseData();
-                    d.SubType = (HouseDataSubType)selSender.SelectedIndex;
-                    commTypeName = d.SubTypeName + "名称";
-                    tabText = d.SubTypeName;
+                    HouseData subTypeHouse = new HouseData();
+                    subTypeHouse.SubType = (HouseDataSubType)selSender.SelectedIndex;
+                    commTypeName = subTypeHouse.SubTypeName + "名称";
+                    tabText = subTypeHouse.SubTypeName;
                 }
                 else
                 {
@@ -780,10 +779,10 @@ namespace HouseClient
         private void btnDeletePostHouse_Click(object sender, EventArgs e)
         {
             // Deletes the listings from the posting sites, not just the local rows.
-            List<HouseData> l = this.CurSelectList;
-            if (l.Count > 0)
+            List<HouseData> list = this.CurSelectList;
+            if (list.Count > 0)
             {
-                DeleteSiteHouseDataList(l);
+                DeleteSiteHouseDataList(list);
             }
             else
             {
