@@ -36,21 +36,21 @@ namespace HouseClient
             lastRow.DefaultCellStyle.BackColor = c;
 
             //开始设置列的值
-            List<HouseColumn> hcCol = null;
+            List<HouseColumn> columns = null;
             if (data.DataType == HouseDataType.出售)
             {
-                hcCol = HouseColumnConfig.Instance.SellColumns;
+                columns = HouseColumnConfig.Instance.SellColumns;
             }
             else
             {
-                hcCol = HouseColumnConfig.Instance.RentColumns;
+                columns = HouseColumnConfig.Instance.RentColumns;
             }
 
             // Column 0 is the selection checkbox, so values start at column 1. Only visible config
             // columns advance the index, so the grid's columns must follow the same order as the
             // visible columns of the config.
             int colIndex = 1;
-            foreach (HouseColumn col in hcCol)
+            foreach (HouseColumn col in columns)
             {
                 if (!col.Visible)
                 {
@@ -113,10 +113,10 @@ namespace HouseClient
                         // The status column must be a combo box column. A value not in its Items
                         // list is rejected by the grid, so an unseen status is added to Items
                         // first.
-                        DataGridViewComboBoxColumn dgvcbc = (DataGridViewComboBoxColumn)lastRow.DataGridView.Columns[colIndex];
-                        if (!dgvcbc.Items.Contains(data.Status))
+                        DataGridViewComboBoxColumn statusColumn = (DataGridViewComboBoxColumn)lastRow.DataGridView.Columns[colIndex];
+                        if (!statusColumn.Items.Contains(data.Status))
                         {
-                            dgvcbc.Items.Add(data.Status);
+                            statusColumn.Items.Add(data.Status);
                         }
                         lastRow.Cells[colIndex].Value = data.Status;
                         // This keeps the status cell white whatever the row colour is.
@@ -133,19 +133,19 @@ namespace HouseClient
                         }
                         break;
                     case "AgvPrice":
-                        float m2p = 0;
+                        float averagePrice = 0;
 
                         // This is true when either the price or the area is zero or negative. The
                         // average then stays 0 and shows as "0.00", which also avoids dividing by
                         // zero.
-                        bool isNoZero = !(data.Price > 0 && data.BuildArea > 0);
-                        if (!isNoZero)
+                        bool noAverage = !(data.Price > 0 && data.BuildArea > 0);
+                        if (!noAverage)
                         {
                             //出售是万元，租房是元/月
-                            m2p = data.DataType == HouseDataType.出售 ? data.Price * 10000 / data.BuildArea : (data.Price / 30) / data.BuildArea;
+                            averagePrice = data.DataType == HouseDataType.出售 ? data.Price * 10000 / data.BuildArea : (data.Price / 30) / data.BuildArea;
                         }
 
-                        lastRow.Cells[colIndex].Value = m2p.ToString("F2");
+                        lastRow.Cells[colIndex].Value = averagePrice.ToString("F2");
                         break;
                     case "FlowCount":
                         if (data.FlowCount > 0)
@@ -426,11 +426,11 @@ namespace HouseClient
             }
             else if (tsm == this.tmFollowUp)
             {
-                using (HouseFollowUpForm ff = new HouseFollowUpForm(data))
+                using (HouseFollowUpForm followUpForm = new HouseFollowUpForm(data))
                 {
-                    ff.Icon = this.Icon;
-                    ff.ShowDialog();
-                    if (ff.IsSaveOk)
+                    followUpForm.Icon = this.Icon;
+                    followUpForm.ShowDialog();
+                    if (followUpForm.IsSaveOk)
                     {
                         this.btnSearch_Click(null, null);
                     }
@@ -438,10 +438,10 @@ namespace HouseClient
             }
             else if (tsm == this.tmShare)
             {
-                using (ShareHouse sh = new ShareHouse(new List<HouseData> { data }))
+                using (ShareHouse shareForm = new ShareHouse(new List<HouseData> { data }))
                 {
-                    sh.Icon = this.Icon;
-                    sh.ShowDialog();
+                    shareForm.Icon = this.Icon;
+                    shareForm.ShowDialog();
                 }
             }
         }
@@ -451,12 +451,12 @@ namespace HouseClient
         /// </summary>
         private void DeleteSiteHouseDataList(List<HouseData> list)
         {
-            SelectPostSite sps = this.CreateSelectPostDialog(PostAction.DeleteHouse);
-            if (sps.IsSave)
+            SelectPostSite selectSiteForm = this.CreateSelectPostDialog(PostAction.DeleteHouse);
+            if (selectSiteForm.IsSave)
             {
                 // The dialog is kept so the delete run can use its selected sites and accounts.
-                this.tempDeleteForm = sps;
-                if (sps.SelectSiteList.Count > 0)
+                this.tempDeleteForm = selectSiteForm;
+                if (selectSiteForm.SelectSiteList.Count > 0)
                 {
                     if (HouseGlobal.CurrentUser.SaveModel == HouseSaveMode.云端在线模式)
                     {
@@ -491,13 +491,13 @@ namespace HouseClient
 
                 if (dgv.Columns[e.ColumnIndex].HeaderText == "发布历史")
                 {
-                    ShowHistory sh = new ShowHistory();
+                    ShowHistory historyForm = new ShowHistory();
                     HouseData data = dgv.Rows[e.RowIndex].Tag as HouseData;
-                    sh.CurrentData = data;
-                    sh.Text = "查看发布历史-" + data.Title;
-                    sh.HouseId = data.DbId;
-                    sh.Icon = this.Icon;
-                    sh.ShowDialog();
+                    historyForm.CurrentData = data;
+                    historyForm.Text = "查看发布历史-" + data.Title;
+                    historyForm.HouseId = data.DbId;
+                    historyForm.Icon = this.Icon;
+                    historyForm.ShowDialog();
                 }
                 else if (e.ColumnIndex == 0)
                 {
@@ -533,11 +533,11 @@ namespace HouseClient
                     if (e.ColumnIndex > -1 && (dgv.Columns[e.ColumnIndex].Name == "FlowCount" ||
                         dgv.Columns[e.ColumnIndex].Name == "DaikanCount"))
                     {
-                        using (HouseFollowUpForm ff = new HouseFollowUpForm(data))
+                        using (HouseFollowUpForm followUpForm = new HouseFollowUpForm(data))
                         {
-                            ff.Icon = this.Icon;
-                            ff.ShowDialog();
-                            if (ff.IsSaveOk)
+                            followUpForm.Icon = this.Icon;
+                            followUpForm.ShowDialog();
+                            if (followUpForm.IsSaveOk)
                             {
                                 this.btnSearch_Click(null, null);
                             }
@@ -583,7 +583,7 @@ namespace HouseClient
 
         public void EditHouseData(DataGridViewRow row, HouseData data, bool isDeep)
         {
-            HouseEdit he = new HouseEdit();
+            HouseEdit editForm = new HouseEdit();
             // The editor works on a clone, so cancelling leaves the row's data untouched. A deep
             // copy with DbId 0 is saved as a new listing.
             HouseData dataTemp = data.Clone(isDeep);
@@ -592,21 +592,21 @@ namespace HouseClient
                 dataTemp.DbId = 0;
             }
             //此处需要进行房源的复制，避免当前操作影响其它房源操作
-            he.BindHouseData(dataTemp);
-            he.Icon = this.Icon;
-            he.Text = data.Title;
-            he.ShowDialog();
+            editForm.BindHouseData(dataTemp);
+            editForm.Icon = this.Icon;
+            editForm.Text = data.Title;
+            editForm.ShowDialog();
             this._dictDbClick.Remove(data.DbId);
-            if (he.IsSave)
+            if (editForm.IsSave)
             {
                 List<int> list = null;
                 DataGridView dgv = null;
 
                 // If the edit moved the listing between sale and rent, it leaves the old grid and
                 // the old selection list. It is added to the new list below.
-                if (dataTemp.DataType != he.OldDataType)
+                if (dataTemp.DataType != editForm.OldDataType)
                 {
-                    if (he.OldDataType == HouseDataType.出租)
+                    if (editForm.OldDataType == HouseDataType.出租)
                     {
                         list = this.rentSelList;
                         dgv = this.dataGridRent;
@@ -626,12 +626,12 @@ namespace HouseClient
                     }
                 }
 
-                data = he.CurrentData;
+                data = editForm.CurrentData;
                 if (row != null)
                 {
                     // The row's Tag is replaced even if the row was removed above, so a kept row
                     // shows the saved object.
-                    row.Tag = he.CurrentData;
+                    row.Tag = editForm.CurrentData;
                 }
 
                 HouseDbHelper.SaveHouseData(data);
@@ -770,71 +770,65 @@ namespace HouseClient
 
         private List<SiteUserInfo> GetSiteUserListByPostUser(List<PostWebSite> list, List<int> accountIndexs)
         {
-            List<SiteUserInfo> clist = new List<SiteUserInfo>(list.Count);
-            foreach (PostWebSite worker in list)
+            List<SiteUserInfo> siteUserList = new List<SiteUserInfo>(list.Count);
+            foreach (PostWebSite site in list)
             {
-                List<SiteUserInfo> nsList = SiteUserManager.Instance.GetSiteUserInfo(worker.SiteKeyName);
-                List<SiteUserInfo> hsList = null;
-                if (nsList == null)
+                List<SiteUserInfo> storedUsers = SiteUserManager.Instance.GetSiteUserInfo(site.SiteKeyName);
+                List<SiteUserInfo> siteUsers = null;
+                if (storedUsers == null)
                 {
-                    hsList = new List<SiteUserInfo>();
+                    siteUsers = new List<SiteUserInfo>();
                 }
                 else
                 {
                     // GetRange copies the list, so removals below do not touch the list kept by
                     // SiteUserManager.
-                    hsList = nsList.GetRange(0, nsList.Count);
+                    siteUsers = storedUsers.GetRange(0, storedUsers.Count);
                 }
 
-                List<PostWebSiteUser> psList = worker.Users;
+                List<PostWebSiteUser> chosenUsers = site.Users;
                 // An empty or null index list keeps every account. Otherwise accounts are kept by
-                // their position, and worker.Users itself is shrunk.
+                // their position, and site.Users itself is shrunk.
                 if (accountIndexs != null && accountIndexs.Count > 0)
                 {
-                    for (int index = psList.Count - 1; index > -1; index--)
+                    for (int index = chosenUsers.Count - 1; index > -1; index--)
                     {
-                        PostWebSiteUser tempUser = psList[index];
                         if (!accountIndexs.Contains(index))
                         {
-                            psList.RemoveAt(index);
+                            chosenUsers.RemoveAt(index);
                         }
                     }
                 }
 
                 // Stored accounts are kept only if an account with the same name and Id is still
                 // chosen. The loop runs backwards so RemoveAt does not skip entries.
-                for (int index = hsList.Count - 1; index > -1; index--)
+                for (int index = siteUsers.Count - 1; index > -1; index--)
                 {
                     bool isFind = false;
-                    int i = 0;
-                    foreach (PostWebSiteUser u in psList)
+                    foreach (PostWebSiteUser user in chosenUsers)
                     {
-                        PostWebSiteUser user = u;
-                        if (CrawlHelper.EqualsString(user.UserName, hsList[index].UserName) && hsList[index].Id == user.Id)
+                        if (CrawlHelper.EqualsString(user.UserName, siteUsers[index].UserName) && siteUsers[index].Id == user.Id)
                         {
                             isFind = true;
                             break;
                         }
-                        i++;
                     }
 
                     if (!isFind)
                     {
-                        hsList.RemoveAt(index);
+                        siteUsers.RemoveAt(index);
                     }
                 }
 
                 //添加账号
-                foreach (PostWebSiteUser u in psList)
+                foreach (PostWebSiteUser user in chosenUsers)
                 {
-                    PostWebSiteUser user = u;
                     bool has = false;
-                    foreach (SiteUserInfo sUser in hsList)
+                    foreach (SiteUserInfo siteUser in siteUsers)
                     {
-                        SiteUserInfo tmpUser = sUser;
-                        if (tmpUser.Id == user.Id && CrawlHelper.EqualsString(tmpUser.UserName, user.UserName))
+                        if (siteUser.Id == user.Id && CrawlHelper.EqualsString(siteUser.UserName, user.UserName))
                         {
-                            tmpUser.Password = user.Password;
+                            siteUser.Password = user.Password;
                             has = true;
                             break;
                         }
@@ -844,26 +838,26 @@ namespace HouseClient
                     // returned.
                     if (!has)
                     {
-                        SiteUserInfo sui = new SiteUserInfo() { Id = user.Id, Password = user.Password, SiteName = worker.SiteKeyName, UserName = user.UserName };
-                        SiteUserManager.Instance.AppendUserInfo(sui);
-                        if (!hsList.Contains(sui))
+                        SiteUserInfo newUser = new SiteUserInfo() { Id = user.Id, Password = user.Password, SiteName = site.SiteKeyName, UserName = user.UserName };
+                        SiteUserManager.Instance.AppendUserInfo(newUser);
+                        if (!siteUsers.Contains(newUser))
                         {
-                            hsList.Add(sui);
+                            siteUsers.Add(newUser);
                         }
                     }
                 }
 
-                clist.AddRange(hsList);
+                siteUserList.AddRange(siteUsers);
             }
-            return clist;
+            return siteUserList;
         }
 
         private void btnSellExpand_Click(object sender, EventArgs e)
         {
-            ImageButton cBtn = sender as ImageButton;
+            ImageButton button = sender as ImageButton;
             bool expand = false;
             XSplitContainer split = null;
-            if (cBtn == btnSellExpand)
+            if (button == btnSellExpand)
             {
                 sellExpand = !sellExpand;
                 split = this.mainSplit;
@@ -878,7 +872,7 @@ namespace HouseClient
 
             // RotateFlip changes the shared button image in place, so each click turns the arrow
             // the other way.
-            cBtn.Image.RotateFlip(RotateFlipType.Rotate180FlipX);
+            button.Image.RotateFlip(RotateFlipType.Rotate180FlipX);
 
             // 57 shows the expanded search panel and 31 the collapsed one.
             if (expand)
