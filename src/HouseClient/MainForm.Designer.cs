@@ -230,8 +230,8 @@ namespace HouseClient
             this.cbRentHouseType.SelectedIndexChanged += new System.EventHandler(this.cbHouseType_SelectedIndexChanged);
             this.cbSellIsPost.SelectedIndexChanged += new System.EventHandler(this.cbIsPost_SelectedIndexChanged);
             this.cbRentIsPost.SelectedIndexChanged += new System.EventHandler(this.cbIsPost_SelectedIndexChanged);
-            this.cbSellStatus.SelectedIndexChanged += new System.EventHandler(this.cbSell_CheckedChanged);
-            this.cbRentStatus.SelectedIndexChanged += new System.EventHandler(this.cbSell_CheckedChanged);
+            this.cbSellStatus.SelectedIndexChanged += new System.EventHandler(this.cbStatus_SelectedIndexChanged);
+            this.cbRentStatus.SelectedIndexChanged += new System.EventHandler(this.cbStatus_SelectedIndexChanged);
             this.btnClear.Click += new System.EventHandler(this.btnClear_Click);
             this.btnClearRent.Click += new System.EventHandler(this.btnClearRent_Click);
             this.btnDelete.Click += new System.EventHandler(this.btnDelete_Click);
@@ -240,10 +240,10 @@ namespace HouseClient
             this.btnRefeshPostHouse2.Click += new System.EventHandler(this.btnRefreshHouse_Click);
             this.btnSelColumn.Click += new System.EventHandler(this.btnSelColumn_Click);
             this.btnRentSelCol.Click += new System.EventHandler(this.btnSelColumn_Click);
-            this.btnSellExpand.Click += new System.EventHandler(this.btnSellExpand_Click);
-            this.btnRentExpand.Click += new System.EventHandler(this.btnSellExpand_Click);
-            this.btnSellMore.Click += new System.EventHandler(this.btnSellMore_Click);
-            this.btnRentMore.Click += new System.EventHandler(this.btnSellMore_Click);
+            this.btnSellExpand.Click += new System.EventHandler(this.btnExpand_Click);
+            this.btnRentExpand.Click += new System.EventHandler(this.btnExpand_Click);
+            this.btnSellMore.Click += new System.EventHandler(this.btnMore_Click);
+            this.btnRentMore.Click += new System.EventHandler(this.btnMore_Click);
             this.cbSellSelectAll.Click += new System.EventHandler(this.cbSellSelectAll_CheckedChanged);
             this.cbRentSelectAll.Click += new System.EventHandler(this.cbRentSelectAll_CheckedChanged);
             // 表格事件
@@ -254,7 +254,7 @@ namespace HouseClient
                 grid.CellEndEdit += new DataGridViewCellEventHandler(this.dataGrid_CellEndEdit);
                 grid.CellMouseUp += new DataGridViewCellMouseEventHandler(this.dataGrid_CellMouseUp);
                 grid.Sorted += new System.EventHandler(this.dataGrid_Sorted);
-                grid.EditingControlShowing += new DataGridViewEditingControlShowingEventHandler(this.dataGridRent_EditingControlShowing);
+                grid.EditingControlShowing += new DataGridViewEditingControlShowingEventHandler(this.dataGrid_EditingControlShowing);
             }
             // 表格右键菜单
             this.tmEdit.Text = "编辑";
@@ -267,7 +267,7 @@ namespace HouseClient
             this.cmGrid.Items.AddRange(new ToolStripItem[] { this.tmEdit, this.tmCopy, this.tmDelete, this.tsSplit1, this.tmRefresh, this.tmDeleteSiteData, this.tsSplit2, this.tmFollowUp, this.tmShare });
             foreach (ToolStripMenuItem tm in new ToolStripMenuItem[] { this.tmEdit, this.tmCopy, this.tmDelete, this.tmRefresh, this.tmDeleteSiteData, this.tmFollowUp, this.tmShare })
             {
-                tm.Click += new System.EventHandler(this.tmEdit_Click);
+                tm.Click += new System.EventHandler(this.cmGrid_ItemClick);
             }
             this.tmDeleteHouse.Text = "删除网站房源";
             this.tmDeleteHouse.Click += new System.EventHandler(this.btnDeletePostHouse_Click);

@@ -242,7 +242,7 @@ namespace HouseClient
             }
         }
 
-        private void cbSell_CheckedChanged(object sender, EventArgs e)
+        private void cbStatus_SelectedIndexChanged(object sender, EventArgs e)
         {
             this.ReSetPageIndex();
             this.btnSearch_Click(sender, e);
@@ -352,7 +352,7 @@ namespace HouseClient
             }
         }
 
-        private void tmEdit_Click(object sender, EventArgs e)
+        private void cmGrid_ItemClick(object sender, EventArgs e)
         {
             DevDataGridView dgv = this.mainTab.SelectedIndex == 0 ? this.dataGrid : this.dataGridRent;
             DataGridViewRow row = dgv.Rows[this._rowIndex];
@@ -751,7 +751,7 @@ namespace HouseClient
             btnSearch_Click(sender, e);
         }
 
-        private void dataGridRent_EditingControlShowing(object sender, DataGridViewEditingControlShowingEventArgs e)
+        private void dataGrid_EditingControlShowing(object sender, DataGridViewEditingControlShowingEventArgs e)
         {
             DataGridView dgView = sender as DataGridView;
             if (dgView.CurrentCell.OwningColumn is DataGridViewComboBoxColumn)
@@ -852,7 +852,7 @@ namespace HouseClient
             return siteUserList;
         }
 
-        private void btnSellExpand_Click(object sender, EventArgs e)
+        private void btnExpand_Click(object sender, EventArgs e)
         {
             ImageButton button = sender as ImageButton;
             bool expand = false;
@@ -906,7 +906,7 @@ namespace HouseClient
             HouseMainHelper.Import(this.Icon, this, btnSearch_Click);
         }
 
-        private void btnSellMore_Click(object sender, EventArgs e)
+        private void btnMore_Click(object sender, EventArgs e)
         {
             this.cmMore.Show(sender as Control, 0, 20);
         }
