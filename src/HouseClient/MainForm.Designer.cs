@@ -104,15 +104,15 @@ namespace HouseClient
             this.toolTip1 = new ToolTip(this.components);
             this.pnlWaiting = new Panel();
             this.pbWaiting = new PictureBox();
-            this.label24 = new Label();
+            this.lbWaiting = new Label();
             this.lbPhone = new Label();
             this.lbRentPhone = new Label();
-            this.label1 = new Label(); this.label2 = new Label(); this.label3 = new Label(); this.label4 = new Label();
-            this.label5 = new Label(); this.label6 = new Label(); this.label7 = new Label(); this.label8 = new Label();
-            this.label9 = new Label(); this.label10 = new Label(); this.label11 = new Label(); this.label12 = new Label();
-            this.label13 = new Label(); this.label14 = new Label(); this.label15 = new Label(); this.label16 = new Label();
-            this.label17 = new Label(); this.label18 = new Label(); this.label19 = new Label(); this.label20 = new Label();
-            this.label21 = new Label(); this.label22 = new Label(); this.label23 = new Label(); this.label28 = new Label();
+            this.lbSellHouseType = new Label(); this.lbAreaName = new Label(); this.lbStartSize = new Label(); this.lbEndSize = new Label();
+            this.lbStartPrice = new Label(); this.lbEndPrice = new Label(); this.lbHouseRentType = new Label(); this.lbRentArea = new Label();
+            this.lbPhoneTitle = new Label(); this.lbRentStartSize = new Label(); this.lbRentEndAreaSize = new Label(); this.lbRentStartPrice = new Label();
+            this.lbRentEndPrice = new Label(); this.lbRentHouseType = new Label(); this.lbRentPhoneTitle = new Label(); this.lbSellFloor = new Label();
+            this.lbSellFloorCount = new Label(); this.lbSellName = new Label(); this.lbSellMobileNo = new Label(); this.lbRentFloor = new Label();
+            this.lbRentFloorCount = new Label(); this.lbRentName = new Label(); this.lbRentMobileNo = new Label(); this.lbHouseType = new Label();
             this.SuspendLayout();
             // 菜单、工具栏、状态栏
             this.msMain.Dock = DockStyle.Top;
@@ -136,11 +136,11 @@ namespace HouseClient
             this.pnlNotify.Controls.Add(this.pbNotify);
             this.pnlWaiting.Size = new Size(220, 40);
             this.pnlWaiting.Visible = false;
-            this.label24.Text = "正在处理，请稍候...";
-            this.label24.Dock = DockStyle.Fill;
+            this.lbWaiting.Text = "正在处理，请稍候...";
+            this.lbWaiting.Dock = DockStyle.Fill;
             this.pbWaiting.Dock = DockStyle.Left;
             this.pbWaiting.Width = 32;
-            this.pnlWaiting.Controls.Add(this.label24);
+            this.pnlWaiting.Controls.Add(this.lbWaiting);
             this.pnlWaiting.Controls.Add(this.pbWaiting);
             // 主标签页
             this.mainTab.Dock = DockStyle.Fill;
@@ -153,24 +153,24 @@ namespace HouseClient
             this.mainRentPage.Name = "mainRentPage";
             this.mainRentPage.Text = "出租房源";
             // 出售页
-            this.InitHousePage(this.mainSellPage, this.mainSplit, this.splitContainer1, this.dataGrid, this.IsCheck, this.pgSell, this.lbPhone, this.label9,
+            this.InitHousePage(this.mainSellPage, this.mainSplit, this.splitContainer1, this.dataGrid, this.IsCheck, this.pgSell, this.lbPhone, this.lbPhoneTitle,
                 new Control[] {
-                    this.label1, this.cbSellHouseType, this.label28, this.cbHouseType, this.label2, this.txtAreaName,
-                    this.label3, this.txtStartSize, this.label4, this.txtEndSize, this.btnClear, this.btnSellExpand, this.btnSelColumn, this.label5, this.txtStartPrice, this.label6, this.txtEndPrice,
-                    this.label16, this.txtSellFloor, this.label17, this.txtSellFloorCount, this.label18, this.txtSellName, this.label19, this.txtSellMobileNo,
+                    this.lbSellHouseType, this.cbSellHouseType, this.lbHouseType, this.cbHouseType, this.lbAreaName, this.txtAreaName,
+                    this.lbStartSize, this.txtStartSize, this.lbEndSize, this.txtEndSize, this.btnClear, this.btnSellExpand, this.btnSelColumn, this.lbStartPrice, this.txtStartPrice, this.lbEndPrice, this.txtEndPrice,
+                    this.lbSellFloor, this.txtSellFloor, this.lbSellFloorCount, this.txtSellFloorCount, this.lbSellName, this.txtSellName, this.lbSellMobileNo, this.txtSellMobileNo,
                     this.cbSellStatus, this.cbSellIsPost },
                 new Control[] { this.cbSellSelectAll, this.btnDelete, this.btnRefreshHouse, this.btnSellMore });
-            this.SetLabels(new Label[] { this.label1, this.label28, this.label2, this.label3, this.label4, this.label5, this.label6, this.label16, this.label17, this.label18, this.label19 },
+            this.SetLabels(new Label[] { this.lbSellHouseType, this.lbHouseType, this.lbAreaName, this.lbStartSize, this.lbEndSize, this.lbStartPrice, this.lbEndPrice, this.lbSellFloor, this.lbSellFloorCount, this.lbSellName, this.lbSellMobileNo },
                 new string[] { "类型", "房型", "小区", "面积", "至", "价格", "至", "楼层", "总层", "业主", "电话" });
             // 出租页
-            this.InitHousePage(this.mainRentPage, this.xSplitContainer1, this.splitContainer2, this.dataGridRent, this.dataGridViewCheckBoxColumn1, this.pgRent, this.lbRentPhone, this.label15,
+            this.InitHousePage(this.mainRentPage, this.xSplitContainer1, this.splitContainer2, this.dataGridRent, this.dataGridViewCheckBoxColumn1, this.pgRent, this.lbRentPhone, this.lbRentPhoneTitle,
                 new Control[] {
-                    this.label7, this.cbHouseRentType, this.label14, this.cbRentHouseType, this.label8, this.txtRentArea,
-                    this.label10, this.txtRentStartSize, this.label11, this.txtRentEndAreaSize, this.btnClearRent, this.btnRentExpand, this.btnRentSelCol, this.label12, this.txtRentStartPrice, this.label13, this.txtRentEndPrice,
-                    this.label20, this.txtRentFloor, this.label21, this.txtRentFloorCount, this.label22, this.txtRentName, this.label23, this.txtRentMobileNo,
+                    this.lbHouseRentType, this.cbHouseRentType, this.lbRentHouseType, this.cbRentHouseType, this.lbRentArea, this.txtRentArea,
+                    this.lbRentStartSize, this.txtRentStartSize, this.lbRentEndAreaSize, this.txtRentEndAreaSize, this.btnClearRent, this.btnRentExpand, this.btnRentSelCol, this.lbRentStartPrice, this.txtRentStartPrice, this.lbRentEndPrice, this.txtRentEndPrice,
+                    this.lbRentFloor, this.txtRentFloor, this.lbRentFloorCount, this.txtRentFloorCount, this.lbRentName, this.txtRentName, this.lbRentMobileNo, this.txtRentMobileNo,
                     this.cbRentStatus, this.cbRentIsPost },
                 new Control[] { this.cbRentSelectAll, this.btnDeleteRent, this.btnRefeshPostHouse2, this.btnRentMore });
-            this.SetLabels(new Label[] { this.label7, this.label14, this.label8, this.label10, this.label11, this.label12, this.label13, this.label20, this.label21, this.label22, this.label23 },
+            this.SetLabels(new Label[] { this.lbHouseRentType, this.lbRentHouseType, this.lbRentArea, this.lbRentStartSize, this.lbRentEndAreaSize, this.lbRentStartPrice, this.lbRentEndPrice, this.lbRentFloor, this.lbRentFloorCount, this.lbRentName, this.lbRentMobileNo },
                 new string[] { "类型", "房型", "小区", "面积", "至", "租金", "至", "楼层", "总层", "业主", "电话" });
             // 查询下拉框：户型（0 不限，4 为四室以上）、类型（下标即 HouseDataSubType）、状态、是否已发布
             foreach (ComboBox cb in new ComboBox[] { this.cbHouseType, this.cbRentHouseType })
