@@ -27,10 +27,10 @@ namespace HouseClient
             this.mainSellPage = new TabPage();
             this.mainRentPage = new TabPage();
             this.mainListView = new ListView();
-            this.mainSplit = new XSplitContainer();
-            this.xSplitContainer1 = new XSplitContainer();
-            this.splitContainer1 = new SplitContainer();
-            this.splitContainer2 = new SplitContainer();
+            this.sellSplit = new XSplitContainer();
+            this.rentSplit = new XSplitContainer();
+            this.sellGridSplit = new SplitContainer();
+            this.rentGridSplit = new SplitContainer();
             this.panelRight = new Panel();
             this.cbHouseType = new ComboBox();
             this.cbRentHouseType = new ComboBox();
@@ -71,11 +71,11 @@ namespace HouseClient
             this.btnSellMore = new ButtonXP();
             this.btnRentMore = new ButtonXP();
             this.btnRefreshHouse = new ButtonXP();
-            this.btnRefeshPostHouse2 = new ButtonXP();
+            this.btnRefreshRentHouse = new ButtonXP();
             this.dataGrid = new DevDataGridView();
             this.dataGridRent = new DevDataGridView();
             this.IsCheck = new DataGridViewCheckBoxColumn();
-            this.dataGridViewCheckBoxColumn1 = new DataGridViewCheckBoxColumn();
+            this.rentCheckColumn = new DataGridViewCheckBoxColumn();
             this.pgSell = new Pager();
             this.pgRent = new Pager();
             this.cmGrid = new ContextMenuStrip(this.components);
@@ -101,7 +101,7 @@ namespace HouseClient
             this.pbNotify = new PictureBox();
             this.lbNotify = new Label();
             this.pnlMarquee = new MarqueePanel();
-            this.toolTip1 = new ToolTip(this.components);
+            this.tabToolTip = new ToolTip(this.components);
             this.pnlWaiting = new Panel();
             this.pbWaiting = new PictureBox();
             this.lbWaiting = new Label();
@@ -153,7 +153,7 @@ namespace HouseClient
             this.mainRentPage.Name = "mainRentPage";
             this.mainRentPage.Text = "出租房源";
             // 出售页
-            this.InitHousePage(this.mainSellPage, this.mainSplit, this.splitContainer1, this.dataGrid, this.IsCheck, this.pgSell, this.lbPhone, this.lbPhoneTitle,
+            this.InitHousePage(this.mainSellPage, this.sellSplit, this.sellGridSplit, this.dataGrid, this.IsCheck, this.pgSell, this.lbPhone, this.lbPhoneTitle,
                 new Control[] {
                     this.lbSellHouseType, this.cbSellHouseType, this.lbHouseType, this.cbHouseType, this.lbAreaName, this.txtAreaName,
                     this.lbStartSize, this.txtStartSize, this.lbEndSize, this.txtEndSize, this.btnClear, this.btnSellExpand, this.btnSelColumn, this.lbStartPrice, this.txtStartPrice, this.lbEndPrice, this.txtEndPrice,
@@ -163,13 +163,13 @@ namespace HouseClient
             this.SetLabels(new Label[] { this.lbSellHouseType, this.lbHouseType, this.lbAreaName, this.lbStartSize, this.lbEndSize, this.lbStartPrice, this.lbEndPrice, this.lbSellFloor, this.lbSellFloorCount, this.lbSellName, this.lbSellMobileNo },
                 new string[] { "类型", "房型", "小区", "面积", "至", "价格", "至", "楼层", "总层", "业主", "电话" });
             // 出租页
-            this.InitHousePage(this.mainRentPage, this.xSplitContainer1, this.splitContainer2, this.dataGridRent, this.dataGridViewCheckBoxColumn1, this.pgRent, this.lbRentPhone, this.lbRentPhoneTitle,
+            this.InitHousePage(this.mainRentPage, this.rentSplit, this.rentGridSplit, this.dataGridRent, this.rentCheckColumn, this.pgRent, this.lbRentPhone, this.lbRentPhoneTitle,
                 new Control[] {
                     this.lbHouseRentType, this.cbHouseRentType, this.lbRentHouseType, this.cbRentHouseType, this.lbRentArea, this.txtRentArea,
                     this.lbRentStartSize, this.txtRentStartSize, this.lbRentEndAreaSize, this.txtRentEndAreaSize, this.btnClearRent, this.btnRentExpand, this.btnRentSelCol, this.lbRentStartPrice, this.txtRentStartPrice, this.lbRentEndPrice, this.txtRentEndPrice,
                     this.lbRentFloor, this.txtRentFloor, this.lbRentFloorCount, this.txtRentFloorCount, this.lbRentName, this.txtRentName, this.lbRentMobileNo, this.txtRentMobileNo,
                     this.cbRentStatus, this.cbRentIsPost },
-                new Control[] { this.cbRentSelectAll, this.btnDeleteRent, this.btnRefeshPostHouse2, this.btnRentMore });
+                new Control[] { this.cbRentSelectAll, this.btnDeleteRent, this.btnRefreshRentHouse, this.btnRentMore });
             this.SetLabels(new Label[] { this.lbHouseRentType, this.lbRentHouseType, this.lbRentArea, this.lbRentStartSize, this.lbRentEndAreaSize, this.lbRentStartPrice, this.lbRentEndPrice, this.lbRentFloor, this.lbRentFloorCount, this.lbRentName, this.lbRentMobileNo },
                 new string[] { "类型", "房型", "小区", "面积", "至", "租金", "至", "楼层", "总层", "业主", "电话" });
             // 查询下拉框：户型（0 不限，4 为四室以上）、类型（下标即 HouseDataSubType）、状态、是否已发布
@@ -202,7 +202,7 @@ namespace HouseClient
             this.btnSelColumn.Text = "列";
             this.btnRentSelCol.Text = "列";
             this.btnRefreshHouse.Text = "刷新";
-            this.btnRefeshPostHouse2.Text = "刷新";
+            this.btnRefreshRentHouse.Text = "刷新";
             this.btnSellMore.Text = "更多";
             this.btnRentMore.Text = "更多";
             // 查询条件事件
@@ -237,7 +237,7 @@ namespace HouseClient
             this.btnDelete.Click += new System.EventHandler(this.btnDelete_Click);
             this.btnDeleteRent.Click += new System.EventHandler(this.btnDeleteRent_Click);
             this.btnRefreshHouse.Click += new System.EventHandler(this.btnRefreshHouse_Click);
-            this.btnRefeshPostHouse2.Click += new System.EventHandler(this.btnRefreshHouse_Click);
+            this.btnRefreshRentHouse.Click += new System.EventHandler(this.btnRefreshHouse_Click);
             this.btnSelColumn.Click += new System.EventHandler(this.btnSelColumn_Click);
             this.btnRentSelCol.Click += new System.EventHandler(this.btnSelColumn_Click);
             this.btnSellExpand.Click += new System.EventHandler(this.btnExpand_Click);
@@ -286,7 +286,7 @@ namespace HouseClient
             this.cmNotifyIcon.Items.AddRange(new ToolStripItem[] { this.cmNotifyIconLogin, this.cmNotifyIconExit });
             this.niTip.ContextMenuStrip = this.cmNotifyIcon;
             this.niTip.MouseDoubleClick += new MouseEventHandler(this.niTip_MouseDoubleClick);
-            this.toolTip1.Popup += new PopupEventHandler(this.toolTip1_Popup);
+            this.tabToolTip.Popup += new PopupEventHandler(this.tabToolTip_Popup);
             // MainForm
             this.ClientSize = new Size(1024, 700);
             this.Controls.Add(this.pnlWaiting);

@@ -860,13 +860,13 @@ namespace HouseClient
             if (button == btnSellExpand)
             {
                 sellExpand = !sellExpand;
-                split = this.mainSplit;
+                split = this.sellSplit;
                 expand = sellExpand;
             }
             else
             {
                 rentExpand = !rentExpand;
-                split = this.xSplitContainer1;
+                split = this.rentSplit;
                 expand = rentExpand;
             }
 

@@ -69,8 +69,8 @@ namespace HouseClient
             this.ShowTipHandler = new Action<string>(this.ShowTip);
             this.flashTip = new HouseClient.UI.FlashTip(this.lbNotify, this.pnlNotify);
             this.ShowNotiryWindowHandler = new Action<string>(this.ShowNotiryWindowProc);
-            this.mainSplit.SplitterDistance = 31;
-            this.xSplitContainer1.SplitterDistance = 31;
+            this.sellSplit.SplitterDistance = 31;
+            this.rentSplit.SplitterDistance = 31;
             this.pbNotify.Image = ResourceManager.GetImage("Images.Info.png");
             this.cmNotifyIconExit.Image = ResourceManager.GetImage("Images.Logout.png");
             this.cmNotifyIconLogin.Image = ResourceManager.GetImage("Images.Nav.s_105.png");
@@ -301,7 +301,7 @@ namespace HouseClient
             }
         }
 
-        private void toolTip1_Popup(object sender, PopupEventArgs e)
+        private void tabToolTip_Popup(object sender, PopupEventArgs e)
         {
             // Tooltips show only over tabs after the first two fixed list pages.
             if (this.mainTab.TabCount <= 2)
