@@ -320,8 +320,8 @@ public static class Program
 
     public static void ShowWindowForAnycase(String title)
     {
-        IntPtr FMAINTASK = FindWindow(null, title);
-        ShowWindow(FMAINTASK, SW_RESTORE);
-        SwitchToThisWindow(FMAINTASK, true);
+        IntPtr windowHandle = FindWindow(null, title);
+        ShowWindow(windowHandle, SW_RESTORE);
+        SwitchToThisWindow(windowHandle, true);
     }
 }
