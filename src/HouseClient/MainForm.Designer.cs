@@ -74,7 +74,7 @@ namespace HouseClient
             this.btnRefreshRentHouse = new ButtonXP();
             this.dataGrid = new DevDataGridView();
             this.dataGridRent = new DevDataGridView();
-            this.IsCheck = new DataGridViewCheckBoxColumn();
+            this.sellCheckColumn = new DataGridViewCheckBoxColumn();
             this.rentCheckColumn = new DataGridViewCheckBoxColumn();
             this.pgSell = new Pager();
             this.pgRent = new Pager();
@@ -153,7 +153,7 @@ namespace HouseClient
             this.mainRentPage.Name = "mainRentPage";
             this.mainRentPage.Text = "出租房源";
             // 出售页
-            this.InitHousePage(this.mainSellPage, this.sellSplit, this.sellGridSplit, this.dataGrid, this.IsCheck, this.pgSell, this.lbPhone, this.lbPhoneTitle,
+            this.InitHousePage(this.mainSellPage, this.sellSplit, this.sellGridSplit, this.dataGrid, this.sellCheckColumn, this.pgSell, this.lbPhone, this.lbPhoneTitle,
                 new Control[] {
                     this.lbSellHouseType, this.cbSellHouseType, this.lbHouseType, this.cbHouseType, this.lbAreaName, this.txtAreaName,
                     this.lbStartSize, this.txtStartSize, this.lbEndSize, this.txtEndSize, this.btnClear, this.btnSellExpand, this.btnSelColumn, this.lbStartPrice, this.txtStartPrice, this.lbEndPrice, this.txtEndPrice,
@@ -325,7 +325,7 @@ namespace HouseClient
             gridSplit.Orientation = Orientation.Horizontal;
             gridSplit.FixedPanel = FixedPanel.Panel2;
             checkColumn.HeaderText = "";
-            checkColumn.Name = checkColumn == this.IsCheck ? "IsCheck" : "dataGridViewCheckBoxColumn1";
+            checkColumn.Name = checkColumn == this.sellCheckColumn ? "IsCheck" : "dataGridViewCheckBoxColumn1";
             checkColumn.Width = 30;
             grid.Columns.Add(checkColumn);
             grid.Dock = DockStyle.Fill;

@@ -237,7 +237,7 @@ namespace HouseClient
         /// <summary>
         /// 当前选中界面下Tab的Index
         /// </summary>
-        public Int32 CurSelectTableIndex
+        public Int32 CurSelectTabIndex
         {
             get { return mainTab.SelectedIndex; }
         }
@@ -260,7 +260,7 @@ namespace HouseClient
                     // reply cannot overwrite the current list. The waiting panel is hidden either
                     // way.
                     if ((Int32)pack.Req.SubType == CurSelectHouseType &&
-                        (Int32)pack.Req.Type == CurSelectTableIndex)
+                        (Int32)pack.Req.Type == CurSelectTabIndex)
                     {
                         List<Int32> selectList = null;
                         Pager pager = null;

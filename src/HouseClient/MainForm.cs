@@ -235,7 +235,7 @@ namespace HouseClient
         private ImageButton btnRentSelCol;
         private SplitContainer sellGridSplit;
         private DevDataGridView dataGrid;
-        private System.Windows.Forms.DataGridViewCheckBoxColumn IsCheck;
+        private System.Windows.Forms.DataGridViewCheckBoxColumn sellCheckColumn;
         private Pager pgSell;
         private System.Windows.Forms.Label lbPhone;
         private System.Windows.Forms.Label lbPhoneTitle;
