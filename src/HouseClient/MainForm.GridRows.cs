@@ -735,9 +735,9 @@ namespace HouseClient
             }
             else
             {
-                foreach (int data in list)
+                foreach (int houseId in list)
                 {
-                    HouseDbHelper.Delete(data);
+                    HouseDbHelper.Delete(houseId);
                 }
             }
         }
