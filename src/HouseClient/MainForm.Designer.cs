@@ -27,10 +27,10 @@ namespace HouseClient
             this.mainSellPage = new TabPage();
             this.mainRentPage = new TabPage();
             this.mainListView = new ListView();
-            this.mainSplit = new XSplitContainer();
-            this.xSplitContainer1 = new XSplitContainer();
-            this.splitContainer1 = new SplitContainer();
-            this.splitContainer2 = new SplitContainer();
+            this.sellSplit = new XSplitContainer();
+            this.rentSplit = new XSplitContainer();
+            this.sellGridSplit = new SplitContainer();
+            this.rentGridSplit = new SplitContainer();
             this.panelRight = new Panel();
             this.cbHouseType = new ComboBox();
             this.cbRentHouseType = new ComboBox();
@@ -71,11 +71,11 @@ namespace HouseClient
             this.btnSellMore = new ButtonXP();
             this.btnRentMore = new ButtonXP();
             this.btnRefreshHouse = new ButtonXP();
-            this.btnRefeshPostHouse2 = new ButtonXP();
+            this.btnRefreshRentHouse = new ButtonXP();
             this.dataGrid = new DevDataGridView();
             this.dataGridRent = new DevDataGridView();
-            this.IsCheck = new DataGridViewCheckBoxColumn();
-            this.dataGridViewCheckBoxColumn1 = new DataGridViewCheckBoxColumn();
+            this.sellCheckColumn = new DataGridViewCheckBoxColumn();
+            this.rentCheckColumn = new DataGridViewCheckBoxColumn();
             this.pgSell = new Pager();
             this.pgRent = new Pager();
             this.cmGrid = new ContextMenuStrip(this.components);
@@ -101,18 +101,18 @@ namespace HouseClient
             this.pbNotify = new PictureBox();
             this.lbNotify = new Label();
             this.pnlMarquee = new MarqueePanel();
-            this.toolTip1 = new ToolTip(this.components);
+            this.tabToolTip = new ToolTip(this.components);
             this.pnlWaiting = new Panel();
             this.pbWaiting = new PictureBox();
-            this.label24 = new Label();
+            this.lbWaiting = new Label();
             this.lbPhone = new Label();
             this.lbRentPhone = new Label();
-            this.label1 = new Label(); this.label2 = new Label(); this.label3 = new Label(); this.label4 = new Label();
-            this.label5 = new Label(); this.label6 = new Label(); this.label7 = new Label(); this.label8 = new Label();
-            this.label9 = new Label(); this.label10 = new Label(); this.label11 = new Label(); this.label12 = new Label();
-            this.label13 = new Label(); this.label14 = new Label(); this.label15 = new Label(); this.label16 = new Label();
-            this.label17 = new Label(); this.label18 = new Label(); this.label19 = new Label(); this.label20 = new Label();
-            this.label21 = new Label(); this.label22 = new Label(); this.label23 = new Label(); this.label28 = new Label();
+            this.lbSellHouseType = new Label(); this.lbAreaName = new Label(); this.lbStartSize = new Label(); this.lbEndSize = new Label();
+            this.lbStartPrice = new Label(); this.lbEndPrice = new Label(); this.lbHouseRentType = new Label(); this.lbRentArea = new Label();
+            this.lbPhoneTitle = new Label(); this.lbRentStartSize = new Label(); this.lbRentEndAreaSize = new Label(); this.lbRentStartPrice = new Label();
+            this.lbRentEndPrice = new Label(); this.lbRentHouseType = new Label(); this.lbRentPhoneTitle = new Label(); this.lbSellFloor = new Label();
+            this.lbSellFloorCount = new Label(); this.lbSellName = new Label(); this.lbSellMobileNo = new Label(); this.lbRentFloor = new Label();
+            this.lbRentFloorCount = new Label(); this.lbRentName = new Label(); this.lbRentMobileNo = new Label(); this.lbHouseType = new Label();
             this.SuspendLayout();
             // 菜单、工具栏、状态栏
             this.msMain.Dock = DockStyle.Top;
@@ -136,11 +136,11 @@ namespace HouseClient
             this.pnlNotify.Controls.Add(this.pbNotify);
             this.pnlWaiting.Size = new Size(220, 40);
             this.pnlWaiting.Visible = false;
-            this.label24.Text = "正在处理，请稍候...";
-            this.label24.Dock = DockStyle.Fill;
+            this.lbWaiting.Text = "正在处理，请稍候...";
+            this.lbWaiting.Dock = DockStyle.Fill;
             this.pbWaiting.Dock = DockStyle.Left;
             this.pbWaiting.Width = 32;
-            this.pnlWaiting.Controls.Add(this.label24);
+            this.pnlWaiting.Controls.Add(this.lbWaiting);
             this.pnlWaiting.Controls.Add(this.pbWaiting);
             // 主标签页
             this.mainTab.Dock = DockStyle.Fill;
@@ -153,24 +153,24 @@ namespace HouseClient
             this.mainRentPage.Name = "mainRentPage";
             this.mainRentPage.Text = "出租房源";
             // 出售页
-            this.InitHousePage(this.mainSellPage, this.mainSplit, this.splitContainer1, this.dataGrid, this.IsCheck, this.pgSell, this.lbPhone, this.label9,
+            this.InitHousePage(this.mainSellPage, this.sellSplit, this.sellGridSplit, this.dataGrid, this.sellCheckColumn, this.pgSell, this.lbPhone, this.lbPhoneTitle,
                 new Control[] {
-                    this.label1, this.cbSellHouseType, this.label28, this.cbHouseType, this.label2, this.txtAreaName,
-                    this.label3, this.txtStartSize, this.label4, this.txtEndSize, this.btnClear, this.btnSellExpand, this.btnSelColumn, this.label5, this.txtStartPrice, this.label6, this.txtEndPrice,
-                    this.label16, this.txtSellFloor, this.label17, this.txtSellFloorCount, this.label18, this.txtSellName, this.label19, this.txtSellMobileNo,
+                    this.lbSellHouseType, this.cbSellHouseType, this.lbHouseType, this.cbHouseType, this.lbAreaName, this.txtAreaName,
+                    this.lbStartSize, this.txtStartSize, this.lbEndSize, this.txtEndSize, this.btnClear, this.btnSellExpand, this.btnSelColumn, this.lbStartPrice, this.txtStartPrice, this.lbEndPrice, this.txtEndPrice,
+                    this.lbSellFloor, this.txtSellFloor, this.lbSellFloorCount, this.txtSellFloorCount, this.lbSellName, this.txtSellName, this.lbSellMobileNo, this.txtSellMobileNo,
                     this.cbSellStatus, this.cbSellIsPost },
                 new Control[] { this.cbSellSelectAll, this.btnDelete, this.btnRefreshHouse, this.btnSellMore });
-            this.SetLabels(new Label[] { this.label1, this.label28, this.label2, this.label3, this.label4, this.label5, this.label6, this.label16, this.label17, this.label18, this.label19 },
+            this.SetLabels(new Label[] { this.lbSellHouseType, this.lbHouseType, this.lbAreaName, this.lbStartSize, this.lbEndSize, this.lbStartPrice, this.lbEndPrice, this.lbSellFloor, this.lbSellFloorCount, this.lbSellName, this.lbSellMobileNo },
                 new string[] { "类型", "房型", "小区", "面积", "至", "价格", "至", "楼层", "总层", "业主", "电话" });
             // 出租页
-            this.InitHousePage(this.mainRentPage, this.xSplitContainer1, this.splitContainer2, this.dataGridRent, this.dataGridViewCheckBoxColumn1, this.pgRent, this.lbRentPhone, this.label15,
+            this.InitHousePage(this.mainRentPage, this.rentSplit, this.rentGridSplit, this.dataGridRent, this.rentCheckColumn, this.pgRent, this.lbRentPhone, this.lbRentPhoneTitle,
                 new Control[] {
-                    this.label7, this.cbHouseRentType, this.label14, this.cbRentHouseType, this.label8, this.txtRentArea,
-                    this.label10, this.txtRentStartSize, this.label11, this.txtRentEndAreaSize, this.btnClearRent, this.btnRentExpand, this.btnRentSelCol, this.label12, this.txtRentStartPrice, this.label13, this.txtRentEndPrice,
-                    this.label20, this.txtRentFloor, this.label21, this.txtRentFloorCount, this.label22, this.txtRentName, this.label23, this.txtRentMobileNo,
+                    this.lbHouseRentType, this.cbHouseRentType, this.lbRentHouseType, this.cbRentHouseType, this.lbRentArea, this.txtRentArea,
+                    this.lbRentStartSize, this.txtRentStartSize, this.lbRentEndAreaSize, this.txtRentEndAreaSize, this.btnClearRent, this.btnRentExpand, this.btnRentSelCol, this.lbRentStartPrice, this.txtRentStartPrice, this.lbRentEndPrice, this.txtRentEndPrice,
+                    this.lbRentFloor, this.txtRentFloor, this.lbRentFloorCount, this.txtRentFloorCount, this.lbRentName, this.txtRentName, this.lbRentMobileNo, this.txtRentMobileNo,
                     this.cbRentStatus, this.cbRentIsPost },
-                new Control[] { this.cbRentSelectAll, this.btnDeleteRent, this.btnRefeshPostHouse2, this.btnRentMore });
-            this.SetLabels(new Label[] { this.label7, this.label14, this.label8, this.label10, this.label11, this.label12, this.label13, this.label20, this.label21, this.label22, this.label23 },
+                new Control[] { this.cbRentSelectAll, this.btnDeleteRent, this.btnRefreshRentHouse, this.btnRentMore });
+            this.SetLabels(new Label[] { this.lbHouseRentType, this.lbRentHouseType, this.lbRentArea, this.lbRentStartSize, this.lbRentEndAreaSize, this.lbRentStartPrice, this.lbRentEndPrice, this.lbRentFloor, this.lbRentFloorCount, this.lbRentName, this.lbRentMobileNo },
                 new string[] { "类型", "房型", "小区", "面积", "至", "租金", "至", "楼层", "总层", "业主", "电话" });
             // 查询下拉框：户型（0 不限，4 为四室以上）、类型（下标即 HouseDataSubType）、状态、是否已发布
             foreach (ComboBox cb in new ComboBox[] { this.cbHouseType, this.cbRentHouseType })
@@ -202,7 +202,7 @@ namespace HouseClient
             this.btnSelColumn.Text = "列";
             this.btnRentSelCol.Text = "列";
             this.btnRefreshHouse.Text = "刷新";
-            this.btnRefeshPostHouse2.Text = "刷新";
+            this.btnRefreshRentHouse.Text = "刷新";
             this.btnSellMore.Text = "更多";
             this.btnRentMore.Text = "更多";
             // 查询条件事件
@@ -230,20 +230,20 @@ namespace HouseClient
             this.cbRentHouseType.SelectedIndexChanged += new System.EventHandler(this.cbHouseType_SelectedIndexChanged);
             this.cbSellIsPost.SelectedIndexChanged += new System.EventHandler(this.cbIsPost_SelectedIndexChanged);
             this.cbRentIsPost.SelectedIndexChanged += new System.EventHandler(this.cbIsPost_SelectedIndexChanged);
-            this.cbSellStatus.SelectedIndexChanged += new System.EventHandler(this.cbSell_CheckedChanged);
-            this.cbRentStatus.SelectedIndexChanged += new System.EventHandler(this.cbSell_CheckedChanged);
+            this.cbSellStatus.SelectedIndexChanged += new System.EventHandler(this.cbStatus_SelectedIndexChanged);
+            this.cbRentStatus.SelectedIndexChanged += new System.EventHandler(this.cbStatus_SelectedIndexChanged);
             this.btnClear.Click += new System.EventHandler(this.btnClear_Click);
             this.btnClearRent.Click += new System.EventHandler(this.btnClearRent_Click);
             this.btnDelete.Click += new System.EventHandler(this.btnDelete_Click);
             this.btnDeleteRent.Click += new System.EventHandler(this.btnDeleteRent_Click);
             this.btnRefreshHouse.Click += new System.EventHandler(this.btnRefreshHouse_Click);
-            this.btnRefeshPostHouse2.Click += new System.EventHandler(this.btnRefreshHouse_Click);
+            this.btnRefreshRentHouse.Click += new System.EventHandler(this.btnRefreshHouse_Click);
             this.btnSelColumn.Click += new System.EventHandler(this.btnSelColumn_Click);
             this.btnRentSelCol.Click += new System.EventHandler(this.btnSelColumn_Click);
-            this.btnSellExpand.Click += new System.EventHandler(this.btnSellExpand_Click);
-            this.btnRentExpand.Click += new System.EventHandler(this.btnSellExpand_Click);
-            this.btnSellMore.Click += new System.EventHandler(this.btnSellMore_Click);
-            this.btnRentMore.Click += new System.EventHandler(this.btnSellMore_Click);
+            this.btnSellExpand.Click += new System.EventHandler(this.btnExpand_Click);
+            this.btnRentExpand.Click += new System.EventHandler(this.btnExpand_Click);
+            this.btnSellMore.Click += new System.EventHandler(this.btnMore_Click);
+            this.btnRentMore.Click += new System.EventHandler(this.btnMore_Click);
             this.cbSellSelectAll.Click += new System.EventHandler(this.cbSellSelectAll_CheckedChanged);
             this.cbRentSelectAll.Click += new System.EventHandler(this.cbRentSelectAll_CheckedChanged);
             // 表格事件
@@ -254,7 +254,7 @@ namespace HouseClient
                 grid.CellEndEdit += new DataGridViewCellEventHandler(this.dataGrid_CellEndEdit);
                 grid.CellMouseUp += new DataGridViewCellMouseEventHandler(this.dataGrid_CellMouseUp);
                 grid.Sorted += new System.EventHandler(this.dataGrid_Sorted);
-                grid.EditingControlShowing += new DataGridViewEditingControlShowingEventHandler(this.dataGridRent_EditingControlShowing);
+                grid.EditingControlShowing += new DataGridViewEditingControlShowingEventHandler(this.dataGrid_EditingControlShowing);
             }
             // 表格右键菜单
             this.tmEdit.Text = "编辑";
@@ -267,7 +267,7 @@ namespace HouseClient
             this.cmGrid.Items.AddRange(new ToolStripItem[] { this.tmEdit, this.tmCopy, this.tmDelete, this.tsSplit1, this.tmRefresh, this.tmDeleteSiteData, this.tsSplit2, this.tmFollowUp, this.tmShare });
             foreach (ToolStripMenuItem tm in new ToolStripMenuItem[] { this.tmEdit, this.tmCopy, this.tmDelete, this.tmRefresh, this.tmDeleteSiteData, this.tmFollowUp, this.tmShare })
             {
-                tm.Click += new System.EventHandler(this.tmEdit_Click);
+                tm.Click += new System.EventHandler(this.cmGrid_ItemClick);
             }
             this.tmDeleteHouse.Text = "删除网站房源";
             this.tmDeleteHouse.Click += new System.EventHandler(this.btnDeletePostHouse_Click);
@@ -286,7 +286,7 @@ namespace HouseClient
             this.cmNotifyIcon.Items.AddRange(new ToolStripItem[] { this.cmNotifyIconLogin, this.cmNotifyIconExit });
             this.niTip.ContextMenuStrip = this.cmNotifyIcon;
             this.niTip.MouseDoubleClick += new MouseEventHandler(this.niTip_MouseDoubleClick);
-            this.toolTip1.Popup += new PopupEventHandler(this.toolTip1_Popup);
+            this.tabToolTip.Popup += new PopupEventHandler(this.tabToolTip_Popup);
             // MainForm
             this.ClientSize = new Size(1024, 700);
             this.Controls.Add(this.pnlWaiting);
@@ -325,7 +325,7 @@ namespace HouseClient
             gridSplit.Orientation = Orientation.Horizontal;
             gridSplit.FixedPanel = FixedPanel.Panel2;
             checkColumn.HeaderText = "";
-            checkColumn.Name = checkColumn == this.IsCheck ? "IsCheck" : "dataGridViewCheckBoxColumn1";
+            checkColumn.Name = checkColumn == this.sellCheckColumn ? "IsCheck" : "dataGridViewCheckBoxColumn1";
             checkColumn.Width = 30;
             grid.Columns.Add(checkColumn);
             grid.Dock = DockStyle.Fill;

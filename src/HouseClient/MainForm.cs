@@ -142,19 +142,19 @@ namespace HouseClient
         private System.Windows.Forms.TabControl mainTab;
         private System.Windows.Forms.TabPage mainSellPage;
         private System.Windows.Forms.ListView mainListView;
-        private XSplitContainer mainSplit;
-        private System.Windows.Forms.Label label1;
+        private XSplitContainer sellSplit;
+        private System.Windows.Forms.Label lbSellHouseType;
         private System.Windows.Forms.ComboBox cbHouseType;
         private System.Windows.Forms.TextBox txtAreaName;
-        private System.Windows.Forms.Label label2;
+        private System.Windows.Forms.Label lbAreaName;
         private NumericTextBox txtStartSize;
-        private System.Windows.Forms.Label label3;
+        private System.Windows.Forms.Label lbStartSize;
         private NumericTextBox txtEndSize;
-        private System.Windows.Forms.Label label4;
+        private System.Windows.Forms.Label lbEndSize;
         private NumericTextBox txtEndPrice;
         private NumericTextBox txtStartPrice;
-        private System.Windows.Forms.Label label6;
-        private System.Windows.Forms.Label label5;
+        private System.Windows.Forms.Label lbEndPrice;
+        private System.Windows.Forms.Label lbStartPrice;
         private System.Windows.Forms.Panel pnlNotify;
         private System.Windows.Forms.PictureBox pbNotify;
         private System.Windows.Forms.Label lbNotify;
@@ -165,7 +165,7 @@ namespace HouseClient
         private ImageButton btnClear;
         private ImageButton btnDelete;
         private System.Windows.Forms.TabPage mainRentPage;
-        private XSplitContainer xSplitContainer1;
+        private XSplitContainer rentSplit;
         private ImageButton btnDeleteRent;
         private ImageButton btnClearRent;
         private NumericTextBox txtRentEndPrice;
@@ -173,23 +173,23 @@ namespace HouseClient
         private NumericTextBox txtRentEndAreaSize;
         private NumericTextBox txtRentStartSize;
         private System.Windows.Forms.ComboBox cbRentHouseType;
-        private System.Windows.Forms.Label label7;
+        private System.Windows.Forms.Label lbHouseRentType;
         private System.Windows.Forms.TextBox txtRentArea;
-        private System.Windows.Forms.Label label8;
-        private System.Windows.Forms.Label label10;
-        private System.Windows.Forms.Label label11;
-        private System.Windows.Forms.Label label12;
-        private System.Windows.Forms.Label label13;
+        private System.Windows.Forms.Label lbRentArea;
+        private System.Windows.Forms.Label lbRentStartSize;
+        private System.Windows.Forms.Label lbRentEndAreaSize;
+        private System.Windows.Forms.Label lbRentStartPrice;
+        private System.Windows.Forms.Label lbRentEndPrice;
         private ButtonXP cbSellSelectAll;
         private ButtonXP cbRentSelectAll;
-        private System.Windows.Forms.ToolTip toolTip1;
+        private System.Windows.Forms.ToolTip tabToolTip;
         private MarqueePanel pnlMarquee;
         private System.Windows.Forms.ComboBox cbSellHouseType;
-        private System.Windows.Forms.Label label28;
+        private System.Windows.Forms.Label lbHouseType;
         private System.Windows.Forms.ComboBox cbHouseRentType;
-        private System.Windows.Forms.Label label14;
+        private System.Windows.Forms.Label lbRentHouseType;
         private ButtonXP btnRentMore;
-        private ButtonXP btnRefeshPostHouse2;
+        private ButtonXP btnRefreshRentHouse;
         private System.Windows.Forms.ContextMenuStrip cmGrid;
         private System.Windows.Forms.ToolStripMenuItem tmEdit;
         private System.Windows.Forms.ToolStripMenuItem tmCopy;
@@ -211,20 +211,20 @@ namespace HouseClient
         private ImageButton btnSellExpand;
         private NumericTextBox txtSellFloorCount;
         private NumericTextBox txtSellFloor;
-        private System.Windows.Forms.Label label17;
-        private System.Windows.Forms.Label label16;
-        private System.Windows.Forms.Label label18;
-        private System.Windows.Forms.Label label19;
+        private System.Windows.Forms.Label lbSellFloorCount;
+        private System.Windows.Forms.Label lbSellFloor;
+        private System.Windows.Forms.Label lbSellName;
+        private System.Windows.Forms.Label lbSellMobileNo;
         private System.Windows.Forms.TextBox txtSellMobileNo;
         private System.Windows.Forms.TextBox txtSellName;
         private System.Windows.Forms.TextBox txtRentMobileNo;
         private System.Windows.Forms.TextBox txtRentName;
         private NumericTextBox txtRentFloorCount;
         private NumericTextBox txtRentFloor;
-        private System.Windows.Forms.Label label20;
-        private System.Windows.Forms.Label label21;
-        private System.Windows.Forms.Label label22;
-        private System.Windows.Forms.Label label23;
+        private System.Windows.Forms.Label lbRentFloor;
+        private System.Windows.Forms.Label lbRentFloorCount;
+        private System.Windows.Forms.Label lbRentName;
+        private System.Windows.Forms.Label lbRentMobileNo;
         private ImageButton btnRentExpand;
         private System.Windows.Forms.Panel panelRight;
         private System.Windows.Forms.ToolStripSeparator tsSplit2;
@@ -232,20 +232,20 @@ namespace HouseClient
         private System.Windows.Forms.ToolStripMenuItem tmShare;
         private ImageButton btnSelColumn;
         private ImageButton btnRentSelCol;
-        private SplitContainer splitContainer1;
+        private SplitContainer sellGridSplit;
         private DevDataGridView dataGrid;
-        private System.Windows.Forms.DataGridViewCheckBoxColumn IsCheck;
+        private System.Windows.Forms.DataGridViewCheckBoxColumn sellCheckColumn;
         private Pager pgSell;
         private System.Windows.Forms.Label lbPhone;
-        private System.Windows.Forms.Label label9;
-        private SplitContainer splitContainer2;
+        private System.Windows.Forms.Label lbPhoneTitle;
+        private SplitContainer rentGridSplit;
         private DevDataGridView dataGridRent;
-        private System.Windows.Forms.DataGridViewCheckBoxColumn dataGridViewCheckBoxColumn1;
+        private System.Windows.Forms.DataGridViewCheckBoxColumn rentCheckColumn;
         private Pager pgRent;
         private System.Windows.Forms.Label lbRentPhone;
-        private System.Windows.Forms.Label label15;
+        private System.Windows.Forms.Label lbRentPhoneTitle;
         private System.Windows.Forms.Panel pnlWaiting;
-        private System.Windows.Forms.Label label24;
+        private System.Windows.Forms.Label lbWaiting;
         private System.Windows.Forms.PictureBox pbWaiting;
         private bool _isShow;
         private SelectPostSite tempRefreshForm;
@@ -282,7 +282,7 @@ namespace HouseClient
             // The list view shows the 32-pixel images and the tabs show the 16-pixel ones.
             mainListView.LargeImageList = _bigImageList;
             mainTab.ImageList = _smallImageList;
-            int imgHash = 0;
+            int imageIndex = 0;
             XmlDocument doc = ResourceManager.GetXmlDocument("Toolbar.xml");
             if (doc != null && doc.DocumentElement != null)
             {
@@ -296,8 +296,8 @@ namespace HouseClient
                     // in document order, so the third toolbar node gets index 2. If two nodes
                     // share an image key, both images are added but the key keeps the index of the
                     // later one.
-                    _dictImageIndex[node.Attributes[BigImageAttribute].Value] = imgHash;
-                    imgHash++;
+                    _dictImageIndex[node.Attributes[BigImageAttribute].Value] = imageIndex;
+                    imageIndex++;
 
                     ToolStripItem item = new ToolStripButton(node.Attributes["text"].Value, img);
                     toolStrip.Items.Add(item);
@@ -422,9 +422,9 @@ namespace HouseClient
         /// Builds the drop-down items for every child node and recurses to any depth, so the menu
         /// mirrors the XML tree.
         /// </summary>
-        private void CreateSubMenu(XmlNode fNode, ToolStripMenuItem fItem)
+        private void CreateSubMenu(XmlNode parentNode, ToolStripMenuItem parentItem)
         {
-            foreach (XmlNode node in fNode.ChildNodes)
+            foreach (XmlNode node in parentNode.ChildNodes)
             {
                 if (node.Attributes["text"] != null)
                 {
@@ -438,14 +438,14 @@ namespace HouseClient
                         {
                             if (HouseGlobal.CurrentUser.UserName == "sample_user")
                             {
-                                ToolStripMenuItem item1 = CreateToolStripMenuItem(node);
-                                fItem.DropDownItems.Add(item1);
-                                item1.Click += item_Click;
+                                ToolStripMenuItem rentedItem = CreateToolStripMenuItem(node);
+                                parentItem.DropDownItems.Add(rentedItem);
+                                rentedItem.Click += item_Click;
                                 if (!string.IsNullOrEmpty(node.Attributes[BigImageAttribute].Value))
                                 {
-                                    item1.Image = ResourceManager.GetImage(node.Attributes[BigImageAttribute].Value);
+                                    rentedItem.Image = ResourceManager.GetImage(node.Attributes[BigImageAttribute].Value);
                                 }
-                                CreateSubMenu(node, item1);
+                                CreateSubMenu(node, rentedItem);
                             }
                             continue; 
                         }
@@ -457,7 +457,7 @@ namespace HouseClient
                         continue;
                     }
                     ToolStripMenuItem item = CreateToolStripMenuItem(node);
-                    fItem.DropDownItems.Add(item);
+                    parentItem.DropDownItems.Add(item);
                     item.Click += item_Click;
                     // A child node with "text" must also have an "image" attribute, even an empty
                     // one, because its Value is read without a null check. Top-level items built
@@ -474,7 +474,7 @@ namespace HouseClient
                     // "name" attribute.
                     ToolStripSeparator separator = new ToolStripSeparator();
                     separator.Name = node.Attributes["name"].Value;
-                    fItem.DropDownItems.Add(separator);
+                    parentItem.DropDownItems.Add(separator);
                 }
             }
         }
