@@ -46,21 +46,21 @@ namespace HouseClient.WebInfoExtracter.Website
       return remindHouseInfoList;
     }
 
-    private RemindHouseInfo ParseRentDetail(RemindHouseInfo r, string s)
+    private RemindHouseInfo ParseRentDetail(RemindHouseInfo data, string html)
     {
       string section = string.Empty;
-      CrawlHelper.TrySubString1(s, TextDecoder.DecodeBase64Unicode(""), TextDecoder.DecodeBase64Unicode("IgBzAGgAbwB3AF8AcgAiAA=="), ref section);
+      CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode(""), TextDecoder.DecodeBase64Unicode("IgBzAGgAbwB3AF8AcgAiAA=="), ref section);
       string price = string.Empty;
       if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("0ZEa/w=="), TextDecoder.DecodeBase64Unicode("PAAvAGYAbwBuAHQAPgA="), ref price))
-        PerDataExtracter.TryParsePrice(price, ref r);
+        PerDataExtracter.TryParsePrice(price, ref data);
       if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("904a/w=="), TextDecoder.DecodeBase64Unicode("PAAvAGYAbwBuAHQAPgA="), ref price))
-        PerDataExtracter.TryParsePrice(price, ref r);
+        PerDataExtracter.TryParsePrice(price, ref data);
       string houseType = string.Empty;
       if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("i1ca/w=="), TextDecoder.DecodeBase64Unicode("PAA="), ref houseType))
-        PerDataExtracter.TryParseHouseType1(houseType, ref r);
+        PerDataExtracter.TryParseHouseType1(houseType, ref data);
       string buildArea = string.Empty;
       if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("73ka/w=="), TextDecoder.DecodeBase64Unicode("PAA="), ref buildArea))
-        PerDataExtracter.TryParseBuildArea(buildArea, ref r);
+        PerDataExtracter.TryParseBuildArea(buildArea, ref data);
       string city = string.Empty;
       string district = string.Empty;
       string address = string.Empty;
@@ -69,9 +69,9 @@ namespace HouseClient.WebInfoExtracter.Website
         district = CrawlHelper.ClearHTML(fragment);
       if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("QFca/w=="), TextDecoder.DecodeBase64Unicode("PAA="), ref fragment))
         address = CrawlHelper.ClearHTML(fragment);
-      PerDataExtracter.TryParseAddress(city, district, address, ref r);
+      PerDataExtracter.TryParseAddress(city, district, address, ref data);
       string navigation = string.Empty;
-      if (CrawlHelper.TrySubString1(s, TextDecoder.DecodeBase64Unicode("IgBzAHUAYgBfAG4AYQB2ACIA"), TextDecoder.DecodeBase64Unicode("PAAvAGQAaQB2AD4A"), ref navigation))
+      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("IgBzAHUAYgBfAG4AYQB2ACIA"), TextDecoder.DecodeBase64Unicode("PAAvAGQAaQB2AD4A"), ref navigation))
       {
         if (CrawlHelper.TrySubString1(navigation, TextDecoder.DecodeBase64Unicode("PABzAHAAYQBuAD4A"), TextDecoder.DecodeBase64Unicode("0VMDXg=="), ref navigation))
         {
@@ -81,54 +81,54 @@ namespace HouseClient.WebInfoExtracter.Website
             string dateText = string.Format(TextDecoder.DecodeBase64Unicode("MgAwAHsAMAB9AC4AewAxAH0ALgB7ADIAfQA="), dateParts[0], dateParts[1], dateParts[2]);
             DateTime dateTime = DateTime.Now;
             if (DateTime.TryParse(dateText, out dateTime))
-              r.PublishTime = ToolSet.GetTimeOfAccurateMinute(dateTime);
+              data.PublishTime = ToolSet.GetTimeOfAccurateMinute(dateTime);
           }
         }
       }
-      CrawlHelper.TrySubString1(s, TextDecoder.DecodeBase64Unicode("IgBqAGoAcgAgAGYAZAAiAA=="), TextDecoder.DecodeBase64Unicode("PAAvAGQAaQB2AD4A"), ref section);
+      CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("IgBqAGoAcgAgAGYAZAAiAA=="), TextDecoder.DecodeBase64Unicode("PAAvAGQAaQB2AD4A"), ref section);
       string contacter = string.Empty;
       if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("HE4a/w=="), TextDecoder.DecodeBase64Unicode("PAAvAGwAaQA+AA=="), ref contacter))
-        r.Contacter = CrawlHelper.ClearHTML(contacter);
+        data.Contacter = CrawlHelper.ClearHTML(contacter);
       string telephone = string.Empty;
       if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("Omca/w=="), TextDecoder.DecodeBase64Unicode("PAAvAGwAaQA+AA=="), ref telephone))
-        r.ContacterTelNO = CrawlHelper.ClearHTML(telephone);
-      return r;
+        data.ContacterTelNO = CrawlHelper.ClearHTML(telephone);
+      return data;
     }
 
     protected override string GetStartPageUrl()
     {
-      string str = string.Empty;
+      string url = string.Empty;
             this._rootUrl = TextDecoder.DecodeBase64Unicode("aAB0AHQAcAA6AC8ALwAyAHMALgBmAGYAdwAuAGMAbwBtAC4AYwBuAA==");
       switch (this._context.SpiderType)
       {
         case SpiderType.RentInfo:
-                    str = string.Format(TextDecoder.DecodeBase64Unicode("aAB0AHQAcAA6AC8ALwAyAHMALgBmAGYAdwAuAGMAbwBtAC4AYwBuAC8AcwAvAGQAMQA5ADMALQB0ADEALQBpADEAewAwAH0ALwA="), string.IsNullOrEmpty(this._keyWord) ? "" : TextDecoder.DecodeBase64Unicode("LQB3AA==") + HttpUtility.UrlEncode(this._keyWord));
+                    url = string.Format(TextDecoder.DecodeBase64Unicode("aAB0AHQAcAA6AC8ALwAyAHMALgBmAGYAdwAuAGMAbwBtAC4AYwBuAC8AcwAvAGQAMQA5ADMALQB0ADEALQBpADEAewAwAH0ALwA="), string.IsNullOrEmpty(this._keyWord) ? "" : TextDecoder.DecodeBase64Unicode("LQB3AA==") + HttpUtility.UrlEncode(this._keyWord));
           break;
         case SpiderType.SellInfo:
-                    str = string.Format(TextDecoder.DecodeBase64Unicode("aAB0AHQAcAA6AC8ALwAyAHMALgBmAGYAdwAuAGMAbwBtAC4AYwBuAC8AcwAvAGQAMQA5ADMALQB0ADIALQBpADEAewAwAH0ALwA="), string.IsNullOrEmpty(this._keyWord) ? "" : TextDecoder.DecodeBase64Unicode("LQB3AA==") + HttpUtility.UrlEncode(this._keyWord));
+                    url = string.Format(TextDecoder.DecodeBase64Unicode("aAB0AHQAcAA6AC8ALwAyAHMALgBmAGYAdwAuAGMAbwBtAC4AYwBuAC8AcwAvAGQAMQA5ADMALQB0ADIALQBpADEAewAwAH0ALwA="), string.IsNullOrEmpty(this._keyWord) ? "" : TextDecoder.DecodeBase64Unicode("LQB3AA==") + HttpUtility.UrlEncode(this._keyWord));
           break;
         case SpiderType.RentHouse:
-                    str = TextDecoder.DecodeBase64Unicode("aAB0AHQAcAA6AC8ALwAyAHMALgBmAGYAdwAuAGMAbwBtAC4AYwBuAC8AcQBpAHUALwBsAGkAcwB0AC4AcABoAHAAPwBkAG8AbQBhAGkAbgA9ADEAOQAzACYAcQA9AHoAJgBxADEAPQAxAA==");
+                    url = TextDecoder.DecodeBase64Unicode("aAB0AHQAcAA6AC8ALwAyAHMALgBmAGYAdwAuAGMAbwBtAC4AYwBuAC8AcQBpAHUALwBsAGkAcwB0AC4AcABoAHAAPwBkAG8AbQBhAGkAbgA9ADEAOQAzACYAcQA9AHoAJgBxADEAPQAxAA==");
           break;
         case SpiderType.SellHouse:
-                    str = TextDecoder.DecodeBase64Unicode("aAB0AHQAcAA6AC8ALwAyAHMALgBmAGYAdwAuAGMAbwBtAC4AYwBuAC8AMQA5ADMALwA0AC8A");
+                    url = TextDecoder.DecodeBase64Unicode("aAB0AHQAcAA6AC8ALwAyAHMALgBmAGYAdwAuAGMAbwBtAC4AYwBuAC8AMQA5ADMALwA0AC8A");
           break;
       }
-      return str;
+      return url;
     }
 
     protected override string GetNextPageUrl()
     {
-      string str = string.Empty;
+      string url = string.Empty;
       foreach (HtmlElement element in this._context.PageHtmlDoc.GetElementsByTagName(TextDecoder.DecodeBase64Unicode("YQA=")))
       {
         if (CrawlHelper.ContainsString(element.Text, TextDecoder.DecodeBase64Unicode("C04ATnWY")))
         {
-                    str = ToolSet.GetAbsoluteUrl(element.GetAttributeString(TextDecoder.DecodeBase64Unicode("aAByAGUAZgA="), ""), this._rootUrl);
+                    url = ToolSet.GetAbsoluteUrl(element.GetAttributeString(TextDecoder.DecodeBase64Unicode("aAByAGUAZgA="), ""), this._rootUrl);
           break;
         }
       }
-      return str;
+      return url;
     }
 
     protected override List<RemindHouseInfo> GetResultsFromListPage()
@@ -162,9 +162,9 @@ namespace HouseClient.WebInfoExtracter.Website
       return this.GetRentResults();
     }
 
-    private RemindHouseInfo ParseSellDetail(RemindHouseInfo r, string s)
+    private RemindHouseInfo ParseSellDetail(RemindHouseInfo data, string html)
     {
-      return this.ParseRentDetail(r, s);
+      return this.ParseRentDetail(data, html);
     }
   }
 }

@@ -23,40 +23,39 @@ namespace HouseClient.WebInfoExtracter.Website
       return this.GetRentResults();
     }
 
-    private RemindHouseInfo ParseSellDetail(RemindHouseInfo r, string s)
+    private RemindHouseInfo ParseSellDetail(RemindHouseInfo data, string html)
     {
-      r = this.ParseRentDetail(r, s);
-      return r;
+      return this.ParseRentDetail(data, html);
     }
 
     protected override string GetStartPageUrl()
     {
-      string str = string.Empty;
+      string url = string.Empty;
             this._rootUrl = TextDecoder.DecodeBase64Unicode("aAB0AHQAcAA6AC8ALwBoAG8AdQBzAGUALgBuAGgAYQBpAGQAdQAuAGMAbwBtAC8A");
       switch (this._context.SpiderType)
       {
         case SpiderType.RentInfo:
-                    str = string.Format(TextDecoder.DecodeBase64Unicode("aAB0AHQAcAA6AC8ALwBoAG8AdQBzAGUALgBuAGgAYQBpAGQAdQAuAGMAbwBtAC8AbQAuAHAAaABwAD8AbgBhAG0AZQA9AHIAZQBuAHQAaABvAHUAcwBlACYAbQBvAF8AaQBkAGUAbgB0AGkAdAB5AD0AewAwAH0AJgBzAGUAYQByAGMAaABiAHQAbgA9AHsAMQB9ACYAbQBvAF8AcwB1AGIAagBlAGMAdAA9AHsAMgB9AA=="), HttpUtility.UrlEncode(TextDecoder.DecodeBase64Unicode("P2IcTg=="), this._encode), HttpUtility.UrlEncode(TextDecoder.DecodeBase64Unicode("HGQifQ=="), this._encode), string.IsNullOrEmpty(this._keyWord) ? "" : HttpUtility.UrlEncode(this._keyWord, this._encode));
+                    url = string.Format(TextDecoder.DecodeBase64Unicode("aAB0AHQAcAA6AC8ALwBoAG8AdQBzAGUALgBuAGgAYQBpAGQAdQAuAGMAbwBtAC8AbQAuAHAAaABwAD8AbgBhAG0AZQA9AHIAZQBuAHQAaABvAHUAcwBlACYAbQBvAF8AaQBkAGUAbgB0AGkAdAB5AD0AewAwAH0AJgBzAGUAYQByAGMAaABiAHQAbgA9AHsAMQB9ACYAbQBvAF8AcwB1AGIAagBlAGMAdAA9AHsAMgB9AA=="), HttpUtility.UrlEncode(TextDecoder.DecodeBase64Unicode("P2IcTg=="), this._encode), HttpUtility.UrlEncode(TextDecoder.DecodeBase64Unicode("HGQifQ=="), this._encode), string.IsNullOrEmpty(this._keyWord) ? "" : HttpUtility.UrlEncode(this._keyWord, this._encode));
           break;
         case SpiderType.SellInfo:
-                    str = string.Format(TextDecoder.DecodeBase64Unicode("aAB0AHQAcAA6AC8ALwBoAG8AdQBzAGUALgBuAGgAYQBpAGQAdQAuAGMAbwBtAC8AbQAuAHAAaABwAD8AbgBhAG0AZQA9AG8AbABkAGgAbwB1AHMAZQAmAG0AbwBfAGkAZABlAG4AdABpAHQAeQA9AHsAMAB9ACYAcwBlAGEAcgBjAGgAYgB0AG4APQB7ADEAfQAmAG0AbwBfAHMAdQBiAGoAZQBjAHQAPQB7ADIAfQA="), HttpUtility.UrlEncode(TextDecoder.DecodeBase64Unicode("P2IcTg=="), this._encode), HttpUtility.UrlEncode(TextDecoder.DecodeBase64Unicode("HGQifQ=="), this._encode), string.IsNullOrEmpty(this._keyWord) ? "" : HttpUtility.UrlEncode(this._keyWord, this._encode));
+                    url = string.Format(TextDecoder.DecodeBase64Unicode("aAB0AHQAcAA6AC8ALwBoAG8AdQBzAGUALgBuAGgAYQBpAGQAdQAuAGMAbwBtAC8AbQAuAHAAaABwAD8AbgBhAG0AZQA9AG8AbABkAGgAbwB1AHMAZQAmAG0AbwBfAGkAZABlAG4AdABpAHQAeQA9AHsAMAB9ACYAcwBlAGEAcgBjAGgAYgB0AG4APQB7ADEAfQAmAG0AbwBfAHMAdQBiAGoAZQBjAHQAPQB7ADIAfQA="), HttpUtility.UrlEncode(TextDecoder.DecodeBase64Unicode("P2IcTg=="), this._encode), HttpUtility.UrlEncode(TextDecoder.DecodeBase64Unicode("HGQifQ=="), this._encode), string.IsNullOrEmpty(this._keyWord) ? "" : HttpUtility.UrlEncode(this._keyWord, this._encode));
           break;
       }
-      return str;
+      return url;
     }
 
     protected override string GetNextPageUrl()
     {
-      string str = string.Empty;
+      string url = string.Empty;
       foreach (HtmlElement element in this._context.PageHtmlDoc.GetElementsByTagName(TextDecoder.DecodeBase64Unicode("YQA=")))
       {
         if (CrawlHelper.EqualsString(element.Text, TextDecoder.DecodeBase64Unicode("C04ATnWY")))
         {
-                    str = ToolSet.GetAbsoluteUrl(element.GetAttributeString(TextDecoder.DecodeBase64Unicode("aAByAGUAZgA="), ""), this._rootUrl);
+                    url = ToolSet.GetAbsoluteUrl(element.GetAttributeString(TextDecoder.DecodeBase64Unicode("aAByAGUAZgA="), ""), this._rootUrl);
           break;
         }
       }
-      return str;
+      return url;
     }
 
     protected override List<RemindHouseInfo> GetResultsFromListPage()
@@ -111,25 +110,25 @@ namespace HouseClient.WebInfoExtracter.Website
       return remindHouseInfoList;
     }
 
-    private RemindHouseInfo ParseRentDetail(RemindHouseInfo r, string s)
+    private RemindHouseInfo ParseRentDetail(RemindHouseInfo data, string html)
     {
-      string section = s;
+      string section = html;
       string time = string.Empty;
       if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode(""), TextDecoder.DecodeBase64Unicode("c1E="), ref time))
-        PerDataExtracter.TryParseTime(time, ref r);
-      if (!CrawlHelper.TrySubString1(s, TextDecoder.DecodeBase64Unicode(""), TextDecoder.DecodeBase64Unicode("PAAvAHQAYQBiAGwAZQA+AA=="), ref section))
-        CrawlHelper.TrySubString1(s, TextDecoder.DecodeBase64Unicode("bwBsAGQAaABvAHUAcwBlAFAAcgBvAHAAZQByAHQAeQAgAHIAbwB3AA=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAYQBiAGwAZQA+AA=="), ref section);
+        PerDataExtracter.TryParseTime(time, ref data);
+      if (!CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode(""), TextDecoder.DecodeBase64Unicode("PAAvAHQAYQBiAGwAZQA+AA=="), ref section))
+        CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("bwBsAGQAaABvAHUAcwBlAFAAcgBvAHAAZQByAHQAeQAgAHIAbwB3AA=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAYQBiAGwAZQA+AA=="), ref section);
       string price = string.Empty;
       if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("0ZEa/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref price))
-        PerDataExtracter.TryParsePrice(price, ref r);
+        PerDataExtracter.TryParsePrice(price, ref data);
       if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("904a/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref price))
-        PerDataExtracter.TryParsePrice(price, ref r);
+        PerDataExtracter.TryParsePrice(price, ref data);
       string buildArea = string.Empty;
       if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("73ka/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref buildArea))
-        PerDataExtracter.TryParseBuildArea(buildArea, ref r);
+        PerDataExtracter.TryParseBuildArea(buildArea, ref data);
       string houseType = string.Empty;
       if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("i1ca/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref houseType))
-        PerDataExtracter.TryParseHouseType1(houseType, ref r);
+        PerDataExtracter.TryParseHouseType1(houseType, ref data);
       string city = string.Empty;
       string district = string.Empty;
       string address = string.Empty;
@@ -146,9 +145,9 @@ namespace HouseClient.WebInfoExtracter.Website
         fragment = CrawlHelper.ClearHTML(fragment);
         address = fragment;
       }
-      PerDataExtracter.TryParseAddress(city, district, address, ref r);
+      PerDataExtracter.TryParseAddress(city, district, address, ref data);
       string author = string.Empty;
-      if (CrawlHelper.TrySubString1(s, TextDecoder.DecodeBase64Unicode("YQB1AHQAaABvAHIATgBhAG0AZQA="), TextDecoder.DecodeBase64Unicode("PAA="), ref author))
+      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("YQB1AHQAaABvAHIATgBhAG0AZQA="), TextDecoder.DecodeBase64Unicode("PAA="), ref author))
       {
         string[] removals = new string[5];
         removals[0] = TextDecoder.DecodeBase64Unicode("IgA=");
@@ -156,12 +155,12 @@ namespace HouseClient.WebInfoExtracter.Website
         removals[2] = TextDecoder.DecodeBase64Unicode("KAA=");
         removals[3] = TextDecoder.DecodeBase64Unicode("P2IcTg==");
         removals[4] = TextDecoder.DecodeBase64Unicode("KQA=");
-        r.Contacter = CrawlHelper.ClearHtmlAndStrings(author, removals);
+        data.Contacter = CrawlHelper.ClearHtmlAndStrings(author, removals);
       }
       string telephone = string.Empty;
-      if (CrawlHelper.TrySubString1(s, TextDecoder.DecodeBase64Unicode("VID7fDV13Ysa/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref telephone))
-        r.ContacterTelNO = CrawlHelper.ClearHTML(telephone);
-      return r;
+      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("VID7fDV13Ysa/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref telephone))
+        data.ContacterTelNO = CrawlHelper.ClearHTML(telephone);
+      return data;
     }
   }
 }

@@ -45,54 +45,54 @@ namespace HouseClient.WebInfoExtracter.Website
       return remindHouseInfoList;
     }
 
-    private RemindHouseInfo ParseRentDetail(RemindHouseInfo r, string s)
+    private RemindHouseInfo ParseRentDetail(RemindHouseInfo data, string html)
     {
       string priceText = string.Empty;
       float price;
-      if (CrawlHelper.TrySubString1(s, TextDecoder.DecodeBase64Unicode("PGga/w=="), TextDecoder.DecodeBase64Unicode("Q1E="), ref priceText))
+      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("PGga/w=="), TextDecoder.DecodeBase64Unicode("Q1E="), ref priceText))
       {
         priceText = CrawlHelper.ClearHTML(priceText);
         price = 0.0f;
         if (float.TryParse(priceText, out price))
-          r.Price = price;
+          data.Price = price;
       }
-      if (CrawlHelper.TrySubString1(s, TextDecoder.DecodeBase64Unicode("PGga/w=="), TextDecoder.DecodeBase64Unicode("B04="), ref priceText))
+      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("PGga/w=="), TextDecoder.DecodeBase64Unicode("B04="), ref priceText))
       {
         priceText = CrawlHelper.ClearHTML(priceText);
         price = 0.0f;
         if (float.TryParse(priceText, out price))
-          r.Price = price;
+          data.Price = price;
       }
       string areaText = string.Empty;
       float buildArea;
-      if (CrawlHelper.TrySubString1(s, TextDecoder.DecodeBase64Unicode("YpfveRr/"), TextDecoder.DecodeBase64Unicode("KAA="), ref areaText))
+      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("YpfveRr/"), TextDecoder.DecodeBase64Unicode("KAA="), ref areaText))
       {
         buildArea = 0.0f;
         if (float.TryParse(areaText, out buildArea))
-          r.BuildArea = buildArea;
+          data.BuildArea = buildArea;
       }
       string district = string.Empty;
-      if (CrawlHelper.TrySubString1(s, TextDecoder.DecodeBase64Unicode("OlMa/w=="), TextDecoder.DecodeBase64Unicode(""), ref district))
+      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("OlMa/w=="), TextDecoder.DecodeBase64Unicode(""), ref district))
         district = CrawlHelper.ClearHTML(district);
       string address = string.Empty;
-      if (CrawlHelper.TrySubString1(s, TextDecoder.DecodeBase64Unicode("QFca/w=="), TextDecoder.DecodeBase64Unicode(""), ref address))
+      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("QFca/w=="), TextDecoder.DecodeBase64Unicode(""), ref address))
         address = CrawlHelper.ClearHTML(address);
-      r.Address = string.Concat(district, TextDecoder.DecodeBase64Unicode("IAA="), address);
+      data.Address = string.Concat(district, TextDecoder.DecodeBase64Unicode("IAA="), address);
       string houseType = string.Empty;
-      if (CrawlHelper.TrySubString1(s, TextDecoder.DecodeBase64Unicode("A15AXBr/"), TextDecoder.DecodeBase64Unicode(""), ref houseType))
+      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("A15AXBr/"), TextDecoder.DecodeBase64Unicode(""), ref houseType))
       {
         houseType = CrawlHelper.ClearHTML(houseType);
-        r.HouseType = new HouseType(houseType);
+        data.HouseType = new HouseType(houseType);
       }
       string timeText = string.Empty;
-      if (CrawlHelper.TrySubString1(s, TextDecoder.DecodeBase64Unicode(""), TextDecoder.DecodeBase64Unicode("KAA="), ref timeText))
+      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode(""), TextDecoder.DecodeBase64Unicode("KAA="), ref timeText))
       {
-        DateTime publishTime = r.PublishTime;
+        DateTime publishTime = data.PublishTime;
         if (DateTime.TryParse(timeText, out publishTime))
-          r.PublishTime = publishTime;
+          data.PublishTime = publishTime;
       }
       string contactSection = string.Empty;
-      if (CrawlHelper.TrySubString1(s, TextDecoder.DecodeBase64Unicode("IgBDAG8AbgB0AGEAYwB0AFQAZQBsACIA"), TextDecoder.DecodeBase64Unicode("PAAvAGQAZAA+AA=="), ref contactSection))
+      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("IgBDAG8AbgB0AGEAYwB0AFQAZQBsACIA"), TextDecoder.DecodeBase64Unicode("PAAvAGQAZAA+AA=="), ref contactSection))
       {
         string telephone = string.Empty;
         if (CrawlHelper.TrySubString1(contactSection, string.Empty, TextDecoder.DecodeBase64Unicode(""), ref telephone))
@@ -100,16 +100,16 @@ namespace HouseClient.WebInfoExtracter.Website
           telephone = CrawlHelper.ClearHTML(telephone);
           string[] removals = new string[1]{ TextDecoder.DecodeBase64Unicode("PgA=") };
           telephone = CrawlHelper.ClearStrings(telephone, removals);
-          r.ContacterTelNO = telephone.Trim();
+          data.ContacterTelNO = telephone.Trim();
         }
         string contacter = string.Empty;
         if (CrawlHelper.TrySubString1(contactSection, TextDecoder.DecodeBase64Unicode(""), TextDecoder.DecodeBase64Unicode("PAAvAHMAdAByAG8AbgBnAD4A"), ref contacter))
         {
           if (CrawlHelper.TrySubString1(contacter, TextDecoder.DecodeBase64Unicode("PgA="), string.Empty, ref contacter))
-            r.Contacter = contacter;
+            data.Contacter = contacter;
         }
       }
-      return r;
+      return data;
     }
 
     public static bool SupportArea(string area)
@@ -135,16 +135,16 @@ namespace HouseClient.WebInfoExtracter.Website
 
     protected override string GetNextPageUrl()
     {
-      string str = string.Empty;
+      string url = string.Empty;
       foreach (HtmlElement element in this._context.PageHtmlDoc.GetElementsByTagName(TextDecoder.DecodeBase64Unicode("YQA=")))
       {
         if (CrawlHelper.EqualsString(element.Text, TextDecoder.DecodeBase64Unicode("C04ATnWY")))
         {
-                    str = ToolSet.GetAbsoluteUrl(element.GetAttributeString(TextDecoder.DecodeBase64Unicode("aAByAGUAZgA="), ""), this._rootUrl);
+                    url = ToolSet.GetAbsoluteUrl(element.GetAttributeString(TextDecoder.DecodeBase64Unicode("aAByAGUAZgA="), ""), this._rootUrl);
           break;
         }
       }
-      return str;
+      return url;
     }
 
     protected override List<RemindHouseInfo> GetResultsFromListPage()
@@ -178,9 +178,9 @@ namespace HouseClient.WebInfoExtracter.Website
       return this.GetRentResults();
     }
 
-    private RemindHouseInfo ParseSellDetail(RemindHouseInfo r, string s)
+    private RemindHouseInfo ParseSellDetail(RemindHouseInfo data, string html)
     {
-      return this.ParseRentDetail(r, s);
+      return this.ParseRentDetail(data, html);
     }
   }
 }
