@@ -136,7 +136,7 @@ namespace HouseClient.Tests
             Assert.True(PerDataExtracter.TryParseTime("昨天 09:15", ref r));
             Assert.Equal(DateTime.Today.AddDays(-1).AddHours(9).AddMinutes(15), r.PublishTime);
             Assert.False(PerDataExtracter.TryParsePrice("面议", ref r));
-            Assert.False(PerDataExtracter.TryParseHouseType1("90平米", ref r));
+            Assert.False(PerDataExtracter.TryParseHouseType("90平米", ref r));
         }
     }
 }

@@ -24,8 +24,8 @@ namespace HouseClient.WebInfoExtracter
             Match m = AgoRegex.Match(text);
             if (m.Success)
             {
-                int n = int.Parse(m.Groups[1].Value);
-                time = m.Groups[2].Value == "分钟" ? now.AddMinutes(-n) : m.Groups[2].Value == "小时" ? now.AddHours(-n) : now.AddDays(-n);
+                int count = int.Parse(m.Groups[1].Value);
+                time = m.Groups[2].Value == "分钟" ? now.AddMinutes(-count) : m.Groups[2].Value == "小时" ? now.AddHours(-count) : now.AddDays(-count);
                 info.PublishTime = ToolSet.GetTimeOfAccurateMinute(time);
                 return true;
             }
@@ -85,7 +85,7 @@ namespace HouseClient.WebInfoExtracter
         }
 
         /// <summary>The house type from "3室2厅1卫" (digits or Chinese numerals; 厅 and 卫 optional).</summary>
-        public static bool TryParseHouseType1(string text, ref RemindHouseInfo info)
+        public static bool TryParseHouseType(string text, ref RemindHouseInfo info)
         {
             text = CrawlHelper.ClearHTML(text ?? string.Empty);
             int room = CountBefore(text, "室");
@@ -128,11 +128,11 @@ namespace HouseClient.WebInfoExtracter
             Match m = Regex.Match(text, @"(\d+|[零一二两三四五六七八九十])\s*" + word);
             if (!m.Success)
                 return -1;
-            string n = m.Groups[1].Value;
-            if (n == "两")
+            string numeral = m.Groups[1].Value;
+            if (numeral == "两")
                 return 2;
-            int digit = Digits.IndexOf(n, StringComparison.Ordinal);
-            return digit >= 0 ? digit : int.Parse(n);
+            int digit = Digits.IndexOf(numeral, StringComparison.Ordinal);
+            return digit >= 0 ? digit : int.Parse(numeral);
         }
     }
 }

@@ -57,7 +57,7 @@ namespace HouseClient.WebInfoExtracter.Website
         PerDataExtracter.TryParsePrice(price, ref data);
       string houseType = string.Empty;
       if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("i1ca/w=="), TextDecoder.DecodeBase64Unicode("PAA="), ref houseType))
-        PerDataExtracter.TryParseHouseType1(houseType, ref data);
+        PerDataExtracter.TryParseHouseType(houseType, ref data);
       string buildArea = string.Empty;
       if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("73ka/w=="), TextDecoder.DecodeBase64Unicode("PAA="), ref buildArea))
         PerDataExtracter.TryParseBuildArea(buildArea, ref data);

@@ -128,7 +128,7 @@ namespace HouseClient.WebInfoExtracter.Website
         PerDataExtracter.TryParseBuildArea(buildArea, ref data);
       string houseType = string.Empty;
       if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("i1ca/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref houseType))
-        PerDataExtracter.TryParseHouseType1(houseType, ref data);
+        PerDataExtracter.TryParseHouseType(houseType, ref data);
       string city = string.Empty;
       string district = string.Empty;
       string address = string.Empty;
