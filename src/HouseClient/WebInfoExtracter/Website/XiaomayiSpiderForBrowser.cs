@@ -6,16 +6,14 @@ namespace HouseClient.WebInfoExtracter.Website {
         }
         protected override string GetStartPageUrl() {
             _rootUrl = StringCodec.DecodeBase64Text("");
-            string startPageUrl = GetRentPageUrl();
-            return startPageUrl;
+            return GetPageUrl();
         }
         protected override string GetNextPageUrl() {
-            string nextPageUrl = GetRentPageUrl();
-            return nextPageUrl;
+            return GetPageUrl();
         }
         /// <summary>获取网页抓取网址</summary>
         /// <returns>抓取网址</returns>
-        private string GetRentPageUrl() {
+        private string GetPageUrl() {
             string url = string.Empty;
             switch (_context.SpiderType) {
                 case HouseClient.SpiderType.GetRentUrl:
@@ -52,17 +50,17 @@ namespace HouseClient.WebInfoExtracter.Website {
         /// <summary>从列表页搜索‘租房数据’</summary>
         public System.Collections.Generic.List<RemindHouseInfo> GetRentResults() {
             System.Collections.Generic.List<RemindHouseInfo> results = new System.Collections.Generic.List<RemindHouseInfo>();
-            System.Collections.Generic.List<Openlab.Utils.Html.HtmlElement> lstTable = _context.PageHtmlDoc.GetElementById(StringCodec.DecodeBase64Text("dABoAHIAZQBhAGQAbABpAHMAdAA=")).GetElementsByTagName(StringCodec.DecodeBase64Text("dAByAA=="));
-            foreach (Openlab.Utils.Html.HtmlElement trElement in lstTable) {
+            System.Collections.Generic.List<Openlab.Utils.Html.HtmlElement> rows = _context.PageHtmlDoc.GetElementById(StringCodec.DecodeBase64Text("dABoAHIAZQBhAGQAbABpAHMAdAA=")).GetElementsByTagName(StringCodec.DecodeBase64Text("dAByAA=="));
+            foreach (Openlab.Utils.Html.HtmlElement trElement in rows) {
                 try {
                     if (!CrawlHelper.ContainsString(trElement.HTML, StringCodec.DecodeBase64Text("")))
                         continue;
                     RemindHouseInfo retData = new RemindHouseInfo(WebSiteKey, _context.SpiderType, HouseDataSubType.None);
-                    int iTDNo = 0;
+                    int cellNo = 0;
                     System.Collections.Generic.List<Openlab.Utils.Html.HtmlElement> tdElementList = trElement.GetElementsByTagName(StringCodec.DecodeBase64Text(""));
                     foreach (Openlab.Utils.Html.HtmlElement tdElement in tdElementList) {
-                        iTDNo++;
-                        switch (iTDNo) {
+                        cellNo++;
+                        switch (cellNo) {
                             case 1:
                                 break;
                             case 2:
@@ -87,11 +85,11 @@ namespace HouseClient.WebInfoExtracter.Website {
                                 retData.Price = price;
                                 break;
                             case 7:
-                                System.DateTime T = System.DateTime.Now;
-                                if (!System.DateTime.TryParse(tdElement.Text, out T)) {
-                                    T = System.DateTime.Now;
+                                System.DateTime time = System.DateTime.Now;
+                                if (!System.DateTime.TryParse(tdElement.Text, out time)) {
+                                    time = System.DateTime.Now;
                                 }
-                                retData.PublishTime = T;
+                                retData.PublishTime = time;
                                 break;
                         }
                     }
@@ -106,12 +104,12 @@ namespace HouseClient.WebInfoExtracter.Website {
         /// <summary>从详细页搜索‘租房数据’</summary>
         public RemindHouseInfo GetRentDetail(RemindHouseInfo data, string html) {
             string publishTime = string.Empty;
-            int iShiJian = html.IndexOf(StringCodec.DecodeBase64Text("0VNoiI5OOgA="));
-            publishTime = iShiJian < 0 ? string.Empty : html.Substring(System.Math.Max(iShiJian - 40, 0), System.Math.Min(iShiJian, 40));
+            int timeIndex = html.IndexOf(StringCodec.DecodeBase64Text("0VNoiI5OOgA="));
+            publishTime = timeIndex < 0 ? string.Empty : html.Substring(System.Math.Max(timeIndex - 40, 0), System.Math.Min(timeIndex, 40));
             if (CrawlHelper.TrySubString1(publishTime, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("IgA="), ref publishTime)) {
-                System.DateTime T = System.DateTime.Now;
-                if (System.DateTime.TryParse(publishTime, out T)) {
-                    data.PublishTime = T;
+                System.DateTime time = System.DateTime.Now;
+                if (System.DateTime.TryParse(publishTime, out time)) {
+                    data.PublishTime = time;
                 }
             }
             string detailAreaHtml = string.Empty;
@@ -129,17 +127,17 @@ namespace HouseClient.WebInfoExtracter.Website {
         /// <summary>从列表页搜索‘二手房数据’</summary>
         public System.Collections.Generic.List<RemindHouseInfo> GetSellResults() {
             System.Collections.Generic.List<RemindHouseInfo> results = new System.Collections.Generic.List<RemindHouseInfo>();
-            System.Collections.Generic.List<Openlab.Utils.Html.HtmlElement> lstTable = _context.PageHtmlDoc.GetElementById(StringCodec.DecodeBase64Text("dABoAHIAZQBhAGQAbABpAHMAdAA=")).GetElementsByTagName(StringCodec.DecodeBase64Text("dAByAA=="));
-            foreach (Openlab.Utils.Html.HtmlElement trElement in lstTable) {
+            System.Collections.Generic.List<Openlab.Utils.Html.HtmlElement> rows = _context.PageHtmlDoc.GetElementById(StringCodec.DecodeBase64Text("dABoAHIAZQBhAGQAbABpAHMAdAA=")).GetElementsByTagName(StringCodec.DecodeBase64Text("dAByAA=="));
+            foreach (Openlab.Utils.Html.HtmlElement trElement in rows) {
                 try {
                     if (!CrawlHelper.ContainsString(trElement.HTML, StringCodec.DecodeBase64Text("")))
                         continue;
                     RemindHouseInfo retData = new RemindHouseInfo(WebSiteKey, _context.SpiderType, HouseDataSubType.None);
-                    int iTDNo = 0;
+                    int cellNo = 0;
                     System.Collections.Generic.List<Openlab.Utils.Html.HtmlElement> tdElementList = trElement.GetElementsByTagName(StringCodec.DecodeBase64Text(""));
                     foreach (Openlab.Utils.Html.HtmlElement tdElement in tdElementList) {
-                        iTDNo++;
-                        switch (iTDNo) {
+                        cellNo++;
+                        switch (cellNo) {
                             case 1:
                                 break;
                             case 2:
@@ -161,11 +159,11 @@ namespace HouseClient.WebInfoExtracter.Website {
                             case 6:
                                 break;
                             case 7:
-                                System.DateTime T = System.DateTime.Now;
-                                if (!System.DateTime.TryParse(tdElement.Text, out T)) {
-                                    T = System.DateTime.Now;
+                                System.DateTime time = System.DateTime.Now;
+                                if (!System.DateTime.TryParse(tdElement.Text, out time)) {
+                                    time = System.DateTime.Now;
                                 }
-                                retData.PublishTime = T;
+                                retData.PublishTime = time;
                                 break;
                         }
                     }
@@ -180,12 +178,12 @@ namespace HouseClient.WebInfoExtracter.Website {
         /// <summary>从详细页搜索二手房数据</summary>
         public RemindHouseInfo GetSellDetail(RemindHouseInfo data, string html) {
             string publishTime = string.Empty;
-            int iShiJian = html.IndexOf(StringCodec.DecodeBase64Text("0VNoiI5OOgA="));
-            publishTime = iShiJian < 0 ? string.Empty : html.Substring(System.Math.Max(iShiJian - 40, 0), System.Math.Min(iShiJian, 40));
+            int timeIndex = html.IndexOf(StringCodec.DecodeBase64Text("0VNoiI5OOgA="));
+            publishTime = timeIndex < 0 ? string.Empty : html.Substring(System.Math.Max(timeIndex - 40, 0), System.Math.Min(timeIndex, 40));
             if (CrawlHelper.TrySubString1(publishTime, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("IgA="), ref publishTime)) {
-                System.DateTime T = System.DateTime.Now;
-                if (System.DateTime.TryParse(publishTime, out T)) {
-                    data.PublishTime = T;
+                System.DateTime time = System.DateTime.Now;
+                if (System.DateTime.TryParse(publishTime, out time)) {
+                    data.PublishTime = time;
                 }
             }
             string detailAreaHtml = string.Empty;
@@ -219,21 +217,21 @@ namespace HouseClient.WebInfoExtracter.Website {
     }
     public class XiaomayiSpiderForBrowser : HouseData {
         #region 私有变量
-        private System.Windows.Forms.WebBrowser wb;
+        private System.Windows.Forms.WebBrowser webBrowser;
         private string html;
         #endregion
         #region 从浏览器里获取房屋信息
         /// <summary>从浏览器里获取出售数据</summary>
         public override void GetSellData(System.Windows.Forms.WebBrowser browser) {
-            ExtractSaleFromBrowser(browser);
+            ExtractFromBrowser(browser);
         }
         /// <summary>从浏览器里获取出租数据</summary>
         public override void GetRentData(System.Windows.Forms.WebBrowser browser) {
-            ExtractSaleFromBrowser(browser);
+            ExtractFromBrowser(browser);
         }
-        private void ExtractSaleFromBrowser(System.Windows.Forms.WebBrowser browser) {
-            wb = browser;
-            using (System.IO.StreamReader reader = new System.IO.StreamReader(wb.DocumentStream, System.Text.Encoding.GetEncoding(StringCodec.DecodeBase64Text("ZwBiADIAMwAxADIA")))) {
+        private void ExtractFromBrowser(System.Windows.Forms.WebBrowser browser) {
+            webBrowser = browser;
+            using (System.IO.StreamReader reader = new System.IO.StreamReader(webBrowser.DocumentStream, System.Text.Encoding.GetEncoding(StringCodec.DecodeBase64Text("ZwBiADIAMwAxADIA")))) {
                 html = reader.ReadToEnd();
             }
             if (browser.Document.Body.InnerHtml.Contains(StringCodec.DecodeBase64Text("")) || browser.Document.Body.InnerHtml.Contains(StringCodec.DecodeBase64Text("")))
@@ -243,34 +241,34 @@ namespace HouseClient.WebInfoExtracter.Website {
         }
         private void GetRentHouseInfo() {
             this.DataType = HouseDataType.Rent;
-            string array = string.Empty;
-            CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAHUAbAA+AA=="), ref array);
-            this.GetTitle(array);
-            this.GetAddress(array);
-            this.GetHouseType(array);
-            this.GetFloor(array);
-            this.GetFitment(array);
-            this.GetArea(array);
-            this.GetHouseage(array);
-            this.GetPrice(array);
-            this.GetCustomer(array);
-            this.GetCustomerTel(array);
-            this.GetContent(array);
+            string details = string.Empty;
+            CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAHUAbAA+AA=="), ref details);
+            this.GetTitle(details);
+            this.GetAddress(details);
+            this.GetHouseType(details);
+            this.GetFloor(details);
+            this.GetFitment(details);
+            this.GetArea(details);
+            this.GetHouseage(details);
+            this.GetPrice(details);
+            this.GetCustomer(details);
+            this.GetCustomerTel(details);
+            this.GetContent(details);
         }
         private void GetSellHouseInfo() {
             this.DataType = HouseDataType.Sell;
-            string array = string.Empty;
-            CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAHUAbAA+AA=="), ref array);
-            this.GetTitle(array);
-            this.GetAddress(array);
-            this.GetHouseType(array);
-            this.GetPriceSell(array);
-            this.GetCustomer(array);
-            this.GetCustomerTel(array);
-            this.GetContent(array);
+            string details = string.Empty;
+            CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAHUAbAA+AA=="), ref details);
+            this.GetTitle(details);
+            this.GetAddress(details);
+            this.GetHouseType(details);
+            this.GetPriceSell(details);
+            this.GetCustomer(details);
+            this.GetCustomerTel(details);
+            this.GetContent(details);
         }
         private void GetTitle(string html) {
-            this.Title = wb.Document.Title.Split('|')[0];
+            this.Title = webBrowser.Document.Title.Split('|')[0];
         }
         private void GetAddress(string html) {
             string address = string.Empty;
@@ -315,10 +313,10 @@ namespace HouseClient.WebInfoExtracter.Website {
             string price = string.Empty;
             if (CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref price)) {
                 price = CrawlHelper.ClearHTML(price.Trim());
-                float price_ = 0.0F;
+                float priceValue = 0.0F;
                 price = CrawlHelper.ClearStrings(price, StringCodec.DecodeBase64Text("B04="));
-                float.TryParse(price, out price_);
-                this.Price = price_;
+                float.TryParse(price, out priceValue);
+                this.Price = priceValue;
             }
         }
         private void GetPriceSell(string html) {
@@ -330,9 +328,9 @@ namespace HouseClient.WebInfoExtracter.Website {
                 if (CrawlHelper.TrySubString1(price, string.Empty, StringCodec.DecodeBase64Text("LQA="), ref priceTemp)) {
                     price = priceTemp;
                 }
-                float _price = 0.0F;
-                float.TryParse(price, out _price);
-                this.Price = _price;
+                float priceValue = 0.0F;
+                float.TryParse(price, out priceValue);
+                this.Price = priceValue;
             }
         }
         private void GetCustomer(string html) {
@@ -348,7 +346,7 @@ namespace HouseClient.WebInfoExtracter.Website {
             }
         }
         private void GetContent(string html) {
-            System.Windows.Forms.HtmlElementCollection metaElements = wb.Document.GetElementsByTagName(StringCodec.DecodeBase64Text("bQBlAHQAYQA="));
+            System.Windows.Forms.HtmlElementCollection metaElements = webBrowser.Document.GetElementsByTagName(StringCodec.DecodeBase64Text("bQBlAHQAYQA="));
             if (metaElements != null) {
                 foreach (System.Windows.Forms.HtmlElement metaElement in metaElements) {
                     if (metaElement.Name == StringCodec.DecodeBase64Text("ZABlAHMAYwByAGkAcAB0AGkAbwBuAA==")) {
