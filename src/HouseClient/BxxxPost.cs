@@ -52,8 +52,8 @@ namespace HouseClient
             curPage.SetValue("userpwd", CurrentSiteUser.Password);
             // A captcha is requested only when the login form carries a checkcode field. Otherwise
             // the form is submitted straight away.
-            TextField checkType = curPage.GetFieldByName("checkcode");
-            if (checkType != null)
+            TextField checkCode = curPage.GetFieldByName("checkcode");
+            if (checkCode != null)
             {
                 UserInputImageCode(new InputImageCodeArgs(this, ReGetImageCode(), "请输入登录验证码"));
             }
@@ -234,45 +234,45 @@ namespace HouseClient
                 string formHtml = HousePostWebPage.GetFormHtmlByIndex(html, 3);
                 curPage = HousePostWebPage.Create(formHtml);
 
-                foreach (var n in curPage.Form.GetElementsByTagName("div"))
+                foreach (var line in curPage.Form.GetElementsByTagName("div"))
                 {
                     // Only divs with the p-line class are matched. Their label text is preferred
                     // over the whole div text, so a value inside the div cannot trigger a false
                     // label match.
-                    if (CrawlHelper.ContainsString(n.CssClass, "p-line"))
+                    if (CrawlHelper.ContainsString(line.CssClass, "p-line"))
                     {
-                        string t = n.Text;
-                        var l = n.GetElementsByTagName("label");
-                        if (l.Count > 0)
+                        string label = line.Text;
+                        var labels = line.GetElementsByTagName("label");
+                        if (labels.Count > 0)
                         {
-                            t = l[0].Text.Trim();
+                            label = labels[0].Text.Trim();
                         }
 
-                        if (t.Contains("所属地区："))
+                        if (label.Contains("所属地区："))
                         {
-                            var cs = new Dictionary<string, string>();
-                            cs["延吉"] = "990";
-                            cs["敦化"] = "991";
-                            cs["图们"] = "992";
-                            cs["珲春"] = "993";
-                            cs["和龙"] = "994";
-                            cs["汪清"] = "995";
-                            cs["龙井"] = "996";
-                            cs["安图"] = "997";
-                            var inputs = n.GetElementsByTagName("select");
-                            string cityId = string.Empty;
-                            // cityId starts as the first entry enumerated. It is replaced by the
+                            var townAreaIds = new Dictionary<string, string>();
+                            townAreaIds["延吉"] = "990";
+                            townAreaIds["敦化"] = "991";
+                            townAreaIds["图们"] = "992";
+                            townAreaIds["珲春"] = "993";
+                            townAreaIds["和龙"] = "994";
+                            townAreaIds["汪清"] = "995";
+                            townAreaIds["龙井"] = "996";
+                            townAreaIds["安图"] = "997";
+                            var inputs = line.GetElementsByTagName("select");
+                            string areaId = string.Empty;
+                            // areaId starts as the first entry enumerated. It is replaced by the
                             // first entry whose key Wymc contains, so an unmatched Wymc still
                             // sends a non-empty areaid.
-                            foreach (var citem in cs)
+                            foreach (var town in townAreaIds)
                             {
-                                if (string.IsNullOrEmpty(cityId))
+                                if (string.IsNullOrEmpty(areaId))
                                 {
-                                    cityId = citem.Value;
+                                    areaId = town.Value;
                                 }
-                                if (CrawlHelper.ContainsString(CurrentHouseData.Wymc, citem.Key))
+                                if (CrawlHelper.ContainsString(CurrentHouseData.Wymc, town.Key))
                                 {
-                                    cityId = citem.Value;
+                                    areaId = town.Value;
                                     break;
                                 }
                             }
@@ -282,44 +282,44 @@ namespace HouseClient
                             {
                                 item.FieldValue = "120";
                             }
-                            curPage.SetValue("areaid", cityId);
+                            curPage.SetValue("areaid", areaId);
                         }
-                        else if (t.Contains("有效期："))
+                        else if (label.Contains("有效期："))
                         {
-                            var inputs = n.GetElementsByTagName("select");
+                            var inputs = line.GetElementsByTagName("select");
                             // The validity select is always set to option value "0".
                             curPage.SetFieldValue(inputs[0], "0");
                         }
-                        else if (t.Contains("标题："))
+                        else if (label.Contains("标题："))
                         {
-                            var inputs = n.GetElementsByTagName("input");
+                            var inputs = line.GetElementsByTagName("input");
                             curPage.SetFieldValue(inputs[0], CurrentHouseData.Title);
                         }
-                        else if (t.Contains("类型："))
+                        else if (label.Contains("类型："))
                         {
-                            var inputs = n.GetElementsByTagName("select");
+                            var inputs = line.GetElementsByTagName("select");
 
-                            string gType = CurrentHouseData.SubTypeName;
+                            string typeName = CurrentHouseData.SubTypeName;
                             // LouFang is tested twice, so this order matters: more than 7 floors
                             // picks the elevator label, and any other LouFang picks the
                             // floor-heating label.
                             if (CurrentHouseData.SubType == HouseDataSubType.LouFang && CurrentHouseData.HouseFloor.FloorNum > 7)
                             {
-                                gType = "电梯楼";
+                                typeName = "电梯楼";
                             }
                             else if (CurrentHouseData.SubType == HouseDataSubType.LouFang)
                             {
-                                gType = "地暖楼";
+                                typeName = "地暖楼";
                             }
                             else if (CurrentHouseData.SubType == HouseDataSubType.Shop)
                             {
-                                gType = "铺位摊位";
+                                typeName = "铺位摊位";
                             }
-                            curPage.SetSelectByText(inputs[0], gType);
+                            curPage.SetSelectByText(inputs[0], typeName);
                         }
-                        else if (t.Contains("价格："))
+                        else if (label.Contains("价格："))
                         {
-                            var inputs = n.GetElementsByTagName("select");
+                            var inputs = line.GetElementsByTagName("select");
                             string price = string.Empty;
                             // Sale and rent prices map to different option values on separate
                             // scales. A sale price of 60 gives "4" and a rent of 800 gives "2".
@@ -368,77 +368,76 @@ namespace HouseClient
                             }
                             curPage.SetFieldValue(inputs[0], price);
                         }
-                        else if (t.Contains("面积："))
+                        else if (label.Contains("面积："))
                         {
-                            var inputs = n.GetElementsByTagName("select");
+                            var inputs = line.GetElementsByTagName("select");
 
-                            string price = string.Empty;
+                            string area = string.Empty;
                             // Area goes into five buckets, so a ProTotalArea of 120 gives "3" and
-                            // 500 or more gives "5". The variable reuses the name price but holds
-                            // the area option.
+                            // 500 or more gives "5".
                             if (CurrentHouseData.HouseFloor.ProTotalArea >= 500)
                             {
-                                price = "5";
+                                area = "5";
                             }
                             else if (CurrentHouseData.HouseFloor.ProTotalArea >= 200)
                             {
-                                price = "4";
+                                area = "4";
                             }
                             else if (CurrentHouseData.HouseFloor.ProTotalArea >= 100)
                             {
-                                price = "3";
+                                area = "3";
                             }
                             else if (CurrentHouseData.HouseFloor.ProTotalArea >= 50)
                             {
-                                price = "2";
+                                area = "2";
                             }
                             else
                             {
-                                price = "1";
+                                area = "1";
                             }
-                            curPage.SetFieldValue(inputs[0], price);
+                            curPage.SetFieldValue(inputs[0], area);
                         }
-                        else if (t.Contains("装修："))
+                        else if (label.Contains("装修："))
                         {
-                            var inputs = n.GetElementsByTagName("input");
+                            var inputs = line.GetElementsByTagName("input");
                             curPage.SelectedRadioByParentText(inputs[0], CurrentHouseData.ShortGanjiFitmentType);
                         }
-                        else if (t.Contains("朝向："))
+                        else if (label.Contains("朝向："))
                         {
-                            var inputs = n.GetElementsByTagName("select");
+                            var inputs = line.GetElementsByTagName("select");
                             curPage.SetSelectByText(inputs[0], CurrentHouseData.ShortHouseOri, 1);
                         }
-                        else if (t.Contains("楼层："))
+                        else if (label.Contains("楼层："))
                         {
-                            var inputs = n.GetElementsByTagName("input");
+                            var inputs = line.GetElementsByTagName("input");
                             curPage.SetFieldValue(inputs[0], CurrentHouseData.HouseFloor.ProFloor.ToString());
                         }
-                        else if (t.Contains("贷款形式："))
+                        else if (label.Contains("贷款形式："))
                         {
-                            var inputs = n.GetElementsByTagName("input");
+                            var inputs = line.GetElementsByTagName("input");
                             // Tests the Loan bit of the flags value. "2" is sent when the bit is
                             // set and "1" otherwise.
-                            string lflx = (CurrentHouseData.HouseExtType & HouseExtType.Loan) == HouseExtType.Loan ? "2" : "1";
-                            curPage.SelectedRadioByValue(inputs[0], lflx);
+                            string loanType = (CurrentHouseData.HouseExtType & HouseExtType.Loan) == HouseExtType.Loan ? "2" : "1";
+                            curPage.SelectedRadioByValue(inputs[0], loanType);
 
                         }
                     }
                 }
 
-                List<HouseImage> hmgs = CurrentHouseData.AllImages;
+                List<HouseImage> images = CurrentHouseData.AllImages;
                 // Only the first four images are uploaded.
-                if (hmgs.Count > 4)
+                if (images.Count > 4)
                 {
-                    hmgs = hmgs.GetRange(0, 4);
+                    images = images.GetRange(0, 4);
                 }
 
                 string uploadUrl = "http://www.bxxx.cn/swfupload.php";
-                foreach (var hi in hmgs)
+                foreach (var image in images)
                 {
                     Dictionary<string, string> formValues = new Dictionary<string, string>();
-                    formValues["Filename"] = Path.GetFileName(hi.LocalImage);
+                    formValues["Filename"] = Path.GetFileName(image.LocalImage);
                     formValues["Upload"] = "Submit Query";
-                    string hostPath = UploadImage(hi, formValues, null, uploadUrl, CurUrl, "Filedata", "application/octet-stream");
+                    string hostPath = UploadImage(image, formValues, null, uploadUrl, CurUrl, "Filedata", "application/octet-stream");
                     // A photo is attached only when the upload reply is a path under /attachment/.
                     // Any other reply drops that photo without reporting an error.
                     if (hostPath.StartsWith("/attachment/"))
@@ -451,13 +450,13 @@ namespace HouseClient
                 curPage.SetValue("tel", MobileNo);
                 // <br> and <p> become line breaks before tags are stripped, so paragraphs survive.
                 // For example, "<p>a</p><p>b</p>" becomes "\r\na\r\nb", which trims to "a\r\nb".
-                Regex tgt = new Regex("<br>|<p>", RegexOptions.IgnoreCase);
-                string sns = tgt.Replace(Content, "\r\n");
-                Regex tgt2 = new Regex("</p>", RegexOptions.IgnoreCase);
-                sns = tgt2.Replace(sns, string.Empty);
+                Regex regNextLine = new Regex("<br>|<p>", RegexOptions.IgnoreCase);
+                string content = regNextLine.Replace(Content, "\r\n");
+                Regex regEnd = new Regex("</p>", RegexOptions.IgnoreCase);
+                content = regEnd.Replace(content, string.Empty);
 
-                sns = HouseHelper.Instance.GetInnerText(sns).Trim();
-                curPage.SetValue("content", sns);
+                content = HouseHelper.Instance.GetInnerText(content).Trim();
+                curPage.SetValue("content", content);
                 string url = curPage.Form.GetAttributeString("action", string.Empty);
                 url = GetContextUrl(CurUrl, url);
                 string body = html;
@@ -467,12 +466,12 @@ namespace HouseClient
                     if (body.Contains("?action=ok&id="))
                     {
                         string infoId = string.Empty;
-                        string url2 = string.Empty;
+                        string houseUrl = string.Empty;
                         // The listing id is read between "&id=" and the next "&".
                         CrawlHelper.TrySubString(body, "&id=", "&", ref infoId);
-                        url2 = "http://www.bxxx.cn/information.php?id=" + infoId;
+                        houseUrl = "http://www.bxxx.cn/information.php?id=" + infoId;
 
-                        ItemPostStop(HousePostStatus.Create(true, url2, infoId));
+                        ItemPostStop(HousePostStatus.Create(true, houseUrl, infoId));
                     }
                     else
                     {
