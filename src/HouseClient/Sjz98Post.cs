@@ -68,14 +68,14 @@ namespace HouseClient
             CookieCollection collCookies = this.PostHelper.GetCookiesFromReponseHeadEx(PostHelper.BrowseModel.Response.Headers["Set-Cookie"], PostHelper.BrowseModel.Response.ResponseUri.Host);
             foreach (Cookie cookie in collCookies)
             {
-                Cookie cookie2 = this.PostHelper.FindCookie(this.sellUrl, cookie.Name);
-                if (cookie2 == null)
+                Cookie existing = this.PostHelper.FindCookie(this.sellUrl, cookie.Name);
+                if (existing == null)
                 {
                     this.PostHelper.SetCookie(new Cookie(cookie.Name, cookie.Value,"/", ".98.com"));
                 }
                 else
                 {
-                    cookie2.Value = cookie.Value;
+                    existing.Value = cookie.Value;
                 }
             }
         }
@@ -183,23 +183,23 @@ namespace HouseClient
                 {
                     string sUrlj=GetContextUrl(this.CurUrl,"/js/area.js");
                     sbody=this.PostHelper.DownloadString(sUrlj, this.CurUrl);
-                    string sArr=null;
+                    string cityBlock=null;
                     // Cuts out only the current user's city block, from "items:{'<city>'" to
                     // "}}}},". If it is not found, the cache stays empty and Select3/Select4 are
                     // set to empty strings.
-                    if(CrawlHelper.TrySubString(sbody, "items:{'"+HouseGlobal.CurrentUser.City+"'","}}}},",ref sArr))
+                    if(CrawlHelper.TrySubString(sbody, "items:{'"+HouseGlobal.CurrentUser.City+"'","}}}},",ref cityBlock))
                     {
                         // Skips the outer "items:{" so that parsing starts at the first district.
                         string searchKey = "items:{";
-                        int pos = sArr.IndexOf(searchKey);
-                        sArr = sArr.Substring(pos + searchKey.Length);
+                        int pos = cityBlock.IndexOf(searchKey);
+                        cityBlock = cityBlock.Substring(pos + searchKey.Length);
 
                         // Splitting on "}}," gives one chunk per district, shaped like
                         // "'name',val:'id',items:{'x a':'1','x b':'2'". Each chunk is expected to
                         // contain "items:{", which divides the district header from its
                         // communities.
                         Regex regKey = new Regex("}},");
-                        string[] arrData = regKey.Split(sArr);
+                        string[] arrData = regKey.Split(cityBlock);
 
                         foreach (string sItem in arrData)
                         {
@@ -400,25 +400,25 @@ namespace HouseClient
                 // earliest one.
                 foreach (HtmlElement ele in this.curPage.Form.GetElementsByTagName("tr"))
                 {
-                    string tagname = null;
+                    string rowLabel = null;
                     List<HtmlElement> arrItems = ele.GetElementsByTagName("th");
                     if (arrItems.Count > 0)
                     {
-                        tagname = arrItems[0].Text;
+                        rowLabel = arrItems[0].Text;
                     }
                     else
                     {
                         arrItems = ele.GetElementsByTagName("td");
                         if (arrItems.Count > 0)
                         {
-                            tagname = arrItems[0].Text;
+                            rowLabel = arrItems[0].Text;
                         }
                         else
                         {
-                            tagname = ele.Text;
+                            rowLabel = ele.Text;
                         }
                     }
-                    if (tagname.Contains("房屋户型"))
+                    if (rowLabel.Contains("房屋户型"))
                     {
                         arrItems = ele.GetElementsByTagName("input");
                         // Inputs by position: rooms, OfficeCount, toilets, area, and house age
@@ -434,38 +434,38 @@ namespace HouseClient
                             this.curPage.SetFieldValue(arrItems[4], this.CurrentHouseData.HouseAge.ToString());
                         }
                     } else
-                        if (tagname.Contains("出租方式"))
+                        if (rowLabel.Contains("出租方式"))
                         {
                             arrItems = ele.GetElementsByTagName("input");
                             this.curPage.SelectRadioByNextText(arrItems[0], this.CurrentHouseData.RentData.RentType == RentType.All ? "整套" : "单间", 0);
                         }
                         else
-                            if (tagname.Contains("供求"))
+                            if (rowLabel.Contains("供求"))
                             {
                                 arrItems = ele.GetElementsByTagName("input");
                                 this.curPage.SelectRadioByNextText(arrItems[0], this.CurrentHouseData.DataType == HouseDataType.Sale ? "出售" : "出租", 0);
                             } else
-                                if (tagname.Contains("建筑年代"))
+                                if (rowLabel.Contains("建筑年代"))
                                 {
                                     arrItems = ele.GetElementsByTagName("input");
                                     this.curPage.SetFieldValue(arrItems[0], this.CurrentHouseData.HouseAge.ToString());
                                 }
                                 else
-                                    if (tagname.Contains("地段"))
+                                    if (rowLabel.Contains("地段"))
                                     {
                                         arrItems = ele.GetElementsByTagName("input");
                                         this.curPage.SetFieldValue(arrItems[0], this.CurrentHouseData.CommName);
                                         this.curPage.SetFieldValue(arrItems[1], this.CurrentHouseData.Address);
                                     }
                                     else
-                                        if (tagname.Contains("楼层"))
+                                        if (rowLabel.Contains("楼层"))
                                         {
                                             arrItems = ele.GetElementsByTagName("input");
                                             this.curPage.SetFieldValue(arrItems[0], this.CurrentHouseData.HouseFloor.ProFloor.ToString());
                                             this.curPage.SetFieldValue(arrItems[1], this.CurrentHouseData.HouseFloor.FloorNum.ToString());
                                         }
                                         else
-                                            if (tagname.Contains("历史经营"))
+                                            if (rowLabel.Contains("历史经营"))
                                             {
                                                 arrItems = ele.GetElementsByTagName("input");
                                                 // Joins BaseService with commas, for example
@@ -485,7 +485,7 @@ namespace HouseClient
                                                 this.curPage.SetFieldValue(arrItems[0], sbMark.ToString());
                                             }
                                             else
-                                                if (tagname.Contains("类型"))
+                                                if (rowLabel.Contains("类型"))
                                                 {
                                                     arrItems = ele.GetElementsByTagName("select");
 
@@ -527,13 +527,13 @@ namespace HouseClient
                                                     }
                                                 }
                                                 else
-                                                    if (tagname.Contains("房屋配置"))
+                                                    if (rowLabel.Contains("房屋配置"))
                                                     {
                                                         arrItems = ele.GetElementsByTagName("input");
                                                         this.curPage.SelectedCheckboxByNextText(arrItems[0], this.CurrentHouseData.RentData.HouseHave, false);
                                                     }
                                                     else
-                                                        if (tagname.Contains("总价"))
+                                                        if (rowLabel.Contains("总价"))
                                                         {
                                                             arrItems = ele.GetElementsByTagName("input");
                                                             this.curPage.SetFieldValue(arrItems[0], this.CurrentHouseData.Price.ToString());
@@ -546,7 +546,7 @@ namespace HouseClient
                                                             }
                                                         }
                                                         else
-                                                            if (tagname.Contains("租金"))
+                                                            if (rowLabel.Contains("租金"))
                                                             {
                                                                 arrItems = ele.GetElementsByTagName("input");
                                                                 this.curPage.SetFieldValue(arrItems[0], this.CurrentHouseData.Price.ToString());
@@ -555,7 +555,7 @@ namespace HouseClient
                                                                 this.curPage.SetSelectByText(arrItems[0], this.CurrentHouseData.RentData.Payment.To58String(), -1);
                                                             }
                                                             else
-                                                                if (tagname.Contains("标题"))
+                                                                if (rowLabel.Contains("标题"))
                                                                 {
                                                                     arrItems = ele.GetElementsByTagName("input");
                                                                     if (arrItems.Count > 0)
@@ -564,7 +564,7 @@ namespace HouseClient
                                                                     }
                                                                 }
                                                                 else
-                                                                    if (tagname.Contains("房源描述") || tagname.Contains("补充说明"))
+                                                                    if (rowLabel.Contains("房源描述") || rowLabel.Contains("补充说明"))
                                                                     {
                                                                         arrItems = ele.GetElementsByTagName("textarea");
                                                                         // <br> and <p> become line breaks, </p> is dropped,
@@ -572,12 +572,12 @@ namespace HouseClient
                                                                         // trimmed. For example, "a<br>b<p>c</p>" becomes
                                                                         // "a\r\nb\r\nc".
                                                                         Regex regNextLine = new Regex("<br>|<p>", RegexOptions.IgnoreCase);
-                                                                        string sConetent = regNextLine.Replace(CurrentHouseData.Content, "\r\n");
+                                                                        string sContent = regNextLine.Replace(CurrentHouseData.Content, "\r\n");
                                                                         Regex regEnd = new Regex("</p>", RegexOptions.IgnoreCase);
-                                                                        sConetent = regEnd.Replace(sConetent, string.Empty);
-                                                                        sConetent = HouseHelper.Instance.GetInnerText(sConetent).Trim();
+                                                                        sContent = regEnd.Replace(sContent, string.Empty);
+                                                                        sContent = HouseHelper.Instance.GetInnerText(sContent).Trim();
 
-                                                                        this.curPage.SetFieldValue(arrItems[0], sConetent);
+                                                                        this.curPage.SetFieldValue(arrItems[0], sContent);
                                                                     }
                 }
 
@@ -651,11 +651,11 @@ namespace HouseClient
                         // The listing URL comes from the first link whose text contains "查看信息",
                         // resolved against the post URL, and its idd parameter is the key. With no
                         // such link, success is still reported with an empty URL and key.
-                        foreach (HtmlElement arrChild in doc.GetElementsByTagName("a"))
+                        foreach (HtmlElement link in doc.GetElementsByTagName("a"))
                         {
-                            if (CrawlHelper.ContainsString(arrChild.Text, "查看信息"))
+                            if (CrawlHelper.ContainsString(link.Text, "查看信息"))
                             {
-                                houseurl = arrChild.GetAttributeString("href", string.Empty);
+                                houseurl = link.GetAttributeString("href", string.Empty);
                                 houseurl = GetContextUrl(postUrl, houseurl);
                                 bigkey = HouseHelper.Instance.GetUrlParamByName(houseurl, "idd");
                                 break;
