@@ -164,17 +164,17 @@ namespace HouseClient
             }
             else
             {
-                AcivityQd8();
+                ActivateQd8();
                 LoginCallback(true, string.Empty);
             }
         }
 
         /// <summary>
         /// Returns quietly when the page is empty or has no activation-code row. When the row is
-        /// present, the form must also contain the "请点击：" row, because field1 and field2 are used
-        /// without checks.
+        /// present, the form must also contain the "请点击：" row, because activateField and requestCodeField
+        /// are used without checks.
         /// </summary>
-        private void AcivityQd8()
+        private void ActivateQd8()
         {
             string html = PostHelper.DownloadString(string.Format("http://{0}.qd8.com.cn/users/usbaselist/users_jihuoma.aspx?id=1", CityId));
             if (string.IsNullOrEmpty(html))
@@ -192,26 +192,26 @@ namespace HouseClient
             // downloaded.
             string action = GetContextUrl(PostHelper.Url, form.Form.GetAttributeString("action", string.Empty));
 
-            TextField field1 = null, field2 = null, field3 = null;
+            TextField activateField = null, requestCodeField = null, codeField = null;
             List<HtmlElement> inputs;
             foreach (HtmlElement tr in form.Form.GetElementsByTagName("tr"))
             {
                 if (tr.Text.Contains("激活码："))
                 {
                     inputs = tr.GetElementsByTagName("input");
-                    field3 = form.GetFieldByHtmlElement(inputs[0]);
-                    field1 = form.GetFieldByHtmlElement(inputs[1]);
+                    codeField = form.GetFieldByHtmlElement(inputs[0]);
+                    activateField = form.GetFieldByHtmlElement(inputs[1]);
                 }
                 else if (tr.Text.Contains("请点击："))
                 {
                     inputs = tr.GetElementsByTagName("input");
-                    field2 = form.GetFieldByHtmlElement(inputs[0]);
+                    requestCodeField = form.GetFieldByHtmlElement(inputs[0]);
                 }
             }
 
-            // The first post leaves out field1. The code is read from its reply, then the second
-            // post drops field2, restores field1 and puts the code in field3.
-            form.Remove(field1.FieldName);
+            // The first post leaves out activateField. The code is read from its reply, then the
+            // second post drops requestCodeField, restores activateField and puts the code in codeField.
+            form.Remove(activateField.FieldName);
             PostHelper.PostForm(action, form, ref html);
 
             if (string.IsNullOrEmpty(html))
@@ -226,9 +226,9 @@ namespace HouseClient
                 return;
             }
 
-            form.Remove(field2.FieldName);
-            form.AddField(field1);
-            field3.FieldValue = value;
+            form.Remove(requestCodeField.FieldName);
+            form.AddField(activateField);
+            codeField.FieldValue = value;
 
             PostHelper.PostForm(action, form, ref html);
         }
@@ -237,7 +237,7 @@ namespace HouseClient
         {
             // Order matters here. The state is reset, then the form page is loaded before the area
             // lookups, and images are uploaded before Submit so that Hidden2 is filled.
-            AcivityQd8();
+            ActivateQd8();
             InitPost();
             string html = PostHelper.DownloadString(_formUrl);
             HtmlDocument doc = HtmlDocument.Create(html);
@@ -432,13 +432,13 @@ namespace HouseClient
             try
             {
                 HtmlDocument doc = HtmlDocument.Create(html);
-                List<HtmlElement> divs = doc.GetElementsByTagName("a");
-                foreach (var div in divs)
+                List<HtmlElement> links = doc.GetElementsByTagName("a");
+                foreach (var link in links)
                 {
-                    if (CrawlHelper.ContainsString(div.Text, "查看该信息"))
+                    if (CrawlHelper.ContainsString(link.Text, "查看该信息"))
                     {
                         // The href is treated as site-relative and prefixed with _rootUrl.
-                        url = _rootUrl + div.GetAttributeString("href", string.Empty);
+                        url = _rootUrl + link.GetAttributeString("href", string.Empty);
                         break;
                     }
                 }
