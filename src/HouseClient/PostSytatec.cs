@@ -60,17 +60,17 @@ namespace HouseClient
             #region 构建登录参数
 
             string loginUrl = "http://www.sytatec.cn/login.aspx";
-            HousePostWebPage homePage = HousePostWebPage.Create(PostHelper.DownloadString(loginUrl), "tr");
-            homePage.AppendLabel(new TextLabel { FindText = "用户名", Value = CurrentSiteUser.UserName });
-            homePage.AppendLabel(new TextLabel { FindText = "密　码", Value = CurrentSiteUser.Password });
-            homePage.Fill();
+            HousePostWebPage loginPage = HousePostWebPage.Create(PostHelper.DownloadString(loginUrl), "tr");
+            loginPage.AppendLabel(new TextLabel { FindText = "用户名", Value = CurrentSiteUser.UserName });
+            loginPage.AppendLabel(new TextLabel { FindText = "密　码", Value = CurrentSiteUser.Password });
+            loginPage.Fill();
 
             #endregion
 
             #region 登录操作
 
             string infoPage = null;
-            PostHelper.PostForm(loginUrl, homePage, ref infoPage);
+            PostHelper.PostForm(loginUrl, loginPage, ref infoPage);
             string error = string.Empty;
 
             if (TryGetLoginError(infoPage, out error))
@@ -162,24 +162,24 @@ namespace HouseClient
             HousePostWebPage formPage = HousePostWebPage.Create(_formHtmlDocument.HTML, "tr");
             #region 获取房屋类型
             string typeId;
-            string wt = CurrentHouseData.SubTypeName;
-            Dictionary<string, string> wts = new Dictionary<string, string>();
-            wts["普通住宅"] = "0";
-            wts["商铺"] = "2";
-            wts["别墅"] = "3";
-            wts["写字楼"] = "5";
-            wts["仓库"] = "6";
-            wts["厂房"] = "6";
-            wts["车位"] = "7";
+            string subTypeName = CurrentHouseData.SubTypeName;
+            Dictionary<string, string> typeIds = new Dictionary<string, string>();
+            typeIds["普通住宅"] = "0";
+            typeIds["商铺"] = "2";
+            typeIds["别墅"] = "3";
+            typeIds["写字楼"] = "5";
+            typeIds["仓库"] = "6";
+            typeIds["厂房"] = "6";
+            typeIds["车位"] = "7";
             // An exact subtype name is tried first, then the first key that contains the name, and
             // "0" if neither matches. 仓库 and 厂房 both map to "6".
-            if (!wts.TryGetValue(wt, out typeId))
+            if (!typeIds.TryGetValue(subTypeName, out typeId))
             {
-                foreach (KeyValuePair<string, string> wtit in wts)
+                foreach (KeyValuePair<string, string> entry in typeIds)
                 {
-                    if (wtit.Key.ContainsString(wt))
+                    if (entry.Key.ContainsString(subTypeName))
                     {
-                        typeId = wtit.Value;
+                        typeId = entry.Value;
                         break;
                     }
                 }
@@ -335,7 +335,7 @@ namespace HouseClient
                     // Links containing "AddCompare" are the listing entries. Both titles go
                     // through Filter1 with spaces removed before they are compared, and the first
                     // match wins.
-                    if (((HtmlNode)anchor).HTML.ContainsString("AddCompare"))
+                    if (anchor.HTML.ContainsString("AddCompare"))
                     {
                         string viewTitle = CrawlHelper.ClearStrings(CrawlHelper.Filter1(anchor.Text), " ");
                         string myTitle = CrawlHelper.ClearStrings(CrawlHelper.Filter1(CurrentHouseData.Title), " ");
@@ -372,14 +372,14 @@ namespace HouseClient
 
             HtmlDocument doc = HtmlDocument.Create(html);
 
-            HtmlElement tdMain = null;
+            HtmlElement houseMain = null;
             // The "频繁" check runs first. Inside the houseMain div, a span labelled "错误提示" is
             // preferred over the whole div text. An empty result means the login succeeded.
             if (doc.Text.Contains("频繁"))
             {
                 error = StringResource.LoginError1;
             }
-            else if (OpenlabHtmlHelper.TryGetHtmlElement(doc, TryGetHEByTagEnum.Id, "div", "houseMain", ref tdMain))//将错误提出来
+            else if (OpenlabHtmlHelper.TryGetHtmlElement(doc, TryGetHEByTagEnum.Id, "div", "houseMain", ref houseMain))//将错误提出来
             {
                 HtmlElement showBar = null;
                 if (OpenlabHtmlHelper.TryGetHtmlElement(doc, TryGetHEByTagEnum.Text, "span", "错误提示", ref showBar))
@@ -388,7 +388,7 @@ namespace HouseClient
                 }
                 else
                 {
-                    error = tdMain.Text;
+                    error = houseMain.Text;
                 }
             }
 
@@ -632,10 +632,10 @@ namespace HouseClient
         {
             // The same updateHouse post is sent for each TopicLevel value. Completion is reported
             // without reading any of the responses.
-            string[] dateList = new string[] { "3", "1", "0" };
-            foreach (string date in dateList)
+            string[] topicLevels = new string[] { "3", "1", "0" };
+            foreach (string topicLevel in topicLevels)
             {
-                string url = "http://" + CityId + ".sytatec.cn/blogadmin_housemag.aspx?id=" + CurrentSiteUser.UserName + "&TopicType=0&TopicLevel=" + date + "&page=1&";
+                string url = "http://" + CityId + ".sytatec.cn/blogadmin_housemag.aspx?id=" + CurrentSiteUser.UserName + "&TopicType=0&TopicLevel=" + topicLevel + "&page=1&";
                 HousePostWebPage page = new HousePostWebPage();
                 page.AddField(new TextField("select", string.Empty));
                 page.AddField(new TextField("select2", string.Empty));
