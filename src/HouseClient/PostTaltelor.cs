@@ -53,7 +53,7 @@ namespace HouseClient
 
         private void UploadImage()
         {
-            GetMustValue();
+            GetUploadFormState();
             var queue = HouseHelper.Instance.ListToQueue(CurrentHouseData.AllImages);
             if (queue != null)
             {
@@ -64,7 +64,7 @@ namespace HouseClient
             }
         }
 
-        private void GetMustValue()
+        private void GetUploadFormState()
         {
             string getUrl = "http://my.taltelor.com/house_uploadpicture.aspx";
             var doc = HtmlDocument.Create(PostHelper.DownloadString(getUrl));
@@ -361,7 +361,6 @@ namespace HouseClient
                 int index = html.IndexOf("</Script>");
                 if (index > 0)
                 {
-                    string script = html.Substring(0, index);
                     CrawlHelper.TrySubString(html, "alert('", "')", ref error);
                 }
             }
