@@ -299,12 +299,12 @@ namespace HouseClient
 		///<summary>
 		///设置单选按钮
 		///</summary>
-		void SetFiledValue(HtmlElement oFirst, HtmlElement oTwo)
+		void SetRadioListValue(HtmlElement hiddenInput, HtmlElement radio)
 		{
-			string sName = curPage.GetFieldByHtmlElement(oTwo).FieldName;
+			string sName = curPage.GetFieldByHtmlElement(radio).FieldName;
 			string sValue = "";
-			var list1 = curPage.GetFieldsByName(sName);
-			foreach(var item in list1)
+			var radios = curPage.GetFieldsByName(sName);
+			foreach(var item in radios)
 			{
 				if(item.Checked == true)
 				{
@@ -313,10 +313,8 @@ namespace HouseClient
 				}
 			}
 			curPage.Remove(sName);
-			var field1 = new TextField(sName, "");
-			curPage.AddField(field1);
-			var field2 = new TextField(sName, sValue);
-			curPage.AddField(field2);
+			curPage.AddField(new TextField(sName, ""));
+			curPage.AddField(new TextField(sName, sValue));
 		}
 		
 		private void WriteForm(string body)
@@ -349,7 +347,7 @@ namespace HouseClient
 						if (sType == "普通住宅")
 							sType = "二手";
 						curPage.SelectRadioByNextText(input_tags[3], sType);
-						SetFiledValue(input_tags[0], input_tags[3]);
+						SetRadioListValue(input_tags[0], input_tags[3]);
 					}
 					else if (text.Contains("名称"))
 					{
@@ -431,16 +429,16 @@ namespace HouseClient
 								sType = "出租";
 						}
 						curPage.SelectRadioByNextText(input_tags[1], sType);
-						SetFiledValue(input_tags[0], input_tags[1]);
+						SetRadioListValue(input_tags[0], input_tags[1]);
 					}
 					else if (text.Contains("租赁方式"))
 					{
 						var input_tags = item.GetElementsByTagName("input");
 						curPage.SelectRadioByNextText(input_tags[0], CurrentHouseData.RentData.RentTypeString);
-						SetFiledValue(input_tags[0], input_tags[1]);
+						SetRadioListValue(input_tags[0], input_tags[1]);
 						
 						curPage.SelectRadioByNextText(input_tags[4], CurrentHouseData.RentData.Restrict);
-						SetFiledValue(input_tags[3], input_tags[4]);
+						SetRadioListValue(input_tags[3], input_tags[4]);
 						
 					}
 					else if (text.Contains("面积*"))
@@ -515,7 +513,7 @@ namespace HouseClient
 								break;
 						}
 						curPage.SelectRadioByNextText(input_tags[1], sType);
-						SetFiledValue(input_tags[0], input_tags[1]);
+						SetRadioListValue(input_tags[0], input_tags[1]);
 					}
 					else if (text.Contains("家具清单"))
 					{
@@ -555,12 +553,12 @@ namespace HouseClient
 						                      CurrentHouseData.HouseFloor.FloorNum.ToString());	
 						
 						string value = string.Empty;
-						var myvalue = (float)CurrentHouseData.HouseFloor.ProFloor / (float)CurrentHouseData.HouseFloor.FloorNum;
-						if(myvalue < 0.3f)
+						var floorRatio = (float)CurrentHouseData.HouseFloor.ProFloor / (float)CurrentHouseData.HouseFloor.FloorNum;
+						if(floorRatio < 0.3f)
 						{
 							value = "低区";
 						}
-						else if(myvalue < 0.7f)
+						else if(floorRatio < 0.7f)
 						{
 							value = "中区";
 						}
@@ -569,7 +567,7 @@ namespace HouseClient
 							value = "高区";
 						}
 						curPage.SelectRadioByNextText(input_tags[1], value);
-						SetFiledValue(input_tags[0], input_tags[1]);
+						SetRadioListValue(input_tags[0], input_tags[1]);
 					}
 				}
 			}
@@ -581,8 +579,7 @@ namespace HouseClient
 			curPage.SetValue("ImageType_2[]", string.Empty);
 			curPage.SetValue("ImageType_3[]", string.Empty);
 			
-			var hidden = new TextField("House[hidden]", "0");
-			curPage.AddField(hidden);
+			curPage.AddField(new TextField("House[hidden]", "0"));
 			
 			curPage.SetValue("House[furniture]", CurrentHouseData.RentData.HouseHaveString);
 			
@@ -613,15 +610,15 @@ namespace HouseClient
 					else if (img.ImageType == HouseImageEnum.Other)
 						image_type = "3";
 					// 以PHP后台传值为主
-					var dic = new Dictionary<string, string>();
-					dic.Add("Filename", System.IO.Path.GetFileName(img.LocalImage));
-					dic["Upload"] = "Submit Query";
-					dic["parent_id"] = parent_id;
-					dic["image_type"] = image_type;
-					dic["PHPSESSID"] = sessionId;
-					dic["image_type"] = image_type;
+					var formValues = new Dictionary<string, string>();
+					formValues.Add("Filename", System.IO.Path.GetFileName(img.LocalImage));
+					formValues["Upload"] = "Submit Query";
+					formValues["parent_id"] = parent_id;
+					formValues["image_type"] = image_type;
+					formValues["PHPSESSID"] = sessionId;
+					formValues["image_type"] = image_type;
 					
-					UploadImage(img, dic, null, uploadUrl, CurUrl, "Filedata", "application/octet-stream");
+					UploadImage(img, formValues, null, uploadUrl, CurUrl, "Filedata", "application/octet-stream");
 				}
 				
 			}
@@ -700,11 +697,11 @@ namespace HouseClient
 			//有些比较特殊的语句
 			if (body.Contains("物业类型"))
 			{
-				var noticeBody = PostHelper.DownloadString("http://admin.0577home.net/notice/readOne.html");
+				PostHelper.DownloadString("http://admin.0577home.net/notice/readOne.html");
 				
 				WriteForm(body);
 				
-				noticeBody = PostHelper.DownloadString("http://admin.0577home.net/notice/readOne.html");
+				PostHelper.DownloadString("http://admin.0577home.net/notice/readOne.html");
 				
 				var imgField = curPage.GetFieldByName("House[verifyCode]");
 				if (imgField != null && string.IsNullOrEmpty(oldImageCode))
@@ -775,7 +772,7 @@ namespace HouseClient
 				curPage.SetValue("yt0", "发布");
 			}
 			
-			var noticeBody = PostHelper.DownloadString("http://admin.0577home.net/notice/readOne.html");
+			PostHelper.DownloadString("http://admin.0577home.net/notice/readOne.html");
 			
 			var url = curPage.Form.GetAttributeString("action", string.Empty);
 			url = GetContextUrl(CurUrl, url);
