@@ -151,10 +151,10 @@ namespace HouseClient
 
                 foreach (HtmlElement div in htmlDocument.GetElementsByTagName("div"))
                 {
-                    String divId = div.CssClass;
+                    String cssClass = div.CssClass;
 
-                    if (CrawlHelper.ContainsString("errorMessage", divId)
-                        || CrawlHelper.ContainsString("errorSummary", divId))
+                    if (CrawlHelper.ContainsString("errorMessage", cssClass)
+                        || CrawlHelper.ContainsString("errorSummary", cssClass))
                     {
                         // The div's full text is the fallback when it has no li items.
                         msg = div.Text.Trim();
@@ -239,33 +239,33 @@ namespace HouseClient
                 curPage = HousePostWebPage.Create(body);
                 // The save and cancel buttons are removed before the city postback, so that
                 // request counts only as a city change and not as a save.
-                String arryName = "ctl00$ContentPlace$btnSave";
+                String saveButtonName = "ctl00$ContentPlace$btnSave";
 
-                curPage.Remove(arryName);
+                curPage.Remove(saveButtonName);
                 curPage.Remove("btnCancel");
 
-                HousePostWebPage.Field f = curPage.GetFieldByName("ctl00$ContentPlace$drpHouseType");
-                curPage.SetSelectByText(f.Ele, CurrentHouseData.SubTypeName, 0);
+                HousePostWebPage.Field field = curPage.GetFieldByName("ctl00$ContentPlace$drpHouseType");
+                curPage.SetSelectByText(field.Ele, CurrentHouseData.SubTypeName, 0);
 
-                f = curPage.GetFieldByName("ctl00$ContentPlace$drpCity");
-                curPage.SetSelectByText(f.Ele, CurrentHouseData.Wymc, 1);
+                field = curPage.GetFieldByName("ctl00$ContentPlace$drpCity");
+                curPage.SetSelectByText(field.Ele, CurrentHouseData.Wymc, 1);
                 // Naming the city dropdown in __EVENTTARGET makes the postback come from that
                 // dropdown. The response carries an area list for the chosen city.
-                curPage.SetValue("__EVENTTARGET", f.FieldName);
+                curPage.SetValue("__EVENTTARGET", field.FieldName);
 
                 PostHelper.PostForm(CurUrl, CurUrl, curPage, null, ref body);
                 // The form is rebuilt from the postback response. Save is removed again and
                 // __EVENTTARGET cleared, and the house type is chosen again on the new page.
                 curPage = HousePostWebPage.Create(body);
 
-                curPage.Remove(arryName);
+                curPage.Remove(saveButtonName);
                 curPage.SetValue("__EVENTTARGET", string.Empty);
 
-                f = curPage.GetFieldByName("ctl00$ContentPlace$drpHouseType");
-                curPage.SetSelectByText(f.Ele, CurrentHouseData.SubTypeName, 0);
+                field = curPage.GetFieldByName("ctl00$ContentPlace$drpHouseType");
+                curPage.SetSelectByText(field.Ele, CurrentHouseData.SubTypeName, 0);
 
-                f = curPage.GetFieldByName("ctl00$ContentPlace$drpArea");
-                curPage.SetSelectByText(f.Ele, CurrentHouseData.CommName, 1);
+                field = curPage.GetFieldByName("ctl00$ContentPlace$drpArea");
+                curPage.SetSelectByText(field.Ele, CurrentHouseData.CommName, 1);
 
 
                 //上传照片
@@ -477,7 +477,7 @@ namespace HouseClient
 
                 // The save button goes back in only now, so this final post is the one the server
                 // takes as the save click.
-                curPage.SetValue(arryName, "确定");
+                curPage.SetValue(saveButtonName, "确定");
 
                 String formUrl = curPage.Form.GetAttributeString("action", string.Empty);
                 formUrl = GetContextUrl(CurUrl, formUrl);
@@ -502,12 +502,12 @@ namespace HouseClient
                         body = PostHelper.DownloadString(userUrl, CurUrl);
                         HtmlDocument htmlDoc = HtmlDocument.Create(body);
 
-                        foreach (HtmlElement e in htmlDoc.GetElementsByTagName("a"))
+                        foreach (HtmlElement link in htmlDoc.GetElementsByTagName("a"))
                         {
-                            String href = e.GetAttributeString("href", string.Empty);
+                            String href = link.GetAttributeString("href", string.Empty);
                             if (href.Contains(".aspx?sid="))
                             {
-                                url = GetContextUrl(CurUrl, e.GetAttributeString("href", string.Empty));
+                                url = GetContextUrl(CurUrl, link.GetAttributeString("href", string.Empty));
 
                                 infoId = HouseHelper.Instance.GetUrlParamByName(url, "sid");
                                 break;
