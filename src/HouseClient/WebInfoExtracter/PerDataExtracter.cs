@@ -105,9 +105,9 @@ namespace HouseClient.WebInfoExtracter
             List<string> parts = new List<string>();
             foreach (string part in new string[] { city, district, address })
             {
-                string s = (part ?? string.Empty).Trim();
-                if (s.Length > 0 && !parts.Exists(p => p.Contains(s)))
-                    parts.Add(s);
+                string value = (part ?? string.Empty).Trim();
+                if (value.Length > 0 && !parts.Exists(p => p.Contains(value)))
+                    parts.Add(value);
             }
             if (parts.Count == 0)
                 return false;
