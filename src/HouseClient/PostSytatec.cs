@@ -491,19 +491,19 @@ namespace HouseClient
                 // candidate name.
                 receive = receive.Replace("\r\n", "");
                
-                XmlDocument realInfo = new XmlDocument();
+                XmlDocument replyXml = new XmlDocument();
                 // With no resolver, external DTDs and entities in the reply are not fetched.
-                realInfo.XmlResolver = null;
+                replyXml.XmlResolver = null;
                 try
                 {
-                    realInfo.LoadXml(receive);
+                    replyXml.LoadXml(receive);
                 }
                 catch (XmlException)
                 {
                     // Not XML (an error page or an empty body): no candidates.
                     return comNameList;
                 }
-                XmlNodeList comList = realInfo.GetElementsByTagName("response");
+                XmlNodeList comList = replyXml.GetElementsByTagName("response");
                 if (comList != null)
                 {                  
                     foreach (XmlNode node in comList)
