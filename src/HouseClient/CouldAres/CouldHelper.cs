@@ -251,9 +251,7 @@ namespace HouseClient.CouldAres
 
         public static HouseSaveResponse InnerSaveHouseData(HouseData data)
         {
-            HouseSaveResponse response;
-            HouseSaveResponse response4;
-            string str;
+            string folder;
             data.UpdateTime = HouseGlobal.SrvDateTime;
             HouseData copy = data.Clone(false);
             copy.DbId = data.DbId;
@@ -281,9 +279,8 @@ namespace HouseClient.CouldAres
             List<HouseImage> roomImages = new List<HouseImage>();
             List<HouseImage> houseTypeImages = new List<HouseImage>();
             List<HouseImage> areaImages = new List<HouseImage>();
-            foreach (HouseImage image in copy.AllImagesWithoutDefault)
+            foreach (HouseImage item in copy.AllImagesWithoutDefault)
             {
-                HouseImage item = image;
                 if (File.Exists(item.LocalImage))
                 {
                     System.Drawing.Image imageFromFile = ImageDeal.GetImageFromFile(item.LocalImage);
@@ -294,12 +291,12 @@ namespace HouseClient.CouldAres
                         FileInfo info = new FileInfo(item.LocalImage);
                         if (((imageFromFile.Width > width) || (imageFromFile.Height > height)) || (info.Length > 0x32000L))
                         {
-                            str = Path.Combine(CityManager.CurrentPath, "temp");
-                            if (!Directory.Exists(str))
+                            folder = Path.Combine(CityManager.CurrentPath, "temp");
+                            if (!Directory.Exists(folder))
                             {
-                                Directory.CreateDirectory(str);
+                                Directory.CreateDirectory(folder);
                             }
-                            string path = Path.Combine(str, Guid.NewGuid().ToString("N"));
+                            string path = Path.Combine(folder, Guid.NewGuid().ToString("N"));
                             System.Drawing.Image scaled = ImageDeal.ScaleCutEx(imageFromFile, width, height);
                             ImageDeal.SaveQuality(scaled, path, 80L);
                             scaled.Dispose();
@@ -344,48 +341,47 @@ namespace HouseClient.CouldAres
             copy.AreaImages = areaImages;
             List<string> storedMd5s = new List<string>();
             Dictionary<string, string> localFiles = new Dictionary<string, string>();
-            foreach (HouseImage image4 in copy.HouseSaveImages)
+            foreach (HouseImage image in copy.HouseSaveImages)
             {
-                HouseImage image5 = image4;
-                if (string.IsNullOrEmpty(image5.Md5))
+                if (string.IsNullOrEmpty(image.Md5))
                 {
-                    image5.Md5 = MD5Helper.EncodeFile(image5.LocalImage);
+                    image.Md5 = MD5Helper.EncodeFile(image.LocalImage);
                 }
-                image5.UserId = HouseGlobal.CurrentUser.UserId;
-                localFiles[image5.Md5] = image5.LocalImage;
+                image.UserId = HouseGlobal.CurrentUser.UserId;
+                localFiles[image.Md5] = image.LocalImage;
                 if (copy.CreateTime >= HouseImageSplitTime)
                 {
-                    image5.CreateDate = HouseGlobal.CurrentUser.RegisterTime.ToString("yyMMdd");
-                    image5.IsNewPic = true;
-                    if (image5.Id == 0)
+                    image.CreateDate = HouseGlobal.CurrentUser.RegisterTime.ToString("yyMMdd");
+                    image.IsNewPic = true;
+                    if (image.Id == 0)
                     {
                         if (copy.CreateTime >= OssHouseImageSplitTime)
                         {
-                            image5.ServerId = NewServerId;
+                            image.ServerId = NewServerId;
                         }
                         else
                         {
-                            image5.ServerId = 0;
+                            image.ServerId = 0;
                         }
                     }
                 }
                 else
                 {
-                    ImageCrcInfo crc = HouseDbHelper.GetCrc(image5.Md5);
-                    image5.CreateDate = crc.CDate;
-                    image5.ServerId = crc.ServerId;
-                    if (image5.ServerId == -1)
+                    ImageCrcInfo crc = HouseDbHelper.GetCrc(image.Md5);
+                    image.CreateDate = crc.CDate;
+                    image.ServerId = crc.ServerId;
+                    if (image.ServerId == -1)
                     {
-                        image5.ServerId = 0;
+                        image.ServerId = 0;
                     }
                 }
-                if (string.IsNullOrEmpty(image5.CreateDate) || image5.IsNewPic)
+                if (string.IsNullOrEmpty(image.CreateDate) || image.IsNewPic)
                 {
-                    list.Add(image5);
+                    list.Add(image);
                 }
                 else
                 {
-                    storedMd5s.Add(image5.Md5);
+                    storedMd5s.Add(image.Md5);
                 }
             }
             Dictionary<string, HouseAllImageRsp> cloudImages = new Dictionary<string, HouseAllImageRsp>();
@@ -395,80 +391,76 @@ namespace HouseClient.CouldAres
                 List<HouseAllImageRsp> cloudImageList = ProtobufHttpHelper.Post<List<HouseImage>, List<HouseAllImageRsp>>(lookupUrl, list);
                 if (cloudImageList != null)
                 {
-                    foreach (HouseAllImageRsp rsp2 in cloudImageList)
+                    foreach (HouseAllImageRsp rsp in cloudImageList)
                     {
-                        HouseAllImageRsp rsp = rsp2;
                         cloudImages[rsp.Crc] = rsp;
                     }
                 }
             }
-            foreach (HouseImage image6 in copy.HouseSaveImages)
+            foreach (HouseImage image in copy.HouseSaveImages)
             {
-                HouseImage image7 = image6;
                 HouseAllImageRsp rsp = null;
-                if (cloudImages.TryGetValue(image7.Md5, out rsp))
+                if (cloudImages.TryGetValue(image.Md5, out rsp))
                 {
-                    image7.ServerId = rsp.ServerId;
-                    image7.CreateDate = rsp.CreateDate;
+                    image.ServerId = rsp.ServerId;
+                    image.CreateDate = rsp.CreateDate;
                 }
             }
             copy.UserId = HouseGlobal.CurrentUser.UserId;
             string url = GetRequestUrl("/Handler/UpdateHouseHandler.ashx") + "&maxcount=" + HouseGlobal.MaxHouseCount.ToString() + "&maxcountsec=" + HouseGlobal.MaxHouseCountSec.ToString();
             string handlerUrl = GetServerIp() + "/Handler/UpdateHouseHandler.ashx";
             LogManager.Error("InnerSaveHouseData：" + handlerUrl);
-            HouseSaveResponse response2 = response = ProtobufHttpHelper.Post<HouseData, HouseSaveResponse>(GetServerIp() + url, copy, 0x2d);
+            HouseSaveResponse response = ProtobufHttpHelper.Post<HouseData, HouseSaveResponse>(GetServerIp() + url, copy, 0x2d);
             Dictionary<int, HouseImage> imagesById = new Dictionary<int, HouseImage>();
-            if (response2 != null)
+            if (response != null)
             {
-                if (response2.Id > 0)
+                if (response.Id > 0)
                 {
-                    data.DbId = response2.Id;
-                    copy.DbId = response2.Id;
-                    str = Path.Combine(DBKey.Default.ImagePath, response2.Id.ToString());
-                    if (!Directory.Exists(str))
+                    data.DbId = response.Id;
+                    copy.DbId = response.Id;
+                    folder = Path.Combine(DBKey.Default.ImagePath, response.Id.ToString());
+                    if (!Directory.Exists(folder))
                     {
-                        Directory.CreateDirectory(str);
+                        Directory.CreateDirectory(folder);
                     }
-                    HouseDbHelper.DeleteHouseImages(DBKey.Default, response2.Id);
-                    if ((response2.Images != null) && (response2.Images.Count > 0))
+                    HouseDbHelper.DeleteHouseImages(DBKey.Default, response.Id);
+                    if ((response.Images != null) && (response.Images.Count > 0))
                     {
                         List<HouseImage> uploaded = new List<HouseImage>();
-                        foreach (HouseImage image8 in response2.Images)
+                        foreach (HouseImage image in response.Images)
                         {
-                            HouseImage image9 = image8;
-                            image9.LocalImage = localFiles[image9.Md5];
-                            imagesById[image9.Id] = image9;
+                            image.LocalImage = localFiles[image.Md5];
+                            imagesById[image.Id] = image;
                             HouseAllImageRsp rsp = null;
                             // New pictures (IsNewPic) are uploaded too: UploadImage sends them to the user's server with NewPic=1.
-                            if ((cloudImages.TryGetValue(image9.Md5, out rsp) && (rsp.Number > 0)) || storedMd5s.Contains(image9.Md5))
+                            if ((cloudImages.TryGetValue(image.Md5, out rsp) && (rsp.Number > 0)) || storedMd5s.Contains(image.Md5))
                             {
                                 continue;
                             }
-                            if (UploadImage(image9, data))
+                            if (UploadImage(image, data))
                             {
-                                uploaded.Add(image9);
+                                uploaded.Add(image);
                             }
                         }
                     }
                     HouseDbHelper.SaveHouseData(DBKey.Default, copy, false, false, false, false);
-                    if (response2.Images != null)
+                    if (response.Images != null)
                     {
-                        foreach (HouseImage image10 in response2.Images)
+                        foreach (HouseImage image in response.Images)
                         {
-                            HouseImage image11 = image10;
-                            string sourceFileName = Path.Combine(str, image11.HouseLocalName);
-                            if ((sourceFileName != image11.LocalImage) && IsInsideFolder(str, sourceFileName))
+                            string sourceFileName = Path.Combine(folder, image.HouseLocalName);
+                            if ((sourceFileName != image.LocalImage) && IsInsideFolder(folder, sourceFileName))
                             {
                                 try
                                 {
-                                    foreach (HouseImage other in response2.Images)
+                                    foreach (HouseImage other in response.Images)
                                     {
-                                        if ((image11.Id != other.Id) && (sourceFileName == other.LocalImage))
+                                        if ((image.Id != other.Id) && (sourceFileName == other.LocalImage))
                                         {
                                             if (File.Exists(sourceFileName))
                                             {
-                                                string otherFile = Path.Combine(str, other.HouseLocalName);
-                                                if ((File.Exists(otherFile) && File.Exists(other.LocalImage)) || !IsInsideFolder(str, otherFile))
+                                                string otherFile = Path.Combine(folder, other.HouseLocalName);
+                                                if ((File.Exists(otherFile) && File.Exists(other.LocalImage)) || !IsInsideFolder(folder, otherFile))
                                                 {
                                                     string tempFolder = Path.Combine(CityManager.CurrentPath, "temp");
                                                     string tempFile = Path.Combine(tempFolder, Guid.NewGuid().ToString("N") + ".jpg");
@@ -488,28 +480,23 @@ namespace HouseClient.CouldAres
                                     {
                                         File.Delete(sourceFileName);
                                     }
-                                    File.Copy(image11.LocalImage, sourceFileName, true);
+                                    File.Copy(image.LocalImage, sourceFileName, true);
                                 }
                                 catch
                                 {
                                 }
-                                image11.LocalImage = sourceFileName;
-                                if (image11.ImageType == HouseImageEnum.RoomImage)
+                                image.LocalImage = sourceFileName;
+                                if (image.ImageType == HouseImageEnum.RoomImage)
                                 {
-                                    HouseDbHelper.SafeWaterProc(image11);
+                                    HouseDbHelper.SafeWaterProc(image);
                                 }
                             }
-                            HouseDbHelper.InsertImagesToDb(data, image11, DBKey.Default);
+                            HouseDbHelper.InsertImagesToDb(data, image, DBKey.Default);
                         }
                     }
                 }
-                response4 = response2;
             }
-            else
-            {
-                response4 = response2;
-            }
-            return response4;
+            return response;
         }
 
         public static void UpdateHouseStatus(HouseStatusArgs args, Action<bool> callback)
