@@ -22,7 +22,7 @@ namespace HouseCommon
         /// <summary>
         /// 同 TrySubString，但 start 为空时从头开始，end 为空时取到末尾
         /// </summary>
-        public static bool TrySubString1(string s, string start, string end, ref string result)
+        public static bool TrySubStringToEdges(string s, string start, string end, ref string result)
         {
             return TryCut(s, start, end, StringComparison.Ordinal, true, ref result);
         }

@@ -16,10 +16,10 @@ namespace HouseClient.Tests
             Assert.False(CrawlHelper.TrySubString(s, "面积：", "平", ref result));
             Assert.False(CrawlHelper.TrySubString(s, "价格：", "平", ref result));
             Assert.Equal("120", result);
-            // TrySubString1: an empty start is the beginning, an empty end is the end.
-            Assert.True(CrawlHelper.TrySubString1("138 0000>张三", string.Empty, ">", ref result));
+            // TrySubStringToEdges: an empty start is the beginning, an empty end is the end.
+            Assert.True(CrawlHelper.TrySubStringToEdges("138 0000>张三", string.Empty, ">", ref result));
             Assert.Equal("138 0000", result);
-            Assert.True(CrawlHelper.TrySubString1("138 0000>张三", ">", string.Empty, ref result));
+            Assert.True(CrawlHelper.TrySubStringToEdges("138 0000>张三", ">", string.Empty, ref result));
             Assert.Equal("张三", result);
         }
 

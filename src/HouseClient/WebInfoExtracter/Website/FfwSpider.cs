@@ -49,31 +49,31 @@ namespace HouseClient.WebInfoExtracter.Website
     private RemindHouseInfo ParseRentDetail(RemindHouseInfo data, string html)
     {
       string section = string.Empty;
-      CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode(""), TextDecoder.DecodeBase64Unicode("IgBzAGgAbwB3AF8AcgAiAA=="), ref section);
+      CrawlHelper.TrySubStringToEdges(html, TextDecoder.DecodeBase64Unicode(""), TextDecoder.DecodeBase64Unicode("IgBzAGgAbwB3AF8AcgAiAA=="), ref section);
       string price = string.Empty;
-      if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("0ZEa/w=="), TextDecoder.DecodeBase64Unicode("PAAvAGYAbwBuAHQAPgA="), ref price))
+      if (CrawlHelper.TrySubStringToEdges(section, TextDecoder.DecodeBase64Unicode("0ZEa/w=="), TextDecoder.DecodeBase64Unicode("PAAvAGYAbwBuAHQAPgA="), ref price))
         PerDataExtracter.TryParsePrice(price, ref data);
-      if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("904a/w=="), TextDecoder.DecodeBase64Unicode("PAAvAGYAbwBuAHQAPgA="), ref price))
+      if (CrawlHelper.TrySubStringToEdges(section, TextDecoder.DecodeBase64Unicode("904a/w=="), TextDecoder.DecodeBase64Unicode("PAAvAGYAbwBuAHQAPgA="), ref price))
         PerDataExtracter.TryParsePrice(price, ref data);
       string houseType = string.Empty;
-      if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("i1ca/w=="), TextDecoder.DecodeBase64Unicode("PAA="), ref houseType))
+      if (CrawlHelper.TrySubStringToEdges(section, TextDecoder.DecodeBase64Unicode("i1ca/w=="), TextDecoder.DecodeBase64Unicode("PAA="), ref houseType))
         PerDataExtracter.TryParseHouseType(houseType, ref data);
       string buildArea = string.Empty;
-      if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("73ka/w=="), TextDecoder.DecodeBase64Unicode("PAA="), ref buildArea))
+      if (CrawlHelper.TrySubStringToEdges(section, TextDecoder.DecodeBase64Unicode("73ka/w=="), TextDecoder.DecodeBase64Unicode("PAA="), ref buildArea))
         PerDataExtracter.TryParseBuildArea(buildArea, ref data);
       string city = string.Empty;
       string district = string.Empty;
       string address = string.Empty;
       string fragment = string.Empty;
-      if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("OlMa/w=="), TextDecoder.DecodeBase64Unicode("PAAvAGEAPgA="), ref fragment))
+      if (CrawlHelper.TrySubStringToEdges(section, TextDecoder.DecodeBase64Unicode("OlMa/w=="), TextDecoder.DecodeBase64Unicode("PAAvAGEAPgA="), ref fragment))
         district = CrawlHelper.ClearHTML(fragment);
-      if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("QFca/w=="), TextDecoder.DecodeBase64Unicode("PAA="), ref fragment))
+      if (CrawlHelper.TrySubStringToEdges(section, TextDecoder.DecodeBase64Unicode("QFca/w=="), TextDecoder.DecodeBase64Unicode("PAA="), ref fragment))
         address = CrawlHelper.ClearHTML(fragment);
       PerDataExtracter.TryParseAddress(city, district, address, ref data);
       string navigation = string.Empty;
-      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("IgBzAHUAYgBfAG4AYQB2ACIA"), TextDecoder.DecodeBase64Unicode("PAAvAGQAaQB2AD4A"), ref navigation))
+      if (CrawlHelper.TrySubStringToEdges(html, TextDecoder.DecodeBase64Unicode("IgBzAHUAYgBfAG4AYQB2ACIA"), TextDecoder.DecodeBase64Unicode("PAAvAGQAaQB2AD4A"), ref navigation))
       {
-        if (CrawlHelper.TrySubString1(navigation, TextDecoder.DecodeBase64Unicode("PABzAHAAYQBuAD4A"), TextDecoder.DecodeBase64Unicode("0VMDXg=="), ref navigation))
+        if (CrawlHelper.TrySubStringToEdges(navigation, TextDecoder.DecodeBase64Unicode("PABzAHAAYQBuAD4A"), TextDecoder.DecodeBase64Unicode("0VMDXg=="), ref navigation))
         {
           string[] dateParts = navigation.Split(new char[1]{ '-' });
           if (dateParts.Length == 3)
@@ -85,12 +85,12 @@ namespace HouseClient.WebInfoExtracter.Website
           }
         }
       }
-      CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("IgBqAGoAcgAgAGYAZAAiAA=="), TextDecoder.DecodeBase64Unicode("PAAvAGQAaQB2AD4A"), ref section);
+      CrawlHelper.TrySubStringToEdges(html, TextDecoder.DecodeBase64Unicode("IgBqAGoAcgAgAGYAZAAiAA=="), TextDecoder.DecodeBase64Unicode("PAAvAGQAaQB2AD4A"), ref section);
       string contacter = string.Empty;
-      if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("HE4a/w=="), TextDecoder.DecodeBase64Unicode("PAAvAGwAaQA+AA=="), ref contacter))
+      if (CrawlHelper.TrySubStringToEdges(section, TextDecoder.DecodeBase64Unicode("HE4a/w=="), TextDecoder.DecodeBase64Unicode("PAAvAGwAaQA+AA=="), ref contacter))
         data.Contacter = CrawlHelper.ClearHTML(contacter);
       string telephone = string.Empty;
-      if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("Omca/w=="), TextDecoder.DecodeBase64Unicode("PAAvAGwAaQA+AA=="), ref telephone))
+      if (CrawlHelper.TrySubStringToEdges(section, TextDecoder.DecodeBase64Unicode("Omca/w=="), TextDecoder.DecodeBase64Unicode("PAAvAGwAaQA+AA=="), ref telephone))
         data.ContacterTelNO = CrawlHelper.ClearHTML(telephone);
       return data;
     }

@@ -114,40 +114,40 @@ namespace HouseClient.WebInfoExtracter.Website
     {
       string section = html;
       string time = string.Empty;
-      if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode(""), TextDecoder.DecodeBase64Unicode("c1E="), ref time))
+      if (CrawlHelper.TrySubStringToEdges(section, TextDecoder.DecodeBase64Unicode(""), TextDecoder.DecodeBase64Unicode("c1E="), ref time))
         PerDataExtracter.TryParseTime(time, ref data);
-      if (!CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode(""), TextDecoder.DecodeBase64Unicode("PAAvAHQAYQBiAGwAZQA+AA=="), ref section))
-        CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("bwBsAGQAaABvAHUAcwBlAFAAcgBvAHAAZQByAHQAeQAgAHIAbwB3AA=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAYQBiAGwAZQA+AA=="), ref section);
+      if (!CrawlHelper.TrySubStringToEdges(html, TextDecoder.DecodeBase64Unicode(""), TextDecoder.DecodeBase64Unicode("PAAvAHQAYQBiAGwAZQA+AA=="), ref section))
+        CrawlHelper.TrySubStringToEdges(html, TextDecoder.DecodeBase64Unicode("bwBsAGQAaABvAHUAcwBlAFAAcgBvAHAAZQByAHQAeQAgAHIAbwB3AA=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAYQBiAGwAZQA+AA=="), ref section);
       string price = string.Empty;
-      if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("0ZEa/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref price))
+      if (CrawlHelper.TrySubStringToEdges(section, TextDecoder.DecodeBase64Unicode("0ZEa/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref price))
         PerDataExtracter.TryParsePrice(price, ref data);
-      if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("904a/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref price))
+      if (CrawlHelper.TrySubStringToEdges(section, TextDecoder.DecodeBase64Unicode("904a/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref price))
         PerDataExtracter.TryParsePrice(price, ref data);
       string buildArea = string.Empty;
-      if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("73ka/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref buildArea))
+      if (CrawlHelper.TrySubStringToEdges(section, TextDecoder.DecodeBase64Unicode("73ka/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref buildArea))
         PerDataExtracter.TryParseBuildArea(buildArea, ref data);
       string houseType = string.Empty;
-      if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("i1ca/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref houseType))
+      if (CrawlHelper.TrySubStringToEdges(section, TextDecoder.DecodeBase64Unicode("i1ca/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref houseType))
         PerDataExtracter.TryParseHouseType(houseType, ref data);
       string city = string.Empty;
       string district = string.Empty;
       string address = string.Empty;
       string fragment = string.Empty;
-      if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("D1w6Uxr/"), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref fragment))
+      if (CrawlHelper.TrySubStringToEdges(section, TextDecoder.DecodeBase64Unicode("D1w6Uxr/"), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref fragment))
       {
         fragment = CrawlHelper.ClearHTML(fragment);
         if (fragment.Contains(TextDecoder.DecodeBase64Unicode("WwA=")))
-          CrawlHelper.TrySubString1(fragment, "", TextDecoder.DecodeBase64Unicode("WwA="), ref fragment);
+          CrawlHelper.TrySubStringToEdges(fragment, "", TextDecoder.DecodeBase64Unicode("WwA="), ref fragment);
         district = fragment;
       }
-      if (CrawlHelper.TrySubString1(section, TextDecoder.DecodeBase64Unicode("QFca/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref fragment))
+      if (CrawlHelper.TrySubStringToEdges(section, TextDecoder.DecodeBase64Unicode("QFca/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref fragment))
       {
         fragment = CrawlHelper.ClearHTML(fragment);
         address = fragment;
       }
       PerDataExtracter.TryParseAddress(city, district, address, ref data);
       string author = string.Empty;
-      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("YQB1AHQAaABvAHIATgBhAG0AZQA="), TextDecoder.DecodeBase64Unicode("PAA="), ref author))
+      if (CrawlHelper.TrySubStringToEdges(html, TextDecoder.DecodeBase64Unicode("YQB1AHQAaABvAHIATgBhAG0AZQA="), TextDecoder.DecodeBase64Unicode("PAA="), ref author))
       {
         string[] removals = new string[5];
         removals[0] = TextDecoder.DecodeBase64Unicode("IgA=");
@@ -158,7 +158,7 @@ namespace HouseClient.WebInfoExtracter.Website
         data.Contacter = CrawlHelper.ClearHtmlAndStrings(author, removals);
       }
       string telephone = string.Empty;
-      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("VID7fDV13Ysa/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref telephone))
+      if (CrawlHelper.TrySubStringToEdges(html, TextDecoder.DecodeBase64Unicode("VID7fDV13Ysa/w=="), TextDecoder.DecodeBase64Unicode("PAAvAHQAZAA+AA=="), ref telephone))
         data.ContacterTelNO = CrawlHelper.ClearHTML(telephone);
       return data;
     }

@@ -65,7 +65,7 @@ namespace HouseClient.WebInfoExtracter.Website {
                                 break;
                             case 2:
                                 string detailurl = string.Empty;
-                                CrawlHelper.TrySubString1(tdElement.HTML, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("IgA="), ref detailurl);
+                                CrawlHelper.TrySubStringToEdges(tdElement.HTML, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("IgA="), ref detailurl);
                                 retData.PageURL = ToolSet.GetAbsoluteUrl(detailurl, _rootUrl);
                                 retData.Title = tdElement.Text;
                                 break;
@@ -106,20 +106,20 @@ namespace HouseClient.WebInfoExtracter.Website {
             string publishTime = string.Empty;
             int timeIndex = html.IndexOf(StringCodec.DecodeBase64Text("0VNoiI5OOgA="));
             publishTime = timeIndex < 0 ? string.Empty : html.Substring(System.Math.Max(timeIndex - 40, 0), System.Math.Min(timeIndex, 40));
-            if (CrawlHelper.TrySubString1(publishTime, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("IgA="), ref publishTime)) {
+            if (CrawlHelper.TrySubStringToEdges(publishTime, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("IgA="), ref publishTime)) {
                 System.DateTime time = System.DateTime.Now;
                 if (System.DateTime.TryParse(publishTime, out time)) {
                     data.PublishTime = time;
                 }
             }
             string detailAreaHtml = string.Empty;
-            CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAHUAbAA+AA=="), ref detailAreaHtml);
+            CrawlHelper.TrySubStringToEdges(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAHUAbAA+AA=="), ref detailAreaHtml);
             string customer = string.Empty;
-            if (CrawlHelper.TrySubString1(detailAreaHtml, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref customer)) {
+            if (CrawlHelper.TrySubStringToEdges(detailAreaHtml, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref customer)) {
                 data.Contacter = CrawlHelper.ClearHTML(customer.Trim());
             }
             string customerTel = string.Empty;
-            if (CrawlHelper.TrySubString1(detailAreaHtml, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("JgA="), ref customerTel)) {
+            if (CrawlHelper.TrySubStringToEdges(detailAreaHtml, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("JgA="), ref customerTel)) {
                 data.ContacterTelNO = CrawlHelper.ClearHTML(customerTel.Trim());
             }
             return data;
@@ -142,7 +142,7 @@ namespace HouseClient.WebInfoExtracter.Website {
                                 break;
                             case 2:
                                 string detailurl = string.Empty;
-                                CrawlHelper.TrySubString1(tdElement.HTML, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("IgA="), ref detailurl);
+                                CrawlHelper.TrySubStringToEdges(tdElement.HTML, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("IgA="), ref detailurl);
                                 retData.PageURL = ToolSet.GetAbsoluteUrl(detailurl, _rootUrl);
                                 retData.Title = tdElement.Text;
                                 break;
@@ -180,16 +180,16 @@ namespace HouseClient.WebInfoExtracter.Website {
             string publishTime = string.Empty;
             int timeIndex = html.IndexOf(StringCodec.DecodeBase64Text("0VNoiI5OOgA="));
             publishTime = timeIndex < 0 ? string.Empty : html.Substring(System.Math.Max(timeIndex - 40, 0), System.Math.Min(timeIndex, 40));
-            if (CrawlHelper.TrySubString1(publishTime, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("IgA="), ref publishTime)) {
+            if (CrawlHelper.TrySubStringToEdges(publishTime, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("IgA="), ref publishTime)) {
                 System.DateTime time = System.DateTime.Now;
                 if (System.DateTime.TryParse(publishTime, out time)) {
                     data.PublishTime = time;
                 }
             }
             string detailAreaHtml = string.Empty;
-            CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAHUAbAA+AA=="), ref detailAreaHtml);
+            CrawlHelper.TrySubStringToEdges(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAHUAbAA+AA=="), ref detailAreaHtml);
             string roomArea = string.Empty;
-            if (CrawlHelper.TrySubString1(detailAreaHtml, StringCodec.DecodeBase64Text("YpfveRr/"), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref roomArea)) {
+            if (CrawlHelper.TrySubStringToEdges(detailAreaHtml, StringCodec.DecodeBase64Text("YpfveRr/"), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref roomArea)) {
                 roomArea = CrawlHelper.ClearHTML(roomArea.Trim());
                 float result = 0f;
                 if (float.TryParse(roomArea, out result)) {
@@ -197,7 +197,7 @@ namespace HouseClient.WebInfoExtracter.Website {
                 }
             }
             string price = string.Empty;
-            if (CrawlHelper.TrySubString1(detailAreaHtml, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref price)) {
+            if (CrawlHelper.TrySubStringToEdges(detailAreaHtml, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref price)) {
                 price = CrawlHelper.ClearHTML(price.Trim());
                 float result = 0f;
                 if (float.TryParse(price, out result)) {
@@ -205,11 +205,11 @@ namespace HouseClient.WebInfoExtracter.Website {
                 }
             }
             string customer = string.Empty;
-            if (CrawlHelper.TrySubString1(detailAreaHtml, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref customer)) {
+            if (CrawlHelper.TrySubStringToEdges(detailAreaHtml, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref customer)) {
                 data.Contacter = CrawlHelper.ClearHTML(customer.Trim());
             }
             string customerTel = string.Empty;
-            if (CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("JgA="), ref customerTel)) {
+            if (CrawlHelper.TrySubStringToEdges(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("JgA="), ref customerTel)) {
                 data.ContacterTelNO = CrawlHelper.ClearHTML(customerTel.Trim());
             }
             return data;
@@ -242,7 +242,7 @@ namespace HouseClient.WebInfoExtracter.Website {
         private void GetRentHouseInfo() {
             this.DataType = HouseDataType.Rent;
             string details = string.Empty;
-            CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAHUAbAA+AA=="), ref details);
+            CrawlHelper.TrySubStringToEdges(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAHUAbAA+AA=="), ref details);
             this.GetTitle(details);
             this.GetAddress(details);
             this.GetHouseType(details);
@@ -258,7 +258,7 @@ namespace HouseClient.WebInfoExtracter.Website {
         private void GetSellHouseInfo() {
             this.DataType = HouseDataType.Sell;
             string details = string.Empty;
-            CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAHUAbAA+AA=="), ref details);
+            CrawlHelper.TrySubStringToEdges(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAHUAbAA+AA=="), ref details);
             this.GetTitle(details);
             this.GetAddress(details);
             this.GetHouseType(details);
@@ -272,26 +272,26 @@ namespace HouseClient.WebInfoExtracter.Website {
         }
         private void GetAddress(string html) {
             string address = string.Empty;
-            if (CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref address)) {
+            if (CrawlHelper.TrySubStringToEdges(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref address)) {
                 this.Address = CrawlHelper.ClearHTML(address.Trim());
             }
         }
         private void GetHouseType(string html) {
             string houseType = string.Empty;
-            if (CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref houseType)) {
+            if (CrawlHelper.TrySubStringToEdges(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref houseType)) {
                 this.HouseType = new HouseType();
                 this.HouseType.ParseSouFun(CrawlHelper.ClearHTML(houseType.Trim()));
             }
         }
         private void GetFitment(string html) {
             string fitmentType = string.Empty;
-            if (CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref fitmentType)) {
+            if (CrawlHelper.TrySubStringToEdges(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref fitmentType)) {
                 this.FitmentType = CrawlHelper.ClearHTML(fitmentType.Trim());
             }
         }
         private void GetArea(string html) {
             string area = string.Empty;
-            if (CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text("YpfveRr/"), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref area)) {
+            if (CrawlHelper.TrySubStringToEdges(html, StringCodec.DecodeBase64Text("YpfveRr/"), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref area)) {
                 area = CrawlHelper.ClearHTML(area.Trim());
                 area = CrawlHelper.ClearStrings(area, StringCodec.DecodeBase64Text("Glk="), StringCodec.DecodeBase64Text(""));
                 float buildArea = 0.0F;
@@ -301,7 +301,7 @@ namespace HouseClient.WebInfoExtracter.Website {
         }
         private void GetHouseage(string html) {
             string houseage = string.Empty;
-            if (CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref houseage)) {
+            if (CrawlHelper.TrySubStringToEdges(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref houseage)) {
                 houseage = CrawlHelper.ClearHTML(houseage.Trim());
                 houseage = CrawlHelper.ClearStrings(houseage, StringCodec.DecodeBase64Text("dF4="));
                 int age = 0;
@@ -311,7 +311,7 @@ namespace HouseClient.WebInfoExtracter.Website {
         }
         private void GetPrice(string html) {
             string price = string.Empty;
-            if (CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref price)) {
+            if (CrawlHelper.TrySubStringToEdges(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref price)) {
                 price = CrawlHelper.ClearHTML(price.Trim());
                 float priceValue = 0.0F;
                 price = CrawlHelper.ClearStrings(price, StringCodec.DecodeBase64Text("B04="));
@@ -321,11 +321,11 @@ namespace HouseClient.WebInfoExtracter.Website {
         }
         private void GetPriceSell(string html) {
             string price = string.Empty;
-            if (CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref price) || CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref price)) {
+            if (CrawlHelper.TrySubStringToEdges(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref price) || CrawlHelper.TrySubStringToEdges(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref price)) {
                 price = CrawlHelper.ClearHTML(price.Trim());
                 price = CrawlHelper.ClearStrings(price, StringCodec.DecodeBase64Text("Q1E="), StringCodec.DecodeBase64Text("z2s="), StringCodec.DecodeBase64Text("fAA="), StringCodec.DecodeBase64Text("LwA="), StringCodec.DecodeBase64Text("CGc="));
                 string priceTemp = string.Empty;
-                if (CrawlHelper.TrySubString1(price, string.Empty, StringCodec.DecodeBase64Text("LQA="), ref priceTemp)) {
+                if (CrawlHelper.TrySubStringToEdges(price, string.Empty, StringCodec.DecodeBase64Text("LQA="), ref priceTemp)) {
                     price = priceTemp;
                 }
                 float priceValue = 0.0F;
@@ -335,13 +335,13 @@ namespace HouseClient.WebInfoExtracter.Website {
         }
         private void GetCustomer(string html) {
             string customer = string.Empty;
-            if (CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref customer)) {
+            if (CrawlHelper.TrySubStringToEdges(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("PAAvAGwAaQA+AA=="), ref customer)) {
                 this.CustomerData.Customer = CrawlHelper.ClearHTML(customer.Trim());
             }
         }
         private void GetCustomerTel(string html) {
             string customerTel = string.Empty;
-            if (CrawlHelper.TrySubString1(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("JgA="), ref customerTel)) {
+            if (CrawlHelper.TrySubStringToEdges(html, StringCodec.DecodeBase64Text(""), StringCodec.DecodeBase64Text("JgA="), ref customerTel)) {
                 this.CustomerData.CustomerTel = CrawlHelper.ClearHTML(customerTel.Trim());
             }
         }

@@ -49,14 +49,14 @@ namespace HouseClient.WebInfoExtracter.Website
     {
       string priceText = string.Empty;
       float price;
-      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("PGga/w=="), TextDecoder.DecodeBase64Unicode("Q1E="), ref priceText))
+      if (CrawlHelper.TrySubStringToEdges(html, TextDecoder.DecodeBase64Unicode("PGga/w=="), TextDecoder.DecodeBase64Unicode("Q1E="), ref priceText))
       {
         priceText = CrawlHelper.ClearHTML(priceText);
         price = 0.0f;
         if (float.TryParse(priceText, out price))
           data.Price = price;
       }
-      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("PGga/w=="), TextDecoder.DecodeBase64Unicode("B04="), ref priceText))
+      if (CrawlHelper.TrySubStringToEdges(html, TextDecoder.DecodeBase64Unicode("PGga/w=="), TextDecoder.DecodeBase64Unicode("B04="), ref priceText))
       {
         priceText = CrawlHelper.ClearHTML(priceText);
         price = 0.0f;
@@ -65,37 +65,37 @@ namespace HouseClient.WebInfoExtracter.Website
       }
       string areaText = string.Empty;
       float buildArea;
-      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("YpfveRr/"), TextDecoder.DecodeBase64Unicode("KAA="), ref areaText))
+      if (CrawlHelper.TrySubStringToEdges(html, TextDecoder.DecodeBase64Unicode("YpfveRr/"), TextDecoder.DecodeBase64Unicode("KAA="), ref areaText))
       {
         buildArea = 0.0f;
         if (float.TryParse(areaText, out buildArea))
           data.BuildArea = buildArea;
       }
       string district = string.Empty;
-      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("OlMa/w=="), TextDecoder.DecodeBase64Unicode(""), ref district))
+      if (CrawlHelper.TrySubStringToEdges(html, TextDecoder.DecodeBase64Unicode("OlMa/w=="), TextDecoder.DecodeBase64Unicode(""), ref district))
         district = CrawlHelper.ClearHTML(district);
       string address = string.Empty;
-      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("QFca/w=="), TextDecoder.DecodeBase64Unicode(""), ref address))
+      if (CrawlHelper.TrySubStringToEdges(html, TextDecoder.DecodeBase64Unicode("QFca/w=="), TextDecoder.DecodeBase64Unicode(""), ref address))
         address = CrawlHelper.ClearHTML(address);
       data.Address = string.Concat(district, TextDecoder.DecodeBase64Unicode("IAA="), address);
       string houseType = string.Empty;
-      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("A15AXBr/"), TextDecoder.DecodeBase64Unicode(""), ref houseType))
+      if (CrawlHelper.TrySubStringToEdges(html, TextDecoder.DecodeBase64Unicode("A15AXBr/"), TextDecoder.DecodeBase64Unicode(""), ref houseType))
       {
         houseType = CrawlHelper.ClearHTML(houseType);
         data.HouseType = new HouseType(houseType);
       }
       string timeText = string.Empty;
-      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode(""), TextDecoder.DecodeBase64Unicode("KAA="), ref timeText))
+      if (CrawlHelper.TrySubStringToEdges(html, TextDecoder.DecodeBase64Unicode(""), TextDecoder.DecodeBase64Unicode("KAA="), ref timeText))
       {
         DateTime publishTime = data.PublishTime;
         if (DateTime.TryParse(timeText, out publishTime))
           data.PublishTime = publishTime;
       }
       string contactSection = string.Empty;
-      if (CrawlHelper.TrySubString1(html, TextDecoder.DecodeBase64Unicode("IgBDAG8AbgB0AGEAYwB0AFQAZQBsACIA"), TextDecoder.DecodeBase64Unicode("PAAvAGQAZAA+AA=="), ref contactSection))
+      if (CrawlHelper.TrySubStringToEdges(html, TextDecoder.DecodeBase64Unicode("IgBDAG8AbgB0AGEAYwB0AFQAZQBsACIA"), TextDecoder.DecodeBase64Unicode("PAAvAGQAZAA+AA=="), ref contactSection))
       {
         string telephone = string.Empty;
-        if (CrawlHelper.TrySubString1(contactSection, string.Empty, TextDecoder.DecodeBase64Unicode(""), ref telephone))
+        if (CrawlHelper.TrySubStringToEdges(contactSection, string.Empty, TextDecoder.DecodeBase64Unicode(""), ref telephone))
         {
           telephone = CrawlHelper.ClearHTML(telephone);
           string[] removals = new string[1]{ TextDecoder.DecodeBase64Unicode("PgA=") };
@@ -103,9 +103,9 @@ namespace HouseClient.WebInfoExtracter.Website
           data.ContacterTelNO = telephone.Trim();
         }
         string contacter = string.Empty;
-        if (CrawlHelper.TrySubString1(contactSection, TextDecoder.DecodeBase64Unicode(""), TextDecoder.DecodeBase64Unicode("PAAvAHMAdAByAG8AbgBnAD4A"), ref contacter))
+        if (CrawlHelper.TrySubStringToEdges(contactSection, TextDecoder.DecodeBase64Unicode(""), TextDecoder.DecodeBase64Unicode("PAAvAHMAdAByAG8AbgBnAD4A"), ref contacter))
         {
-          if (CrawlHelper.TrySubString1(contacter, TextDecoder.DecodeBase64Unicode("PgA="), string.Empty, ref contacter))
+          if (CrawlHelper.TrySubStringToEdges(contacter, TextDecoder.DecodeBase64Unicode("PgA="), string.Empty, ref contacter))
             data.Contacter = contacter;
         }
       }
