@@ -14,7 +14,6 @@ namespace HouseClient
     using HouseClientHelper;
     using HouseClientHelper.Ui;
     using HouseCommon;
-    using HouseManage;
     using HouseResource;
     using System;
     using System.Collections.Generic;
